@@ -1,0 +1,15 @@
+namespace Qualefen.Toolbox.CarAnalysis.Views
+{
+	using System.Windows.Controls;
+
+    public partial class StatsPageVehicleHealthView : UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML content; this view has no code-behind logic.
+        /// </summary>
+        public StatsPageVehicleHealthView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

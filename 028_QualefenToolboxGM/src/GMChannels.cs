@@ -1,0 +1,103 @@
+using System;
+using System.Drawing;
+using DordaVio;
+using Qualefen.Toolbox.Metrics;
+using Qualefen.UI.Comparers;
+using Qualefen.Toolbox.Assets;
+using System.Windows;
+using DordaVio.Toolbox;
+
+namespace Qualefen.Toolbox.GM
+{
+    /// <summary>
+    /// Static lookup tables for this vehicle's channel display settings and corners-page grouping.
+    /// Both fields are readonly arrays, but readonly only stops the field being reassigned. Any
+    /// code in the assembly can still overwrite elements, so treat the contents as fixed after
+    /// load.
+    /// </summary>
+    static class GMChannels
+    {
+        internal static readonly ChannelDisplayProperties[] Channels = new ChannelDisplayProperties[]
+        {
+            new ChannelDisplayProperties("ABS Active", "ABS Active", string.Empty, 0, Color.Blue, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("Accelerator", "Accelerator", Quantity.Energy, Unit.Version, Unit.Version, Unit.Version, 0, Color.LimeGreen, DoubleComparers.HigherIsBetter, true, false, true, new Range(0, 100), null, null, null),
+            new ChannelDisplayProperties("Altitude", "Altitude", Quantity.Length, Unit.Metre, Unit.Version, Unit.Metre, 1, Color.Blue),
+            new ChannelDisplayProperties("Battery Voltage", "Battery Voltage", Quantity.ElectricPotential, Unit.Volt, Unit.Volt, Unit.Volt, 1, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Beacon", "Beacon", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Boost Pressure Ind", "Boost Pressure Ind", Quantity.Energy, Unit.Version, Unit.Version, Unit.Version, 0, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Brake", "Brake", Quantity.Energy, Unit.Version, Unit.Version, Unit.Version, 0, Color.OrangeRed, DoubleComparers.HigherIsBetter, true, false, true, new Range(0, 80), null, null, null),
+            new ChannelDisplayProperties("Clutch Pos", "Clutch Pos", Quantity.Energy, Unit.Version, Unit.Version, Unit.Version, 0, Color.Blue),
+            new ChannelDisplayProperties("Corner Exit Setting", "Corner Exit Setting", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Corner Radius", "Corner Radius", Quantity.Length, Unit.Metre, Unit.Version, Unit.Metre, 1, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Corrected Distance", "Map Distance", Quantity.Length, Unit.Metre, Unit.Version, Unit.Metre, 1, Color.Blue),
+            new ChannelDisplayProperties("Distance", "Outing Distance", Quantity.Length, Unit.Metre, Unit.Version, Unit.Metre, 1, Color.LimeGreen),
+            new ChannelDisplayProperties("Elapsed Lap Time", "Elapsed Lap Time", Quantity.Time, Unit.Second, Unit.Second, Unit.Second, ToolboxAssets.TimeSecondsPrecision, Color.LimeGreen),
+            new ChannelDisplayProperties("Engine Oil Pressure", "Oil Pressure", Quantity.Pressure, Unit.Kilopascal, Unit.Bar, Unit.Bar, 1, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Engine Oil Temperature", "Oil Temp", Quantity.Temperature, Unit.Celsius, Unit.Kelvin, Unit.Celsius, 0, Color.Blue, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("Engine Speed Request", "Engine Speed Request", Quantity.AngularVelocity, Unit.Version, Unit.Version, Unit.Version, 0, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Engine Torqure Request", "Engine Torque Request", string.Empty, 0, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Fuel Capacity", "Fuel Capacity", Quantity.Volume, Unit.Litre, Unit.Kilolitre, Unit.MDash, 1, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Fuel Level", "Fuel Level", Quantity.Energy, Unit.Version, Unit.Version, Unit.Version, 0, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Gear", "Gear", string.Empty, 0, Color.Black),
+            new ChannelDisplayProperties("Gear Number", "Gear Number", string.Empty, 0, Color.Black),
+            new ChannelDisplayProperties("GPS Fix", "GPS Fix", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Heading", "Gated Heading", Quantity.Angle, Unit.Version, Unit.Version, Unit.Version, 0, Color.Blue, null, true, false, true, new Range(0,360)),
+            new ChannelDisplayProperties("Infotain Op Mode", "Infotain Op Mode", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Intake Boost Pressure", "Intake Boost Pressure", Quantity.Pressure, Unit.Kilopascal, Unit.Version, Unit.Version, 1, Color.Blue, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("Lap Distance", "Lap Distance", Quantity.Length, Unit.Metre, Unit.Version, Unit.Metre, 1, Color.LimeGreen),
+            new ChannelDisplayProperties("Lateral G", "Lateral Acceleration", Quantity.Acceleration, Unit.Version, Unit.Version, Unit.Version, 1, Color.Blue, DoubleComparers.HigherAbsIsBetter),
+            new ChannelDisplayProperties("Latitude", "Latitude", Quantity.Angle, Unit.Version, Unit.Version, Unit.Version, 3, Color.Blue),
+            new ChannelDisplayProperties("LF Suspension", "LF Suspension", Quantity.Length, Unit.Millimetre, Unit.Inch, Unit.Millimetre, 1, Color.CornflowerBlue, null, true, false, true, new Range(-75, 75), null, new Range(-3, 3),null),
+            new ChannelDisplayProperties("LF Tire Pressure", "LF Tyre Pressure", Quantity.Pressure, Unit.Kilopascal, Unit.Version, Unit.Version, 1, Color.Gray, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("LF Tire Air Temperature", "LF Tyre Temp", Quantity.Temperature, Unit.Celsius, Unit.Kelvin, Unit.Celsius, 1, Color.Black, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("Longitude", "Longitude", Quantity.Angle, Unit.Version, Unit.Version, Unit.Version, 3, Color.Blue),
+            new ChannelDisplayProperties("Longitudinal G", "Longitudinal Acceleration", Quantity.Acceleration, Unit.Version, Unit.Version, Unit.Version, 2, Color.Blue, DoubleComparers.HigherAbsIsBetter),
+            new ChannelDisplayProperties("LR Suspension", "LR Suspension", Quantity.Length, Unit.Millimetre, Unit.Inch, Unit.Millimetre, 1, Color.CornflowerBlue,null,true,false,true,new Range(-75,75),null, new Range(-3,3), null),
+            new ChannelDisplayProperties("LR Tire Pressure", "LR Tyre Pressure", Quantity.Pressure, Unit.Kilopascal, Unit.Version, Unit.Version, 1, Color.Gray, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("LR Tire Air Temperature", "LR Tyre Temp", Quantity.Temperature, Unit.Celsius, Unit.Kelvin, Unit.Celsius, 1, Color.Black, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("Map Index", "Map Index", Quantity.Length, Unit.Metre, Unit.Version, Unit.Metre, 1, Color.Blue),
+            new ChannelDisplayProperties("Map Position D", "Lap Distance", Quantity.Length, Unit.Metre, Unit.Version, Unit.Metre, 1, Color.Blue),
+            new ChannelDisplayProperties("Odometer Distance", "Odometer Distance", Quantity.Length, Unit.Kilometre, Unit.Mile, Unit.Mile, 1, Color.Blue),
+            new ChannelDisplayProperties("Raw Heading", "Heading", Quantity.Angle, Unit.Version, Unit.Version, Unit.Version, 0, Color.Blue, null, true, false, true, new Range(0,360)),
+            new ChannelDisplayProperties("RF Suspension", "RF Suspension", Quantity.Length, Unit.Millimetre, Unit.Inch, Unit.Millimetre, 1, Color.CornflowerBlue, null, true, false, true, new Range(-75, 75), null, new Range(-3, 3), null),
+            new ChannelDisplayProperties("RF Tire Pressure", "RF Tyre Pressure", Quantity.Pressure, Unit.Kilopascal, Unit.Version, Unit.Version, 1, Color.Gray, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("RF Tire Air Temperature", "RF Tyre Temp", Quantity.Temperature, Unit.Celsius, Unit.Kelvin, Unit.Celsius, 1, Color.Black, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("RPM", "RPM", Quantity.AngularVelocity, Unit.Version, Unit.Version, Unit.Version, 0, Color.Tomato, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("RR Suspension", "RR Suspension", Quantity.Length, Unit.Millimetre, Unit.Inch, Unit.Millimetre, 1, Color.CornflowerBlue, null, true, false, true, new Range(-75, 75), null, new Range(-3, 3), null),
+            new ChannelDisplayProperties("RR Tire Pressure", "RR Tyre Pressure", Quantity.Pressure, Unit.Kilopascal, Unit.Version, Unit.Version, 1, Color.Gray, DoubleComparers.HigherIsBetter),
+            new ChannelDisplayProperties("RR Tire Air Temperature", "RR Tyre Temp", Quantity.Temperature, Unit.Celsius, Unit.Kelvin, Unit.Celsius, 1, Color.Black, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("Speed", "Speed", Quantity.Speed, Unit.KilometrePerHour, Unit.Knot, Unit.Knot, 1, Color.CornflowerBlue, DoubleComparers.HigherIsBetter, true, false, true, new Range(0, 200), new Range(0,300), null, null),
+            new ChannelDisplayProperties("Speed Control Response", "Speed Control Response", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Speed Request Intervention", "Speed Request Intervention", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Steering 1 Switch", "Steering 1 Switch", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Steering 2 Switch", "Steering 2 Switch", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Steering Angle", "Steering Angle", Quantity.Angle, Unit.Degree, Unit.Minute, Unit.Minute, 1, Color.CornflowerBlue, null, true, false, true, new Range(-300,300), null, null, null),
+            new ChannelDisplayProperties("System Backup Power Enabled", "System Backup Power Enabled", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("System Backup Power Mode", "System Backup Power Mode", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Time Delta", "Time Delta", Quantity.Time, Unit.Second, Unit.Second, Unit.Second, ToolboxAssets.TimeSecondsPrecision, Color.CornflowerBlue, DoubleComparers.LowerIsBetter,true,true),
+            new ChannelDisplayProperties("Traction Control Active", "Traction Control Active", string.Empty, 0, Color.Blue, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("Transmission Oil Temperature", "Trans Oil Temp", Quantity.Temperature, Unit.Celsius, Unit.Kelvin, Unit.Celsius, 0, Color.Blue, DoubleComparers.LowerIsBetter),
+            new ChannelDisplayProperties("Transport Storage Mode", "Transport Storage Mode", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Valet Mode", "Valet Mode", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Vehicle Stability Active", "Vehicle Stability Active", string.Empty, 0, Color.Blue),
+            new ChannelDisplayProperties("Vertical G", "Vertical Acceleration", Quantity.Acceleration, Unit.Version, Unit.Version, Unit.Version, 2, Color.Blue),
+            new ChannelDisplayProperties("Yaw Rate", "Yaw Rate", Quantity.AngularVelocity, Unit.AngularMinute, Unit.AngularMinute, Unit.AngularMinute, 0, Color.Blue),
+            new ChannelDisplayProperties("Water Temperature", "Coolant Temp", Quantity.Temperature, Unit.Celsius, Unit.Kelvin, Unit.Celsius, 0, Color.Blue, DoubleComparers.LowerIsBetter),
+        };
+
+        /// <summary>
+        /// Each name in these groups is the first argument of an entry in Channels (the logged
+        /// name), not its display name. So "Lateral G" is used here, not "Lateral Acceleration",
+        /// and the spelling and case must match exactly. Renaming a channel's first argument means
+        /// editing it here too. A channel may sit in more than one group: "Brake" is in both driver
+        /// input and dynamics. Groups are listed in the order driver input, dynamics, forces, and
+        /// their titles come from resources rather than literals.
+        /// </summary>
+        internal static readonly DisplayGroup[] CornersPageChannels = new DisplayGroup[]
+                {
+                    new DisplayGroup(Qualefen.Toolbox.GM.Properties.Resources.CornersPageChannels_DriverInput, new DataItemNameCollection(new string[] { "Accelerator", "Brake", "Time Delta" })),
+                    new DisplayGroup(Qualefen.Toolbox.GM.Properties.Resources.CornersPageChannels_Dynamics, new DataItemNameCollection(new string[] { "Brake", "LF Suspension", "LR Suspension", "RF Suspension", "RR Suspension", "Yaw Rate" })),
+                    new DisplayGroup(Qualefen.Toolbox.GM.Properties.Resources.CornersPageChannels_Forces, new DataItemNameCollection(new string[] { "Lateral G", "Longitudinal G", "Speed" }))
+                };
+    }
+}

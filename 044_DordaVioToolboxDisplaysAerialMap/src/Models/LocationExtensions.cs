@@ -1,0 +1,17 @@
+using Microsoft.Maps.MapControl.WPF;
+using DordaVio.Toolbox.Displays.AerialMap.Tracks;
+
+namespace DordaVio.Toolbox.Displays.AerialMap.Models
+{
+    public static class LocationExtensions
+    {
+        /// <summary>
+        /// Latitude and longitude are converted from degrees to radians for the WGS84 earth-centred
+        /// conversion; altitude is passed through unchanged.
+        /// </summary>
+        public static void GetXYZ(this Microsoft.Maps.MapControl.WPF.Location location, out double x, out double y, out double z)
+        {
+            WGS84.GetEarthCenteredXYZ(location.Latitude * Consts.RadiansInADegree, location.Longitude * Consts.RadiansInADegree, location.Altitude, out x, out y, out z);
+        }
+    }
+}
