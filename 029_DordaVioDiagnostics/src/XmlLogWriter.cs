@@ -106,7 +106,7 @@ namespace DordaVio.Diagnostics
 		/// </summary>
 		private static string CreateLogFileName(string applicationName, string logFileSuffix)
 		{
-			string path = Folders.GetApplicationFolderPath(applicationName, Folders.ApplicationFolder.Log, true);
+			string path = Folders.GetApplicationFolderPath(applicationName, Folders.ApplicationFolder.Logs, true);
 			string dateTime = DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.CurrentCulture);
 			string directory = Path.Combine(Path.Combine(path, Process.GetCurrentProcess().ProcessName), "Log");
 			string fileName = dateTime;

@@ -21,7 +21,7 @@ namespace DordaVio {
             bool found = false;
             // The default comparer uses IEquatable<T> when T implements it and handles null, so a
             // null value finds the first null item.
-            IEqualityComparer<T> comparer = EqualityComparer<T>.Default;
+            IEqualityComparer<T> comparer = System.Collections.Generic.EqualityComparer<T>.Default;
             // Enumeration stops at the first match; with no match the whole sequence is consumed.
             // Example: {5, 7, 7} searched for 7 returns 1.
             foreach(T current in enumerable) {

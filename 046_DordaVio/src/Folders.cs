@@ -70,13 +70,16 @@ namespace DordaVio
         {
             // Get the Windows drive (i.e. "C:\")
             string sysPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            // Unix (Mono) has no Windows system folder: the product folder then sits in the user's
+            // local application data folder instead of at the root of the drive.
+            bool unix = string.IsNullOrEmpty(sysPath) && Environment.OSVersion.Platform == PlatformID.Unix;
             // An empty system path would make Path.GetPathRoot return nothing usable, so this
             // fails early instead of building a relative path.
-            if (string.IsNullOrEmpty(sysPath))
+            if (string.IsNullOrEmpty(sysPath) && !unix)
                 throw new InvalidOperationException("Could not determine Windows system folder");
 
             // Determine drive letter
-            string rootDrive = Path.GetPathRoot(sysPath);
+            string rootDrive = unix ? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) : Path.GetPathRoot(sysPath);
 
             // Build the DordaVio path
             string rootPath = Path.Combine(rootDrive, m_rootPath);

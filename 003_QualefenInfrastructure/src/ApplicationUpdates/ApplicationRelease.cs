@@ -3,6 +3,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
     using System;
     using System.ComponentModel;
     using System.Diagnostics;
+    using Qualefen.Infrastructure.ApplicationUpdates.XML;
     using Qualefen.Infrastructure.Properties;
 
     /// <summary>

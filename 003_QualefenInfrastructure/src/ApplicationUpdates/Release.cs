@@ -1,5 +1,7 @@
-namespace Qualefen.Infrastructure.ApplicationUpdates
+namespace Qualefen.Infrastructure.ApplicationUpdates.XML
 {
+    using System.Collections.ObjectModel;
+
     /// <summary>
     /// The definition of an application release as defined in the Qualefen update downloads file
     /// </summary>
@@ -34,5 +36,10 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
         /// Gets or sets a value indicating whether this release is a beta version
         /// </summary>
         public bool IsBeta { get; set; } = false;
+
+        /// <summary>
+        /// Gets the lowest versions of other applications that this release works with
+        /// </summary>
+        public Collection<MinimumApplicationVersion> MinimumApplicationVersions { get; set; } = new Collection<MinimumApplicationVersion>();
     }
 }

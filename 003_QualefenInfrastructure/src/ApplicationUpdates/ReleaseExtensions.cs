@@ -1,12 +1,29 @@
 namespace Qualefen.Infrastructure.ApplicationUpdates
 {
     using System;
+    using Qualefen.Infrastructure.ApplicationUpdates.XML;
 
     /// <summary>
     /// Provides extension methods for comparing a <see cref="Release"/> with a <see cref="Version"/>.
     /// </summary>
     public static class ReleaseExtensions
     {
+        /// <summary>
+        /// Gets the version of a <see cref="Release"/>; the patch number is the revision.
+        /// </summary>
+        public static Version ToVersion(this Release release)
+        {
+            return new Version(release.Major, release.Minor, release.Build, release.Patch);
+        }
+
+        /// <summary>
+        /// Gets the version of a <see cref="MinimumApplicationVersion"/>; the patch number is the revision.
+        /// </summary>
+        public static Version ToVersion(this MinimumApplicationVersion version)
+        {
+            return new Version(version.Major, version.Minor, version.Build, version.Patch);
+        }
+
         /// <summary>
         /// Determines whether a <see cref="Release"/> is greater than a <see cref="Version"/>
         /// </summary>

@@ -1,4 +1,4 @@
-namespace Qualefen.Infrastructure.ApplicationUpdates
+namespace Qualefen.Infrastructure.ApplicationUpdates.XML
 {
     using System.Collections.ObjectModel;
     using System.Windows.Markup;

@@ -1,4 +1,3 @@
-using Qualefen.UI.TypeConverters;
 using System.Windows;
 using System.Windows.Controls;
 

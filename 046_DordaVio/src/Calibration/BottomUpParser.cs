@@ -549,9 +549,9 @@ namespace DordaVio.Calibration
                     if (string.Compare(token, s_registerTokens[i], true) == 0)
                     {
                         RegisterNode nd = new RegisterNode();
-                        // Register operators are spaced two apart in MathOperator, starting two
-                        // past X1. For example, "@a0" gives X1+2 and "@a3" gives X1+8.
-                        nd.MathOperator = (MathOperator)(2 + MathOperator.X1 + 2 * i);
+                        // Register operators are spaced two apart in MathOperator, starting at
+                        // PushY. For example, "@a0" gives PushY and "@a3" gives PushA3.
+                        nd.MathOperator = (MathOperator)(MathOperator.PushY + 2 * i);
                         node = nd;
                         found = true;
                     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using DordaVio.Deploy.Xaml;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

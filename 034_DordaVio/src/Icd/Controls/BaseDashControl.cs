@@ -1,4 +1,3 @@
-using DordaVio.Icd.Controls.Properties;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Lorlaria.Application;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

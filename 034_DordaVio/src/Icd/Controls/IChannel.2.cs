@@ -359,7 +359,7 @@ namespace DordaVio.Icd.Controls
         /// <value>
         /// The gradient.
         /// </value>
-        ObservableCollection<GradientStop> Gradient { get; }
+        ObservableCollection<ChannelSpec.GradientStop> Gradient { get; }
         /// <summary>
         /// Gradient is an ObservableCollection with a separate GradientChanged event. Item changes
         /// and whole-collection changes can arrive by different routes.

@@ -1,5 +1,4 @@
 using System;
-using DordaVio.Icd.TreeView;
 
 namespace DordaVio.Icd.Controls
 {

@@ -5,10 +5,14 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media;
 using DordaVio.Icd.Controls;
-using GradientStop = DordaVio.Icd.Controls.GradientStop;
+using GradientStop = DordaVio.Icd.ChannelSpec.GradientStop;
 
 namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls.Blobs
 {
+   // Inside the namespace, so that they win over DordaVio.BitField/BitFieldEntry of the same assembly.
+   using BitField = DordaVio.Icd.Controls.BitField;
+   using BitFieldEntry = DordaVio.Icd.Controls.BitFieldEntry;
+
    //------------------------------------------------------------------------------------
    // Version 1:  Initial version
 

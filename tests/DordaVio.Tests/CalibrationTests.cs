@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using DordaVio.Algorithms;
+using DordaVio.Calibration;
+using Xunit;
+
+namespace DordaVio.Tests
+{
+    public class CalibrationTests
+    {
+        private static MathNode Parse(string equation, Lut table = null)
+        {
+            BottomUpParser.Init();
+            return BottomUpParser.ParseString(equation,
+                (string name, out object channel) => { channel = name; return name == "speed"; },
+                (string name, out Lut lut) => { lut = table; return name == "gain" && table != null; },
+                (string name, out double value) => { value = 1.5; return name == "offset"; });
+        }
+
+        [Fact]
+        public void EquationIsParsedAndEvaluatedWithChannelValues()
+        {
+            MathEvaluator evaluator = new MathEvaluator();
+            evaluator.Prepare(Parse("2 * speed + sqrt(16) - constant(offset)"), null, node => { node.DataType = System.TypeCode.Double; node.Value = 3.0; });
+            Stack<double> stack = new Stack<double>();
+
+            Assert.True(evaluator.Evaluate(ref stack));
+            Assert.Equal(8.5, stack.Pop(), 10);
+        }
+
+        [Fact]
+        public void OperatorPrecedenceAndRegistersFollowTheGrammar()
+        {
+            MathEvaluator evaluator = new MathEvaluator();
+            evaluator.Prepare(Parse("1 + 2 * pow(3, 2) - (4 - 1) + (6 & 3)"), null, null);
+            Stack<double> stack = new Stack<double>();
+            evaluator.Evaluate(ref stack);
+            Assert.Equal(18.0, stack.Pop(), 10);
+
+            RegisterNode register = Assert.IsType<RegisterNode>(Parse("@a3"));
+            Assert.Equal(MathOperator.PushA3, register.MathOperator);
+        }
+
+        [Theory]
+        [InlineData(InterpolationType.Interpolate, 15, 250)]
+        [InlineData(InterpolationType.Interpolate, 30, 400)]
+        [InlineData(InterpolationType.Extrapolate, 25, 550)]
+        [InlineData(InterpolationType.Hold, 15, 100)]
+        public void LookupTablesInterpolateBetweenBreakpoints(InterpolationType type, double speed, double expected)
+        {
+            Lut table = new Lut { Values = new double[] { 0, 100, 400 } };
+            table.Indices.Add(new LutIndex { Sites = 3, Values = new double[] { 0, 10, 20 }, InterpolationType = type });
+            table.CalcArraySize();
+            MathEvaluator evaluator = new MathEvaluator();
+            evaluator.Prepare(Parse("lut(gain, speed)", table), null, node => { node.DataType = System.TypeCode.Double; node.Value = speed; });
+            Stack<double> stack = new Stack<double>();
+            evaluator.Evaluate(ref stack);
+            Assert.Equal(expected, stack.Pop(), 10);
+        }
+
+        [Fact]
+        public void MalformedEquationsAreReportedWithTheirPosition()
+        {
+            ParseException unknown = Assert.Throws<ParseException>(() => Parse("2 + unknownChannel"));
+            Assert.Equal(4, unknown.StartPos);
+            Assert.Throws<ParseException>(() => Parse("(2 + 3"));
+            Assert.Throws<ParseException>(() => Parse("constant(missing) * 2"));
+        }
+
+        [Fact]
+        public void CurveFitRecoversPolynomialCoefficients()
+        {
+            double[] x = { 0, 1, 2, 3, 4 };
+            double[] y = new double[x.Length];
+            for (int i = 0; i < x.Length; i++)
+                y[i] = 1 + 2 * x[i] + 0.5 * x[i] * x[i];
+
+            double[] c = CurveFitHelper.FitCurve(x.Length, 3, x, y);
+            Assert.Equal(1.0, c[0], 6);
+            Assert.Equal(2.0, c[1], 6);
+            Assert.Equal(0.5, c[2], 6);
+        }
+    }
+}
