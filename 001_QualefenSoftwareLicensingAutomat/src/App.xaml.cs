@@ -82,7 +82,7 @@ namespace Qualefen.SoftwareLicensing.AutomaticLicenseUpdateService
 			string buildTitle, gitIdentifier, appConfigPath, versionString;
 			VersionInfoHelper.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly(), out buildTitle, out versionString, out gitIdentifier, out appConfigPath);
 			var applicationVersion = string.Format(CultureInfo.InvariantCulture, "{0} {1}", s_applicationName, versionString);
-			m_logWriter = new XmlLogWriter(s_applicationName, applicationVersion, enableDynamicLogMonitoring: true);
+			m_logWriter = new XmlLogWriter(s_applicationName, applicationVersion, logDebugEntries: true);
 			Log.Start();
 			Log.Add(Severity.Information, s_source, "Application started.");
 			Log.Add(Severity.Information, s_source, applicationVersion);
@@ -153,7 +153,7 @@ namespace Qualefen.SoftwareLicensing.AutomaticLicenseUpdateService
 					// After single update, show welcome dialog if appropriate
 					var preferencesService = new WelcomeDialogPreferencesService(logger);
 					// The reminder only appears after a single update, never in periodic mode.
-					if (preferencesService.ShouldShowWelcomeDialog(isFirstTimeUser: false))
+					if (preferencesService.ShouldShowWelcomeDialog(isAuthenticated: false))
 					{
 						Log.Add(Severity.Information, s_source, "Showing Welcome Dialog on startup.");
 						var reminderDialogViewModel = new ReminderDialogViewModel(logger);

@@ -9,15 +9,13 @@ namespace Qualefen.SoftwareLicensing.AutomaticLicenseUpdateService
     public class LicenseUpdateLoggerWrapper : ILicenseUpdateLogger
     {
         /// <summary>
-        /// Logs a debug or verbose message to the DordaVio.Diagnostics log.
+        /// Logs a debug message to the DordaVio.Diagnostics log.
         /// </summary>
         /// <param name="source">The source of the log message, typically the name of the class or method.</param>
         /// <param name="message">The log message content.</param>
         public void LogDebug(string source, string message)
         {
-            // Debug output is written at Verbose severity, since the diagnostics log has no
-            // separate Debug level here; filtering on Verbose also hides these messages.
-            Log.Add(Severity.Verbose, source, message);
+            Log.Add(Severity.Debug, source, message);
         }
 
         /// <summary>

@@ -139,7 +139,7 @@ namespace Qualefen.SoftwareLicensing
             if (server != null)
             {
                 // The out value is discarded, so the provider's secondary result is not used here.
-                var entitlements = m_serverEntitlementsProvider.GetEntitlements(server.Server, getEntitlementsFromAdminApi: true, out _);
+                var entitlements = m_serverEntitlementsProvider.GetEntitlements(server.Server, retryOnFailure: true, out _);
 
                 // Count() runs before the null check below, so a null entitlement collection
                 // throws here and not at the Any() test.
@@ -269,8 +269,8 @@ namespace Qualefen.SoftwareLicensing
                 {
                     ErrorMessage?.Invoke(this, new ErrorMessageEventArgs($"Failed to update license: {ex.Status}"));
 
-                    // LM_ERROR_UPDATE_NOT_REQUIRED = 65
-                    if (ex.Status != Status.LM_ERROR_UPDATE_NOT_REQUIRED)
+                    // The update was already applied (65), so nothing was missing.
+                    if (ex.Status != Status.UpdateAlreadyAdded)
                     {
                         allLicensesUpdated = false;
                     }

@@ -194,9 +194,9 @@ namespace Qualefen.SoftwareLicensing
                     string responseXml = null;
                     AdminStatus adminStatus = api.adminGet(requestXml, queryXml, ref responseXml);
 
-                    // Any status other than StatusOk silently leaves the container with no
+                    // Any status other than HASP_STATUS_OK silently leaves the container with no
                     // products.
-                    if (adminStatus == AdminStatus.StatusOk)
+                    if (adminStatus == AdminStatus.HASP_STATUS_OK)
                     {
                         IEnumerable<XElement> products = XDocument.Parse(responseXml).Descendants("product");
 

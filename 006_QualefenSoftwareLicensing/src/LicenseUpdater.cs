@@ -37,8 +37,8 @@ namespace Qualefen.SoftwareLicensing
                 var activation = new Activation(
                     productKey, 
                     acknowledgementStore.FileStream, 
-                    progressUpdate: new Progress<string>(onProgress), 
-                    errorMessage: new Progress<string>(onKeyError));
+                    progress: new Progress<string>(onProgress), 
+                    keyError: new Progress<string>(onKeyError));
 
                 // The passed-in source is replaced by a new one, so cancelling the caller's source
                 // has no effect on this update.

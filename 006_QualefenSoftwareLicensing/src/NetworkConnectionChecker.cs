@@ -63,13 +63,13 @@ namespace Qualefen.SoftwareLicensing
 
                 switch (cost)
                 {
-                    case NL_NETWORK_CONNECTIVITY_COST_HINT.UNRESTRICTED: // Unlimited cost
+                    case NL_NETWORK_CONNECTIVITY_COST_HINT.NetworkConnectivityCostHintUnrestricted: // Unlimited cost
                         isMetered = false;
                         break;
                     // Both capped plan types count as metered. Unknown and unrestricted costs do
                     // not.
-                    case NL_NETWORK_CONNECTIVITY_COST_HINT.FIXED: // Fixed data limitation
-                    case NL_NETWORK_CONNECTIVITY_COST_HINT.VARIABLE: // Variable data limitation
+                    case NL_NETWORK_CONNECTIVITY_COST_HINT.NetworkConnectivityCostHintFixed: // Fixed data limitation
+                    case NL_NETWORK_CONNECTIVITY_COST_HINT.NetworkConnectivityCostHintVariable: // Variable data limitation
                         isMetered = true;
                         break;
                     default:

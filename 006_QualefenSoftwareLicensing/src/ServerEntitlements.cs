@@ -105,7 +105,7 @@ namespace Qualefen.SoftwareLicensing
                     error = LicensingResources.Error_FailedToQueryLicensingService;
                 }
             }
-            catch (LicensingException le) when ((le.Status == Status.SCOPE_RESULTS_EMPTY) && retryOnFailure)
+            catch (LicensingException le) when ((le.Status == Status.EmptyScopeResults) && retryOnFailure)
             {                
                 // Only an empty scope result with retryOnFailure set falls back to the admin
                 // interface; error stays null unless that path sets it.
@@ -131,7 +131,7 @@ namespace Qualefen.SoftwareLicensing
             var adminApi = new AdminApi(server);
             var status = adminApi.connect();
 
-            if (status == AdminStatus.OK)
+            if (status == AdminStatus.HASP_STATUS_OK)
             {
                 // The scope is limited to a single fixed vendor id.
                 string query = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><haspscope>" +
@@ -146,7 +146,7 @@ namespace Qualefen.SoftwareLicensing
                     "\t\t<element name=\"has_products\" />\t</hasp></admin>",
                     ref licenseResponse);
 
-                if (status == AdminStatus.OK)
+                if (status == AdminStatus.HASP_STATUS_OK)
                 {
                     licenses = new List<LicenseContainer>();
 

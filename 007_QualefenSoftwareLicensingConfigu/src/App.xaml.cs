@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Linq;
 using Microsoft.Win32;
+using DordaVio;
 using DordaVio.Diagnostics;
 using System;
 using System.Reflection;
@@ -46,9 +47,9 @@ namespace Qualefen.SoftwareLicensing.Configuration
 
             // Start logging.
             Log.Start();
-            Log.Add(Severity.Informational, s_source, "Application started.");
+            Log.Add(Severity.Information, s_source, "Application started.");
             // Log the the application name and version.
-            Log.Add(Severity.Informational, s_source, versionedApplicationName);
+            Log.Add(Severity.Information, s_source, versionedApplicationName);
 
             // Each name is logged only if it is registered as a service; otherwise nothing is
             // written.
@@ -81,7 +82,7 @@ namespace Qualefen.SoftwareLicensing.Configuration
         protected override void OnExit(ExitEventArgs e)
         {
             // Stop logging
-            Log.Add(Severity.Informational, s_source, "Application closed");
+            Log.Add(Severity.Information, s_source, "Application closed");
             // The closing message is added and the log ended before the writer is disposed;
             // disposing first would leave Log.End without its writer.
             Log.End();
@@ -142,7 +143,7 @@ namespace Qualefen.SoftwareLicensing.Configuration
                 sb.AppendLine("ProductVersion:  " + versionInfo.ProductVersion);
 
                 // The output is the service name, a line break, then the five labelled lines.
-                Log.Add(Severity.Informational, s_source, string.Format("{0}:\r\n{1}", name, sb));
+                Log.Add(Severity.Information, s_source, string.Format("{0}:\r\n{1}", name, sb));
             }
         }
 

@@ -28,7 +28,7 @@ namespace Qualefen.Toolbox.KMLtoGPXConverter {
 			// Use assembly version to create version details
 			string ignored = null;
 			// The second value is not needed here and is discarded.
-			VersionInfoHelper.GetAppVersionInfo( ref m_title, ref ignored, ref m_currentVersionDescription, ref m_copyright );
+			VersionInfoHelper.GetAppVersionInfo( out m_title, out ignored, out m_currentVersionDescription, out m_copyright );
 
 			}
 

@@ -235,7 +235,8 @@ namespace Qualefen.Toolbox.Tracks
 
         #region PathGeometry
 
-        private PathGeometry m_pathGeometry = null;
+        // Holds a PathGeometry; typed object so that the class also loads where WPF is absent (Mono).
+        private object m_pathGeometry = null;
         private double m_trackWidth;
         private double m_trackHeight;
         private bool m_boundsDetermined;
@@ -352,7 +353,7 @@ namespace Qualefen.Toolbox.Tracks
                     m_pathGeometry = figures.Any() ? new PathGeometry(figures) : null;
                 }
 
-                return m_pathGeometry;
+                return (PathGeometry)m_pathGeometry;
             }
         }
 

@@ -277,7 +277,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.UI
 			// Has no effect if the folder already exists.
 			System.IO.Directory.CreateDirectory(releaseFolder);
 
-			Research.VersionInfoHelper.GetAppVersion(out var applicationVersion, out var prereleaseApplicationVersion);
+			DordaVio.VersionInfoHelper.GetAppVersion(out var applicationVersion, out var prereleaseApplicationVersion);
 
 			m_appUpdates = new ApplicationUpdatesService(m_updatesApplicationName, applicationVersion, prereleaseApplicationVersion, releaseFolder, m_azureStorageFolderPath, new WebOperations(), new FileOperations(), new ActionLogWriter((severity, source, description, parameterValues) => Log.Add(severity.ToCorePcSeverity(), source, description, parameterValues)));
 

@@ -218,16 +218,16 @@ namespace Qualefen.SoftwareLicensing.AutomaticLicenseUpdateService.ViewModels
             {
                 m_logger.LogInformation( s_source, "User chose 'Remind Me Later' from ReminderDialog." );
 
-                DialogResult = Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindLater;
-                PersistUserChoice( Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindLater );
+                DialogResult = Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindMeLater;
+                PersistUserChoice( Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindMeLater );
                 // Postponing requests a close on success and again from the catch, so an error
                 // never leaves the dialog open.
-                RaiseDialogCloseRequested( Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindLater );
+                RaiseDialogCloseRequested( Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindMeLater );
             }
             catch( Exception ex )
             {
                 m_logger.LogError( s_source, $"Error handling 'Remind Me Later' from ReminderDialog: {ex.Message}" );
-                RaiseDialogCloseRequested( Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindLater );
+                RaiseDialogCloseRequested( Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindMeLater );
 
             }
         }
@@ -353,7 +353,7 @@ namespace Qualefen.SoftwareLicensing.AutomaticLicenseUpdateService.ViewModels
                 preferences.LastAction = result;
                 preferences.LastActionTimestamp = DateTime.UtcNow;
 
-                if( result == Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindLater )
+                if( result == Qualefen.SoftwareLicensing.WelcomeDialog.WelcomeDialogResult.RemindMeLater )
                 {
                     // Only postponing counts as a dismissal. Sign-in and sign-up update the last
                     // action and time but leave the count unchanged.

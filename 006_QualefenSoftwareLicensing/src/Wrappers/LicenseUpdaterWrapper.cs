@@ -12,7 +12,7 @@ namespace Qualefen.SoftwareLicensing.Wrappers
         /// <summary>
         /// When no token source is given, a new one is made, which no one outside can cancel.
         /// </summary>
-        public async Task<(bool success, string error)> UpdateLicenseAsync(string productKey, Func<Activation, CancellationToken, Task<bool>> updateAction, Action<string> onProgress, Action<string> onKeyError, CancellationTokenSource cancellationTokenSource)
+        public async Task<(bool success, string message)> UpdateLicenseAsync(string productKey, Func<Activation, CancellationToken, Task<bool>> updateAction, Action<string> onProgress, Action<string> onKeyError, CancellationTokenSource cancellationTokenSource)
         {
             // A new updater per call, so concurrent calls share no updater state.
             LicenseUpdater updater = new LicenseUpdater();

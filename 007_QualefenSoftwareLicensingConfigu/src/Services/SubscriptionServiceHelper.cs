@@ -494,7 +494,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.Services
             catch (LicensingException licEx)
             {
                 m_logger.LogError(s_source, $"Licensing error while deactivating license: {licEx.Message} (Status: {licEx.Status})");
-                return ServiceResult<bool>.UnexpectedError($"License deactivation failed: {LicensingManagerAPI.StatusExtensions.ToErrorText(licEx.Status)}");
+                return ServiceResult<bool>.UnexpectedError($"License deactivation failed: {StatusExtensions.ToErrorText(licEx.Status)}");
             }
             catch (Exception ex)
             {

@@ -108,7 +108,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
 				newErrorText = ex.Status.ToErrorText();
 				// An expired loan means the loan file written for this attempt is obsolete, so it
 				// is deleted after the error is reported.
-				if (ex.Status == Status.LS_CLIENT_LOAN_EXPIRED)
+				if (ex.Status == Status.FeatureExpired)
 				{
 					// The loan might have been recovered automatically after the loan file has been created.
 					// Let the user know.

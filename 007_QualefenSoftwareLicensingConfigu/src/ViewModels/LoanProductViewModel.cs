@@ -240,7 +240,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
                 message = exLicensing.Status.ToErrorText();
                 // Only a detach-not-allowed status triggers deletion of the loan file; files left
                 // by other failures are kept.
-                if (exLicensing.Status == Status.TS_DETACH_NOT_ALLOWED)
+                if (exLicensing.Status == Status.DetachDisabled)
                 {
                     // no entitlement, remove loan file if created
                     noLicenseError = true;

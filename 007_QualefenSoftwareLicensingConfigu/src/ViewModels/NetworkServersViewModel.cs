@@ -209,7 +209,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
         {
             m_logger.LogInformation(s_source, "Showing add server dialog");
             NetworkServer server = new NetworkServer(string.Empty, string.Empty, true);
-            var addServerDialog = new AddServerDialog(new NetworkServerViewModel(this, server, isNew: true));
+            var addServerDialog = new AddServerDialog(new NetworkServerViewModel(this, server, validateSelf: true));
             addServerDialog.Owner = Application.Current.MainWindow;
             bool? accepted = addServerDialog.ShowDialog();
             // Whitespace-only names are discarded even when the dialog is accepted.
@@ -433,10 +433,10 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
             IEnumerable<NetworkServerViewModel> serversNeedingAdding = null;
 
             AdminApi adminAPI = new AdminApi(s_localhostIp);
-            if (adminAPI.connect() == AdminStatus.ADMIN_SUCCESS)
+            if (adminAPI.connect() == AdminStatus.HASP_STATUS_OK)
             {
                 string result = null;
-                if (adminAPI.adminGet(s_haspGlobalScope, s_haspGetKnownServersFormat, ref result) == AdminStatus.ADMIN_SUCCESS)
+                if (adminAPI.adminGet(s_haspGlobalScope, s_haspGetKnownServersFormat, ref result) == AdminStatus.HASP_STATUS_OK)
                 {
                     var xml = XDocument.Parse(result);
                     var knownServers = xml.Descendants("serveraddr").Select(serverAddr => serverAddr.Value);
@@ -462,7 +462,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
             AdminApi adminAPI = new AdminApi(s_localhostIp);
             // If connecting fails or there is nothing to add, an empty list is returned and
             // nothing is sent.
-            if (adminAPI.connect() == AdminStatus.ADMIN_SUCCESS && serversNeedingAdding != null && serversNeedingAdding.Any())
+            if (adminAPI.connect() == AdminStatus.HASP_STATUS_OK && serversNeedingAdding != null && serversNeedingAdding.Any())
             {
                 StringBuilder configBuilder = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\" ?><config>");
                 var encoder = new IdnMapping();

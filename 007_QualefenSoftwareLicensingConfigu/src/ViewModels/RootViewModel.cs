@@ -6,6 +6,7 @@ using Qualefen.SoftwareLicensing.Interfaces;
 using Qualefen.SoftwareLicensing.SubscriptionService;
 using Qualefen.SoftwareLicensing.WelcomeDialog;
 using SafeNet.Sentinel;
+using DordaVio;
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -277,7 +278,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
 					bool isAuthenticated = m_authenticationStateManager != null && m_authenticationStateManager.IsAuthenticated;
 
 					// Show Welcome Dialog if not authenticated and policy allows
-					if (m_welcomeDialogPreferencesService.ShouldShowWelcomeDialog(isAuthenticated, rateLimitDays: 30))
+					if (m_welcomeDialogPreferencesService.ShouldShowWelcomeDialog(isAuthenticated, reminderIntervalDays: 30))
 					{
 						m_logger.LogInformation(s_source, "Showing Welcome Dialog on startup.");
 						ShowWelcomeDialog();

@@ -48,7 +48,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
         private static readonly RegistryKey s_rootKey = Registry.CurrentUser;
 
         // File system constants
-        private const string s_updateFilesDirectory = @"C:\Example Vendor\Software Licensing Configurator\Update Files";
+        private const string s_updateFilesDirectory = @"C:\Northwind Systems\Software Licensing Configurator\Update Files";
         private const string s_updateFilesFilter = "*.c2v";
 
         public SettingsViewModel(ILicenseUpdateLogger logger)
@@ -414,6 +414,12 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
             }
 
             m_logger.LogInformation(s_source, $"C2V upload complete. Success: {successCount}, Failed: {failCount}");
+
+            // Files that could not be uploaded are left in the folder for the user to send on.
+            if (failCount > 0)
+            {
+                new UpdateFilesPromptWindow(failCount, s_updateFilesDirectory) { Owner = Application.Current.MainWindow }.Show();
+            }
         }
     }
 }

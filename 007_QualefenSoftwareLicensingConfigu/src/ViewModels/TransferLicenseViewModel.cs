@@ -144,7 +144,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
             catch (LicensingException licenseEx)
             {
                 error = licenseEx.Status.ToErrorText();
-                if (licenseEx.Status == Status.LP_RI_NO_REHOSTS_AVAILABLE)
+                if (licenseEx.Status == Status.LicenseRehosted)
                 {
                     wasNoRehost = true;
                 }

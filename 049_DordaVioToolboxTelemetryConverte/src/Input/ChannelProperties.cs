@@ -22,7 +22,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
 		public Unit RawUnit { get; set; }
 
-		public DataType DataType { get; set; } = DataType.Double;
+		public DataType DataType { get; set; } = DataType.F64;
 
 		public int DecimalPlaces { get; set; }
 

@@ -205,7 +205,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
     /// </summary>
     protected override void OnStop()
     {
-      Log.Add(Severity.Verbose, m_source, "Stopping...");
+      Log.Add(Severity.Debug, m_source, "Stopping...");
 
       if (m_thread != null)
       {
@@ -222,13 +222,13 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       m_pauseEvent.Set();
       m_wasPaused = false;
 
-      Log.Add(Severity.Verbose, m_source, "Stopped");
+      Log.Add(Severity.Debug, m_source, "Stopped");
     }
 
 
     private void ThreadProc()
     {
-      Log.Add(Severity.Verbose, m_source, "Worker thread initializing...");
+      Log.Add(Severity.Debug, m_source, "Worker thread initializing...");
 
       var success = false;
       try
@@ -242,7 +242,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
       if (success)
       {
-        Log.Add(Severity.Verbose, m_source, "Worker thread started");
+        Log.Add(Severity.Debug, m_source, "Worker thread started");
 
         // Acumulates the playback time.
         long outputTime = 0;
@@ -284,7 +284,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
             if (thisPlayhead < thisPlayheadFrom)
             {
               OnPlayback(thisPlayheadFrom, EndTime, outputTimeOffset);
-              Log.Add(Severity.Verbose, m_source, "Looping");
+              Log.Add(Severity.Debug, m_source, "Looping");
               // One below StartTime, so a range that excludes its lower bound still includes
               // StartTime itself.
               thisPlayheadFrom = StartTime - 1;
@@ -310,7 +310,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
           // may overshoot it.
           if (!PlaybackSettings.Loop && Time >= EndTime)
           {
-            Log.Add(Severity.Verbose, m_source, "Playback has finished");
+            Log.Add(Severity.Debug, m_source, "Playback has finished");
             break;
           }
 
@@ -318,7 +318,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
           m_pauseEvent.WaitOne();
         }
 
-        Log.Add(Severity.Verbose, m_source, "Stopping worker thread...");
+        Log.Add(Severity.Debug, m_source, "Stopping worker thread...");
         OnWorkerThreadStop();
       }
       else if (State != TelemetryInputState.Error)
@@ -336,7 +336,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
           m_dispatcher.BeginInvoke((Action)OnStop);
       }
 
-      Log.Add(Severity.Verbose, m_source, "Worker thread stopped");
+      Log.Add(Severity.Debug, m_source, "Worker thread stopped");
     }
 
     private readonly string m_source;

@@ -42,7 +42,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 		{
 			// Log source for this output, e.g. "Foo" becomes "Foo.TelemetryOutput".
 			m_source = source + ".TelemetryOutput";
-			Log.Add(Severity.Verbose, m_source, "Created");
+			Log.Add(Severity.Debug, m_source, "Created");
 		}
 		
 		private void m_outingProperties_OutingNumberChanged(object sender, EventArgs e)
@@ -53,10 +53,10 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 		/// <inheritdoc />
 		public void Dispose()
 		{
-			Log.Add(Severity.Verbose, m_source, "Disposing...");
+			Log.Add(Severity.Debug, m_source, "Disposing...");
 			Dispose(true);
 			GC.SuppressFinalize(this);
-			Log.Add(Severity.Verbose, m_source, "Disposed");
+			Log.Add(Severity.Debug, m_source, "Disposed");
 		}
 
 		/// <inheritdoc />
@@ -104,7 +104,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 		/// <inheritdoc />
 		protected virtual void OnIsEnabledChanged()
 		{
-			Log.Add(Severity.Verbose, m_source, $"IsEnabled changed to {IsEnabled}");
+			Log.Add(Severity.Debug, m_source, $"IsEnabled changed to {IsEnabled}");
 			IsEnabledChanged?.Invoke(this, EventArgs.Empty);
 			OnPropertyChanged(s_isEnabledChanged);
 			// Derived overrides that skip the base call still get the right state from the
@@ -138,7 +138,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 
 		private void OnStateChanged()
 		{
-			Log.Add(Severity.Verbose, m_source, $"State changed to {State}");
+			Log.Add(Severity.Debug, m_source, $"State changed to {State}");
 			StateChanged?.Invoke(this, EventArgs.Empty);
 			OnPropertyChanged(s_stateChanged);
 		}
@@ -275,19 +275,19 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 		/// <inheritdoc />
 		public void Write(BinaryWriter writer)
 		{
-			Log.Add(Severity.Verbose, m_source, "Saving settings...");
+			Log.Add(Severity.Debug, m_source, "Saving settings...");
 			// The field order here must match Read exactly: version, IsEnabled, then the derived
 			// settings.
 			writer.Write(s_currentVersion);
 			writer.Write(IsEnabled);
 			OnWrite(writer);
-			Log.Add(Severity.Verbose, m_source, "Saved settings");
+			Log.Add(Severity.Debug, m_source, "Saved settings");
 		}
 
 		/// <inheritdoc />
 		public void Read(BinaryReader reader)
 		{
-			Log.Add(Severity.Verbose, m_source, "Loading settings...");
+			Log.Add(Severity.Debug, m_source, "Loading settings...");
 			uint version = reader.ReadUInt32();
 			// Older or equal versions are accepted. Only data written by a newer format is
 			// rejected, before anything is applied.
@@ -299,7 +299,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 			// the loaded value.
 			IsEnabled = reader.ReadBoolean();
 			OnRead(reader);
-			Log.Add(Severity.Verbose, m_source, "Loaded settings");
+			Log.Add(Severity.Debug, m_source, "Loaded settings");
 		}
 		#endregion
 
@@ -325,7 +325,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 				throw new ArgumentException("Duplicate name \"" + blob.Name + "\"", nameof(blob));
 			}
 
-			Log.Add(Severity.Verbose, m_source, "Adding blob \"" + blob.Name + "\"");
+			Log.Add(Severity.Debug, m_source, "Adding blob \"" + blob.Name + "\"");
 			m_blobs.Add(blob);
 		}
 
@@ -350,7 +350,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 				throw new ArgumentException("Duplicate name \"" + channelProperties.Name + "\"", nameof(channelProperties));
 			}
 
-			Log.Add(Severity.Verbose, m_source, "Adding channel \"" + channelProperties.Name + "\"");
+			Log.Add(Severity.Debug, m_source, "Adding channel \"" + channelProperties.Name + "\"");
 			ITelemetryOutputChannel channel = CreateChannel(channelProperties);
 			m_channels.Add(channel);
 			return channel;
@@ -369,7 +369,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 				throw new ArgumentException("Duplicate name \"" + constant.Name + "\"", nameof(constant));
 			}
 
-			Log.Add(Severity.Verbose, m_source, "Adding constant \"" + constant.Name + "\"");
+			Log.Add(Severity.Debug, m_source, "Adding constant \"" + constant.Name + "\"");
 			m_constants.Add(constant);
 		}
 
@@ -389,7 +389,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 		/// <inheritdoc />
 		public void Reset()
 		{
-			Log.Add(Severity.Verbose, m_source, "Resetting...");
+			Log.Add(Severity.Debug, m_source, "Resetting...");
 			// Called before the lists are cleared, so the derived class can still see the
 			// channels, blobs and constants it is releasing.
 			OnReset();
@@ -400,7 +400,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 			m_constants.Clear();
 			m_groups.Clear();
 			State = IsEnabled ? TelemetryOutputState.Stopped : TelemetryOutputState.Disabled;
-			Log.Add(Severity.Verbose, m_source, "Reset");
+			Log.Add(Severity.Debug, m_source, "Reset");
 		}
 
 		/// <summary>
@@ -429,7 +429,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 			}
 			else
 			{
-				Log.Add(Severity.Verbose, m_source, "Not starting as disabled");
+				Log.Add(Severity.Debug, m_source, "Not starting as disabled");
 			}
 		}
 

@@ -1,5 +1,5 @@
 using DordaVio.Diagnostics;
-using DordaVio.Toolbox.TelemetryConverter.Utility;
+using Qualefen.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -207,28 +207,28 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
                 // listed here causes the batch to be dequeued and discarded with no output.
                 switch(Properties.DataType)
                 {
-                case DataAccess.DataType.UnsignedByte:
+                case DataAccess.DataType.U8:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (byte[])bufferedData.Values);
                     break;
-                case DataAccess.DataType.SignedByte:
+                case DataAccess.DataType.S8:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (sbyte[])bufferedData.Values);
                     break;
-                case DataAccess.DataType.UnsignedShort:
+                case DataAccess.DataType.U16:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (ushort[])bufferedData.Values);
                     break;
-                case DataAccess.DataType.SignedShort:
+                case DataAccess.DataType.S16:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (short[])bufferedData.Values);
                     break;
-                case DataAccess.DataType.UnsignedInt:
+                case DataAccess.DataType.U32:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (uint[])bufferedData.Values);
                     break;
-                case DataAccess.DataType.SignedInt:
+                case DataAccess.DataType.S32:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (int[])bufferedData.Values);
                     break;
-                case DataAccess.DataType.SinglePrecisionFloatingPoint:
+                case DataAccess.DataType.F32:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (float[])bufferedData.Values);
                     break;
-                case DataAccess.DataType.DoublePrecisionFloatingPoint:
+                case DataAccess.DataType.F64:
                     OnWorkerThreadAddData(bufferedData.StartTime, bufferedData.Interval, bufferedData.IsContinuous, (double[])bufferedData.Values);
                     break;
                 }

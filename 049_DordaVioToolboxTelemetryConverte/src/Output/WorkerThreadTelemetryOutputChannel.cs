@@ -217,28 +217,28 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
 				switch (Properties.DataType)
 				{
 					// Types not listed here are dequeued and dropped with no error.
-					case DordaVio.DataAccess.DataType.Byte:
+					case DordaVio.DataAccess.DataType.U8:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (byte[])data.Values);
 						break;
-					case DordaVio.DataAccess.DataType.SByte:
+					case DordaVio.DataAccess.DataType.S8:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (sbyte[])data.Values);
 						break;
-					case DordaVio.DataAccess.DataType.UInt16:
+					case DordaVio.DataAccess.DataType.U16:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (ushort[])data.Values);
 						break;
-					case DordaVio.DataAccess.DataType.Int16:
+					case DordaVio.DataAccess.DataType.S16:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (short[])data.Values);
 						break;
-					case DordaVio.DataAccess.DataType.UInt32:
+					case DordaVio.DataAccess.DataType.U32:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (uint[])data.Values);
 						break;
-					case DordaVio.DataAccess.DataType.Int32:
+					case DordaVio.DataAccess.DataType.S32:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (int[])data.Values);
 						break;
-					case DordaVio.DataAccess.DataType.Single:
+					case DordaVio.DataAccess.DataType.F32:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (float[])data.Values);
 						break;
-					case DordaVio.DataAccess.DataType.Double:
+					case DordaVio.DataAccess.DataType.F64:
 						OnWorkerThreadAddData(data.StartTime, data.Interval, data.IsContinuous, (double[])data.Values);
 						break;
 				}

@@ -201,9 +201,9 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Input.PdsLog
             {
                 // Create new DoubleCollection (doesn't support notifications) to force the UI to refresh itself
                 if (Input.LapMarkers.Any())
-                    LapMarkers = new DoubleCollection(Input.LapMarkers.Select(l => l.Time));
+                    LapMarkers = new DoubleCollection(Input.LapMarkers.Select(l => (double)l.Time));
                 else
-                    LapMarkers = new DoubleCollection(new[] { Input.StartTime, Input.EndTime });
+                    LapMarkers = new DoubleCollection(new double[] { Input.StartTime, Input.EndTime });
 
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(LapMarkers)));
                 m_lapMarkerRefreshPending = false;

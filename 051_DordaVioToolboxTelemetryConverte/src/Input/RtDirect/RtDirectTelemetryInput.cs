@@ -495,7 +495,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Input.RtDirect
             }
             else
             {
-                Log.Add(Severity.Notice, s_source, "Error cleared");
+                Log.Add(Severity.Information, s_source, "Error cleared");
             }
         }
 

@@ -1,6 +1,6 @@
 using System.IO;
 using System.Net;
-using DordaVio.Applications;
+using DordaVio.Toolbox.TelemetryConverter.Input;
 
 namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Input.RtDirect
 {

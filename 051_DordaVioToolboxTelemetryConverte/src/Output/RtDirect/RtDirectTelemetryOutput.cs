@@ -197,11 +197,11 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
             Dictionary<string, string> properties) {
 
             if(m_provider != null) {
-                Log.Add(Severity.Verbose, s_source, "Updating outing info...");
+                Log.Add(Severity.Debug, s_source, "Updating outing info...");
 
                 m_provider.UpdateProperties(properties);
 
-                Log.Add(Severity.Verbose, s_source, "Updated outing info");
+                Log.Add(Severity.Debug, s_source, "Updated outing info");
 
                 LastWrite = DateTime.Now;
             }
@@ -230,14 +230,14 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
             // servers on the same port.
             StopSending();
 
-            Log.Add(Severity.Verbose, s_source, "Creating server...");
+            Log.Add(Severity.Debug, s_source, "Creating server...");
 
             m_server = new TelemetryServer(Settings.ProviderPort);
             m_server.ConnectionAdded += m_server_ConnectionAdded;
             m_server.ConnectionRemoved += m_server_ConnectionRemoved;
             m_server.ConnectionUpdated += m_server_ConnectionUpdated;
 
-            Log.Add(Severity.Verbose, s_source, "Configuring provider...");
+            Log.Add(Severity.Debug, s_source, "Configuring provider...");
 
             var name = Settings.ProviderName;
             // Placeholders are swapped for outing values; note that $car$ takes the outing Name
@@ -274,7 +274,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
             // the next StopSending.
             if(State != TelemetryOutputState.Error) {
 
-                Log.Add(Severity.Info, s_source, "Starting server...");
+                Log.Add(Severity.Information, s_source, "Starting server...");
 
                 try {
                     m_server.Start();
@@ -314,7 +314,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
 
             if(m_server != null) {
 
-                Log.Add(Severity.Info, s_source, "Stopping server...");
+                Log.Add(Severity.Information, s_source, "Stopping server...");
 
                 // Handlers are dropped before stopping, so disconnect events raised during Stop
                 // are not logged against a server being discarded.
@@ -333,7 +333,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
                 m_server.Dispose();
                 m_server = null;
 
-                Log.Add(Severity.Info, s_source, "Server stopped");
+                Log.Add(Severity.Information, s_source, "Server stopped");
 
                 ServerChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -341,7 +341,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
 
         private TelemetrySetup PopulateSetup() {
 
-            Log.Add(Severity.Verbose, s_source, "Populating setup...");
+            Log.Add(Severity.Debug, s_source, "Populating setup...");
 
             var c = OutingProperties;
             var outingInformation = new PdsOutingInformation() {
@@ -398,7 +398,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
                         p.UserUnit,
                         channelDetails,
                         p.Groups);
-                } else if(p.RawUnit == Unit.Invalid) {
+                } else if(p.RawUnit == Unit.Default) {
                     setup.AddBasicChannel(
                         ch.Name,
                         p.DataType,
@@ -406,12 +406,12 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
                         channelDetails,
                         p.Groups);
                 } else {
-                    // Unit.Invalid as target requests the conversion to the quantity's default
+                    // Unit.Default as target requests the conversion to the quantity's default
                     // unit, as the UnitsDatabase defines it.
                     var gain = UnitsDatabase.Instance
-                        .Gain(p.Quantity, p.RawUnit, Unit.Invalid);
+                        .Gain(p.Quantity, p.RawUnit, Unit.Default);
                     var offset = UnitsDatabase.Instance
-                        .Offset(p.Quantity, p.RawUnit, Unit.Invalid);
+                        .Offset(p.Quantity, p.RawUnit, Unit.Default);
                     // The same data type is given for both raw and converted values, so
                     // normalization changes only scale, not storage type.
                     setup.AddNormalizedChannel(
@@ -436,7 +436,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
         private void m_server_ConnectionAdded(
             object sender, TelemetryConnectionEventArgs e) {
             Log.Add(
-                Severity.Verbose,
+                Severity.Debug,
                 s_source,
                 $"New client: [{e.Connection.ConnectionId}] " +
                 $"{e.Connection.ProcessName} (#{e.Connection.ProcessId}) " +
@@ -444,7 +444,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
             // Runs on the server's event thread, reading m_server, which StopSending clears only
             // after unsubscribing.
             Log.Add(
-                Severity.Verbose,
+                Severity.Debug,
                 s_source,
                 $"{m_server.Connections.Count()} connections");
         }
@@ -452,13 +452,13 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
         private void m_server_ConnectionRemoved(
             object sender, TelemetryConnectionEventArgs e) {
             Log.Add(
-                Severity.Verbose,
+                Severity.Debug,
                 s_source,
                 $"Client disconnected: [{e.Connection.ConnectionId}] " +
                 $"{e.Connection.ProcessName} (#{e.Connection.ProcessId}) " +
                 $"on {e.Connection.HostName}");
             Log.Add(
-                Severity.Verbose,
+                Severity.Debug,
                 s_source,
                 $"{m_server.Connections.Count()} connections");
         }
@@ -466,7 +466,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
         private void m_server_ConnectionUpdated(
             object sender, TelemetryConnectionEventArgs e) {
             Log.Add(
-                Severity.Verbose,
+                Severity.Debug,
                 s_source,
                 $"Client updated: [{e.Connection.ConnectionId}] " +
                 $"{e.Connection.ProcessName} (#{e.Connection.ProcessId}) " +

@@ -23,7 +23,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
 
         #region Constructors...
 
-        internal RtDirectTelemetryOutputChannel(Input.IChannelProperties properties)
+        internal RtDirectTelemetryOutputChannel(IChannelProperties properties)
             : base(properties) {
         }
 

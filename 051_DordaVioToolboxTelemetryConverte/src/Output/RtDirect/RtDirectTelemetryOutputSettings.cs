@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using DordaVio.DataAccess;
+using DordaVio.Toolbox.TelemetryConverter.Input;
 
 namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
     /// <summary>

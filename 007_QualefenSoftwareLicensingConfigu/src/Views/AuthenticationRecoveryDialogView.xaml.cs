@@ -1,0 +1,34 @@
+using System;
+using System.Windows;
+using Qualefen.SoftwareLicensing.Configuration.Models;
+using Qualefen.SoftwareLicensing.Configuration.ViewModels;
+using Qualefen.SoftwareLicensing.WelcomeDialog;
+
+namespace Qualefen.SoftwareLicensing.Configuration.Views
+{
+    /// <summary>
+    /// Closes when its view model asks to.
+    /// </summary>
+    public partial class AuthenticationRecoveryDialogView : Window, IDisposable
+    {
+        private readonly AuthenticationRecoveryDialogViewModel m_viewModel;
+
+        internal AuthenticationRecoveryDialogView(AuthenticationRecoveryDialogViewModel viewModel)
+        {
+            InitializeComponent();
+            m_viewModel = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
+            m_viewModel.DialogCloseRequested += ViewModel_DialogCloseRequested;
+            DataContext = m_viewModel;
+        }
+
+        private void ViewModel_DialogCloseRequested(object sender, AuthenticationRecoveryDialogResult result)
+        {
+            Close();
+        }
+
+        public void Dispose()
+        {
+            m_viewModel.DialogCloseRequested -= ViewModel_DialogCloseRequested;
+        }
+    }
+}
