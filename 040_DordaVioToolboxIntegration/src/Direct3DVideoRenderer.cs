@@ -551,7 +551,7 @@ namespace DordaVio.Toolbox.Integration
                     OnPresentFrame();
                     if (retryPeriod > 0)
                     {
-                        Task.Run(delegate
+                        System.Threading.Tasks.Task.Run(delegate
                         {
                             Thread.Sleep(retryPeriod);
                             BeginInvokePresentFrame();

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DordaVio.DataAnalysis;
-using P = DordaVio.Properties;
 
 namespace DordaVio.Toolbox.Integration
 {

@@ -5,9 +5,7 @@ using System.Collections.ObjectModel;
 using DordaVio.DataAnalysis;
 using DordaVio.Toolbox.Integration.Native;
 using System.Drawing;
-using DordaVio.TaskFramework.Integration.Native;
 using Color=System.Drawing.Color;
-using DordaVio.Toolbox.Integration.Native.ChannelMetricsInterfaces;
 
 namespace DordaVio.Toolbox.Integration
 {

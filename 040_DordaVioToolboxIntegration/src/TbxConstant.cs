@@ -1,5 +1,4 @@
 using System;
-using DordaVio.Properties;
 using DordaVio.DataAnalysis;
 using PiNative = DordaVio.Toolbox.Integration.Native;
 

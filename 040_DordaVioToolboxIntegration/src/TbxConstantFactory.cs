@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using DordaVio.Toolbox.Integration.Native;
-using DordaVio.Toolbox.Integration.Marshaling;
 using DordaVio.DataAnalysis;
 
 namespace DordaVio.Toolbox.Integration

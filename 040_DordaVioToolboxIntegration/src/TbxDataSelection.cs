@@ -3588,7 +3588,7 @@ namespace DordaVio.Toolbox.Integration
                get 
                {
                   if( !m_proxyImplementation.HasRealObject )
-                     return ( Unit.Unitless);
+                     return ( Unit.SI);
                   
                   return m_proxyImplementation.RealObject.Unit; 
                }

@@ -5,6 +5,9 @@ using DordaVio.DataAnalysis;
 using System.ComponentModel;
 using System.Collections;
 using System.Runtime.InteropServices;
+using DVASPECT = System.Runtime.InteropServices.ComTypes.DVASPECT;
+using TYMED = System.Runtime.InteropServices.ComTypes.TYMED;
+using ADVF = System.Runtime.InteropServices.ComTypes.ADVF;
 
 
 namespace DordaVio.Toolbox.Integration

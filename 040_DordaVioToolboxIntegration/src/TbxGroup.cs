@@ -287,7 +287,7 @@ namespace DordaVio.Toolbox.Integration
             if (m_nConnections == 0)
             {
                 NotificationHelper.SubscribeToObject(m_nativeGroup, this,
-                    typeof(ITbxGroupNotifications), ref m_nCookie);
+                    typeof(ITbxGroupNotifications2), ref m_nCookie);
             }
             m_nConnections++;
         }

@@ -930,7 +930,7 @@ namespace DordaVio.Toolbox.Integration
                     bool bFlagDatum = DatumIndex < 0;
                     ITbxDataSelection[] affected = null;
                     int[] aConfig = null;
-                    if (m_nativeTask.Configure(TConfigureFlags.tconfAdds |
+                    if (m_nativeTask.Configure(TConfigureFlags.tconfNew |
                                                (bFlagDatum ? TConfigureFlags.tconfDatum : 0),
                                                ref aConfig,
                                                1,

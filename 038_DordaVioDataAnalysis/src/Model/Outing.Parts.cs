@@ -749,16 +749,35 @@ namespace DordaVio.DataAnalysis
 		protected abstract void Add(string item);
 		protected abstract void Remove(int index);
 
+		public void Add(QuantifiedName name)
+		{
+			Add(name.ToString());
+		}
+
+		public void Remove(QuantifiedName name)
+		{
+			int index = IndexOf(name);
+			if (index >= 0)
+			{
+				Remove(index);
+			}
+		}
+
 		public bool Contains(QuantifiedName name)
+		{
+			return IndexOf(name) >= 0;
+		}
+
+		private int IndexOf(QuantifiedName name)
 		{
 			for (int i = 0; i < Count; i++)
 			{
 				if (new QuantifiedName(this[i]).Equals(name))
 				{
-					return true;
+					return i;
 				}
 			}
-			return false;
+			return -1;
 		}
 
 		public IEnumerator<QuantifiedName> GetEnumerator()

@@ -5,6 +5,10 @@ using DordaVio.DataAnalysis;
 namespace DordaVio.Toolbox.Integration.Native
 {
     #region Automation Data Model
+#if ADM_DELTA_INTERFACES
+    // ITbxADM..ITbxADM5 stand twice: these copies declare only each version's additions, while
+    // TbxADM_2_.cs (ITbxADM) and ITbxADM2.cs..ITbxADM5.cs restate the whole vtable as COM needs;
+    // those are built, these stay out.
     /// <summary>
     /// Provides access to the ADM data model used to communicate data from all analysis 
     /// sources (and toolbox tasks) to toolbox output channels.
@@ -131,6 +135,7 @@ namespace DordaVio.Toolbox.Integration.Native
             MarshalAs(UnmanagedType.I2)] Int16 nPrecision);
     }
 
+#endif
     /// <summary>
     /// Each member declared here becomes a vtable slot in declaration order after IUnknown, and
     /// base members are not inherited into the COM layout. That is why every earlier member is

@@ -38,8 +38,8 @@ namespace DordaVio.Toolbox.Integration.Native
         /// The colour theme slots come last, after every slot shared with ITbxConfigurationPage5.
         /// </summary>
         [PreserveSig]
-        uint get_ColourTheme([MarshalAs(UnmanagedType.Interface)] out IPiColourTheme colourTheme);
+        uint get_ColourTheme([MarshalAs(UnmanagedType.Interface)] out ITbxColourTheme colourTheme);
         [PreserveSig]
-        uint put_ColourTheme([MarshalAs(UnmanagedType.Interface), In] IPiColourTheme colourTheme);
+        uint put_ColourTheme([MarshalAs(UnmanagedType.Interface), In] ITbxColourTheme colourTheme);
     }
 }

@@ -1,13 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using DordaVio.Toolbox.Common;
-using DordaVio.DataAnalysis.Common.DataSelection.DisplayRegions;
-using DordaVio.DataAnalysis.Common.DataSelection;
-using DordaVio.DataAnalysis.Configuration;
-using DordaVio.Toolbox.Infrastructure.ComWrappers;
-using DordaVio.Toolbox.Common.Extensions;
 using System.Runtime.CompilerServices;
-using DordaVio.Toolbox.Integration.API;
 
 namespace DordaVio.Toolbox.Integration.Native {
      /// <summary>

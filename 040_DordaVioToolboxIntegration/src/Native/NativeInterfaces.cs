@@ -4,7 +4,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-using DordaVio.Toolbox.DataAnalysis.Interop;
 
 #endregion
 

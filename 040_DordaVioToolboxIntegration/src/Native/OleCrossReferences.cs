@@ -82,6 +82,8 @@ namespace DordaVio.Toolbox.Integration.Native {
 		public int bottom;
 	};
 
+#if OLE_STRUCT_COPIES
+	// STATDATA and STGMEDIUM stand twice; the copies in Interop.OleAll.cs, which IAdviseSink uses, are built.
 	/// <summary>
 	/// pAdvSink holds a COM interface reference as a managed object, so this struct is not
 	/// blittable and interop marshals it.
@@ -105,6 +107,7 @@ namespace DordaVio.Toolbox.Integration.Native {
 		public int tymed;
 		public System.IntPtr unionmember;
 	};
+#endif
 	#endregion
 
 	#region TaskGraph Interfaces and Definitions

@@ -30,6 +30,21 @@ namespace DordaVio.Toolbox.Integration.Native
         public const UInt32 S_OK = 0;
 
         /// <summary>
+        /// Same as S_OK.
+        /// </summary>
+        public const UInt32 OK = S_OK;
+
+        /// <summary>
+        /// The first index of the host's 1-based collections.
+        /// </summary>
+        public const Int32 OneBasedIndexingStart = 1;
+
+        /// <summary>
+        /// The text clipboard format, asked for when advising on a host data object.
+        /// </summary>
+        public const Int32 CF_TEXT = 1;
+
+        /// <summary>
         /// S_FALSE is a success code, so Succeeded(1) returns true even though the call reports a
         /// negative or partial outcome.
         /// </summary>
@@ -146,6 +161,19 @@ namespace DordaVio.Toolbox.Integration.Native
             // Failed is the exact complement of Succeeded.
             return ((hResult & 0x80000000) == 0x80000000);
         }
+    }
+
+    /// <summary>
+    /// The same result codes as HResults, as an enumeration, for the objects this assembly hands
+    /// to the host (cast to uint when returned).
+    /// </summary>
+    internal enum HRESULT : uint
+    {
+        S_OK = HResults.S_OK,
+        E_NOTIMPL = HResults.E_NOTIMPL,
+        E_FAIL = HResults.E_FAIL,
+        E_INVALIDARG = HResults.E_INVALIDARG,
+        E_POINTER = HResults.E_POINTER,
     }
 
     /// <summary>

@@ -1,0 +1,56 @@
+using System.Runtime.InteropServices;
+
+// The native host's creatable classes that this part (TbxADM, TbxGroupFactory) and
+// DordaVio.Toolbox (property factories, outing factory, shared UI state) create with new or by
+// their CLSID. The CLSIDs are not known here: they come from the native type library, and the
+// zero placeholders must be replaced by those (creating a zero CLSID fails: class not registered).
+namespace DordaVio.Toolbox.Integration.Native
+{
+    /// <summary>The ADM (ITbxADM..ITbxADM10, ITbxNotifications, IPersistStorage).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class ADMClass
+    {
+    }
+
+    /// <summary>The channel property factory (ITbxChannelPropertyFactory4, IPersistStorage).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class ChannelPropertyFactoryClass
+    {
+    }
+
+    /// <summary>The event property factory (ITbxEventPropertyFactory2, IPersistStorage).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class EventPropertyFactoryClass
+    {
+    }
+
+    /// <summary>The group factory (ITbxGroupFactory3).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class GroupFactoryClass
+    {
+    }
+
+    /// <summary>The outing factory (ITbxNewOutingFactory5).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class OutingFactoryClass
+    {
+    }
+
+    /// <summary>Shared UI state (ITbxSharedState).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class SharedState
+    {
+    }
+
+    /// <summary>Shared tree state (ITbxTreeState2).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class TreeState
+    {
+    }
+
+    /// <summary>Shared list state (ITbxListState).</summary>
+    [ComImport, Guid("00000000-0000-0000-0000-000000000000")] // CLSID from the native type library
+    internal class ListState
+    {
+    }
+}
