@@ -75,7 +75,13 @@ namespace DordaVio.DataAnalysis
 			{
 				stored = properties.GetPropertyValue(ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.Unit));
 			}
-			return stored is Unit && (Unit)stored != unit ? channel.Convert(name.Quantity, (Unit)stored, unit) : channel;
+			if (!(stored is Unit) || (Unit)stored == unit)
+			{
+				return channel;
+			}
+			Channel converted = channel.Convert(name.Quantity, (Unit)stored, unit);
+			converted.DataSelection = this;
+			return converted;
 		}
 
 		protected abstract bool ContainsChannel(QuantifiedName key);

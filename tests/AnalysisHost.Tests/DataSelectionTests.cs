@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AnalysisHost.Model;
+using DordaVio;
+using DordaVio.DataAnalysis;
+using Xunit;
+
+namespace AnalysisHost.Tests
+{
+	/// <summary>
+	/// The data model's own rules (channel look-ups, unit conversion, a data selection as a data
+	/// factory) run over an outing loaded into the host stand-in's task and data selection.
+	/// </summary>
+	public class DataSelectionTests
+	{
+		private static readonly QuantifiedName s_oil = new QuantifiedName("OilPressure", Quantity.Pressure);
+		private static readonly QuantifiedName s_speed = new QuantifiedName("Speed", Quantity.Velocity);
+
+		private static DataSelection NewDataSelection()
+		{
+			ADM adm = new HostADM();
+			return adm.Tasks.AddNew().AddDataSelection();
+		}
+
+		private static Outing SampleOuting()
+		{
+			return new HostOutingFactory().GetOuting(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-outing.txt"));
+		}
+
+		[Fact]
+		public void ChannelLooksUpValuesAcrossTheBlocksOfTheOuting()
+		{
+			DataSelection dataSelection = NewDataSelection();
+			dataSelection.Outing = SampleOuting();
+			Channel oil = Channel.GetChannel(s_oil);
+			oil.DataSelection = dataSelection;
+			long start = dataSelection.StartTime;
+			double value;
+			bool exact;
+
+			Assert.Equal(2, oil.Data.Count);
+			Assert.True(oil.GetValueAtTime(start + Time.FromSeconds(1.25), InterpolationMode.Linear, out value, out exact));
+			Assert.Equal(4.96, value, 6);
+			// The samples from 3.0 s to 4.0 s are missing: the second block does not join the first.
+			Assert.False(oil.GetValueAtTime(start + Time.FromSeconds(3.5), InterpolationMode.Linear, out value, out exact));
+			Assert.True(oil.GetValueAtTime(start + Time.FromSeconds(3.5), InterpolationMode.Connected, out value, out exact));
+			Assert.Equal(4.405, value, 6);
+		}
+
+		[Fact]
+		public void ChannelInAnotherUnitIsConvertedFromTheUnitOfItsProperties()
+		{
+			DataSelection dataSelection = NewDataSelection();
+			dataSelection.Outing = SampleOuting();
+			Channel speed = dataSelection.GetChannel(s_speed, Unit.Mps);
+			double value = 0;
+
+			Assert.True(speed.GetValueAtTime(dataSelection.StartTime, ref value));
+			Assert.Equal(120 / 3.6, value, 6);
+		}
+
+		[Fact]
+		public void DataSelectionAsChannelFactoryReportsTheChannelsOfEachOuting()
+		{
+			DataSelection dataSelection = NewDataSelection();
+			IDataFactory<QuantifiedName, Channel, IDataBlocks> channels = dataSelection;
+			List<QuantifiedName> added = new List<QuantifiedName>();
+			List<QuantifiedName> removed = new List<QuantifiedName>();
+			channels.Added += (sender, e) => added.AddRange(e.Names);
+			channels.Removed += (sender, e) => removed.AddRange(e.Names);
+
+			dataSelection.Outing = SampleOuting();
+			Assert.Equal(6, added.Count);
+			Assert.Equal(added, channels.Keys);
+			Assert.True(channels.Contains(s_speed));
+			Assert.Equal(DataState.Valid, channels.GetState(s_speed));
+
+			dataSelection.Outing = null;
+			Assert.Equal(added, removed);
+			Assert.Empty(channels.Keys);
+		}
+	}
+}
