@@ -16,7 +16,7 @@ namespace DordaVio.Toolbox
     /// Public Interface to the Channel Property Factory 
     /// </summary>
     [Serializable]
-    public sealed class ChannelPropertyFactory : Research.DataAnalysis.ChannelPropertyFactory, ISerializable, INotifyPropertyChanged
+    public sealed class ChannelPropertyFactory : DordaVio.DataAnalysis.ChannelPropertyFactory, ISerializable, INotifyPropertyChanged
     {
         private bool m_parentSet;
         private TbxChannelPropertyFactory m_propertyFactoryImplementation;
@@ -34,7 +34,7 @@ namespace DordaVio.Toolbox
         /// missing or unnamed properties.
         /// </summary>
         /// <param name="parent">Parent for the property factory</param>
-        public ChannelPropertyFactory(Research.DataAnalysis.ChannelPropertyFactory parent)
+        public ChannelPropertyFactory(DordaVio.DataAnalysis.ChannelPropertyFactory parent)
         {
             // Only a native-backed parent can be linked, since the link is made between the two
             // native factories.
@@ -135,7 +135,7 @@ namespace DordaVio.Toolbox
         /// IE the real channel property factory itself
         /// </summary>
         /// <param name="parent"></param>
-        public void Initialise(Research.DataAnalysis.ChannelPropertyFactory parent)
+        public void Initialise(DordaVio.DataAnalysis.ChannelPropertyFactory parent)
         {
             // The parent can be linked only once; a second call throws even with the same parent.
             if (m_parentSet)

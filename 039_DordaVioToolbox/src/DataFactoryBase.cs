@@ -452,7 +452,7 @@ namespace DordaVio.Toolbox {
         if (m_metricFactory.DataSelection != null) {
           // The shared metric properties always come from the ADM of the new selection, never from
           // this tool's own ADM property. The two can refer to different objects.
-          MetricPropertyFactory properties = m_metricFactory.DataSelection.ADM.MetricProperties;
+          DordaVio.DataAnalysis.MetricPropertyFactory properties = m_metricFactory.DataSelection.ADM.MetricProperties;
           // The display names are looked up once, outside the loop. The same three names are then
           // used as property keys for every metric.
           string decimalPlacesName = MetricPropertyFactory.GetStandardPropertyDisplayName(StandardMetricProperty.DecimalPlaces);

@@ -13,9 +13,8 @@ namespace DordaVio.Toolbox
     {
         public DataSelectionCommand( String name, Func<DataSelection,bool> execute )
         {
-            // This tests the literal "name", not the parameter, so it never throws. A null or
-            // empty name is accepted here even though the Name setter rejects null.
-            if( ( string.IsNullOrEmpty( "name" ) ) )
+            // A null or empty name is rejected, as the Name setter rejects null.
+            if( ( string.IsNullOrEmpty( name ) ) )
             {
                 throw new ArgumentNullException( "name" );
             }

@@ -12,6 +12,14 @@ namespace DordaVio.Toolbox
         Lite = 1,
         Plus = 2,
         Pro = 3,
-        Ultra = 4
+        Ultra = 4,
+
+        // Names the displays use for the same tiers; the host maps only 0 to 4.
+        Paid = Lite,
+        Standard = Lite,
+        AdvancedAnalysis = Plus,
+        Professional = Pro,
+        Enterprise = Ultra,
+        Development = Ultra
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using DordaVio.DataAnalysis;
-using DordaVio.Integration;
+using DordaVio.Toolbox.Integration;
 
 namespace DordaVio.Toolbox
 {

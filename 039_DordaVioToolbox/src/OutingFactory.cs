@@ -182,7 +182,7 @@ namespace DordaVio.Toolbox
             Outing outing = null;
             ITbxOuting2[] aPiOutings = null;
             string[] aSource = new string[] { source };
-            if(HResults.Succeeded(m_nativeOF.GetOuting2(false, replaceProperties, type.ToString("B"), ref aSource, ref aPiOutings)))
+            if(HResults.Succeeded(m_nativeOF.GetOuting2(false, replaceProperties, type.ToString("B"), ref aSource, out aPiOutings)))
             {
                 ITbxOuting2 piOuting = aPiOutings[0];
                 // Only outings exposing ITbxOuting4 are wrapped; anything else gives null even

@@ -109,7 +109,7 @@ namespace DordaVio.Toolbox
                 PdrStartFinishLineMode mode = default(PdrStartFinishLineMode);
                 if (m_nativeExtension != null)
                 {
-                    m_nativeExtension.get_Mode(ref mode);
+                    m_nativeExtension.get_Mode(out mode);
                 }
                 return (StartFinishLineMode)mode;
             }
@@ -132,7 +132,7 @@ namespace DordaVio.Toolbox
                 PdrTrackType type = default(PdrTrackType);
                 if (m_nativeExtension != null)
                 {
-                    m_nativeExtension.get_TrackType(ref type);
+                    m_nativeExtension.get_TrackType(out type);
                 }
                 return (TrackType)type;
             }
@@ -156,7 +156,7 @@ namespace DordaVio.Toolbox
                 double longitude = double.NaN;
                 if (m_nativeExtension != null)
                 {
-                    m_nativeExtension.get_StartFinishLongitudeA(ref longitude);
+                    m_nativeExtension.get_StartFinishLongitudeA(out longitude);
                 }
                 return longitude;
             }
@@ -170,7 +170,7 @@ namespace DordaVio.Toolbox
                 double latitude = double.NaN;
                 if (m_nativeExtension != null)
                 {
-                    m_nativeExtension.get_StartFinishLatitudeA(ref latitude);
+                    m_nativeExtension.get_StartFinishLatitudeA(out latitude);
                 }
                 return latitude;
             }
@@ -184,7 +184,7 @@ namespace DordaVio.Toolbox
                 double longitude = double.NaN;
                 if (m_nativeExtension != null)
                 {
-                    m_nativeExtension.get_StartFinishLongitudeB(ref longitude);
+                    m_nativeExtension.get_StartFinishLongitudeB(out longitude);
                 }
                 return longitude;
             }
@@ -198,7 +198,7 @@ namespace DordaVio.Toolbox
                 double latitude = double.NaN;
                 if (m_nativeExtension != null)
                 {
-                    m_nativeExtension.get_StartFinishLatitudeB(ref latitude);
+                    m_nativeExtension.get_StartFinishLatitudeB(out latitude);
                 }
                 return latitude;
             }
@@ -214,8 +214,8 @@ namespace DordaVio.Toolbox
                 if (m_nativeExtension != null)
                 {
                     GpsLine line = default(GpsLine);
-                    m_nativeExtension.get_StartFinishLine(ref line.LatitudeA, ref line.LongitudeA,
-                        ref line.LatitudeB, ref line.LongitudeB);
+                    m_nativeExtension.get_StartFinishLine(out line.LatitudeA, out line.LongitudeA,
+                        out line.LatitudeB, out line.LongitudeB);
                     gpsLine = line;
                 }
                 return gpsLine;
@@ -232,11 +232,11 @@ namespace DordaVio.Toolbox
                     OpenTrackDefinition lines = default(OpenTrackDefinition);
                     // Argument order is start line A then B, then finish line A then B, each given
                     // as latitude before longitude, matching ConfigureOpenTrack.
-                    m_nativeExtension.get_StartFinishLines(ref lines.StartLine.LatitudeA,
-                        ref lines.StartLine.LongitudeA, ref lines.StartLine.LatitudeB,
-                        ref lines.StartLine.LongitudeB, ref lines.FinishLine.LatitudeA,
-                        ref lines.FinishLine.LongitudeA, ref lines.FinishLine.LatitudeB,
-                        ref lines.FinishLine.LongitudeB);
+                    m_nativeExtension.get_StartFinishLines(out lines.StartLine.LatitudeA,
+                        out lines.StartLine.LongitudeA, out lines.StartLine.LatitudeB,
+                        out lines.StartLine.LongitudeB, out lines.FinishLine.LatitudeA,
+                        out lines.FinishLine.LongitudeA, out lines.FinishLine.LatitudeB,
+                        out lines.FinishLine.LongitudeB);
                     gpsLines = lines;
                 }
                 return gpsLines;

@@ -389,7 +389,7 @@ namespace DordaVio.Toolbox
         private object Retrieve(string stateIdentifier)
         {
             object value = null;
-            if (m_nativeSharedState != null && m_nativeSharedState.Retrieve(stateIdentifier, ref value) != 0u)
+            if (m_nativeSharedState != null && m_nativeSharedState.Retrieve(stateIdentifier, out value) != 0u)
                 value = null;
             
             return value;

@@ -105,7 +105,7 @@ namespace DordaVio.Toolbox
                 if (m_nativeListState != null)
                 {
                     ITbxTreeNode node = null;
-                    if (HResults.Succeeded(m_nativeListState.get_SelectedNode(ref node)))
+                    if (HResults.Succeeded(m_nativeListState.get_SelectedNode(out node)))
                     {
                         selectedNode = new TbxSharedStateTreeNode(node);
                     }
@@ -178,7 +178,7 @@ namespace DordaVio.Toolbox
                 bool isCollapsed = false;
                 if (m_nativeListState != null)
                 {
-                    m_nativeListState.IsCollapsed(category, ref isCollapsed);
+                    m_nativeListState.IsCollapsed(category, out isCollapsed);
                 }
                 return isCollapsed;
             }

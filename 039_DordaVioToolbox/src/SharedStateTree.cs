@@ -76,7 +76,7 @@ namespace DordaVio.Toolbox
                     ITbxTreeNode node = null;
                     // A failed call returns null. On success a new wrapper is made on every read,
                     // so two reads never give the same instance.
-                    if (HResults.Succeeded(m_nativeTreeState.get_Caret(ref node)))
+                    if (HResults.Succeeded(m_nativeTreeState.get_Caret(out node)))
                     {
                         returnValue = new TbxSharedStateTreeNode(node);
                     }
@@ -146,7 +146,7 @@ namespace DordaVio.Toolbox
                 if (nativeTreeState2 != null)
                 {
                     ITbxTreeState2 nativeClone = null;
-                    if (HResults.Succeeded(nativeTreeState2.Clone(ref nativeClone)))
+                    if (HResults.Succeeded(nativeTreeState2.Clone(out nativeClone)))
                     {
                         // The clone must also support ITbxTreeState, or this cast throws
                         // InvalidCastException.
@@ -218,10 +218,10 @@ namespace DordaVio.Toolbox
                     switch (m_type)
                     {
                         case CollectionType.Collapsed:
-                            m_nativeTreeState.IsCollapsed(native, ref returnValue);
+                            m_nativeTreeState.IsCollapsed(native, out returnValue);
                             break;
                         case CollectionType.Selected:
-                            m_nativeTreeState.IsSelected(native, ref returnValue);
+                            m_nativeTreeState.IsSelected(native, out returnValue);
                             break;
                     }
                 }

@@ -36,6 +36,11 @@ namespace DordaVio.Toolbox
         SelectedMediaChannel,
         SelectedMetric,
         SelectedFavorite,
-        SelectedTaskOrDataSelection
+        SelectedTaskOrDataSelection,
+
+        /// <summary>
+        /// No shared state: a tree created with it keeps its selection to itself.
+        /// </summary>
+        None = -1
     }
 }

@@ -93,7 +93,6 @@ namespace DordaVio.DataAnalysis
 
 	public enum SortOrder
 	{
-		None,
 		Ascending,
 		Descending,
 		Alphabetical

@@ -273,7 +273,7 @@ namespace DordaVio.DataAnalysis
 
 		public override string UnitString
 		{
-			get { return m_information.UserUnits; }
+			get { return m_information.UserUnits ?? string.Empty; }
 		}
 
 		public override int DecimalPlaces

@@ -90,7 +90,7 @@ namespace DordaVio.Toolbox.Displays
 		/// Gets or sets the fully qualified assembly name, if required, and file name of the Outing to emulate.
 		/// </summary>
 		/// <value>The Outing to emulate, or null.</value>
-		[Editor(typeof(FilteredFileNameEditor), typeof(System.Drawing.Design.UITypeEditor)), FileDialogFilter("Lorlaria Dataset (*.pds)|*.pds")]
+		[Editor(typeof(FilteredFileNameEditor), typeof(System.Drawing.Design.UITypeEditor)), FileDialogFilter("Lorlaria Dataset (*.pds)|*.pds", 1)]
 		public string DesignOuting
 		{
 			get

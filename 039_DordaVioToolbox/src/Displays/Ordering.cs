@@ -10,7 +10,7 @@ namespace DordaVio.Toolbox.Displays {
   /// a key for a given element and comparing the order between two elements.</summary>
   /// <typeparam name="TKey">The key type.</typeparam>
   /// <typeparam name="TEntry">The element type.</typeparam>
-  public abstract class Ordering<TKey,TEntry>: IOrdering<TKey>, IReadOnlyList<TKey> where TKey: IComparable<TKey>, IEquatable<TKey> {
+  public abstract class Ordering<TKey,TEntry>: IOrdering<TKey>, IReadOnlyList<TKey>, IDefaultOrdering where TKey: IComparable<TKey>, IEquatable<TKey> {
     /// <summary>
     /// The first m_groupEntryCount entries form a leading block that sorting and sorted inserts
     /// leave alone; only the entries after it are sorted.

@@ -339,7 +339,7 @@ namespace DordaVio.Toolbox.Displays.GridDisplay
             APIHelper.GraphicsDrawMode drawMode = APIHelper.GetGraphicsDrawMode( hdc );
 
             RectangleF clipBounds = e.ClipRectangle;
-            if( drawMode != APIHelper.GraphicsDrawMode.None )
+            if( drawMode != APIHelper.GraphicsDrawMode.Screen )
             {
                 Rectangle rect = APIHelper.GetClipBox( hdc );
                 clipBounds = new RectangleF( rect.X, rect.Y, rect.Width, rect.Height );
@@ -351,7 +351,7 @@ namespace DordaVio.Toolbox.Displays.GridDisplay
 
             if( clipBounds.Width > 0 && clipBounds.Height > 0 )
             {
-                if( drawMode == APIHelper.GraphicsDrawMode.None )
+                if( drawMode == APIHelper.GraphicsDrawMode.Screen )
                     Draw( e.Graphics, ClientRectangle, Font, BackColor, ForeColor, GridColor, false );
                 else
                 {
