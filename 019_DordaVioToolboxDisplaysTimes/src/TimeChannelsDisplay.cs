@@ -18,7 +18,7 @@ namespace DordaVio.Toolbox.Displays.Times
     [Serializable]
     [System.Drawing.ToolboxBitmap(typeof(TimeChannelsDisplay), "TimeChannelsDisplay.bmp")]
     [ConfigurationPageReference(typeof(ChannelSelectionConfigurationPage))]
-    [DordaVio.Toolbox.Display("Time Channels", LicenseLevel.Paid)]
+    [Display("Time Channels", LicenseLevel.Paid)]
     public class TimeChannelsDisplay : BaseGridDisplay, IChannelSingleConfiguration, IDisplayDropTarget, IChannelSingleConfigurationFilter, IChannelOrderingProperties
     {
         /// <summary>
@@ -854,7 +854,7 @@ namespace DordaVio.Toolbox.Displays.Times
             info.AddValue(PersistSelectedChannels, string.Join(";", values.ToArray()));
 
             // Default
-            SortOrder sortOrder = SortOrder.Ascending;
+            DataAnalysis.SortOrder sortOrder = DataAnalysis.SortOrder.Ascending;
 
             // Determine is sorted
             var sorted = m_singleConfiguration.Ordering as IDefaultOrdering;
@@ -919,14 +919,14 @@ namespace DordaVio.Toolbox.Displays.Times
             }
 
             // Initialize sort order
-            SortOrder? sortOrder = null;
+            DataAnalysis.SortOrder? sortOrder = null;
 
             // Try and get the value
             try
             {
                 // A missing sort-order entry throws SerializationException; it is caught here so
                 // that sortOrder stays null and the channels get sorted ascending below.
-                sortOrder = (SortOrder)info.GetInt32(PersistSortOrder);
+                sortOrder = (DataAnalysis.SortOrder)info.GetInt32(PersistSortOrder);
             }
             catch (SerializationException)
             {
@@ -937,7 +937,7 @@ namespace DordaVio.Toolbox.Displays.Times
             if (sortOrder == null)
             {
                 // Default to ascending
-                sortOrder = SortOrder.Ascending;
+                sortOrder = DataAnalysis.SortOrder.Ascending;
 
                 // Sort the channels
                 channels.Sort();

@@ -14,7 +14,7 @@ namespace DordaVio.Toolbox.Displays
     internal sealed class AvailableChannelsTree : AvailableItemsTree<QuantifiedName>
     {
         public AvailableChannelsTree()
-            : base(Resources.Channels, StandardSharedState.SelectedChannels)
+            : base(Resources.Channels, StandardSharedState.SelectedChannel)
         {
         }
 

@@ -9,7 +9,7 @@ namespace DordaVio.Toolbox.Displays
 	sealed class AvailableMetricsTree : AvailableItemsTree<QuantifiedName>
 	{
 		public AvailableMetricsTree()
-			: base(Resources.Metrics, StandardSharedState.SelectedMetricNames)
+			: base(Resources.Metrics, StandardSharedState.SelectedMetric)
 		{
 		}
 

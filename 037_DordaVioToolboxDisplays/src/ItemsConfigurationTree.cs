@@ -60,14 +60,14 @@ namespace DordaVio.Toolbox.Displays
             this.RootNodeFilteredEmptyText = string.Format(CultureInfo.CurrentCulture, Resources.NoMatchingX, itemTypePlural);
 
             this.m_removeUnusedPropsMenuItem = new ToolStripMenuItem("&Remove Unused Properties", null, this.m_removedUnusedPropsMenuItem_Clicked);
-            this.m_globalRootNodeContextMenu = new ColorSchemeContextMenuStrip(this.m_removeUnusedPropsMenuItem);
+            this.m_globalRootNodeContextMenu = new ColorSchemeContextMenuStrip(new ToolStripItem[] { this.m_removeUnusedPropsMenuItem });
 
             this.m_revertToDefaultsMenuItem = new ToolStripMenuItem("&Revert to Defaults", null, this.m_revertToDefaultsMenuItem_Clicked);
             this.m_removeMenuItem = new ToolStripMenuItem("Remo&ve", null, this.m_removeMenuItem_Clicked);
-            this.m_globalItemsContextMenu = new ColorSchemeContextMenuStrip(this.m_revertToDefaultsMenuItem, this.m_removeMenuItem);
+            this.m_globalItemsContextMenu = new ColorSchemeContextMenuStrip(new ToolStripItem[] { this.m_revertToDefaultsMenuItem, this.m_removeMenuItem });
 
             this.m_revertMenuItem = new ToolStripMenuItem("&Revert", null, this.m_revertMenuItem_Clicked);
-            this.m_displayContextMenu = new ColorSchemeContextMenuStrip(this.m_revertMenuItem);
+            this.m_displayContextMenu = new ColorSchemeContextMenuStrip(new ToolStripItem[] { this.m_revertMenuItem });
 
             // Any change to the node set or the filter can change the root title, so all of them
             // route to RefreshRootNodeTitle.

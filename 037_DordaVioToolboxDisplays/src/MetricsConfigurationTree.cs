@@ -14,7 +14,7 @@ namespace DordaVio.Toolbox.Displays
     internal sealed class MetricsConfigurationTree : ItemsConfigurationTree<QuantifiedName>
     {
         public MetricsConfigurationTree(bool isGlobal)
-            : base(Resources.Metrics, StandardSharedState.Metrics, isGlobal)
+            : base(Resources.Metrics, StandardSharedState.SelectedMetric, isGlobal)
         {
         }
 

@@ -16,7 +16,7 @@ namespace DordaVio.Toolbox.Displays
     {
         private const int SetFocusWindowMessage = 0x7;
 
-        private static readonly string s_filterStateName = SharedState.GetStandardSharedStateIdentifier(StandardSharedState.FilterState);
+        private static readonly string s_filterStateName = SharedState.GetStandardSharedStateIdentifier(StandardSharedState.Filter);
         private readonly SharedState m_sharedState = new SharedState();
 
         private PropertyDataCache<TKey> m_dataCache;

@@ -1,5 +1,3 @@
-using Lorlaria.Collections;
-using Lorlaria.Windows.Forms;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -86,7 +84,7 @@ namespace DordaVio.Toolbox.Displays
             m_subMenuSeperatorToolStripItem = new ToolStripSeparator();
             m_editMenuItem = new ToolStripMenuItem("&Edit", null, m_editMenuItem_Clicked);
             // The separator and Edit item are hidden for category rows by ShowContextMenu.
-            m_contextMenu = new ColorSchemeContextMenuStrip(m_alphabeticMenuItem, m_catagorizedMenuItem, m_subMenuSeperatorToolStripItem, m_editMenuItem);
+            m_contextMenu = new ColorSchemeContextMenuStrip(new ToolStripItem[] { m_alphabeticMenuItem, m_catagorizedMenuItem, m_subMenuSeperatorToolStripItem, m_editMenuItem });
         }
 
         protected override void OnLostFocus(EventArgs e)

@@ -9,7 +9,7 @@ namespace DordaVio.Toolbox.Displays
     internal sealed class SelectedChannelsTree : SelectedItemsTree<QuantifiedName>
     {
         public SelectedChannelsTree() :
-            base(Resources.Channels, StandardSharedState.Control)
+            base(Resources.Channels, StandardSharedState.SelectedChannel)
         {
         }
     }

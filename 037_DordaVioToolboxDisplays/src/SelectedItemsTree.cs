@@ -27,7 +27,7 @@ namespace DordaVio.Toolbox.Displays
     {
       RootNodeNotEmptyText = string.Format(CultureInfo.CurrentCulture, Resources.SelectedX, itemTypePlural);
 
-      m_contextMenu = new ColorSchemeContextMenuStrip(new ToolStripMenuItem("&Remove", null, RemoveToolStripMenuItemClicked));
+      m_contextMenu = new ColorSchemeContextMenuStrip(new ToolStripItem[] { new ToolStripMenuItem("&Remove", null, RemoveToolStripMenuItemClicked) });
 
       TreeNodes.Inserted += TreeNodes_Inserted;
       TreeNodes.Removed += TreeNodes_Removed;
@@ -608,7 +608,27 @@ namespace DordaVio.Toolbox.Displays
       public TKey this[int index]
       {
         get { throw new InvalidOperationException(); }
+        set { throw new InvalidOperationException(); }
       }
+
+      public SortOrder DefaultSortOrder
+      {
+        get { throw new InvalidOperationException(); }
+        set { throw new InvalidOperationException(); }
+      }
+
+      public event EventHandler DefaultSortOrderChanged { add { } remove { } }
+      public bool IsReadOnly { get { throw new InvalidOperationException(); } }
+      public void Add(TKey item) { throw new InvalidOperationException(); }
+      public void Clear() { throw new InvalidOperationException(); }
+      public bool Contains(TKey item) { throw new InvalidOperationException(); }
+      public void CopyTo(TKey[] array, int arrayIndex) { throw new InvalidOperationException(); }
+      public bool Remove(TKey item) { throw new InvalidOperationException(); }
+      public int IndexOf(TKey item) { throw new InvalidOperationException(); }
+      public void Insert(int index, TKey item) { throw new InvalidOperationException(); }
+      public void RemoveAt(int index) { throw new InvalidOperationException(); }
+      public void LoadKeys(IEnumerable<TKey> keys) { throw new InvalidOperationException(); }
+      public void SyncWithFlatList(IEnumerable<TKey> flatList) { throw new InvalidOperationException(); }
 
       public event EventHandler OrderChanged;
       private void OnOrderChanged()

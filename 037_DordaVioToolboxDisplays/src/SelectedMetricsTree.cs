@@ -12,7 +12,7 @@ namespace DordaVio.Toolbox.Displays
 	sealed class SelectedMetricsTree : SelectedItemsTree<QuantifiedName>
 	{
 		public SelectedMetricsTree()
-			: base(Resources.Metrics, StandardSharedState.SelectedMetricNames)
+			: base(Resources.Metrics, StandardSharedState.SelectedMetric)
 		{
 		}
 	}

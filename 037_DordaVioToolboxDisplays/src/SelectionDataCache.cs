@@ -60,11 +60,11 @@ namespace DordaVio.Toolbox.Displays
 			{
 				SharedStateTreeViewMode sharedStateMode = (SharedStateTreeViewMode)mode;
 
-				m_showAllItems = (sharedStateMode == SharedStateTreeViewMode.ViewAllItems);
+				m_showAllItems = (sharedStateMode == SharedStateTreeViewMode.All);
 			}
 			else
 			{
-				m_sharedState[s_treeViewModeStateName] = SharedStateTreeViewMode.ViewOnlyAvailable;
+				m_sharedState[s_treeViewModeStateName] = SharedStateTreeViewMode.Available;
 			}
 
 			object? showUndefined = m_sharedState[s_showUndefinedStateName];
@@ -437,7 +437,7 @@ namespace DordaVio.Toolbox.Displays
 					// Writing the shared state raises m_sharedState_PropertyChanged, which sets
 					// this property again. Because m_showAllItems was assigned first, that nested
 					// set sees no change and does nothing.
-					m_sharedState[s_treeViewModeStateName] = value ? SharedStateTreeViewMode.ViewAllItems : SharedStateTreeViewMode.ViewOnlyAvailable;
+					m_sharedState[s_treeViewModeStateName] = value ? SharedStateTreeViewMode.All : SharedStateTreeViewMode.Available;
 					HookupDataSelections();
 
 					m_configurationPage.RefreshViewAllItemsMode();
@@ -818,7 +818,7 @@ namespace DordaVio.Toolbox.Displays
 			if (e.PropertyName == s_treeViewModeStateName)
 			{
 				SharedStateTreeViewMode treeViewMode = (SharedStateTreeViewMode)m_sharedState[s_treeViewModeStateName]!;
-				ShowAllItems = treeViewMode == SharedStateTreeViewMode.ViewAllItems;
+				ShowAllItems = treeViewMode == SharedStateTreeViewMode.All;
 			}
 			else if (e.PropertyName == s_showUndefinedStateName)
 			{

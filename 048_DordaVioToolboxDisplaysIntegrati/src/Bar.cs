@@ -13,7 +13,7 @@ namespace DordaVio.Toolbox.Displays.Integration
   using DataAnalysis;
 
   [ToolboxBitmap(typeof(ChannelDisplay), "Resources.Bitmaps.Bar.bmp")]
-  [ConfigurationPage("Channels", typeof(ChannelSelect))]
+  [DordaVio.ConfigurationPage("Channels", typeof(ChannelSelect))]
   [ToolboxItem(true)]
   public sealed class Bar : TbxControlHost, ICustomTypeDescriptor
   {

@@ -20,7 +20,7 @@ namespace DordaVio.Toolbox.Displays.Integration
     /// <summary>
     /// The Channels page opens the ChannelSelect configuration page from the designer.
     /// </summary>
-    [ConfigurationPage("Channels", typeof(ChannelSelect))]
+    [DordaVio.ConfigurationPage("Channels", typeof(ChannelSelect))]
     [ToolboxBitmap(typeof(BitIndicator), "Resources.Bitmaps.BitIndicator.bmp")]
     [ToolboxItem(true)]
     public sealed class BitIndicator : TbxControlHost, ICustomTypeDescriptor

@@ -15,7 +15,7 @@ namespace DordaVio.Toolbox.Displays.Integration
     /// </summary>
     [ToolboxItem(true)]
     [ToolboxBitmap(typeof(ChannelDisplay), "Resources.Bitmaps.ChannelDisplay.bmp")]
-    [ConfigurationPage("Channels", typeof(ChannelSelect))]
+    [DordaVio.ConfigurationPage("Channels", typeof(ChannelSelect))]
     public sealed class ChannelDisplay : TbxControlHost, ICustomTypeDescriptor
     {
         #region Fields

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using DordaVio.Toolbox.Controls.Forms;
 
 namespace DordaVio.Toolbox.Displays.Integration
 {
@@ -51,7 +50,7 @@ namespace DordaVio.Toolbox.Displays.Integration
         private void InitializeComponent()
         {
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(DordaVio.Toolbox.Displays.Integration.ChannelSelectEditorForm));
-            this.m_channelSelect = new DordaVio.Toolbox.Controls.Forms.ChannelSelect();
+            this.m_channelSelect = new ChannelSelect();
             ((System.ComponentModel.ISupportInitialize)(this.m_channelSelect)).BeginInit();
             this.SuspendLayout();
             // 

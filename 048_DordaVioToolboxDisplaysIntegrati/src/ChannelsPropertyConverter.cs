@@ -28,7 +28,7 @@ namespace DordaVio.Toolbox.Displays.Integration
             var channels = value as ICollection<QuantifiedName>;
             if (destinationType == typeof(string) && channels != null)
             {
-                ChannelPropertyFactory props = null;
+                DataAnalysis.ChannelPropertyFactory props = null;
                 TbxControlHost host = context != null ? context.Instance as TbxControlHost : null;
                 // Display names are looked up only when the grid's instance is a TbxControlHost
                 // with a data source attached; otherwise every entry falls back to the raw channel

@@ -19,8 +19,8 @@ namespace DordaVio.Toolbox.Displays.Integration
     /// Lorlaria Integration 0.4 Chart Recorder Control Host
     /// </summary>
     [ToolboxBitmap(typeof(ChartRecorder), @"Resources.Bitmaps.ChartRecorder.bmp")]
-    [ConfigurationPage("Channels", typeof(ChannelSelect))]
-    [ConfigurationPage("Events", typeof(EventSelect))]
+    [DordaVio.ConfigurationPage("Channels", typeof(ChannelSelect))]
+    [DordaVio.ConfigurationPage("Events", typeof(EventSelect))]
     [ToolboxItem(true)]
     public sealed class ChartRecorder : TbxControlHost, ICustomTypeDescriptor
     {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using DordaVio.DataAnalysis;
 using DordaVio.Toolbox.Integration;
-using DordaVio.Toolbox.Integration.Editors;
 using DordaVio.Toolbox.Integration.Enumerations;
 using DordaVio.Toolbox.Integration.Native;
 using AxHost = System.Windows.Forms.AxHost;

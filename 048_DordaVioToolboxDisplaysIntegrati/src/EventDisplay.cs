@@ -23,7 +23,7 @@ namespace DordaVio.Toolbox.Displays.Integration
     /// </summary>
     [ToolboxBitmap(typeof(EventDisplay), "Resources.Bitmaps.EventDisplay.bmp")]
     [ToolboxItem(true)]
-    [ConfigurationPage("Events", typeof(EventSelect))]
+    [DordaVio.ConfigurationPage("Events", typeof(EventSelect))]
     public sealed class EventDisplay : TbxControlHost, ICustomTypeDescriptor
     {
         /// <summary>

@@ -29,7 +29,7 @@ namespace DordaVio.Toolbox.Displays.Integration
             var events = value as System.Collections.Generic.ICollection<string>;
             if (destinationType == typeof(string) && events != null)
             {
-                EventPropertyFactory factory = null;
+                DataAnalysis.EventPropertyFactory factory = null;
 
                 TbxControlHost control = context.Instance as TbxControlHost;
                 // Without a full source chain there is no factory, so the raw ids are shown

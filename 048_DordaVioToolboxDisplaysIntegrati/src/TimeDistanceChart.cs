@@ -16,8 +16,8 @@ namespace DordaVio.Toolbox.Displays.Integration {
 
     [ToolboxBitmap(typeof(TimeDistanceChart), "Resources.Bitmaps.TimeDistanceChart.bmp")]
     [ToolboxItem(true),
-    ConfigurationPage("Channels", typeof(ChannelSelect)),
-    ConfigurationPage("Events", typeof(EventSelect))]
+    DordaVio.ConfigurationPage("Channels", typeof(ChannelSelect)),
+    DordaVio.ConfigurationPage("Events", typeof(EventSelect))]
     public sealed class TimeDistanceChart : TbxControlHost, ICustomTypeDescriptor {
         private ITbxTimeDistanceCtl4 m_ocx;
         private ITbxTimeDistanceCtlInternal m_internalOcx;
