@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 /// <summary>
@@ -25,6 +26,31 @@ internal partial class DotNetControlTypeLibrary
             FindControls(Path.Combine(baseDirectory, s_controlsSubDirectoryName));
             FindControls(Path.Combine(baseDirectory, s_exportSubDirectoryName));
         }
+    }
+
+    /// <summary>
+    /// Whether the type is a WPF control; where WPF is missing (Mono) no type is.
+    /// </summary>
+    private static bool IsWpfControl(Type type)
+    {
+        try
+        {
+            return IsWpfControlType(type);
+        }
+        catch (FileNotFoundException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Kept apart and not inlined, so only this method names a WPF type and a missing WPF
+    /// assembly fails this call alone.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static bool IsWpfControlType(Type type)
+    {
+        return typeof(System.Windows.Controls.Control).IsAssignableFrom(type);
     }
 
     public partial class DisplayTypeDescription

@@ -244,7 +244,7 @@ internal partial class DotNetControlTypeLibrary
                 {
                     paneType = PaneType.Win32;
                 }
-                else if( typeof( System.Windows.Controls.Control ).IsAssignableFrom( type ) )
+                else if( IsWpfControl( type ) )
                 {
                     paneType = PaneType.Wpf;
                 }
