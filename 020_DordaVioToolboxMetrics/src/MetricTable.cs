@@ -72,13 +72,13 @@ namespace DordaVio.Toolbox.Metrics
                                 // leaves result null and falls through to the numeric path.
                                 switch (Unit)
                                 {
-                                    case Unit.Seconds:
+                                    case Unit.Second:
                                         result = TimeSpan.FromSeconds(value).ToSecondsString(DecimalPlaces);
                                         break;
-                                    case Unit.Minutes:
+                                    case Unit.Minute:
                                         result = TimeSpan.FromSeconds(value).ToMinutesAndSecondsString(DecimalPlaces);
                                         break;
-                                    case Unit.Hours:
+                                    case Unit.Hour:
                                         result = TimeSpan.FromSeconds(value).ToHoursMinutesAndSecondsString(DecimalPlaces);
                                         break;
                                 }
@@ -89,12 +89,12 @@ namespace DordaVio.Toolbox.Metrics
                     if (result == null)
                     {
                         double roundingValue;
-                        if (!isInDisplayUnit && Quantity != Quantity.None && Unit != Unit.None)
+                        if (!isInDisplayUnit && Quantity != Quantity.None && Unit != Unit.Default)
                         {
-                            // Values arrive in the base unit (Unit.None) unless isInDisplayUnit is
+                            // Values arrive in the base unit (Unit.Default) unless isInDisplayUnit is
                             // set, so they are converted to the chosen unit before rounding.
-                            // Quantity.None or Unit.None values are used as they are.
-                            roundingValue = s_unitsDatabase.Convert(value, Quantity, Unit.None, Unit);
+                            // Quantity.None or Unit.Default values are used as they are.
+                            roundingValue = s_unitsDatabase.Convert(value, Quantity, Unit.Default, Unit);
                         }
                         else
                         {
@@ -1198,14 +1198,14 @@ namespace DordaVio.Toolbox.Metrics
 
             switch (OutingLayout)
             {
-                case OutingLayout.ByOuting:
-                    // In ByOuting layout an outing header is as wide as its region columns plus
+                case OutingLayout.GroupedColumns:
+                    // In GroupedColumns layout an outing header is as wide as its region columns plus
                     // the shown statistics. The other layouts give each outing a width of one.
                     outings = DataSelectionItems.Select(ds => new MetricOuting(ds.OutingCaption, (ds.TimeRegions.Length + visibleStatistics))).ToArray();
                     break;
 
-                case OutingLayout.ByRegion:
-                case OutingLayout.Interleaved:
+                case OutingLayout.SingleColumns:
+                case OutingLayout.GroupedRows:
                     outings = DataSelectionItems.Select(ds => new MetricOuting(ds.OutingCaption, 1)).ToArray();
                     break;
 
@@ -1692,7 +1692,7 @@ namespace DordaVio.Toolbox.Metrics
             SetTaskSource(TaskSource);
         }
 
-        private void SetMetricPropertyFactoryParentFactory(MetricPropertyFactory parent)
+        private void SetMetricPropertyFactoryParentFactory(DordaVio.DataAnalysis.MetricPropertyFactory parent)
         {
             // m_metricPropertyFactory must be non-null here. Change events are raised only when
             // the factory moves between having and not having a parent.
@@ -1715,8 +1715,9 @@ namespace DordaVio.Toolbox.Metrics
 
                 // Several order changes in one dispatcher pass result in one Names and
                 // MetricsChanged notification. The work is queued on the raising thread's
-                // dispatcher, so that thread must run a dispatcher loop.
-                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                // dispatcher, so that thread must run a dispatcher loop. (Normal is the priority of
+                // the overload without one, which Mono's WindowsBase does not implement.)
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     OnPropertyChanged(s_namesPropertyChangedEventArgs);
                     OnMetricsChanged();

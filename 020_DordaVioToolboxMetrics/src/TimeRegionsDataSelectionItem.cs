@@ -166,7 +166,7 @@ namespace DordaVio.Toolbox.Metrics
                 take = take ?? 0;
                 if (take > 0)
                 {
-                    var orderedRegions = m_lapOrdering == LapOrdering.AscendingTime
+                    var orderedRegions = m_lapOrdering == LapOrdering.Ascending
                         ? m_regions.Skip(skip).Take(take.Value)
                         : m_regions.Reverse().Skip(m_includeInLaps ? 0 : 1).Take(take.Value);
 

@@ -102,7 +102,7 @@ namespace DordaVio.Toolbox.Displays
             string message = string.Empty;
             // Passing false with an empty path sends the output to the clipboard instead of a
             // file.
-            if (!TabDelimitedAscii.Export(ExportTables, false, string.Empty, FileFormat.Other, _ => { }, out message))
+            if (!TabDelimitedAscii.Export(ExportTables, false, string.Empty, FileFormat.TabDelimitedAscii, _ => { }, out message))
             {
                 System.Windows.MessageBox.Show("Copy to the clipboard failed." + Environment.NewLine + message, "Copy to Clipboard", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
@@ -114,7 +114,7 @@ namespace DordaVio.Toolbox.Displays
             // exports nothing.
             string file = DisplayName;
             FileFormat format = default(FileFormat);
-            if (TabDelimitedAscii.BrowseToSave(ref file, ref format))
+            if (TabDelimitedAscii.BrowseToSave(ref file, out format))
             {
                 string message = string.Empty;
                 if (TabDelimitedAscii.Export(ExportTables, true, file, format, _ => { }, out message))
@@ -133,7 +133,7 @@ namespace DordaVio.Toolbox.Displays
             string message = string.Empty;
             // Passing false with no path hands the data to a running Excel instead of saving a
             // file.
-            if (!Excel.Export(ExportTables, false, string.Empty, FileFormat.Csv, _ => { }, out message))
+            if (!Excel.Export(ExportTables, false, string.Empty, FileFormat.Excel, _ => { }, out message))
             {
                 System.Windows.MessageBox.Show("Export failed." + Environment.NewLine + message, "Export to Excel", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
@@ -143,7 +143,7 @@ namespace DordaVio.Toolbox.Displays
         {
             string file = DisplayName;
             FileFormat format = default(FileFormat);
-            if (Excel.BrowseToSave(ref file, ref format))
+            if (Excel.BrowseToSave(ref file, out format))
             {
                 string message = string.Empty;
                 if (Excel.Export(ExportTables, true, file, format, _ => { }, out message))
@@ -161,7 +161,7 @@ namespace DordaVio.Toolbox.Displays
         {
             string file = DisplayName;
             FileFormat format = default(FileFormat);
-            if (Matlab.BrowseToSave(ref file, ref format))
+            if (Matlab.BrowseToSave(ref file, out format))
             {
                 string message = string.Empty;
                 if (Matlab.Export(ExportTables, true, file, format, _ => { }, out message))
@@ -179,10 +179,10 @@ namespace DordaVio.Toolbox.Displays
         {
             string file = DisplayName;
             FileFormat format = default(FileFormat);
-            if (Xml.BrowseToSave(ref file, ref format))
+            if (Toolbox.Metrics.Export.Xml.BrowseToSave(ref file, out format))
             {
                 string message = String.Empty;
-                if (Xml.Export(ExportTables, true, file, format, _ => { }, out message))
+                if (Toolbox.Metrics.Export.Xml.Export(ExportTables, true, file, format, _ => { }, out message))
                 {
                     System.Windows.MessageBox.Show("Successfully exported to" + Environment.NewLine + "\"" + file + "\"" + ".", "Export to XML", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.None);
                 }

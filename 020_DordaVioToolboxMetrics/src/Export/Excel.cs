@@ -62,14 +62,14 @@ namespace DordaVio.Toolbox.Metrics.Export
                         // Each COM wrapper is released explicitly so the Excel process is not kept
                         // alive by outstanding references. The workbook returned is still held by
                         // the caller.
-                        Marshal.ReleaseComObject(workbooks);
+                        ReleaseComObject(workbooks);
                         workbooks = null;
                     }
                     else
                     {
                         errorMessage = "Failed to create a workbook.";
                     }
-                    Marshal.ReleaseComObject(excel);
+                    ReleaseComObject(excel);
                     excel = null;
                 }
                 else
@@ -82,6 +82,19 @@ namespace DordaVio.Toolbox.Metrics.Export
                 errorMessage = "A supported version of Excel is required to use this functionality.";
             }
             return returnValue;
+        }
+
+
+        /// <summary>
+        /// Releases a COM wrapper. Objects that are not COM wrappers (an interop stand-in's) are
+        /// left to the garbage collector.
+        /// </summary>
+        internal static void ReleaseComObject(object comObject)
+        {
+            if (Marshal.IsComObject(comObject))
+            {
+                Marshal.ReleaseComObject(comObject);
+            }
         }
 
 
@@ -210,7 +223,7 @@ namespace DordaVio.Toolbox.Metrics.Export
                                     Missing.Value);
                                 // The previous sheet is released once the new one has been added
                                 // after it; it was still needed as the After argument.
-                                Marshal.ReleaseComObject(lastWorksheet);
+                                ReleaseComObject(lastWorksheet);
                                 lastWorksheet = null;
                             }
 
@@ -275,14 +288,14 @@ namespace DordaVio.Toolbox.Metrics.Export
 
                         if (lastWorksheet != null)
                         {
-                            Marshal.ReleaseComObject(lastWorksheet);
+                            ReleaseComObject(lastWorksheet);
                             lastWorksheet = null;
                         }
-                        Marshal.ReleaseComObject(worksheets);
+                        ReleaseComObject(worksheets);
                         worksheets = null;
-                        Marshal.ReleaseComObject(workbook);
+                        ReleaseComObject(workbook);
                         workbook = null;
-                        Marshal.ReleaseComObject(app);
+                        ReleaseComObject(app);
                         app = null;
 
                         // Collecting and waiting for finalizers frees any remaining runtime

@@ -159,7 +159,7 @@ namespace DordaVio.Toolbox.Metrics.Export
                     {
                         // Without a file, the script is placed on the clipboard, which must be
                         // called from an STA thread such as the WPF UI thread.
-                        Clipboard.SetDataObject(value);
+                        Table.CopyToClipboard(value);
                         returnValue = true;
                     }
                     progressFeedback(100);

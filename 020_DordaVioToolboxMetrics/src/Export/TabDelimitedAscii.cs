@@ -66,7 +66,7 @@ namespace DordaVio.Toolbox.Metrics.Export
 					}
 					else
 					{
-						System.Windows.Clipboard.SetDataObject(results);
+						Table.CopyToClipboard(results);
 						success = true;
 					}
 					progressFeedback(100);

@@ -4,7 +4,8 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using Excel = Microsoft.Office.Interop.Excel;
+// The alias is not named Excel: this namespace's own Excel class would hide it.
+using ExcelInterop = Microsoft.Office.Interop.Excel;
 
 namespace DordaVio.Toolbox.Metrics.Export
 {
@@ -66,6 +67,17 @@ namespace DordaVio.Toolbox.Metrics.Export
 			return cells;
 		}
 
+		/// <summary>
+		/// Puts an export on the clipboard, which must be done from an STA thread such as the WPF UI
+		/// thread. Kept out of the exporters' own methods (and never inlined into them) so that their
+		/// file path also runs where WPF is not available.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static void CopyToClipboard(string text)
+		{
+			System.Windows.Clipboard.SetDataObject(text);
+		}
+
 		public void ExportToTabDelimitedAscii(StringBuilder stringBuilder)
 		{
 			TableCell[,] cells = GetCells(HorizontalLayout);
@@ -90,16 +102,16 @@ namespace DordaVio.Toolbox.Metrics.Export
 		/// Writes every value in one bulk Value2 assignment, then merges and aligns cell by cell.
 		/// Each COM range is released so Excel is not held open.
 		/// </summary>
-		public void ExportToExcel(Excel.Worksheet worksheet, Action<double> progressFeedback)
+		public void ExportToExcel(ExcelInterop.Worksheet worksheet, Action<double> progressFeedback)
 		{
 			worksheet.Name = Name;
 			TableCell[,] cells = GetCells(HorizontalLayout);
 			int rowCount = cells.GetLength(0);
 			int columnCount = cells.GetLength(1);
-			Excel.Range cellCollection = worksheet.Cells;
-			Excel.Range worksheet1 = cellCollection[1, 1];
-			Excel.Range worksheet2 = cellCollection[rowCount, columnCount];
-			Excel.Range cellRange = worksheet.Range[worksheet1, worksheet2];
+			ExcelInterop.Range cellCollection = worksheet.Cells;
+			ExcelInterop.Range worksheet1 = cellCollection[1, 1];
+			ExcelInterop.Range worksheet2 = cellCollection[rowCount, columnCount];
+			ExcelInterop.Range cellRange = worksheet.Range[worksheet1, worksheet2];
 			object[,] outingTypeResults = new object[rowCount, columnCount];
 			for (int i = 0; i < rowCount; ++i)
 			{
@@ -109,9 +121,9 @@ namespace DordaVio.Toolbox.Metrics.Export
 				}
 			}
 			cellRange.Value2 = outingTypeResults;
-			Marshal.ReleaseComObject(worksheet1);
+			Excel.ReleaseComObject(worksheet1);
 			worksheet1 = null;
-			Marshal.ReleaseComObject(worksheet2);
+			Excel.ReleaseComObject(worksheet2);
 			worksheet2 = null;
 			double progress = 0;
 			double progressPerOuting = 100.0 / rowCount;
@@ -124,12 +136,12 @@ namespace DordaVio.Toolbox.Metrics.Export
 					TableCell cell = cells[i, j];
 					if (cell != null)
 					{
-						Excel.Range valueCell = cellCollection[rowNumber, columnNumber];
+						ExcelInterop.Range valueCell = cellCollection[rowNumber, columnNumber];
 						// A span runs along the row in horizontal layout and down the column in
 						// vertical layout, matching how GetCells placed it.
 						if (cell.Span > 1)
 						{
-							Excel.Range lastCell;
+							ExcelInterop.Range lastCell;
 							if (HorizontalLayout)
 							{
 								lastCell = cellCollection[rowNumber, columnNumber + (cell.Span - 1)];
@@ -138,11 +150,11 @@ namespace DordaVio.Toolbox.Metrics.Export
 							{
 								lastCell = cellCollection[rowNumber + (cell.Span - 1), columnNumber];
 							}
-							Excel.Range mergedCells = worksheet.Range[valueCell, lastCell];
+							ExcelInterop.Range mergedCells = worksheet.Range[valueCell, lastCell];
 							mergedCells.Merge();
-							Marshal.ReleaseComObject(valueCell);
+							Excel.ReleaseComObject(valueCell);
 							valueCell = null;
-							Marshal.ReleaseComObject(lastCell);
+							Excel.ReleaseComObject(lastCell);
 							lastCell = null;
 							valueCell = mergedCells;
 						}
@@ -153,35 +165,35 @@ namespace DordaVio.Toolbox.Metrics.Export
 							case StringAlignment.Near:
 								if (HorizontalLayout)
 								{
-									valueCell.HorizontalAlignment = Excel.XlHAlign.xlHAlignLeft;
+									valueCell.HorizontalAlignment = ExcelInterop.XlHAlign.xlHAlignLeft;
 								}
 								else
 								{
-									valueCell.VerticalAlignment = Excel.XlVAlign.xlVAlignTop;
+									valueCell.VerticalAlignment = ExcelInterop.XlVAlign.xlVAlignTop;
 								}
 								break;
 							case StringAlignment.Center:
 								if (HorizontalLayout)
 								{
-									valueCell.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
+									valueCell.HorizontalAlignment = ExcelInterop.XlHAlign.xlHAlignCenter;
 								}
 								else
 								{
-									valueCell.VerticalAlignment = Excel.XlVAlign.xlVAlignCenter;
+									valueCell.VerticalAlignment = ExcelInterop.XlVAlign.xlVAlignCenter;
 								}
 								break;
 							case StringAlignment.Far:
 								if (HorizontalLayout)
 								{
-									valueCell.HorizontalAlignment = Excel.XlHAlign.xlHAlignRight;
+									valueCell.HorizontalAlignment = ExcelInterop.XlHAlign.xlHAlignRight;
 								}
 								else
 								{
-									valueCell.VerticalAlignment = Excel.XlVAlign.xlVAlignBottom;
+									valueCell.VerticalAlignment = ExcelInterop.XlVAlign.xlVAlignBottom;
 								}
 								break;
 						}
-						Marshal.ReleaseComObject(valueCell);
+						Excel.ReleaseComObject(valueCell);
 						valueCell = null;
 					}
 				}
@@ -189,12 +201,12 @@ namespace DordaVio.Toolbox.Metrics.Export
 				progressFeedback(progress);
 				progress += progressPerOuting;
 			}
-			Excel.Range allCells = cellRange.Columns;
+			ExcelInterop.Range allCells = cellRange.Columns;
 			allCells.AutoFit();
-			Marshal.ReleaseComObject(allCells);
-			Marshal.ReleaseComObject(cellRange);
+			Excel.ReleaseComObject(allCells);
+			Excel.ReleaseComObject(cellRange);
 			cellRange = null;
-			Marshal.ReleaseComObject(cellCollection);
+			Excel.ReleaseComObject(cellCollection);
 			cellCollection = null;
 		}
 	}

@@ -132,7 +132,7 @@ namespace DordaVio.Toolbox.Metrics.Export
 					}
 					else
 					{
-						System.Windows.Clipboard.SetDataObject(xdoc.ToString());
+						Table.CopyToClipboard(xdoc.ToString());
 						success = true;
 					}
 					progressFeedback(100);

@@ -49,7 +49,7 @@ namespace DordaVio.Toolbox.Controls.Controls
         /// Results are cached per Icon instance, so repeated calls with the same object return the
         /// same BitmapSource. Entries are never removed and the dictionary has no locking.
         /// </summary>
-        public static BitmapSource ConvertIcon(Icon icon)
+        public static BitmapSource ConvertIcon(this Icon icon)
         {
             if(s_iconCache.ContainsKey(icon))
             {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using DordaVio.DataAnalysis;
 using System.Runtime.CompilerServices;
-using DordaVio.Toolbox.Displays.ConfigurationPages;
 using DordaVio.Toolbox;
 using Qualefen.UI;
 

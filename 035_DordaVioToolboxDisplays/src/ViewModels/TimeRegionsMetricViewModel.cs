@@ -345,7 +345,7 @@ namespace DordaVio.Toolbox.Displays.ViewModels
                         var values = new Collection<MetricValueData>();
                         var siValues = new Collection<double>();
 
-                        var table = dataSelection.Table;
+                        var table = ((ITableDataSelectionItem)dataSelection).Table;
                         int metricIndex = dataSelection.GetIndexOfMetric(this.Metric);
                         var timeEventsDataSelection = dataSelection as BetweenEventsDataSelectionItem;
                         bool hasProperties = metricIndex >= 0 && (timeEventsDataSelection == null || timeEventsDataSelection.AreEventsDefined);
@@ -438,9 +438,9 @@ namespace DordaVio.Toolbox.Displays.ViewModels
         void UpdateStatistics(bool useComparisonValues)
         {
             // When time regions are missing, statistics keep their previous strings.
-            if (m_dataSelectionItem?.DataSelection?.TimeRegions is TimeRegion[])
+            if (m_dataSelectionItem?.TimeRegions is TimeRegion[])
             {
-                var table = m_dataSelectionItem.Table;
+                var table = ((ITableDataSelectionItem)m_dataSelectionItem).Table;
                 // With no metric the index is -1, which is what gets passed on to the formatter.
                 int metricIndex = this.Metric != null ? Array.IndexOf(table.Metrics, this.Metric.Name) : -1;
                 if (useComparisonValues)
@@ -451,22 +451,22 @@ namespace DordaVio.Toolbox.Displays.ViewModels
                     if (datum != null)
                     {
                         var datumMetric = DatumTimeRegionsMetricViewModel.Metric;
-                        this.MinimumValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.MinValue, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.MinValue, datumMetric), false);
-                        this.MaximumValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.MaxValue, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.MaxValue, datumMetric), false);
+                        this.MinimumValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Min, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.Min, datumMetric), false);
+                        this.MaximumValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Max, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.Max, datumMetric), false);
                         this.AverageValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Average, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.Average, datumMetric), false);
-                        this.MeanValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.RangeMean, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.RangeMean, datumMetric), false);
-                        this.TotalValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Sum, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.Sum, datumMetric), false);
+                        this.MeanValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Mean, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.Mean, datumMetric), false);
+                        this.TotalValue = table.FormatDisplayUnitDeltaValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Total, this.Metric) - datum.GetStatisticInDisplayUnit(SummaryStatistic.Total, datumMetric), false);
                     }
                 }
                 else
                 {
-                    this.MinimumValue = table.FormatValue(metricIndex, m_dataSelectionItem.GetStatistic(SummaryStatistic.MinValue, this.Metric), false);
-                    this.MaximumValue = table.FormatValue(metricIndex, m_dataSelectionItem.GetStatistic(SummaryStatistic.MaxValue, this.Metric), false);
+                    this.MinimumValue = table.FormatValue(metricIndex, m_dataSelectionItem.GetStatistic(SummaryStatistic.Min, this.Metric), false);
+                    this.MaximumValue = table.FormatValue(metricIndex, m_dataSelectionItem.GetStatistic(SummaryStatistic.Max, this.Metric), false);
                     this.AverageValue = table.FormatValue(metricIndex, m_dataSelectionItem.GetStatistic(SummaryStatistic.Average, this.Metric), false);
-                    this.MeanValue = table.FormatValue(metricIndex, m_dataSelectionItem.GetStatistic(SummaryStatistic.RangeMean, this.Metric), false);
+                    this.MeanValue = table.FormatValue(metricIndex, m_dataSelectionItem.GetStatistic(SummaryStatistic.Mean, this.Metric), false);
                     // Total is taken and formatted in display units, unlike the other plain
                     // statistics.
-                    this.TotalValue = table.FormatDisplayUnitValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Sum, this.Metric), false);
+                    this.TotalValue = table.FormatDisplayUnitValue(metricIndex, m_dataSelectionItem.GetStatisticInDisplayUnit(SummaryStatistic.Total, this.Metric), false);
                 }
             }
         }

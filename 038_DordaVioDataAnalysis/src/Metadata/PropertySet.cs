@@ -174,8 +174,9 @@ namespace DordaVio.DataAnalysis
 				case "Autoscale":
 				case "UseDefaultColor":
 				case "UseValidRanges":
-				case "MetricGeneration":
 					return typeof(bool);
+				case "MetricGeneration":
+					return typeof(ChannelMetrics);
 				case "Color":
 				case "DatabaseDisplayColour":
 				case "ValueColorMinimum":

@@ -583,7 +583,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 
                     if (ItemsSource != null)
                     {
-                        foreach (var item in ItemsSource)
+                        foreach (DataSelectionItem item in ItemsSource)
                         {
                             var dataSelection = item.DataSelection;
                             if (dataSelection != null)
@@ -633,10 +633,9 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                                     if (MeanValuesVisible)
                                     {
                                         double tempValue = item.GetStatistic(SummaryStatistic.Mean, metric);
-                                        // The mean is weighted by sample count. For example, mean
-                                        // 10 over 2 samples and mean 20 over 3 samples gives (20 +
-                                        // 60) / 5 = 16.
-                                        double tempWeight = item.GetStatistic(SummaryStatistic.Count, metric);
+                                        // The mean is weighted by duration. For example, mean 10
+                                        // over 2 s and mean 20 over 3 s gives (20 + 60) / 5 = 16.
+                                        double tempWeight = item.GetStatistic(SummaryStatistic.Duration, metric);
 
                                         if (!double.IsNaN(tempValue))
                                         {
@@ -658,7 +657,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                                         // Per-item values are read in display units and summed
                                         // directly. That is why FormatDisplayUnitValue formats
                                         // them below.
-                                        double tempValue = item.GetStatisticInDisplayUnit(SummaryStatistic.Mean, metric);
+                                        double tempValue = item.GetStatisticInDisplayUnit(SummaryStatistic.Total, metric);
 
                                         if (!double.IsNaN(tempValue))
                                         {

@@ -1,5 +1,4 @@
 using DordaVio.Toolbox.Displays.Metrics.Converters;
-using DordaVio.Toolbox.Displays.Metrics.Utility;
 using DordaVio.Toolbox.Displays.Utility;
 using DordaVio.Toolbox.Displays.ViewModels;
 using DordaVio.Toolbox.Metrics;

@@ -1259,7 +1259,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 
                     // AverageSpeed is taken as kilometres per hour and converted to the chosen
                     // unit.
-                    double convertedDistance = s_unitsDatabase.Convert(timeRegion.AverageSpeed, Quantity.Speed, Unit.KilometresPerHour, m_performanceSpeedUnit);
+                    double convertedDistance = s_unitsDatabase.Convert(timeRegion.AverageSpeed, Quantity.Speed, Unit.Kph, m_performanceSpeedUnit);
 
                     // Math.Round defaults to round-half-to-even, and its result is what gets
                     // printed. 0.125 at precision 2 becomes 0.12 and prints "00.12".

@@ -616,7 +616,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
             // Create a datatemplate for this column so that every value displayed is at the specified
             // width for this column.
 
-            var textValueBinding = new System.Windows.Data.Binding(nameof(TimeRegionViewModel.Values))
+            var textValueBinding = new System.Windows.Data.Binding(nameof(TimeRegionsMetricViewModel.Values))
             {
                 Mode = BindingMode.OneWay,
                 Converter = new IndexedValueConverter(index)
@@ -624,7 +624,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 
             // Foreground comes from a colour converter on the same Values list; when it gives null
             // the trigger falls back to this control's Foreground.
-            var textBackColorBinding = new System.Windows.Data.Binding(nameof(TimeRegionViewModel.Values))
+            var textBackColorBinding = new System.Windows.Data.Binding(nameof(TimeRegionsMetricViewModel.Values))
             {
                 Mode = BindingMode.OneWay,
                 Converter = new IndexedColourConverter(index)
