@@ -23,10 +23,11 @@ namespace DordaVio.Toolbox.Displays.Dash
             if (IcdChannel.Quantity != Quantity.Unknown)
             {
                 // Tried as an abbreviation first, then as a description. If both fail, the unit
-                // stays Unit.Unknown.
-                Unit displayUnit = Unit.Unknown;
-                if (!UnitsDatabase.Instance.UnitFromUnitAbbr(icdChannel.UserUnit, ref displayUnit))
-                    UnitsDatabase.Instance.UnitFromUnitDesc(icdChannel.UserUnit, ref displayUnit);
+                // stays Unit.Default and values are not converted.
+                Unit displayUnit;
+                if (!UnitsDatabase.Instance.UnitFromUnitAbbr(icdChannel.UserUnit, out displayUnit) &&
+                    !UnitsDatabase.Instance.UnitFromUnitDesc(icdChannel.UserUnit, out displayUnit))
+                    displayUnit = Unit.Default;
 
                 this.Quantity = icdChannel.Quantity;
                 DisplayUnit = displayUnit;

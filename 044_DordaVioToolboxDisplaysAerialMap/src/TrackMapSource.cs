@@ -170,16 +170,16 @@ namespace DordaVio.Toolbox.Displays.AerialMap
                 GpsMapPoint first = points.First();
                 GpsMapPoint last = points.Last();
 
-                TrackType type;
+                Tracks.TrackType type;
 
                 // Closed only when the first and last points match exactly, with no tolerance.
                 if ((first.Latitude == last.Latitude) && (first.Longitude == last.Longitude))
                 {
-                    type = TrackType.Closed;
+                    type = Tracks.TrackType.Closed;
                 }
                 else
                 {
-                    type = TrackType.Open;
+                    type = Tracks.TrackType.Open;
                 }
 
                 List<TrackMarker> markers = GenerateMarkers(points);

@@ -641,14 +641,14 @@ namespace DordaVio.Toolbox.Displays.Dash.Controls {
                 m_shiftLightsViewModel.Lights.Configure(m_display.ShiftLights, shiftLightsChannel, 0, m_chassis.ColorMap);
 
                 switch (m_display.AlarmLightsMode) {
-                    case AlarmLightsMode.ByLed: {
+                    case AlarmLightsMode.LEDConfig: {
                             var alarmLights = (LedConfigAlarmLights)m_display.AlarmLights;
 
                             m_leftAlarmLightsViewModel.Lights.Configure(alarmLights.LeftLeds, m_chassis.ColorMap);
                             m_rightAlarmLightsViewModel.Lights.Configure(alarmLights.RightLeds, m_chassis.ColorMap);
                         }
                         break;
-                    case AlarmLightsMode.CustomPattern: {
+                    case AlarmLightsMode.Custom: {
                             var alarmLights = (CustomPatternAlarmLights)m_display.AlarmLights;
 
                             LightPatternChannel channelPatternChannel = null;
@@ -1189,7 +1189,7 @@ namespace DordaVio.Toolbox.Displays.Dash.Controls {
         /// line. A missing blob is reported as unknown. An invalid blob is reported as unavailable
         /// when the selection lacks it, or otherwise with its error or as not loaded.
         /// </summary>
-        private String GetBlobDiagnostic(String prefix, Blob blob) {
+        private String GetBlobDiagnostic(String prefix, DordaVio.Toolset.Metadata.Raltafen.Icd.Controls.Blobs.Blob blob) {
             String diagnostic = null;
             if (blob != null) {
                 if (!blob.IsValid) {

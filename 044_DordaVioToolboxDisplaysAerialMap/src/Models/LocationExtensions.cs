@@ -1,5 +1,5 @@
 using Microsoft.Maps.MapControl.WPF;
-using DordaVio.Toolbox.Displays.AerialMap.Tracks;
+using Qualefen.Toolbox.Tracks;
 
 namespace DordaVio.Toolbox.Displays.AerialMap.Models
 {
@@ -11,7 +11,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
         /// </summary>
         public static void GetXYZ(this Microsoft.Maps.MapControl.WPF.Location location, out double x, out double y, out double z)
         {
-            WGS84.GetEarthCenteredXYZ(location.Latitude * Consts.RadiansInADegree, location.Longitude * Consts.RadiansInADegree, location.Altitude, out x, out y, out z);
+            WGS84.GetEarthCenteredXYZ(location.Latitude * UnitConverter.DegreeInRadians, location.Longitude * UnitConverter.DegreeInRadians, location.Altitude, out x, out y, out z);
         }
     }
 }

@@ -196,9 +196,9 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
         {
             get
             {
-                // Computed lazily and cached. None means not yet known, and the value is reset
+                // Computed lazily and cached. Invalid means not yet known, and the value is reset
                 // only by UpdateMap's track-map path.
-                if (m_direction == MapDirection.None && m_locations.Count > 1)
+                if (m_direction == MapDirection.Invalid && m_locations.Count > 1)
                 {
                     m_direction = DetermineDirection(m_locations);
                 }
@@ -925,7 +925,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                 {
                     // Take the direction from the track map, since there are no GPS points to
                     // derive it from. This must happen before TrackMapValid reads Direction.
-                    m_direction = m_trackMap?.Direction ?? MapDirection.None;
+                    m_direction = m_trackMap?.Direction ?? MapDirection.Invalid;
                     if (TrackMapValid)
                     {
                         GenerateUsingTrackMapAndDistance();
@@ -1016,7 +1016,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                             long timeAtZero = timeHeading;
                             double headingAtZero = 0;
                             bool headingGap = false;
-                            if (m_heading.GetPreviousValue(ref timeAtZero, ref headingAtZero, ref headingGap) && !headingGap)
+                            if (m_heading.GetPreviousValue(ref timeAtZero, ref headingAtZero, out headingGap) && !headingGap)
                             {
                                 double factor = (double)(timestamp - timeAtZero) / (double)(timeHeading - timeAtZero);
                                 heading = MapLocationModel.InterpolateHeading(headingAtZero, headingValue, factor, true);
@@ -1047,9 +1047,9 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                     MapLocationModel previousLocation = null;
                     while (true)
                     {
-                        // didSuccessfully is false when the channel skipped a gap. Any successful
-                        // read since the last emitted point marks the next point as joined;
-                        // otherwise a new visual run starts.
+                        // didSuccessfully is the read's discontinuity flag: true when the channel
+                        // skipped a gap. A gap since the last emitted point starts a new visual
+                        // run (the next point is not joined).
                         joined |= didSuccessfully;
                         // Only emit a point when distance has advanced, which drops stationary
                         // samples. With no distance channel, every sample is kept.
@@ -1082,7 +1082,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
 
                         // Stop at the first failed read or once past the region end. Real time
                         // always stops after one pass.
-                        if (realTime || !m_longitude.GetNextValue(ref timestamp, ref longitude, ref didSuccessfully) || timestamp > end || !m_latitude.GetValueAtOrNearestToTime(timestamp, out latitude) || (altitudeAvailable && !m_altitude.GetValueAtOrNearestToTime(timestamp, out altitude)) || (headingAvailable && !m_heading.GetValueAtOrNearestToTime(timestamp, InterpolationMode.Linear, ref heading)) ||
+                        if (realTime || !m_longitude.GetNextValue(ref timestamp, ref longitude, out didSuccessfully) || timestamp > end || !m_latitude.GetValueAtOrNearestToTime(timestamp, out latitude) || (altitudeAvailable && !m_altitude.GetValueAtOrNearestToTime(timestamp, out altitude)) || (headingAvailable && !m_heading.GetValueAtOrNearestToTime(timestamp, InterpolationMode.Linear, out heading)) ||
                             (distanceAvailable && !m_distance.GetValueAtOrNearestToTime(timestamp, out distanceValue)))
                         {
                             break;
@@ -1105,7 +1105,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                         {
                             if (!altitudeAvailable || m_altitude.GetValueAtOrNearestToTime(timestamp, out altitude))
                             {
-                                if (!headingAvailable || m_heading.GetValueAtOrNearestToTime(timestamp, InterpolationMode.Linear, ref heading))
+                                if (!headingAvailable || m_heading.GetValueAtOrNearestToTime(timestamp, InterpolationMode.Linear, out heading))
                                 {
                                     if (!distanceAvailable || m_distance.GetValueAtOrNearestToTime(timestamp, out distanceValue) && distanceValue > lastDistanceValue)
                                     {
@@ -1165,7 +1165,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                         long timeAtZero = timeHeading;
                         double headingAtZero = 0;
                         bool headingGap = false;
-                        if (m_heading.GetPreviousValue(ref timeAtZero, ref headingAtZero, ref headingGap) && !headingGap)
+                        if (m_heading.GetPreviousValue(ref timeAtZero, ref headingAtZero, out headingGap) && !headingGap)
                         {
                             double factor = (double)(time - timeAtZero) / (double)(timeHeading - timeAtZero);
                             heading = MapLocationModel.InterpolateHeading(headingAtZero, singleHeadingValue, factor, true);
@@ -1257,7 +1257,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                     lastTime = time;
                     lastDistanceValue = distanceValue;
 
-                    if (!realTime && m_distance.GetNextValue(ref time, ref distanceValue) && time <= end && (!headingAvailable || m_heading.GetValueAtOrNearestToTime(time, InterpolationMode.Linear, ref heading)))
+                    if (!realTime && m_distance.GetNextValue(ref time, ref distanceValue) && time <= end && (!headingAvailable || m_heading.GetValueAtOrNearestToTime(time, InterpolationMode.Linear, out heading)))
                     {
                         continue;
                     }
@@ -1267,7 +1267,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                 if (!realTime && lastTime < end)
                 {
                     time = end;
-                    if ((!headingAvailable || m_heading.GetValueAtOrNearestToTime(time, InterpolationMode.Linear, ref heading)) && m_distance.GetValueAtOrNearestToTime(time, out distanceValue) && distanceValue > lastDistanceValue)
+                    if ((!headingAvailable || m_heading.GetValueAtOrNearestToTime(time, InterpolationMode.Linear, out heading)) && m_distance.GetValueAtOrNearestToTime(time, out distanceValue) && distanceValue > lastDistanceValue)
                     {
                         MapLocationModel current = m_trackMap.Locations.Last();
                         double? assignedHeading = headingAvailable ? (heading * 180 / Math.PI) : current.Heading;
@@ -1682,7 +1682,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                         bool foundFirst = false;
                         long targetCurrentTime = 0;
                         double targetCurrentValue = sourceCurrentValue - difference;
-                        if (targetChannel.GetTimeAtValue(targetCurrentValue, targetDataSelection.TimeRegion, InterpolationMode.ClosestSample, ref targetCurrentTime, ref foundFirst))
+                        if (targetChannel.GetTimeAtValue(targetCurrentValue, targetDataSelection.TimeRegion, InterpolationMode.ClosestSample, out targetCurrentTime, out foundFirst))
                         {
                             cursorTime = targetCurrentTime - targetDataSelection.StartTime;
                         }

@@ -1,4 +1,5 @@
 using System;
+using DordaVio.DataAnalysis;
 
 namespace DordaVio.Toolbox.Displays.AerialMap.Models
 {

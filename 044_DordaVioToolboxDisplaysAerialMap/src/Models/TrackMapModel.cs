@@ -134,7 +134,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
         /// </summary>
         public Boolean IsClosed
         {
-            get { return m_track == null || m_track.Type == TrackType.Closed; }
+            get { return m_track == null || m_track.Type == Tracks.TrackType.Closed; }
         }
 
         public Double Length

@@ -1,4 +1,5 @@
 using System;
+using Qualefen.Toolbox.Tracks;
 
 namespace DordaVio.Toolbox.Displays.AerialMap.Tracks
 {
