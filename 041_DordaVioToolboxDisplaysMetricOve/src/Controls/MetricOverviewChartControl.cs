@@ -3,7 +3,6 @@ using DordaVio.DataAnalysis;
 using DordaVio.Toolbox.Branding;
 using DordaVio.Toolbox.Controls;
 using DordaVio.Toolbox.Controls.Utility;
-using DordaVio.Toolbox.Displays.ConfigurationPages;
 using DordaVio.Toolbox.Displays.MetricOverviewChart.ViewModels;
 using DordaVio.Toolbox.Metrics;
 using System;
@@ -32,7 +31,7 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
     [TemplatePart(Name = PART_CursorRegionScrollViewer, Type = typeof(FastLineSeriesCursorValue))]
     [TemplatePart(Name = PART_HorizontalScrollBar, Type = typeof(ScrollBar))]
     public class MetricOverviewChartControl
-        : DordaVio.Toolbox.Controls.Controls.Display, IDisplayDropTarget, IMetricDisplay, IMetricOrderingProperties, IMetricSingleConfiguration, IDisposable, ISerializable
+        : DordaVio.Toolbox.Controls.Controls.Display, IDisplayDropTarget, IMetricDisplay, IMetricOrderingProperties, IMetricSingleConfiguration, ITimeRegionMetricsSettings, IDisposable, ISerializable
     {
         #region Fields
 
@@ -444,7 +443,7 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
         #endregion CanFilterSlowLaps
 
         /// <inheritdoc />
-        public ICommand ShowPropertiesCommand { get; private set; }
+        public System.Windows.Input.ICommand ShowPropertiesCommand { get; private set; }
 
         /// <inheritdoc />
         public LapOrdering LapOrdering { get; set; }

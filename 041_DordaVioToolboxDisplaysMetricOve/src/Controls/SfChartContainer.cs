@@ -1,5 +1,4 @@
 using DordaVio;
-using DordaVio.Toolbox.Displays.MetricOverviewChart.Dialogs;
 using Syncfusion.UI.Xaml.Charts;
 using Syncfusion.Windows.PropertyGrid;
 using System;

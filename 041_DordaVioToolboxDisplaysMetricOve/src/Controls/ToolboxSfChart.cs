@@ -251,7 +251,7 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
 				default:
 					// Any action outside the five handled ones is reported as an error instead of
 					// being ignored.
-					throw new Research.UnexpectedEnumValueException( "Action", (int)e.Action, typeof( NotifyCollectionChangedAction ) );
+					throw new DordaVio.UnexpectedEnumValueException( "Action", (int)e.Action, typeof( NotifyCollectionChangedAction ) );
 			}
 		}
 

@@ -116,7 +116,7 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.ViewModels
         /// <summary>
         /// Gets the command which can be used to select the metric passed in.
         /// </summary>
-        public ICommand SelectMetric { get; }
+        public System.Windows.Input.ICommand SelectMetric { get; }
 
         /// <summary>
         /// Gets the currently selected metric view model.

@@ -248,11 +248,11 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.ViewModels
 
 			if (Double.IsNaN(siValue) == false)
 			{
-				if (this.Quantity != Quantity.Unknown && this.Unit != Unit.Unknown)
+				if (this.Quantity != Quantity.Unknown && this.Unit != Unit.Default)
 				{
-					// The value is treated as SI (Unit.Unknown as source) and converted to the
+					// The value is treated as SI (Unit.Default as source) and converted to the
 					// configured unit; with an unknown quantity or unit it is shown unconverted.
-					result = s_unitsDatabase.Convert(siValue, this.Quantity, Unit.Unknown, this.Unit);
+					result = s_unitsDatabase.Convert(siValue, this.Quantity, Unit.Default, this.Unit);
 				}
 				else
 				{
@@ -295,9 +295,9 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.ViewModels
 					{
 						// Time values are shown as clock-style text; other units fall back to
 						// numeric formatting below.
-						case Unit.Seconds:result=TimeSpan.FromSeconds(SelectedValue).ToSecondsString(this.DecimalPlaces);break;
-						case Unit.Minutes:result=TimeSpan.FromSeconds(SelectedValue).ToMinutesAndSecondsString(this.DecimalPlaces);break;
-						case Unit.Hours:result=TimeSpan.FromSeconds(SelectedValue).ToHoursMinutesAndSecondsString(this.DecimalPlaces);break;
+						case Unit.Second:result=TimeSpan.FromSeconds(SelectedValue).ToSecondsString(this.DecimalPlaces);break;
+						case Unit.Minute:result=TimeSpan.FromSeconds(SelectedValue).ToMinutesAndSecondsString(this.DecimalPlaces);break;
+						case Unit.Hour:result=TimeSpan.FromSeconds(SelectedValue).ToHoursMinutesAndSecondsString(this.DecimalPlaces);break;
 					}
 				}
 
