@@ -41,8 +41,8 @@ public sealed class PopUpAlarmsTool : Tool, IToolRequiringParentWindowHandle, IT
     public PopUpAlarmsTool()
     {
         // Only a new tool gets these qualifiers. A deserialized tool has only what was saved.
-        m_definitions.AddQualifier("Car Moving", channelName: "Car", parameterName: "Car", value: "Moving");
-        m_definitions.AddQualifier("Engine On", channelName: "Engine", parameterName: "Engine", value: "On");
+        m_definitions.AddQualifier("Car Moving", sourceChannel: "Car", bitField: "Car", bitFieldEntry: "Moving");
+        m_definitions.AddQualifier("Engine On", sourceChannel: "Engine", bitField: "Engine", bitFieldEntry: "On");
     }
 
     protected override void Dispose(bool disposing)

@@ -246,7 +246,7 @@ namespace DordaVio.Toolbox.Export.Metrics
 
         private bool ExportConfigurations()
         {
-            DordaVio.Toolbox.Controls.Definitions.Views.ExportWizard wizard = new DordaVio.Toolbox.Controls.Definitions.Views.ExportWizard(DefinitionsResources.ConfigurationName, DefinitionsResources.ConfigurationsName)
+            DordaVio.Toolbox.Controls.Definitions.Views.ExportWizard wizard = new DordaVio.Toolbox.Controls.Definitions.Views.ExportWizard(Definitions.DefinitionsResources.ConfigurationName, Definitions.DefinitionsResources.ConfigurationsName)
             {
                 DataContext = new ExportConfigurationsViewModel(m_configurations)
             };
@@ -263,7 +263,7 @@ namespace DordaVio.Toolbox.Export.Metrics
 
         private bool ImportConfigurations()
         {
-            DordaVio.Toolbox.Controls.Definitions.Views.ImportWizard wizard = new DordaVio.Toolbox.Controls.Definitions.Views.ImportWizard(DefinitionsResources.ConfigurationName, DefinitionsResources.ConfigurationsName)
+            DordaVio.Toolbox.Controls.Definitions.Views.ImportWizard wizard = new DordaVio.Toolbox.Controls.Definitions.Views.ImportWizard(Definitions.DefinitionsResources.ConfigurationName, Definitions.DefinitionsResources.ConfigurationsName)
             {
                 DataContext = new ImportConfigurationsViewModel(m_configurations)
             };
@@ -484,17 +484,17 @@ namespace DordaVio.Toolbox.Export.Metrics
 
             Exporter exporter;
 
-            // XlsCsv and XlsxCsv both use ExcelExporter. Any other format yields no exporter.
+            // Excel (.xlsx) and ExcelXls (.xls) both use ExcelExporter. Any other format yields no exporter.
             switch (configuration.FileFormat)
             {
-                case FileFormat.XlsCsv:
-                case FileFormat.XlsxCsv:
+                case FileFormat.ExcelXls:
+                case FileFormat.Excel:
                     exporter = new ExcelExporter(configuration, source, triggerType, this);
                     break;
                 case FileFormat.Matlab:
                     exporter = new MatlabExporter(configuration, source, triggerType, this);
                     break;
-                case FileFormat.TabDelimitedText:
+                case FileFormat.TabDelimitedAscii:
                     exporter = new TabDelimitedAsciiExporter(configuration, source, triggerType, this);
                     break;
 				case FileFormat.Xml:

@@ -85,5 +85,86 @@ namespace DordaVio.Toolbox.Controls.Definitions {
                 return ResourceManager.GetString("SourceType_Channel", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Another item has this name..
+        /// </summary>
+        internal static string DuplicateName {
+            get {
+                return ResourceManager.GetString("DuplicateName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export {0}.
+        /// </summary>
+        internal static string ExportWizardTitle {
+            get {
+                return ResourceManager.GetString("ExportWizardTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import {0}.
+        /// </summary>
+        internal static string ImportWizardTitle {
+            get {
+                return ResourceManager.GetString("ImportWizardTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file name is not valid..
+        /// </summary>
+        internal static string InvalidFileName {
+            get {
+                return ResourceManager.GetString("InvalidFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The name was not found..
+        /// </summary>
+        internal static string NameNotFound {
+            get {
+                return ResourceManager.GetString("NameNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &quot;{0}&quot; holds nothing that can be imported..
+        /// </summary>
+        internal static string NoDefinitionsInFile {
+            get {
+                return ResourceManager.GetString("NoDefinitionsInFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No file name is set..
+        /// </summary>
+        internal static string NoFileNameSet {
+            get {
+                return ResourceManager.GetString("NoFileNameSet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No name is set..
+        /// </summary>
+        internal static string NoNameSet {
+            get {
+                return ResourceManager.GetString("NoNameSet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The data was written by a later version of this program. It cannot be loaded by this version of the program..
+        /// </summary>
+        internal static string PersistenceVersionTooNew {
+            get {
+                return ResourceManager.GetString("PersistenceVersionTooNew", resourceCulture);
+            }
+        }
     }
 }

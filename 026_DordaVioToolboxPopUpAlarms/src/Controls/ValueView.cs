@@ -1,3 +1,4 @@
+using DordaVio.Toolbox.Controls.Definitions;
 using DordaVio.Toolbox.PopUpAlarms.Definitions;
 using System;
 using System.Globalization;

@@ -128,7 +128,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
                 // Find those alarms that have any triggered state
                 return from o in Outings
                        from a in o.Alarms
-                       where a.TriggerState != Definitions.TriggerState.None
+                       where a.TriggerState != TriggerState.Healthy
                        select a;
             }
         }

@@ -39,7 +39,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
       // WorstBreachValue stays at zero.
       switch (m_alarm.Condition.ComparisonType)
       {
-        case ComparisonType.BitField:
+        case ComparisonType.BitFieldComparison:
           m_comparisonEvaluator = new BitFieldComparisonEvaluator(Outing, ((BitFieldComparison)m_alarm.Condition.Comparison));
           break;
         case ComparisonType.ChannelComparison:

@@ -15,7 +15,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
             // The threshold is converted to SI once so that it can be compared directly with
             // channel values, which are taken to be in SI. Changing the comparison value after
             // construction has no effect.
-            ComparisonValueInSI = UnitsDatabase.Instance.Convert(comparison.ComparisonValue.Contents, comparison.ComparisonValue.Quantity, comparison.ComparisonValue.Unit, Unit.KilogramMeterSecondAmpere);
+            ComparisonValueInSI = UnitsDatabase.Instance.Convert(comparison.ComparisonValue.Contents, comparison.ComparisonValue.Quantity, comparison.ComparisonValue.Unit, Unit.SI);
             // Evaluates at once in case the channel already holds a value, so the state does not
             // wait for the next change.
             Evaluate();

@@ -108,11 +108,11 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
             {
                 // Before the trigger, incoming values are ignored and Value stays at its last
                 // value, which is 0 if none has arrived yet.
-                case TriggerState.BeforeTrigger:
+                case TriggerState.Healthy:
                     break;
 
-                case TriggerState.AfterTrigger:
-                case TriggerState.LiveValue:
+                case TriggerState.Latched:
+                case TriggerState.Triggered:
                     // HasValue raises no notification of its own; listeners find out about it only
                     // through ValueChanged.
                     HasValue = m_displayChannel.Data.HasValue;

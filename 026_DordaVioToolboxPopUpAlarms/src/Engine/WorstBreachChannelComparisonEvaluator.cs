@@ -138,7 +138,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void m_evaluator_TriggerStateChanged(object sender, EventArgs e)
         {
-            if (m_evaluator.TriggerState == TriggerState.Cleared)
+            if (m_evaluator.TriggerState == TriggerState.Healthy)
             {
                 // Resetting to the limit starts the next breach from the threshold, so the first
                 // breaching sample always counts as worse.

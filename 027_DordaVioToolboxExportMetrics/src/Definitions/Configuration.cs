@@ -169,10 +169,10 @@ namespace DordaVio.Toolbox.Export.Metrics.Definitions
         }
 
         /// <summary>
-        /// Atfx and Vbox fix their own layout. LayoutMode is still kept and saved for them but is
-        /// not meant to be edited.
+        /// A format that fixed its own layout would keep LayoutMode saved but not editable; none of
+        /// the formats exported here (020's FileFormat) does.
         /// </summary>
-        public bool CanChangeLayout => FileFormat != FileFormat.Atfx && FileFormat != FileFormat.Vbox;
+        public bool CanChangeLayout => true;
 
         private bool m_includeOutingProperties = true;
         public bool IncludeOutingProperties
@@ -304,9 +304,9 @@ namespace DordaVio.Toolbox.Export.Metrics.Definitions
             OutputFilePathOverrideChanged?.Invoke(this, EventArgs.Empty);
             OnPropertyChanged(nameof(OutputFilePathOverride));
             Configurations.FirePersistedStateChanged();
-            // The override path is only checked when auto export or manual override mode will use
-            // it, so other edits skip revalidation.
-            if (AutoExportEnabled || ManualExportFilePathMode == ManualExportFilePathMode.Override)
+            // The override path is only checked when auto export or a manual export to the
+            // predefined location will use it, so other edits skip revalidation.
+            if (AutoExportEnabled || ManualExportFilePathMode == ManualExportFilePathMode.Automatic)
                 Configurations.Validate();
         }
 
@@ -606,7 +606,7 @@ namespace DordaVio.Toolbox.Export.Metrics.Definitions
                 ClearPropertyError(nameof(Metrics));
             
             // OutputFilePathOverride
-            if (AutoExportEnabled || ManualExportFilePathMode == ManualExportFilePathMode.Override)
+            if (AutoExportEnabled || ManualExportFilePathMode == ManualExportFilePathMode.Automatic)
             {
                 var overrideSet = !string.IsNullOrWhiteSpace(OutputFilePathOverride);
                 // With no override, the export path comes from the parent's root and relative

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using DordaVio.Toolbox.Controls;
-using DordaVio.Toolbox.Controls.Engineering;
 using DordaVio.Toolbox.Controls.Definitions;
 
 namespace DordaVio.Toolbox.Export.Metrics.Definitions

@@ -6,7 +6,7 @@ namespace DordaVio.Toolbox.Export.Metrics.Exporters
     /// A data source for exporting metrics tables.
     /// </summary>
     internal class ConfigurationDataSource
-        : Displays.ISingleDataSelectionSource
+        : DordaVio.Toolbox.Displays.ISingleDataSelectionSource
         , IDisposable
     {
         public ConfigurationDataSource(

@@ -367,17 +367,17 @@ namespace DordaVio.Toolbox.Export.Metrics.Exporters
             switch(fileFormat)
             {
                 case FileFormat.Excel:
-                case FileFormat.ExcelDuplicates:
-                    return Excel.BrowseToSave(ref filePath, ref fileFormat);
+                case FileFormat.ExcelXls:
+                    return Excel.BrowseToSave(ref filePath, out fileFormat);
 
                 case FileFormat.Matlab:
-                    return Matlab.BrowseToSave(ref filePath, ref fileFormat);
+                    return Matlab.BrowseToSave(ref filePath, out fileFormat);
 
-                case FileFormat.Ascii:
-                    return TabDelimitedAscii.BrowseToSave(ref filePath, ref fileFormat);
+                case FileFormat.TabDelimitedAscii:
+                    return TabDelimitedAscii.BrowseToSave(ref filePath, out fileFormat);
 
                 case FileFormat.Xml:
-                    return Xml.BrowseToSave(ref filePath, ref fileFormat);
+                    return DordaVio.Toolbox.Metrics.Export.Xml.BrowseToSave(ref filePath, out fileFormat);
 
                 default:
                     return false;

@@ -8,7 +8,7 @@ namespace DordaVio.Toolbox.Export.Metrics.Exporters
     /// </summary>
     internal interface IExporterCallback
     {
-        bool ContinueWithMissingMetrics(Definitions.Configuration configuration, IEnumerable<Research.DataAnalysis.QuantifiedName> unavailableNames, TriggerType triggerType);
+        bool ContinueWithMissingMetrics(Definitions.Configuration configuration, IEnumerable<DordaVio.DataAnalysis.QuantifiedName> unavailableNames, TriggerType triggerType);
 
         void OnDataLoaded(Exporter exporter, bool success);
     }

@@ -1,6 +1,7 @@
 // The words the user sees for laps, in/out laps and so on, in the capitalisation asked for: the
 // plain words, as no brand table is held here.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace DordaVio.Toolbox.Branding
@@ -76,6 +77,34 @@ namespace DordaVio.Toolbox.Branding
             }
         }
 
+        /// <summary>
+        /// The outing properties a metric export's relative path can name, as "&lt;token&gt;".
+        /// </summary>
+        public IEnumerable<RelativePathToken> RelativePathTokens
+        {
+            get
+            {
+                return new[]
+                {
+                    new RelativePathToken("OutingDateTime", "Date", "date", "The date of the outing", new DateTime(2024, 5, 1), "yyyy-MM-dd"),
+                    new RelativePathToken("TrackName", "Track", "track", "The track name", "Snetterton", null),
+                    new RelativePathToken("DriverName", "Driver", "driver", "The driver's name", "Sam Driver", null),
+                    new RelativePathToken("CarName", "Car", "car", "The car name", "Car 1", null),
+                    new RelativePathToken("SessionNumber", "Session", "session", "The session number", 1, null),
+                    new RelativePathToken("OutingNumber", "Outing", "outing", "The outing number", 3, null),
+                    new RelativePathToken("EngineTest", GetBrandedText(BrandingText.Engine, BrandingCapitalisation.TitleCase) + " Test", "enginetest", "Outing or " + GetBrandedText(BrandingText.Engine, BrandingCapitalisation.Lower) + " test", 0, null),
+                };
+            }
+        }
+
+        /// <summary>
+        /// Relative paths offered for the export files, made of <see cref="RelativePathTokens"/>.
+        /// </summary>
+        public IEnumerable<string> RelativePathSuggestions
+        {
+            get { return new[] { @"<date>\<track>\<driver>.<outing>", @"<track>\<date>.<car>.<outing>" }; }
+        }
+
         private static string Plural(string word)
         {
             return word.EndsWith("s", StringComparison.Ordinal) ? word : word + "s";
@@ -84,5 +113,34 @@ namespace DordaVio.Toolbox.Branding
         public void Dispose()
         {
         }
+    }
+
+    /// <summary>
+    /// An outing property as a token of a relative path: the property's name, the token's name,
+    /// text and description, a value for previews and the format its value is written in.
+    /// </summary>
+    public sealed class RelativePathToken
+    {
+        public RelativePathToken(string property, string name, string token, string description, object exampleValue, object converterParameter)
+        {
+            Property = property;
+            Name = name;
+            Token = token;
+            Description = description;
+            ExampleValue = exampleValue;
+            ConverterParameter = converterParameter;
+        }
+
+        public string Property { get; }
+
+        public string Name { get; }
+
+        public string Token { get; }
+
+        public string Description { get; }
+
+        public object ExampleValue { get; }
+
+        public object ConverterParameter { get; }
     }
 }

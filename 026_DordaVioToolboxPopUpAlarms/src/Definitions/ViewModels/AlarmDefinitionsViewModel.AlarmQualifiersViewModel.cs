@@ -2,7 +2,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
 {
   using System;
   using System.Linq;
-  using Controls.Utility;
+  using Toolbox.Controls.Utility;
 
   /// <summary>
   /// Defines a UI for selecting whether a <see cref="Qualifier"/>

@@ -4,8 +4,8 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
   using System.Collections.Generic;
   using System.Linq;
   using System.Windows.Media;
-  using Controls.Definitions.ViewModels;
-  using Controls.Utility;
+  using Toolbox.Controls.Definitions.ViewModels;
+  using Toolbox.Controls.Utility;
 
   /// <summary>
   /// A UI for modifying <see cref="Alarm"/>s.

@@ -1,13 +1,13 @@
 namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
 {
   using System.Linq;
-  using Controls.Utility;
+  using Toolbox.Controls.Utility;
 
   /// <summary>
   /// A view model class used to export <see cref="Alarm"/> objects.
   /// </summary>
   public sealed class ExportAlarmsViewModel :
-    Controls.Definitions.ViewModels.ExportViewModel
+    Toolbox.Controls.Definitions.ViewModels.ExportViewModel
   {
     #region Fields
 
@@ -25,11 +25,11 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
       m_definitions = definitions;
       Alarms = new CollectionViewModel<Alarm, ExportAlarmViewModel>(m_definitions.Alarms,
         member => new ExportAlarmViewModel(member), vm => vm.Alarm);
-      AddCollection(DefinitionsResources.AlarmsSection, new Controls.Definitions.ViewModels.ImportExportCollection(Alarms.Items));
+      AddCollection(DefinitionsResources.AlarmsSection, new Toolbox.Controls.Definitions.ViewModels.ImportExportCollection(Alarms.Items));
 
       Qualifiers = new CollectionViewModel<Qualifier, ExportQualifierViewModel>(m_definitions.Qualifiers,
         member => new ExportQualifierViewModel(member), vm => vm.Qualifier);
-      AddCollection(DefinitionsResources.QualifiersSection, new Controls.Definitions.ViewModels.ImportExportCollection(Qualifiers.Items));
+      AddCollection(DefinitionsResources.QualifiersSection, new Toolbox.Controls.Definitions.ViewModels.ImportExportCollection(Qualifiers.Items));
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
     }
 
     /// <inheritdoc/>
-    protected override Controls.Definitions.Definitions CloneSelectedDefinitions()
+    protected override Toolbox.Controls.Definitions.Definitions CloneSelectedDefinitions()
     {
       var clone = new AlarmDefinitions();
       // Only selected alarms are exported; if nothing is selected the returned definitions are
@@ -87,7 +87,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
   /// A wrapper for export <see cref="Alarm"/>s.
   /// </summary>
   public class ExportAlarmViewModel :
-    Controls.Definitions.ViewModels.ImportExportDefinitionViewModel
+    Toolbox.Controls.Definitions.ViewModels.ImportExportDefinitionViewModel
   {
     internal ExportAlarmViewModel(Alarm alarm)
       : base(alarm)
@@ -111,7 +111,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
   /// A wrapper for export <see cref="Qualifier"/>s.
   /// </summary>
   public class ExportQualifierViewModel :
-    Controls.Definitions.ViewModels.ImportExportDefinitionViewModel
+    Toolbox.Controls.Definitions.ViewModels.ImportExportDefinitionViewModel
   {
     internal ExportQualifierViewModel(Qualifier qualifier)
       : base(qualifier)

@@ -2,7 +2,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
 {
   using System;
   using System.Linq;
-  using Controls.Utility;
+  using Toolbox.Controls.Utility;
 
   /// <summary>
   /// Utility class used to store relevant resources for importing and exporting alarm definitions.
@@ -24,7 +24,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
   /// Defines a class used to import alarm definitions.
   /// </summary>
   public sealed class ImportAlarmsViewModel :
-    Controls.Definitions.ViewModels.ImportViewModel
+    Toolbox.Controls.Definitions.ViewModels.ImportViewModel
   {
     #region Fields
 
@@ -34,8 +34,8 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
     /// </summary>
     readonly AlarmDefinitions m_definitions = new AlarmDefinitions();
     readonly AlarmDefinitions m_importTarget;
-    Controls.Definitions.ViewModels.ImportExportCollection m_alarms;
-    Controls.Definitions.ViewModels.ImportExportCollection m_qualifiers;
+    Toolbox.Controls.Definitions.ViewModels.ImportExportCollection m_alarms;
+    Toolbox.Controls.Definitions.ViewModels.ImportExportCollection m_qualifiers;
 
     #endregion
 
@@ -69,7 +69,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
       }, alarm => alarm.Alarm);
       // The alarm list shows only conflicting items, so the user sees just what needs resolving.
       Alarms.ItemsView.Filter = a => ((ImportAlarmViewModel)a).IsConflict;
-      m_alarms = new Controls.Definitions.ViewModels.ImportExportCollection(Alarms.Items);
+      m_alarms = new Toolbox.Controls.Definitions.ViewModels.ImportExportCollection(Alarms.Items);
       AddCollection(DefinitionsResources.AlarmsSection, m_alarms);
 
       Qualifiers = new CollectionViewModel<Qualifier, ImportQualifierViewModel>(m_definitions.Qualifiers, member =>
@@ -85,7 +85,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
       }, qualifier => qualifier.Qualifier);
       // The qualifier list likewise shows only conflicting items.
       Qualifiers.ItemsView.Filter = q => ((ImportQualifierViewModel)q).IsConflict;
-      m_qualifiers = new Controls.Definitions.ViewModels.ImportExportCollection(Qualifiers.Items);
+      m_qualifiers = new Toolbox.Controls.Definitions.ViewModels.ImportExportCollection(Qualifiers.Items);
       AddCollection(DefinitionsResources.QualifiersSection, m_qualifiers);
     }
 
@@ -261,7 +261,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
   /// A wrapper for import <see cref="Alarm"/>s.
   /// </summary>
   public sealed class ImportAlarmViewModel :
-    Controls.Definitions.ViewModels.ImportDefinitionViewModel
+    Toolbox.Controls.Definitions.ViewModels.ImportDefinitionViewModel
   {
     internal ImportAlarmViewModel(Alarm alarm)
       : base(alarm)

@@ -4,7 +4,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
   /// A wrapper for import <see cref="Qualifier"/>s.
   /// </summary>
   public sealed class ImportQualifierViewModel :
-    Controls.Definitions.ViewModels.ImportDefinitionViewModel
+    Toolbox.Controls.Definitions.ViewModels.ImportDefinitionViewModel
   {
     internal ImportQualifierViewModel(Qualifier qualifier)
       : base(qualifier)

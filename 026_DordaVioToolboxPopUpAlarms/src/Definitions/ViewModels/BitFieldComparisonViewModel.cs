@@ -180,7 +180,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
                         var bitFields = GetBitFields(false);
                         if (!bitFields.Contains(Comparison.BitField))
                         {
-                            SetPropertyError("BitFields", DefinitionsResources.NameNotFound);
+                            SetPropertyError("BitFields", DordaVio.Toolbox.Controls.Definitions.DefinitionsResources.NameNotFound);
                         }
                         else
                         {
@@ -189,7 +189,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
                                 var bitFieldEntries = GetBitFieldEntries(false);
                                 if (!bitFieldEntries.Contains(Comparison.BitFieldEntry))
                                 {
-                                    SetPropertyError("BitFieldEntries", DefinitionsResources.NameNotFound);
+                                    SetPropertyError("BitFieldEntries", DordaVio.Toolbox.Controls.Definitions.DefinitionsResources.NameNotFound);
                                 }
                             }
                         }
@@ -197,7 +197,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
                 }
                 else
                 {
-                    SetPropertyError("Comparison", DefinitionsResources.NameNotFound);
+                    SetPropertyError("Comparison", DordaVio.Toolbox.Controls.Definitions.DefinitionsResources.NameNotFound);
                 }
             }
         }

@@ -111,7 +111,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
 			} );
 
 			// Force the alarm state to match the evaluator.
-			IsTriggered = evaluator.TriggerState != TriggerState.NotTriggered;
+			IsTriggered = evaluator.TriggerState != TriggerState.Healthy;
 		}
 
 		// Inherit Summary
@@ -496,12 +496,12 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
 			// acknowledging an alarm keeps it visible until the condition clears.
 			switch ( Evaluator.TriggerState )
 			{
-				case TriggerState.NotTriggered:
+				case TriggerState.Healthy:
 					IsTriggered = false;
 					break;
 
-				case TriggerState.TriggeredButAcknowledged:
-				case TriggerState.TriggeredNotAcknowledged:
+				case TriggerState.Latched:
+				case TriggerState.Triggered:
 					IsTriggered = true;
 					break;
 
@@ -552,7 +552,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
 						m_allowBitFields = false;
 						break;
 
-					case ComparisonType.BitField:
+					case ComparisonType.BitFieldComparison:
 						BitFieldComparison bitComparison = (BitFieldComparison)comparison.Comparison;
 						bitField = bitComparison.BitField;
 						m_allowBitFields = true;
@@ -664,7 +664,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
 					UpdateSummarySuffix( (ChannelComparison)definition.Comparison );
 					break;
 
-				case ComparisonType.BitField:
+				case ComparisonType.BitFieldComparison:
 					UpdateSummarySuffix( (BitFieldComparison)definition.Comparison );
 					break;
 

@@ -189,7 +189,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
       else
       {
         double convertedValue =
-  UnitsDatabase.Instance.Convert(value, Definition.Name.Quantity, global::DordaVio.Unit.NoUnit, m_unit);
+  UnitsDatabase.Instance.Convert(value, Definition.Name.Quantity, global::DordaVio.Unit.SI, m_unit);
 
         // A "F2" format rounds 12.345 to "12.35", using the current culture's decimal separator.
         formattedValue = convertedValue.ToString("F" + m_decimalPlaces, CultureInfo.CurrentCulture);
