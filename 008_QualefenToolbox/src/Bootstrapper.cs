@@ -5,7 +5,6 @@ using System.Windows;
 using Qualefen.Toolbox.Accounts;
 using Qualefen.Toolbox.Infrastructure;
 using Qualefen.Toolbox.Properties;
-using Qualefen.Toolbox.Repositories;
 using Qualefen.Toolbox.ViewModels;
 using Qualefen.UI;
 using Microsoft.Practices.Prism.Modularity;

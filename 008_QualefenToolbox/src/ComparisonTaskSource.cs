@@ -1,4 +1,5 @@
 using System;
+using DordaVio;
 using DordaVio.DataAnalysis;
 using Qualefen.Infrastructure;
 using DordaVio.Toolbox;
@@ -19,7 +20,7 @@ namespace Qualefen.Toolbox {
         /// <param name="comparisonModeManager">The comparison mode manager instance.</param>
         /// <param name="channelAliasResolver">The resolver used to find the distance channel.</param>
         public ComparisonTaskSource(Task task, ADM source, IDistanceModeManager distanceModeManager, IComparisonModeManager comparisonModeManager, ChannelAliasResolver channelAliasResolver)
-            : base(task, source, distanceModeManager, comparisonModeManager, StartFinishLineMode.Auto) {
+            : base(task, source, distanceModeManager, comparisonModeManager, StartFinishLineMode.FromDatum) {
             m_channelAliasResolver = channelAliasResolver;
             // The channels depend on what the distance alias resolves to, so they are rebuilt
             // whenever that alias changes.

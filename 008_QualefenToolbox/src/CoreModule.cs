@@ -105,6 +105,10 @@ namespace Qualefen.Toolbox
             MapDataProvider mapDataProvider = new MapDataProvider(m_eventAggregator);
             m_container.RegisterInstance<MapDataProvider>(mapDataProvider);
 
+            // The start/finish line extension registers its creator with the task extensions in its
+            // static constructor; that must run before the tasks below list their extensions.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(DordaVio.Toolbox.PdrStartFinishLineTaskExtension).TypeHandle);
+
             m_adm = new TbxADM(false)
             {
                 OutingSortField = OutingSortField.EventDateTime,

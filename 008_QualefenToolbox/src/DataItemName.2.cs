@@ -112,3 +112,23 @@ namespace Qualefen.Toolbox
         }
     }
 }
+
+namespace Qualefen.Toolbox
+{
+    /// <summary>
+    /// Lets a plain string stand where a DataItemName is expected.
+    /// </summary>
+    public class DataItemNameTypeConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            var str = value as string;
+            return str != null ? new DataItemName(str) : base.ConvertFrom(context, culture, value);
+        }
+    }
+}

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Qualefen.Toolbox.Infrastructure;
-using Qualefen.Toolbox.Infrastructure.DisplayUnits;
-using Qualefen.Toolbox.Resources;
 using DordaVio;
 using DordaVio.DataAnalysis;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace Qualefen.Toolbox.Media
 {
@@ -19,6 +20,57 @@ namespace Qualefen.Toolbox.Media
 		CMFCopy* m_pMfCopy;
 
 		#endregion
+
+		/// <summary>
+		/// Starts Media Foundation, then creates the native copier.
+		/// </summary>
+		public MFCopyWrapper()
+		{
+			Marshal.ThrowExceptionForHR(NativeMethods.MFStartup());
+			m_mfStartupCalled = true;
+			m_pMfCopy = NativeMethods.MFCopy_Create();
+		}
+
+		/// <summary>
+		/// The audio formats whose encoder is installed, looked up once.
+		/// </summary>
+		public static IList<SupportedFormat<AudioFormat>> SupportedAudioFormats
+		{
+			get
+			{
+				if (s_supportedAudioFormats == null)
+				{
+					List<SupportedFormat<AudioFormat>> formats = new List<SupportedFormat<AudioFormat>>();
+					// MFAudioFormat_AAC
+					Guid aac = new Guid("00001610-0000-0010-8000-00AA00389B71");
+					if (NativeMethods.MFCopy_IsAudioEncoderAvailable(aac))
+						formats.Add(new SupportedFormat<AudioFormat>(AudioFormat.AAC, aac));
+					s_supportedAudioFormats = formats;
+				}
+				return s_supportedAudioFormats;
+			}
+		}
+
+		public int SetTargetAudioFormat(Guid subType)
+		{
+			// sets the audio subtype the audio streams are encoded to
+			return NativeMethods.MFCopy_SetTargetAudioFormat(m_pMfCopy, subType);
+		}
+
+		public int Copy(String sourcePath, String targetPath)
+		{
+			// transcodes the source media into the target file with the settings made so far
+			if (String.IsNullOrEmpty(sourcePath))
+			{
+				throw new ArgumentNullException("sourcePath");
+			}
+			if (String.IsNullOrEmpty(targetPath))
+			{
+				throw new ArgumentNullException("targetPath");
+			}
+
+			return NativeMethods.MFCopy_Copy(m_pMfCopy, sourcePath, targetPath);
+		}
 
 		/// <summary>
 		/// The native copier is destroyed before Media Foundation is shut down. Each step clears

@@ -10,6 +10,11 @@ namespace Microsoft.Maps.MapControl.WPF
         {
         }
 
+        public Location(double latitude, double longitude)
+            : this(latitude, longitude, 0)
+        {
+        }
+
         public Location(double latitude, double longitude, double altitude)
         {
             Latitude = latitude;

@@ -170,7 +170,7 @@ namespace Qualefen.Toolbox.Accounts
             initializer.ApplicationName = Assembly.GetExecutingAssembly().GetName().Name;
 
             var oAuth2Service = new Oauth2Service(initializer);
-            Userinfoplus userInfo = null;
+            Userinfo userInfo = null;
             try
             {
                 // If this fails, the names and e-mail are left unchanged and only LoginMessage

@@ -57,6 +57,29 @@ namespace Qualefen.Toolbox.Analysis
             }
 
             /// <summary>
+            /// The first source's value, or the second's where the first is NaN; false when either
+            /// source has no value at the time.
+            /// </summary>
+            public override bool GetValueAtTime(long nTime, ref double dValue)
+            {
+                bool isValueValid = false;
+
+                if (this.Sources[0] != null && this.Sources[1] != null)
+                {
+                    double value1 = 0;
+                    double value2 = 0;
+
+                    isValueValid = ((ValueProvider)this.Sources[0]).GetValueAtTime(nTime, ref value1);
+                    isValueValid &= ((ValueProvider)this.Sources[1]).GetValueAtTime(nTime, ref value2);
+
+                    if (isValueValid)
+                        dValue = double.IsNaN(value1) ? value2 : value1;
+                }
+
+                return isValueValid;
+            }
+
+            /// <summary>
             /// Reports no channel dependencies, so the parent statistic does not track channels
             /// through this node.
             /// </summary>

@@ -1,6 +1,5 @@
 #region Using directives
 
-using Qualefen.Toolbox.Extensions;
 using Qualefen.Toolbox.Views;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;

@@ -9,7 +9,6 @@ using System.Collections.ObjectModel;
 using Microsoft.Practices.Prism;
 using DordaVio.DataAnalysis;
 using DordaVio.Toolbox;
-using DordaVio.Toolbox.Data;
 using DordaVio.Toolbox.Displays;
 using Qualefen.Toolbox.Controls;
 using Qualefen.Toolbox.Infrastructure;

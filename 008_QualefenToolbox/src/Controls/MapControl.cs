@@ -323,7 +323,7 @@ namespace Qualefen.Toolbox.Controls
                 // ZoomOut reapplies the fit only when points have fallen out of view, which after
                 // shrinking means zooming out. ZoomInAndOut always refits, so growing the control
                 // also zooms in.
-                if (ZoomOnResizeMode != MapZoomOnResizeMode.DoNotZoom)
+                if (ZoomOnResizeMode != MapZoomOnResizeMode.None)
                     UpdateZoom(ZoomOnResizeMode == MapZoomOnResizeMode.ZoomInAndOut);
             }
         }

@@ -48,9 +48,9 @@ namespace Qualefen.Toolbox.Controls
             string itemValueStyle;
             if (m_includeInPerformanceRanking)
             {
-                // Only the region whose index equals BestValueIndex is highlighted; every other
+                // Only the region whose index equals HighlightValueIndex is highlighted; every other
                 // ranked region gets the default style.
-                itemValueStyle = (m_regionIndex == metricViewModel.BestValueIndex)
+                itemValueStyle = (m_regionIndex == metricViewModel.HighlightValueIndex)
                                      ? s_highlightedItemValueDefaultStyle
                                      : s_itemValueDefaultStyle;
             }

@@ -1,4 +1,3 @@
-using Qualefen.Toolbox.Collections;
 using Qualefen.Toolbox.Models;
 using Qualefen.Toolbox.Tracks;
 using Microsoft.Maps.MapControl.WPF;

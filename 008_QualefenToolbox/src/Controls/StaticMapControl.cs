@@ -1,6 +1,5 @@
 using Qualefen.Toolbox;
 using System.Windows;
-using Microsoft.Maps.MapControl.WPF.Design;
 using Microsoft.Maps.MapControl.WPF;
 namespace Qualefen.Toolbox.Controls
 {

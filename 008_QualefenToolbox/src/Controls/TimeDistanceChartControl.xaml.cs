@@ -337,7 +337,7 @@ namespace Qualefen.Toolbox.Controls
         /// </summary>
         public static readonly DependencyProperty MarkerTypeProperty = DependencyProperty.Register(
             "MarkerType", typeof(MarkerType), typeof(TimeDistanceChartControl),
-            new PropertyMetadata(MarkerType.Arrow, OnMarkerTypeChanged));
+            new PropertyMetadata(MarkerType.Splits, OnMarkerTypeChanged));
 
         /// <summary>
         /// Gets or sets the value of the MarkerType property
@@ -545,9 +545,9 @@ namespace Qualefen.Toolbox.Controls
 
         #region Default Values
 
-        private static readonly Appearance DefaultAppearance = Appearance.Normal;
+        private static readonly Appearance DefaultAppearance = Appearance.Flat;
         private static readonly BorderStyle DefaultBorderStyle = BorderStyle.None;
-        private static readonly EventColorScheme DefaultEventColorScheme = EventColorScheme.Segment;
+        private static readonly EventColorScheme DefaultEventColorScheme = EventColorScheme.EventColor;
         private static readonly bool DefaultShowCursorValues = true;
         private static readonly bool DefaultShowSegmentLabels = false;
         private static readonly bool DefaultShowSplitsBar = false;

@@ -14,7 +14,7 @@ namespace Qualefen.Toolbox.Models
         /// <param name="name">The name.</param>
         /// <param name="locations">The locations.</param>
         public CornerMapSegmentModel(string name, LocationCollection locations)
-            : base(MapSegmentType.Corner, name, locations)
+            : base(null, MapSegmentType.Corner, name, locations)
         {
         }
     }

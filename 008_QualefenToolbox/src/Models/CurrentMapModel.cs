@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using Qualefen.Infrastructure;
 using Qualefen.Toolbox.Infrastructure;
-using Qualefen.Toolbox.Models.DataManagement;
 using Microsoft.Maps.MapControl.WPF;
 using DordaVio;
 using DordaVio.DataAnalysis;
@@ -257,7 +256,7 @@ namespace Qualefen.Toolbox.Models
                     MapModel.MapModelSegmentType type;
                     switch (datumSegment.Type)
                     {
-                        case DordaVio.DataAnalysis.MapSegmentType.Left:
+                        case DordaVio.DataAnalysis.MapSegmentType.Corner:
                             type = MapModel.MapModelSegmentType.Left;
                             break;
                         case DordaVio.DataAnalysis.MapSegmentType.Straight:

@@ -14,7 +14,7 @@ namespace Qualefen.Toolbox.Models
             // The field is set directly rather than through the property, so no change event is
             // raised during construction; the initial value must match the current track type
             // before any listener subscribes.
-            m_allowMultiSelect = TaskSource.StartFinishLineTaskExtension.TrackType == TrackType.EuropeanFullDistanceTrack;
+            m_allowMultiSelect = TaskSource.StartFinishLineTaskExtension.TrackType == TrackType.Open;
             // Subscribes to the extension's event, which would keep this model alive; Dispose
             // removes the handler.
             TaskSource.StartFinishLineTaskExtension.TrackTypeChanged += TaskSource_StartFinishLineTaskExtension_TrackTypeChanged;
@@ -63,7 +63,7 @@ namespace Qualefen.Toolbox.Models
 
         private void TaskSource_StartFinishLineTaskExtension_TrackTypeChanged(object sender, EventArgs e)
         {
-            AllowMultiSelect = TaskSource.StartFinishLineTaskExtension.TrackType == TrackType.EuropeanFullDistanceTrack;
+            AllowMultiSelect = TaskSource.StartFinishLineTaskExtension.TrackType == TrackType.Open;
         }
     }
 }

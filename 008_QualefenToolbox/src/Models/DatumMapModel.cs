@@ -1,7 +1,5 @@
 using System;
 using Qualefen.Toolbox.Infrastructure;
-using Qualefen.Toolbox.Miscellaneous;
-using Qualefen.Toolbox.Models.DataManagement;
 using System.Windows;
 using Microsoft.Maps.MapControl.WPF;
 using DordaVio;

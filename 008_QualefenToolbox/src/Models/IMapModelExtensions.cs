@@ -52,9 +52,9 @@ namespace Qualefen.Toolbox.Models
             foreach (var segment in mapModel.Segments)
             {
                 var modelSegment = new TrackSegment();
-                // Only InCorner becomes a Corner; every other map segment type, whether known now
+                // Only Corner becomes a Corner; every other map segment type, whether known now
                 // or added later, becomes a Straight.
-                modelSegment.Type = segment.Type == DordaVio.DataAnalysis.MapSegmentType.InCorner ? TrackSegmentType.Corner : TrackSegmentType.Straight;
+                modelSegment.Type = segment.Type == DordaVio.DataAnalysis.MapSegmentType.Corner ? TrackSegmentType.Corner : TrackSegmentType.Straight;
                 modelSegment.Name = segment.Name;
                 // Points are added in the order of the segment's locations, so that order is the
                 // track order.

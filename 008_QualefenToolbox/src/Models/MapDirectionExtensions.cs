@@ -1,7 +1,6 @@
 using Qualefen.Toolbox.Tracks;
 using DordaVio;
 using DordaVio.Diagnostics;
-using DordaVio.Text;
 
 namespace Qualefen.Toolbox.Models
 {

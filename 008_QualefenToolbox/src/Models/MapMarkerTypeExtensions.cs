@@ -1,8 +1,6 @@
 using Qualefen.Toolbox.Tracks;
 using DordaVio;
 using DordaVio.Diagnostics;
-using DordaVio.DiagnosticsAndTest;
-using DordaVio.Text;
 
 namespace Qualefen.Toolbox.Models
 {

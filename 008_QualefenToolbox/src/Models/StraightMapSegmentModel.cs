@@ -14,7 +14,7 @@ namespace Qualefen.Toolbox.Models
         /// <param name="name">The name.</param>
         /// <param name="locations">The locations.</param>
         public StraightMapSegmentModel(string name, LocationCollection locations)
-            : base(MapSegmentType.Straight, name, locations)
+            : base(null, MapSegmentType.Straight, name, locations)
         {
         }
     }

@@ -282,7 +282,7 @@ namespace Qualefen.Toolbox.Models
 
                     if (regions.Any())
                     {
-                        bool isFastestLap = (TaskSource.StartFinishLineTaskExtension.TrackType == DordaVio.Toolbox.TrackType.FastestLap);
+                        bool isFastestLap = (TaskSource.StartFinishLineTaskExtension.TrackType == DordaVio.Toolbox.TrackType.Closed);
 
                         // On fastest-lap tracks the first and last regions are the out-lap and
                         // in-lap, so they are left out of the search and the shortest remaining

@@ -16,7 +16,7 @@ namespace Qualefen.Toolbox.ViewModels
         public AboutViewModel()
         {
             string ignore = null;
-            VersionInfoHelper.GetAppVersionInfo(ref m_title, ref ignore, ref m_currentVersionDescription, ref m_copyright);            
+            VersionInfoHelper.GetAppVersionInfo(out m_title, out ignore, out m_currentVersionDescription, out m_copyright);            
         }
 
         public string ApplicationTitle

@@ -100,7 +100,7 @@ namespace Qualefen.Toolbox.ViewModels
             set
             {
                 // Write and notify only on a real change. Assigning false to a type that is
-                // neither Straight nor Arc does nothing, because the guard sees no change.
+                // neither Straight nor Corner does nothing, because the guard sees no change.
                 if (value != this.IsStraight)
                 {
                     if (value)
@@ -109,7 +109,7 @@ namespace Qualefen.Toolbox.ViewModels
                     }
                     else
                     {
-                        this.MapSegment.Type = MapSegmentType.Arc;
+                        this.MapSegment.Type = MapSegmentType.Corner;
                     }
 
                     this.RaisePropertyChanged(() => this.IsStraight);
@@ -141,7 +141,7 @@ namespace Qualefen.Toolbox.ViewModels
                     this.m_displayUnit = Unit.Feet;
                     break;
                 case UnitScheme.Metric:
-                    this.m_displayUnit = Unit.Meters;
+                    this.m_displayUnit = Unit.Metre;
                     break;
                 case UnitScheme.Unknown:
                 default:

@@ -289,12 +289,12 @@ namespace Qualefen.Toolbox.ViewModels
 
             if (GetSIValue(ref displayValue))
             {
-                // Converting from Unit.Undefined means converting from SI. If the quantity or the
+                // Converting from Unit.SI means converting from SI. If the quantity or the
                 // target unit is undefined, the SI value is shown unconverted.
-                if (m_metric.Quantity != Quantity.Undefined && m_properties.Unit != Unit.Undefined)
+                if (m_metric.Quantity != Quantity.Undefined && m_properties.Unit != Unit.SI)
                 {
                     // convert from SI units to selected units
-                    displayValue = UnitsDatabase.Instance.Convert(displayValue, m_metric.Quantity, Unit.Undefined, m_properties.Unit);
+                    displayValue = UnitsDatabase.Instance.Convert(displayValue, m_metric.Quantity, Unit.SI, m_properties.Unit);
                 }
 
                 isAvailable = true;
@@ -318,7 +318,7 @@ namespace Qualefen.Toolbox.ViewModels
         
         /// <summary>
         /// Returns null for NaN. A time quantity becomes a TimeSpan read in the display unit, with
-        /// Unit.Undefined taken as seconds. For example, 1.5 in Unit.Minute becomes 90 seconds. The
+        /// Unit.SI taken as seconds. For example, 1.5 in Unit.Minute becomes 90 seconds. The
         /// TimeSpan.From* methods throw OverflowException for values beyond TimeSpan's range.
         /// </summary>
         public String FormatValue(Double displayValue)
@@ -338,7 +338,7 @@ namespace Qualefen.Toolbox.ViewModels
                             ts = TimeSpan.FromMilliseconds(displayValue);
                             break;
 
-                        case Unit.Undefined:
+                        case Unit.SI:
                             ts = TimeSpan.FromSeconds(displayValue);
                             break;
 

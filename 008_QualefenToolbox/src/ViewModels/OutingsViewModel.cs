@@ -17,7 +17,6 @@ using Microsoft.Win32;
 
 using DordaVio;
 using DordaVio.DataAnalysis;
-using DordaVio.DataAnalysis.Plotting;
 
 using Qualefen.Infrastructure;
 using Qualefen.Toolbox.Models;

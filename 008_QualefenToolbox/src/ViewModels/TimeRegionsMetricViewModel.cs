@@ -239,7 +239,7 @@ namespace Qualefen.Toolbox.ViewModels
 
                         // Attempt to get the display value for this region.
                         double displayValue = double.NaN;
-                        if (GetDisplayValue(out displayValue))
+                        if (GetDisplayValue(ref displayValue))
                         {
                             // Format and add the value to the results collection
                             values.Add(FormatValue(displayValue));

@@ -187,7 +187,7 @@ namespace Qualefen.Toolbox.ViewModels
         {
             get
             {
-                return UnitsDatabase.Instance.Convert(Track.Length, Quantity.Distance, Unit.Meter, m_lengthDisplayUnit);
+                return UnitsDatabase.Instance.Convert(Track.Length, Quantity.Distance, Unit.Metre, m_lengthDisplayUnit);
             }
 
             set
@@ -198,7 +198,7 @@ namespace Qualefen.Toolbox.ViewModels
                     throw new ArgumentOutOfRangeException();
                 }
 
-                double convertedValueNormalized = UnitsDatabase.Instance.Convert(value, Quantity.Distance, m_lengthDisplayUnit, Unit.Meter);
+                double convertedValueNormalized = UnitsDatabase.Instance.Convert(value, Quantity.Distance, m_lengthDisplayUnit, Unit.Metre);
                 // A value that converts to the current length changes nothing and does not mark
                 // the track as changed.
                 if (convertedValueNormalized != Track.Length)
@@ -780,11 +780,11 @@ namespace Qualefen.Toolbox.ViewModels
             {
                 case UnitScheme.Metric:
                 case UnitScheme.ImperialUK:
-                    m_lengthDisplayUnit = Unit.Meter;
+                    m_lengthDisplayUnit = Unit.Metre;
                     break;
 
                 case UnitScheme.ImperialUS:
-                    m_lengthDisplayUnit = Unit.Foot;
+                    m_lengthDisplayUnit = Unit.Feet;
                     break;
 
                 default:
@@ -927,7 +927,7 @@ namespace Qualefen.Toolbox.ViewModels
             MapSegmentModel segment = (MapSegmentModel)sender;
             int index = TrackMap.Segments.IndexOf(segment);
             TrackSegment trackSegment = TrackMap.Track.Segments.ElementAt(index);
-            trackSegment.Type = segment.Type;
+            trackSegment.Type = segment.Type == DordaVio.DataAnalysis.MapSegmentType.Corner ? TrackSegmentType.Corner : TrackSegmentType.Straight;
             IsSaveRequired = true;
         }
 

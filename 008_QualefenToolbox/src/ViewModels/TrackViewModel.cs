@@ -75,12 +75,12 @@ namespace Qualefen.Toolbox.ViewModels
                         switch (m_unitSchemeManager.UnitScheme)
                         {
                             case UnitScheme.US: defaultDistanceUnit = Unit.Mile; break;
-                            case UnitScheme.EU: case UnitScheme.Metric: defaultDistanceUnit = Unit.Kilometer; break;
+                            case UnitScheme.Metric: defaultDistanceUnit = Unit.Kilometre; break;
                             // Any scheme added later throws here instead of silently showing
                             // meters.
                             default: throw new UnexpectedEnumValueException("unitSchemeManager.UnitScheme", (int)m_unitSchemeManager.UnitScheme, typeof(UnitScheme));
                         }
-                        double lengthConvertedUnits = UnitsDatabase.Instance.Convert(lengthMeters, Quantity.Distance, Unit.Meter, defaultDistanceUnit);
+                        double lengthConvertedUnits = UnitsDatabase.Instance.Convert(lengthMeters, Quantity.Distance, Unit.Metre, defaultDistanceUnit);
                         string unitAbbreviation = UnitsDatabase.Instance.UnitAbbr(Quantity.Distance, defaultDistanceUnit);
                         // Two decimals in the UI culture, e.g. a 5793 m track under UnitScheme.US
                         // reads about "3.60" miles with the mile abbreviation.

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Practices.Unity;
-using Qualefen.Toolbox.ViewModels.Infrastructure;
 
 namespace Qualefen.Toolbox.Views
 {

@@ -1,14 +1,9 @@
 using System.Windows;
 
-using Pi.UI.Mvvm;
-using Pi.UI;
 
 using Qualefen.Toolbox.Controls;
 using Qualefen.Toolbox.Models;
 using Qualefen.Toolbox.ViewModels;
-using Qualefen.Toolbox.ViewModels.Infrastructure;
-using Qualefen.Toolbox.MediaPresentation;
-using Qualefen.Toolbox.Presentation;
 
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Unity;

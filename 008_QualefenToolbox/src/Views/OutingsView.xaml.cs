@@ -7,7 +7,6 @@ using DordaVio.DataAnalysis;
 
 using Qualefen.Toolbox.Models;
 using Qualefen.Toolbox.ViewModels;
-using Qualefen.Toolbox.ViewModels.Infrastructure;
 
 
 namespace Qualefen.Toolbox.Views

@@ -26,7 +26,7 @@ namespace Qualefen.Toolbox.Views
         /// Unity injects this after the constructor runs, so bindings see the view model only once
         /// it becomes the DataContext.
         /// </summary>
-        [Dependency]
+        [Microsoft.Practices.Unity.Dependency]
         public TracksViewModel ViewModel
         {
             // The cast throws if DataContext holds any other type.

@@ -84,13 +84,13 @@ namespace Qualefen.UI.Controls
         private void Item_IsSelectedChanged(object sender, EventArgs e)
         {
             SelectFromItems();
-            OnItemSelectedChanged((T)sender);
+            OnItemSelectedChanged();
         }
 
         /// <summary>
         /// Called when the collection selects or deselects an item.
         /// </summary>
-        protected virtual void OnItemSelectedChanged(T item)
+        protected virtual void OnItemSelectedChanged()
         {
         }
 

@@ -55,30 +55,39 @@ namespace DordaVio.DataAnalysis
 		public virtual DataSelection DataSelection
 		{
 			get { return m_dataSelection; }
-			set
+			set { SetDataSelection(value, true); }
+		}
+
+		/// <summary>
+		/// Sets the data selection as the property does; with raiseEvents false the state and data
+		/// change events are left to the caller.
+		/// </summary>
+		protected void SetDataSelection(DataSelection value, bool raiseEvents)
+		{
+			if (ReferenceEquals(value, m_dataSelection))
 			{
-				if (ReferenceEquals(value, m_dataSelection))
+				return;
+			}
+			DataSelectionChanging();
+			if (m_dataSelection != null)
+			{
+				m_dataSelection.Terminating -= DataSelectionTerminating;
+			}
+			m_dataSelection = value;
+			if (m_dataSelection != null)
+			{
+				m_dataSelection.Terminating += DataSelectionTerminating;
+			}
+			foreach (DataProvider source in m_sources)
+			{
+				if (source != null)
 				{
-					return;
+					source.DataSelection = value;
 				}
-				DataSelectionChanging();
-				if (m_dataSelection != null)
-				{
-					m_dataSelection.Terminating -= DataSelectionTerminating;
-				}
-				m_dataSelection = value;
-				if (m_dataSelection != null)
-				{
-					m_dataSelection.Terminating += DataSelectionTerminating;
-				}
-				foreach (DataProvider source in m_sources)
-				{
-					if (source != null)
-					{
-						source.DataSelection = value;
-					}
-				}
-				DataSelectionChanged(value);
+			}
+			DataSelectionChanged(value);
+			if (raiseEvents)
+			{
 				OnInternalStateChanging(EventArgs.Empty);
 				OnStateChanged(new StateChangedEventArgs(this));
 				OnDataChanged(new DataChangedEventArgs(this, TimeRegion.EntireOuting));

@@ -24,6 +24,11 @@ namespace Microsoft.Maps.MapControl.WPF.Core
     {
         public static event EventHandler<MapConfigurationLoadedEventArgs> Loaded;
 
+        public static void GetSection(string version, string sectionName, string culture, MapConfigurationCallback callback)
+        {
+            GetSection(version, sectionName, culture, null, callback, false);
+        }
+
         public static void GetSection(string version, string sectionName, string culture, string key, MapConfigurationCallback callback, bool reExecuteCallback)
         {
             Loaded?.Invoke(null, new MapConfigurationLoadedEventArgs(new InvalidOperationException("The map service cannot be reached.")));
