@@ -59,9 +59,11 @@ namespace DordaVio.Toolbox.AdvancedMath
         {
             int version = info.GetInt32("Version");
             // Older or equal versions are accepted. A newer version is refused, so data whose
-            // layout this code does not know is never read.
+            // layout this code does not know is never read. The refused instance first lets go of
+            // what this() took, the ownership of the shared manager above all.
             if (version > m_currentVersion)
             {
+                Dispose();
                 throw new SerializationException("This was saved by a more recent version of Advanced Math and cannot be understood");
             }
             m_advancedMathManager.Load(info, context);

@@ -831,7 +831,7 @@ namespace DordaVio.Toolbox.AdvancedMath
       List<String> folderSourceFiles = new List<string>();
       foreach (var folder in m_settingsHelper.Folders)
       {
-        if ((EmbeddedMathProperty.NoBuild == folder.Build) && Directory.Exists(folder.Source))
+        if ((FolderProperties.BuildFolder.Yes == folder.Build) && Directory.Exists(folder.Source))
         {
           var files = Directory.GetFiles(folder.Source, "*.cs");
           folderSourceFiles.AddRange(files);

@@ -93,7 +93,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 
             // Yields unit descriptions rather than unit values, in the database's order and
             // unsorted.
-            foreach (Research.Unit unit in s_db.Units(m_quantity))
+            foreach (DordaVio.Unit unit in s_db.Units(m_quantity))
             {
                 unitTypes.Add(s_db.UnitDesc(m_quantity, unit));
             }

@@ -154,7 +154,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                 {
                     m_qty = value;
 
-                    DordaVio.UnitsDatabase u = new Research.UnitsDatabase();
+                    DordaVio.UnitsDatabase u = new DordaVio.UnitsDatabase();
                     DordaVio.Unit unit;
                     // When the current unit text does not resolve, or is not valid for the new
                     // quantity, it is replaced by the quantity's default unit description.
@@ -192,25 +192,25 @@ namespace DordaVio.Toolbox.AdvancedMath
         /// </summary>
         public DordaVio.DataAnalysis.Scalar GetConstant()
         {
-            Research.Unit unit;
-            Research.DataAnalysis.Scalar sc = null;
+            DordaVio.Unit unit;
+            DordaVio.DataAnalysis.Scalar sc = null;
 
-            DordaVio.UnitsDatabase u = new Research.UnitsDatabase();
+            DordaVio.UnitsDatabase u = new DordaVio.UnitsDatabase();
             if (u.UnitFromUnitDesc(m_unit, out unit))
             {
                 switch (m_constantType)
                 {
                     case ConstantType.Automatic:
-                        sc = Research.DataAnalysis.Constant.GetConstant(m_constantName).Convert(m_qty, unit, Research.Unit.NoUnit);
+                        sc = DordaVio.DataAnalysis.Constant.GetConstant(m_constantName).Convert(m_qty, unit, DordaVio.Unit.SI);
                         break;
                     case ConstantType.Global:
-                        sc = Research.DataAnalysis.Constant.GetGlobalConstant(m_constantName).Convert(m_qty, unit, Research.Unit.NoUnit);
+                        sc = DordaVio.DataAnalysis.Constant.GetGlobalConstant(m_constantName).Convert(m_qty, unit, DordaVio.Unit.SI);
                         break;
                     case ConstantType.Outing:
-                        sc = Research.DataAnalysis.Constant.GetLocalConstant(m_constantName).Convert(m_qty, unit, Research.Unit.NoUnit);
+                        sc = DordaVio.DataAnalysis.Constant.GetLocalConstant(m_constantName).Convert(m_qty, unit, DordaVio.Unit.SI);
                         break;
                     case ConstantType.Value:
-                        sc = Research.DataAnalysis.Scalar.Constant(m_value, m_qty, unit);
+                        sc = DordaVio.DataAnalysis.Scalar.Constant(m_value, m_qty, unit);
                         break;
                     default:
                         break;

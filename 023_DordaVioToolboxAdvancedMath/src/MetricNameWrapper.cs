@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using DordaVio.Units;
 using DordaVio.DataAnalysis;
 using System.Windows.Forms;
 

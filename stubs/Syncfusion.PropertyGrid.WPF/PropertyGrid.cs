@@ -2,7 +2,9 @@
 // a list of the browsable properties of SelectedObject, one row each with its display name and an
 // editor bound to the property. An [Editor(typeof(T), typeof(E))] on the object's class or on a
 // property makes properties of type T edit with the BaseTypeEditor E; the others get a check
-// box (bool), a drop-down (enum) or a text box.
+// box (bool), a drop-down (enum) or a text box. A handler of AutoGeneratingPropertyGridItem may
+// rename, describe, make read-only or leave out a row; clicking into a row selects its property
+// item; a value set through the grid raises ValueChanged.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -19,7 +21,33 @@ namespace Syncfusion.Windows.PropertyGrid
         public static readonly DependencyProperty SelectedObjectProperty = DependencyProperty.Register("SelectedObject", typeof(object), typeof(PropertyGrid),
             new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).GenerateItems()));
 
+        public static readonly DependencyProperty SelectedPropertyItemProperty = DependencyProperty.Register("SelectedPropertyItem", typeof(PropertyItem), typeof(PropertyGrid),
+            new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).SelectedPropertyItemChanged?.Invoke(d, e)));
+
         public object SelectedObject { get => GetValue(SelectedObjectProperty); set => SetValue(SelectedObjectProperty, value); }
+
+        public PropertyItem SelectedPropertyItem { get => (PropertyItem)GetValue(SelectedPropertyItemProperty); set => SetValue(SelectedPropertyItemProperty, value); }
+
+        public PropertyExpandModes PropertyExpandMode { get; set; }
+
+        public Visibility SearchBoxVisibility { get; set; }
+
+        public Visibility ButtonPanelVisibility { get; set; }
+
+        public Visibility DescriptionPanelVisibility { get; set; }
+
+        public bool EnableGrouping { get; set; }
+
+        public event PropertyChangedCallback SelectedPropertyItemChanged;
+
+        /// <summary>Raised after a value was set through the grid.</summary>
+        public event EventHandler<ValueChangedEventArgs> ValueChanged;
+
+        /// <summary>Makes the rows again from SelectedObject.</summary>
+        public void RefreshPropertygrid()
+        {
+            GenerateItems();
+        }
 
         /// <summary>Raised for each property before its row is made; a handler may rename it.</summary>
         public event EventHandler<AutoGeneratingPropertyGridItemEventArgs> AutoGeneratingPropertyGridItem;
@@ -38,11 +66,18 @@ namespace Syncfusion.Windows.PropertyGrid
             {
                 if (!descriptor.IsBrowsable)
                     continue;
-                var e = new AutoGeneratingPropertyGridItemEventArgs(descriptor.DisplayName);
+                var item = new PropertyItem(selectedObject, descriptor) { DisplayName = descriptor.DisplayName, Description = descriptor.Description };
+                var e = new AutoGeneratingPropertyGridItemEventArgs(descriptor.DisplayName) { OriginalSource = item, ReadOnly = descriptor.IsReadOnly, Description = descriptor.Description, Category = descriptor.Category };
                 AutoGeneratingPropertyGridItem?.Invoke(this, e);
+                if (e.Cancel)
+                    continue;
+                item.DisplayName = e.DisplayName;
+                item.Description = e.Description;
+                item.IsReadOnly = e.ReadOnly;
+                item.ValueChanged += (sender, args) => ValueChanged?.Invoke(this, args);
 
-                var item = new PropertyItem(selectedObject, descriptor) { DisplayName = e.DisplayName };
                 var row = new PropertyViewItem { PropertyItem = item };
+                row.GotKeyboardFocus += (sender, args) => SelectedPropertyItem = item;
                 var editorAttribute = descriptor.Attributes.OfType<EditorAttribute>().Concat(classEditors)
                     .FirstOrDefault(a => Type.GetType(a.EditorTypeName) == descriptor.PropertyType);
                 var editorType = editorAttribute == null ? null : Type.GetType(editorAttribute.EditorBaseTypeName);
@@ -60,7 +95,7 @@ namespace Syncfusion.Windows.PropertyGrid
 
         private static FrameworkElement DefaultEditor(PropertyItem item, PropertyDescriptor descriptor)
         {
-            var binding = new Binding("Value") { Source = item, Mode = descriptor.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay };
+            var binding = new Binding("Value") { Source = item, Mode = item.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay };
             FrameworkElement editor;
             if (descriptor.PropertyType == typeof(bool))
             {
@@ -74,7 +109,7 @@ namespace Syncfusion.Windows.PropertyGrid
             }
             else
             {
-                editor = new TextBox { IsReadOnly = descriptor.IsReadOnly };
+                editor = new TextBox { IsReadOnly = item.IsReadOnly };
                 BindingOperations.SetBinding(editor, TextBox.TextProperty, binding);
             }
             return editor;
@@ -89,6 +124,58 @@ namespace Syncfusion.Windows.PropertyGrid
         }
 
         public string DisplayName { get; set; }
+
+        /// <summary>The property the row is made for (a PropertyItem).</summary>
+        public object OriginalSource { get; internal set; }
+
+        public bool Cancel { get; set; }
+
+        public bool ReadOnly { get; set; }
+
+        public string Description { get; set; }
+
+        public string Category { get; set; }
+
+        public PropertyExpandModes ExpandMode { get; set; }
+    }
+
+    public enum PropertyExpandModes
+    {
+        FlatMode,
+        NestedMode
+    }
+
+    public enum NestedPropertyDisplayMode
+    {
+        Default,
+        Hide,
+        Expand
+    }
+
+    /// <summary>How the grid shows the properties of a property's own value.</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Class)]
+    public class PropertyGridAttribute : Attribute
+    {
+        public NestedPropertyDisplayMode NestedPropertyDisplayMode { get; set; }
+    }
+
+    public class ValueChangedEventArgs : EventArgs
+    {
+        public ValueChangedEventArgs(PropertyItem property, object oldValue, object newValue)
+        {
+            Property = property;
+            OldValue = oldValue;
+            NewValue = newValue;
+        }
+
+        public PropertyItem Property { get; }
+        public object OldValue { get; }
+        public object NewValue { get; }
+    }
+
+    /// <summary>The list of rows in the grid's template.</summary>
+    public class PropertyView : ItemsControl
+    {
     }
 
     /// <summary>
@@ -108,17 +195,29 @@ namespace Syncfusion.Windows.PropertyGrid
 
         public string DisplayName { get; set; }
 
+        public string Name => m_descriptor.Name;
+
+        public string Description { get; set; }
+
+        public bool IsReadOnly { get; internal set; }
+
+        public PropertyDescriptor PropertyDescriptor => m_descriptor;
+
         public object Value
         {
             get => m_descriptor.GetValue(m_owner);
             set
             {
+                var oldValue = Value;
                 m_descriptor.SetValue(m_owner, value);
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
+                ValueChanged?.Invoke(this, new ValueChangedEventArgs(this, oldValue, value));
             }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        internal event EventHandler<ValueChangedEventArgs> ValueChanged;
     }
 
     /// <summary>

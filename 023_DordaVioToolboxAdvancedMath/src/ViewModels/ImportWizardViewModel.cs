@@ -1,12 +1,8 @@
 using Qualefen.UI;
-using DordaVio.Toolbox.AdvancedMath.Config.DataSourceConfig;
-using DordaVio.Toolbox.AdvancedMath.Helpers;
 using Syncfusion.Windows.Tools.Controls;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Forms;
-using AdvMath = DordaVio.Toolbox.AdvancedMath.Processing.AdvancedMath;
-using XmlConfigurationSectionHandler = DordaVio.Toolbox.AdvancedMath.Helpers.XmlConfigurationSectionHandler;
 
 namespace DordaVio.Toolbox.AdvancedMath.ViewModels
 {

@@ -1,6 +1,5 @@
 using DordaVio.DataAnalysis;
 using DordaVio.Toolbox.AdvancedMath.Interfaces;
-using DordaVio.Toolbox.AdvancedMath.ProcessingPipeline;
 using DordaVio.Toolbox.AdvancedMath.SyncfusionCustomEditors;
 using System;
 using System.ComponentModel;

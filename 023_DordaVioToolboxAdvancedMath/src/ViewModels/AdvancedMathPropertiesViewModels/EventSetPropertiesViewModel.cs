@@ -1,4 +1,3 @@
-using DordaVio.Toolbox.AdvancedMath.ProcessingPipeline;
 using DordaVio.Toolbox.AdvancedMath.SyncfusionCustomEditors;
 using System;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using DordaVio.Toolbox.AdvancedMath.Interfaces;
-using DordaVio.Toolbox.AdvancedMath.ProcessingPipeline;
 using DordaVio.Toolbox.AdvancedMath.SyncfusionCustomEditors;
 using System;
 using System.ComponentModel;

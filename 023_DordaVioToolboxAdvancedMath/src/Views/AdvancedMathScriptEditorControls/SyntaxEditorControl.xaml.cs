@@ -25,6 +25,12 @@ namespace DordaVio.Toolbox.AdvancedMath.Views.AdvancedMathScriptEditorControls
         private const int s_lineOffset = 1;
 
         #endregion Fields
+
+        public SyntaxEditorControl()
+        {
+            InitializeComponent();
+        }
+
         #region Public Methods
 
         /// <summary>

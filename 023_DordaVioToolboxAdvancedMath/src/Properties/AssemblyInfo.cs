@@ -1,0 +1,5 @@
+// The host lists the tools of an assembly from this attribute; without it nothing here is found.
+using DordaVio.Toolbox.AdvancedMath;
+using DordaVio.Toolbox.Tools;
+
+[assembly: ContainsTools(new[] { typeof(AdvancedMathDataFactory) })]
