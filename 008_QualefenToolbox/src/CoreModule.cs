@@ -118,6 +118,8 @@ namespace Qualefen.Toolbox
 
             m_outingFactory = new DordaVio.Toolbox.OutingFactory();
             m_container.RegisterInstance<DordaVio.DataAnalysis.OutingFactory>(m_outingFactory);
+            // The edition modules configure the same factory through its own type.
+            m_container.RegisterInstance((DordaVio.Toolbox.OutingFactory)m_outingFactory);
 
             // Resolved only to create the singleton now; the result is discarded.
             m_container.Resolve<IUnitSchemeManager>();

@@ -5,6 +5,7 @@ using DordaVio.DataAnalysis;
 using Microsoft.Practices.Unity;
 using DordaVio.Toolbox;
 using Qualefen.Toolbox.Analysis;
+using Qualefen.Toolbox.Infrastructure;
 
 namespace Qualefen.Toolbox.AnalysisTool
 {
@@ -291,14 +292,14 @@ namespace Qualefen.Toolbox.AnalysisTool
             return PiMath.EventAtChange(gear, ChangeMode.Both);
         }
 
-        [MetricInfo("Average Speed", "The average speed", Quantity.Velocity, Unit.KilometresPerHour, 0)]
+        [MetricInfo("Average Speed", "The average speed", Quantity.Velocity, Unit.Kph, 0)]
         public static Scalar AverageSpeed()
         {
             Channel speed = Resolve("Speed", Quantity.Velocity);
             return DordaVio.DataAnalysis.Statistics.Mean(speed);
         }
 
-        [MetricInfo("Distance Travelled", "The total distance travelled", Quantity.Length, Unit.Kilometres, 1)]
+        [MetricInfo("Distance Travelled", "The total distance travelled", Quantity.Length, Unit.Kilometre, 1)]
         public static Scalar DistanceTravelled()
         {
             // The difference between the last and first value of the derived outing distance is
@@ -307,7 +308,7 @@ namespace Qualefen.Toolbox.AnalysisTool
             return DordaVio.DataAnalysis.Statistics.Difference(distance);
         }
 
-        [MetricInfo(FastestLapTimeMetricName, "The time for the fastest lap", Quantity.Time, Unit.Seconds, 2)]
+        [MetricInfo(FastestLapTimeMetricName, "The time for the fastest lap", Quantity.Time, Unit.Second, 2)]
         public static Scalar FastestLapTime()
         {
             EventSet lapStarts = EventSet.GetEvents(BeaconChangeEventName);
@@ -316,14 +317,14 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(GearChangeCountMetricName, "The number of gear changes made", 
-            Quantity.Dimensionless, Unit.None, 0)]
+            Quantity.Dimensionless, Unit.UserDefined, 0)]
         public static Scalar GearChangeCount()
         {
             EventSet gearChanges = EventSet.GetEvents(GearChangeEventSetName);
             return DordaVio.DataAnalysis.Statistics.Count(gearChanges);
         }
 
-        [MetricInfo(LapTimeMetricName, "The time taken to complete a lap", Quantity.Time, Unit.Seconds, 2)]
+        [MetricInfo(LapTimeMetricName, "The time taken to complete a lap", Quantity.Time, Unit.Second, 2)]
         public static Scalar LapTime()
         {
             // The peak of the elapsed lap time channel is reported as the lap time.
@@ -338,7 +339,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MaxEngineOilTemperatureMetricName, "The maximum engine oil temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MaxEngineOilTemperature()
         {
             return Max("Engine Oil Temperature", Quantity.Temperature);
@@ -352,7 +353,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MaxLateralGMetricName, "The maximum G-force pulled", 
-            Quantity.Acceleration, Unit.GForce, 2)]
+            Quantity.Acceleration, Unit.g, 2)]
         public static Scalar MaxLateralG()
         {
             Channel leftright = Resolve("Lateral G", Quantity.Acceleration);
@@ -362,7 +363,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }        
 
         [MetricInfo(MaxLatitudeMetricName, "The maximum latitude (furthest north) recorded", 
-            Quantity.Angle, Unit.Degrees, 3)]
+            Quantity.Angle, Unit.Degree, 3)]
         public static Scalar MaxLatitude()
         {
             return Max("Latitude", Quantity.Angle);
@@ -376,14 +377,14 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MaxLFTireAirTemperatureMetricName, "The maximum left front tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MaxLFTireAirTemperature()
         {
             return Max("LF Tire Air Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(MaxLongitudeMetricName, "The maximum longitude (furthest east) recorded", 
-            Quantity.Angle, Unit.Degrees, 3)]
+            Quantity.Angle, Unit.Degree, 3)]
         public static Scalar MaxLongitude()
         {
             return Max("Longitude", Quantity.Angle);
@@ -397,7 +398,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MaxLRTireAirTemperatureMetricName, "The maximum left rear tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MaxLRTireAirTemperature()
         {
             return Max("LR Tire Air Temperature", Quantity.Temperature);
@@ -411,7 +412,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MaxRFTireAirTemperatureMetricName, "The maximum right front tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MaxRFTireAirTemperature()
         {
             return Max("RF Tire Air Temperature", Quantity.Temperature);
@@ -425,28 +426,28 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MaxRRTireAirTemperatureMetricName, "The maximum right rear tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MaxRRTireAirTemperature()
         {
             return Max("RR Tire Air Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(MaxSpeedMetricName, "The maximum speed reached", 
-            Quantity.Velocity, Unit.KilometresPerHour, 1)]
+            Quantity.Velocity, Unit.Kph, 1)]
         public static Scalar MaxSpeed()
         {
             return Max("Speed", Quantity.Velocity);
         }
 
         [MetricInfo(MaxTransmissionOilTemperatureMetricName, "The maximum transmission oil temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MaxTransmissionOilTemperature()
         {
             return Max("Transmission Oil Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(MaxWaterTemperatureMetricName, "The maximum water temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MaxWaterTemperature()
         {
             return Max("Water Temperature", Quantity.Temperature);
@@ -460,14 +461,14 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MinEngineOilTemperatureMetricName, "The minimum engine oil temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MinEngineOilTemperature()
         {
             return Min("Engine Oil Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(MinLatitudeMetricName, "The minimum latitude (furthest south) recorded", 
-            Quantity.Angle, Unit.Degrees, 3)]
+            Quantity.Angle, Unit.Degree, 3)]
         public static Scalar MinLatitude()
         {
             return Min("Latitude", Quantity.Angle);
@@ -481,14 +482,14 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MinLFTireAirTemperatureMetricName, "The minimum left front tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MinLFTireAirTemperature()
         {
             return Min("LF Tire Air Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(MinLongitudeMetricName, "The minimum longitude (furthest west) recorded", 
-            Quantity.Angle, Unit.Degrees, 3)]
+            Quantity.Angle, Unit.Degree, 3)]
         public static Scalar MinLongitude()
         {
             return Min("Longitude", Quantity.Angle);
@@ -502,7 +503,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MinLRTireAirTemperatureMetricName, "The minimum left rear tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MinLRTireAirTemperature()
         {
             return Min("LR Tire Air Temperature", Quantity.Temperature);
@@ -516,7 +517,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MinRFTireAirTemperatureMetricName, "The minimum right front tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MinRFTireAirTemperature()
         {
             return Min("RF Tire Air Temperature", Quantity.Temperature);
@@ -530,35 +531,35 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(MinRRTireAirTemperatureMetricName, "The minimum right rear tire air temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MinRRTireAirTemperature()
         {
             return Min("RR Tire Air Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(MinSpeedMetricName, "The minimum speed reached", 
-            Quantity.Velocity, Unit.KilometresPerHour, 1)]
+            Quantity.Velocity, Unit.Kph, 1)]
         public static Scalar MinSpeed()
         {
             return Min("Speed", Quantity.Velocity);
         }
 
         [MetricInfo(MinTransmissionOilTemperatureMetricName, "The minimum transmission oil temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MinTransmissionOilTemperature()
         {
             return Min("Transmission Oil Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(MinWaterTemperatureMetricName, "The minimum water temperature", 
-            Quantity.Temperature, Unit.DegreeCelsius, 0)]
+            Quantity.Temperature, Unit.Centigrade, 0)]
         public static Scalar MinWaterTemperature()
         {
             return Min("Water Temperature", Quantity.Temperature);
         }
 
         [MetricInfo(StartingAltitudeMetricName, "The starting altitude", 
-            Quantity.Length, Unit.Metres, 1)]
+            Quantity.Length, Unit.Metre, 1)]
         public static Scalar StartingAltitude()
         {
             Channel altitude = Resolve("Altitude", Quantity.Length);

@@ -28,15 +28,15 @@ namespace Qualefen.Toolbox.AnalysisTool
         /// The thresholds are given in their own units, such as mph, kph, mile or metre, so each
         /// benchmark keeps its exact definition.
         /// </summary>
-        private static readonly SiValue Stopped = new SiValue(Quantity.Velocity, Unit.meterPerSecond, 0);
-        private static readonly SiValue SixtyMph = new SiValue(Quantity.Velocity, Unit.milePerHour, 60);
-        private static readonly SiValue OneHundredMph = new SiValue(Quantity.Velocity, Unit.milePerHour, 100);
-        private static readonly SiValue EighthMile = new SiValue(Quantity.Distance, Unit.mile, 1.0 / 8);
-        private static readonly SiValue QuarterMile = new SiValue(Quantity.Distance, Unit.mile, 0.25);
-        private static readonly SiValue OneHundredKph = new SiValue(Quantity.Velocity, Unit.kilometerPerHour, 100);
-        private static readonly SiValue TwoHundredKph = new SiValue(Quantity.Velocity, Unit.kilometerPerHour, 200);
-        private static readonly SiValue TwoHundredMetre = new SiValue(Quantity.Distance, Unit.meter, 200);
-        private static readonly SiValue FourHundredMetre = new SiValue(Quantity.Distance, Unit.meter, 400);
+        private static readonly SiValue Stopped = new SiValue(Quantity.Velocity, Unit.Mps, 0);
+        private static readonly SiValue SixtyMph = new SiValue(Quantity.Velocity, Unit.Mph, 60);
+        private static readonly SiValue OneHundredMph = new SiValue(Quantity.Velocity, Unit.Mph, 100);
+        private static readonly SiValue EighthMile = new SiValue(Quantity.Distance, Unit.Mile, 1.0 / 8);
+        private static readonly SiValue QuarterMile = new SiValue(Quantity.Distance, Unit.Mile, 0.25);
+        private static readonly SiValue OneHundredKph = new SiValue(Quantity.Velocity, Unit.Kph, 100);
+        private static readonly SiValue TwoHundredKph = new SiValue(Quantity.Velocity, Unit.Kph, 200);
+        private static readonly SiValue TwoHundredMetre = new SiValue(Quantity.Distance, Unit.Metre, 200);
+        private static readonly SiValue FourHundredMetre = new SiValue(Quantity.Distance, Unit.Metre, 400);
         #endregion
 
         [MetricInfo(ZeroSixtyMphMetricName,

@@ -17,7 +17,7 @@ namespace Qualefen.Toolbox.AnalysisTool
             // Uses the current culture, so the text and any marker matching on it depend on the
             // culture at construction.
             TextWithUnit = value.ToString(CultureInfo.CurrentCulture) + " " + s_db.UnitAbbr(quantity, unit);
-            m_value = s_db.Convert(value, quantity, unit, Unit.none);
+            m_value = s_db.Convert(value, quantity, unit, Unit.SI);
         }
 
         public string TextWithUnit { get; private set; }

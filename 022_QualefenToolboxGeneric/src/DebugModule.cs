@@ -2,6 +2,7 @@ using System;
 
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
+using Qualefen.Toolbox.Infrastructure;
 
 namespace Qualefen.Toolbox.Generic
 {

@@ -28,130 +28,130 @@ namespace Qualefen.Toolbox.Generic
         internal static readonly MetricDisplayProperties[] Metrics = new[]
         {
             new MetricDisplayProperties("Average Speed", "Average Speed",
-                Quantity.Speed, Unit.Miles, Unit.Hour, Unit.Hour, 2, DoubleComparers.HigherIsBetter),
+                Quantity.Speed, Unit.Mile, Unit.Hour, Unit.Hour, 2, DoubleComparers.HigherIsBetter),
 
             new MetricDisplayProperties("Distance Travelled", "Distance Travelled",
                 Quantity.Distance, Unit.Yard, Unit.Mile, Unit.Mile, 1, DoubleComparers.None),
 
             new MetricDisplayProperties("Fastest Lap Time", "Fastest Lap Time",
                 Quantity.Time, 0, 0, 0, ToolboxAssets.TimeSecondsPrecision, DoubleComparers.LowerIsBetter,
-                timeFormat: TimeFormat.LapTime),
+                customTimeFormat: TimeFormat.LapTime),
 
 		    new MetricDisplayProperties("Gear Change Count", "Gear Change Count", string.Empty,
                 0, DoubleComparers.None),
 
 		    new MetricDisplayProperties("Lap Time", "Lap Time",
                 Quantity.Time, 0, 0, 0, ToolboxAssets.TimeSecondsPrecision, DoubleComparers.LowerIsBetter,
-                timeFormat: TimeFormat.LapTime),
+                customTimeFormat: TimeFormat.LapTime),
 
 		    new MetricDisplayProperties("Max Engine Oil Pressure", "Max Engine Oil Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max Engine Oil Temperature", "Max Engine Oil Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter, 
-                isOptimal: false),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Max Lateral G", "Max Lateral G",
-                Quantity.Acceleration, Unit.MetersPerSecond, Unit.MetersPerSecond, Unit.MetersPerSecond, 2, DoubleComparers.HigherAbsIsBetter, 
-                isKeyMetric: false),
+                Quantity.Acceleration, Unit.Mps, Unit.Mps, Unit.Mps, 2, DoubleComparers.HigherAbsIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Max Latitude", "Max Latitude",
-                Quantity.Altitude, Unit.Meter, Unit.Meter, Unit.Meter, 3, DoubleComparers.HigherIsBetter),
+                Quantity.Altitude, Unit.Metre, Unit.Metre, Unit.Metre, 3, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max LF Tire Pressure", "Max LF Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max LF Tire Air Temperature", "Max LF Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter, 
-                isOptimal: false),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Max Longitude", "Max Longitude",
-                Quantity.Altitude, Unit.Meter, Unit.Meter, Unit.Meter, 3, DoubleComparers.HigherIsBetter),
+                Quantity.Altitude, Unit.Metre, Unit.Metre, Unit.Metre, 3, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max LR Tire Pressure", "Max LR Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max LR Tire Air Temperature", "Max LR Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter, 
-                isOptimal: false),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Max RF Tire Pressure", "Max RF Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max RF Tire Air Temperature", "Max RF Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter, 
-                isOptimal: false),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Max RR Tire Pressure", "Max RR Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max RR Tire Air Temperature", "Max RR Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter, 
-                isOptimal: false),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Max Speed", "Max Speed",
-                Quantity.Speed, Unit.Miles, Unit.Hour, Unit.Hour, 1, DoubleComparers.HigherIsBetter),
+                Quantity.Speed, Unit.Mile, Unit.Hour, Unit.Hour, 1, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Max Transmission Oil Temperature", "Max Transmission Oil Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter, 
-                isOptimal: false),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Max Water Temperature", "Max Water Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter, 
-                isOptimal: false),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Min Engine Oil Pressure", "Min Engine Oil Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
-                isOptimal: false),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Min Engine Oil Temperature", "Min Engine Oil Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min Latitude", "Min Latitude",
-                Quantity.Altitude, Unit.Meter, Unit.Meter, Unit.Meter, 3, DoubleComparers.LowerIsBetter),
+                Quantity.Altitude, Unit.Metre, Unit.Metre, Unit.Metre, 3, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min LF Tire Pressure", "Min LF Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
-                isOptimal: false),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Min LF Tire Air Temperature", "Min LF Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min Longitude", "Min Longitude",
-                Quantity.Altitude, Unit.Meter, Unit.Meter, Unit.Meter, 3, DoubleComparers.LowerIsBetter),
+                Quantity.Altitude, Unit.Metre, Unit.Metre, Unit.Metre, 3, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min LR Tire Pressure", "Min LR Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
-                isOptimal: false),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Min LR Tire Air Temperature", "Min LR Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min RF Tire Pressure", "Min RF Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
-                isOptimal: false),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Min RF Tire Air Temperature", "Min RF Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min RR Tire Pressure", "Min RR Tire Pressure",
-                Quantity.Pressure, Unit.Millimeters, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
-                isOptimal: false),
+                Quantity.Pressure, Unit.Millimetre, Unit.Inch, Unit.Inch, 1, DoubleComparers.HigherIsBetter, 
+                highlightBest: false),
 
 		    new MetricDisplayProperties("Min RR Tire Air Temperature", "Min RR Tire Air Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min Speed", "Min Speed",
-                Quantity.Speed, Unit.Miles, Unit.Hour, Unit.Hour, 1, DoubleComparers.HigherIsBetter),
+                Quantity.Speed, Unit.Mile, Unit.Hour, Unit.Hour, 1, DoubleComparers.HigherIsBetter),
 
 		    new MetricDisplayProperties("Min Transmission Oil Temperature", "Min Transmission Oil Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Min Water Temperature", "Min Water Temperature",
-                Quantity.Temperature, Unit.Celsius, Unit.Fahrenheit, Unit.Celsius, 0, DoubleComparers.LowerIsBetter),
+                Quantity.Temperature, Unit.Centigrade, Unit.Fahrenheit, Unit.Centigrade, 0, DoubleComparers.LowerIsBetter),
 
 		    new MetricDisplayProperties("Starting Altitude", "Starting Altitude",
-                Quantity.Distance, Unit.Foot, Unit.Meter, Unit.Meter, 1, DoubleComparers.None),
+                Quantity.Distance, Unit.Feet, Unit.Metre, Unit.Metre, 1, DoubleComparers.None),
 
             new MetricDisplayProperties("Time On Brake", "Time On Brake",
                 Quantity.Percent, Unit.Percent, Unit.Percent, Unit.Percent, 1, DoubleComparers.LowerIsBetter),
@@ -161,19 +161,19 @@ namespace Qualefen.Toolbox.Generic
 
             new MetricDisplayProperties("0-60 mph", "0-60 mph",
                 Quantity.Time, 0, 0, 0, ToolboxAssets.TimeSecondsPrecision, DoubleComparers.LowerIsBetter,
-                true, SupportedUnitScheme.Imperial, TimeFormat.Fractional),
+                true, SupportedUnitScheme.US | SupportedUnitScheme.UK, TimeFormat.Fractional),
 
             new MetricDisplayProperties("0-100 mph", "0-100 mph",
                 Quantity.Time, 0, 0, 0, ToolboxAssets.TimeSecondsPrecision, DoubleComparers.LowerIsBetter,
-                true, SupportedUnitScheme.Imperial, TimeFormat.Fractional),
+                true, SupportedUnitScheme.US | SupportedUnitScheme.UK, TimeFormat.Fractional),
 
             new MetricDisplayProperties("0-100-0 mph", "0-100-0 mph",
                 Quantity.Time, 0, 0, 0, ToolboxAssets.TimeSecondsPrecision, DoubleComparers.LowerIsBetter,
-                true, SupportedUnitScheme.Imperial, TimeFormat.Fractional),
+                true, SupportedUnitScheme.US | SupportedUnitScheme.UK, TimeFormat.Fractional),
 
             new MetricDisplayProperties("¼ mile", "¼ mile",
                 Quantity.Time, 0, 0, 0, ToolboxAssets.TimeSecondsPrecision, DoubleComparers.LowerIsBetter,
-                true, SupportedUnitScheme.Imperial, TimeFormat.Fractional),
+                true, SupportedUnitScheme.US | SupportedUnitScheme.UK, TimeFormat.Fractional),
 
             new MetricDisplayProperties("0-100 kph", "0-100 kph",
                  Quantity.Time, 0, 0, 0, ToolboxAssets.TimeSecondsPrecision, DoubleComparers.LowerIsBetter,

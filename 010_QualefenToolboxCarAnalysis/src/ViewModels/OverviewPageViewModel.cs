@@ -826,7 +826,7 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
 				switch (m_unitSchemeManager.UnitScheme)
 				{
 					case UnitScheme.Metric:
-						trackLengthUnit = Unit.Kilometer;
+						trackLengthUnit = Unit.Kilometre;
 						break;
 					// Both imperial schemes use miles. Any other UnitScheme value throws,
 					// including from the event handlers that call this method, so a new enum
@@ -839,7 +839,7 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
 						throw new UnexpectedEnumValueException("m_unitSchemeManager.UnitScheme", (Int32)m_unitSchemeManager.UnitScheme, typeof(UnitScheme));
 				}
 
-				Double convertedValue = UnitsDatabase.Instance.Convert(distanceInMeters, Quantity.Length, Unit.Meter, trackLengthUnit);
+				Double convertedValue = UnitsDatabase.Instance.Convert(distanceInMeters, Quantity.Length, Unit.Metre, trackLengthUnit);
 				String abbr = UnitsDatabase.Instance.UnitAbbr(Quantity.Length, trackLengthUnit);
 
 				trackLength = String.Format(CultureInfo.CurrentUICulture, "{0:0.00} {1}", convertedValue, abbr);

@@ -16,8 +16,8 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Practices.Unity;
 using DordaVio.DataAnalysis;
-using DordaVio.DataAnalysis.Events;
 using DordaVio.Toolbox.Displays;
+using Qualefen.UI;
 
 #endregion
 
