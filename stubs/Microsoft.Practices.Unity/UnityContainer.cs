@@ -1,6 +1,7 @@
 // Stand-in for the Unity 2 container (Microsoft.Practices.Unity, not served): a small container with
 // the members the Toolbox calls. Registrations map a type to an instance or to a type to build;
-// anything else concrete is built with its greediest public constructor, and every settable
+// as in Unity 2, a lifetime given with a mapping is kept on the mapped-to type too, so both names
+// give one object. Anything else concrete is built with its greediest public constructor, and every settable
 // property marked [Dependency] is then resolved and set.
 using System;
 using System.Collections.Generic;
@@ -74,6 +75,7 @@ namespace Microsoft.Practices.Unity
             lock (m_lock)
             {
                 m_registrations[from] = new Registration { MappedTo = to, Lifetime = lifetimeManager };
+                if (from != to && lifetimeManager != null) m_registrations[to] = new Registration { MappedTo = to, Lifetime = lifetimeManager };
             }
             return this;
         }
@@ -173,7 +175,7 @@ namespace Microsoft.Practices.Unity
                 registrations = m_registrations.Values.ToList();
                 m_registrations.Clear();
             }
-            foreach (var disposable in registrations.Select(r => r.Lifetime).OfType<IDisposable>())
+            foreach (var disposable in registrations.Select(r => r.Lifetime).Distinct().OfType<IDisposable>())
             {
                 disposable.Dispose();
             }
