@@ -89,13 +89,14 @@ namespace Qualefen.Toolbox.Tracks
         public event NotifyCollectionChangedEventHandler TracksCollectionChanged;
 
         /// <summary>
-        /// Lists both libraries again (a Reset, then one Add of every entry), then reads each track.
+        /// Lists both libraries again (the official one only when HideOfficialTracks is off; a Reset,
+        /// then one Add of every entry), then reads each track.
         /// Cancelling stops the reading; it never throws.
         /// </summary>
         public async Task Refresh(CancellationToken cancellationToken)
         {
             var version = await Task.Run(() => ReadOfficialVersion());
-            var entries = await Task.Run(() => FindEntries(m_userLibraryPath, true).Concat(FindEntries(m_officialLibraryPath, false)).ToList());
+            var entries = await Task.Run(() => FindEntries(m_userLibraryPath, true).Concat(HideOfficialTracks ? Enumerable.Empty<TrackManagerEntry>() : FindEntries(m_officialLibraryPath, false)).ToList());
             if (cancellationToken.IsCancellationRequested)
             {
                 return;

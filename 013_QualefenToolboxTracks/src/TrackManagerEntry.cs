@@ -89,6 +89,10 @@ namespace Qualefen.Toolbox.Tracks
             {
                 State = TrackManagerEntryState.Unavailable;
             }
+            catch (FormatException)
+            {
+                State = TrackManagerEntryState.Unavailable;
+            }
         }
 
         private void Raise(EventHandler handler)

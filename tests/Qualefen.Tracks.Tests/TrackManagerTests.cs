@@ -78,6 +78,36 @@ namespace Qualefen.Tracks.Tests
         }
 
         [Fact]
+        public async Task ATrackFileWithABadNumberIsUnavailableAndTheOthersStillLoad()
+        {
+            Directory.CreateDirectory(Path.Combine(m_libraryPath, "User"));
+            File.WriteAllText(Path.Combine(m_libraryPath, "User", "Bad.gpx"), GpxTrackTests.LoopGpx.Replace("lat='51.0010'", "lat='abc'"));
+            File.WriteAllText(Path.Combine(m_libraryPath, "User", "Good.gpx"), GpxTrackTests.LoopGpx);
+            var manager = new TrackManager(m_libraryPath);
+
+            await manager.Refresh(CancellationToken.None);
+
+            var entries = manager.Tracks.ToDictionary(t => t.Name);
+            Assert.Equal(TrackManagerEntryState.Unavailable, entries["Bad"].State);
+            Assert.Equal(TrackManagerEntryState.Available, entries["Good"].State);
+        }
+
+        [Fact]
+        public async Task HiddenOfficialTracksAreNotListed()
+        {
+            Directory.CreateDirectory(Path.Combine(m_libraryPath, "User"));
+            Directory.CreateDirectory(Path.Combine(m_libraryPath, "Official", "GBR"));
+            File.WriteAllText(Path.Combine(m_libraryPath, "User", "Mine.gpx"), GpxTrackTests.LoopGpx);
+            File.WriteAllText(Path.Combine(m_libraryPath, "Official", "GBR", "Loop.gpx"), GpxTrackTests.LoopGpx);
+            var manager = new TrackManager(m_libraryPath) { HideOfficialTracks = true };
+
+            await manager.Refresh(CancellationToken.None);
+
+            Assert.Equal("Mine", manager.Tracks.Single().Name);
+            Assert.Empty(manager.Regions);
+        }
+
+        [Fact]
         public async Task ADownloadThatIsNotAnArchiveIsReportedAndChangesNothing()
         {
             var manager = new TrackManager(m_libraryPath);
