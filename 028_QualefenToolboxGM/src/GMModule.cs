@@ -9,8 +9,9 @@ using Qualefen.Toolbox.Infrastructure;
 namespace Qualefen.Toolbox.GM
 {
     /// <summary>
-    /// The Prism module of the GM edition: it brings the GM channel display settings and the
-    /// channels of the corners page, as the Generic edition's module does with its own tables.
+    /// The Prism module of the GM edition: it brings the update and company addresses, the GM
+    /// channel display settings and the channels of the corners page, as the Generic edition's
+    /// module does with its own settings and tables.
     /// </summary>
     public sealed class GMModule : IModule
     {
@@ -25,10 +26,16 @@ namespace Qualefen.Toolbox.GM
         }
 
         /// <summary>
-        /// Replaces the channels of the corners page with the GM groups.
+        /// Sets the update and company addresses from the application settings and replaces the
+        /// channels of the corners page with the GM groups.
         /// </summary>
         public void Initialize()
         {
+            var uriProvider = m_container.Resolve<IUriProvider>();
+            uriProvider.UpdateInfoFileUri = new Uri(Properties.Settings.Default.UpdateCheckUrl);
+            uriProvider.TracksUpdateInfoFileUri = new Uri(Properties.Settings.Default.TrackUpdateCheckUrl);
+            uriProvider.CompanyUri = new Uri(Properties.Settings.Default.CompanyUrl);
+
             var cornersPageViewModel = m_container.Resolve<CornersPageViewModel>();
             if (cornersPageViewModel != null)
             {
