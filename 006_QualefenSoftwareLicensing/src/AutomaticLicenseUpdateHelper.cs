@@ -125,7 +125,6 @@ namespace Qualefen.SoftwareLicensing
         /// </summary>
         /// <param name="cancellationToken">The cancellation token.</param>
         /// <returns><see cref="List{T}"/> collection of update information.</returns>
-        /// <exception cref="ArgumentNullException">Thrown when unable to retrieve C2V information for an entitlement.</exception>
         private async Task<IEnumerable<string>> GetPendingLicenseUpdates(CancellationToken cancellationToken)
         {
             LogMessage?.Invoke(this, new LogMessageEventArgs("Retrieving pending license updates"));
@@ -141,9 +140,8 @@ namespace Qualefen.SoftwareLicensing
                 // The out value is discarded, so the provider's secondary result is not used here.
                 var entitlements = m_serverEntitlementsProvider.GetEntitlements(server.Server, retryOnFailure: true, out _);
 
-                // Count() runs before the null check below, so a null entitlement collection
-                // throws here and not at the Any() test.
-                LogMessage?.Invoke(this, new LogMessageEventArgs($"Found {entitlements.Count()} entitlements"));
+                // A failed query answers null, which counts as no entitlements.
+                LogMessage?.Invoke(this, new LogMessageEventArgs($"Found {entitlements?.Count() ?? 0} entitlements"));
 
                 if (entitlements != null && entitlements.Any())
                 {

@@ -102,14 +102,23 @@ namespace Qualefen.SoftwareLicensing
         }
 
         /// <summary>
-        /// The file is created before the licence is made, so a refusal leaves it for the caller to remove.
+        /// The file is created before the licence is made, so no licence is made that cannot be
+        /// saved; when the runtime refuses, the file is removed.
         /// </summary>
-        private static void Write(string file, Func<Stream> makeLicense)
+        internal static void Write(string file, Func<Stream> makeLicense)
         {
-            using (FileStream output = File.Create(file))
-            using (Stream license = makeLicense())
+            try
             {
-                license.CopyTo(output);
+                using (FileStream output = File.Create(file))
+                using (Stream license = makeLicense())
+                {
+                    license.CopyTo(output);
+                }
+            }
+            catch (LicensingException)
+            {
+                File.Delete(file);
+                throw;
             }
         }
     }

@@ -110,6 +110,24 @@ namespace Licensing.Tests
             Assert.Empty(native.Applied);
         }
 
+        [Fact]
+        public async Task RefusedLicenceQueryFindsNoUpdate()
+        {
+            var logger = new Logger();
+            var upload = new C2VUploadService(new SubscriptionServiceClientFactory(new HttpClientFactory(logger), logger), logger);
+
+            var log = new List<string>();
+
+            using (var helper = new AutomaticLicenseUpdateHelper(upload))
+            {
+                helper.LogMessage += (sender, e) => log.Add(e.Message);
+
+                Assert.True(await helper.UpdateLicenses());
+            }
+
+            Assert.Contains("Found 0 entitlements", log);
+        }
+
         [Theory]
         [InlineData(Status.UpdateAlreadyAdded, true)]
         [InlineData(Status.HaspNotFound, false)]

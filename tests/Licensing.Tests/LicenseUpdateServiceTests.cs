@@ -76,14 +76,14 @@ namespace Licensing.Tests
             new LicenseUpdateService(new Logger(), machine, machine, machine, machine, 60, 1440);
 
         [Fact]
-        public async Task SingleRunFailsAgainstTheRefusingLicenceRuntime()
+        public async Task SingleRunFindsNoUpdateAgainstTheRefusingLicenceRuntime()
         {
             var logger = new Logger();
             var upload = new C2VUploadService(new SubscriptionServiceClientFactory(new HttpClientFactory(logger), logger), logger);
 
             using (var service = new LicenseUpdateService(0, 0, upload))
             {
-                Assert.False(await service.StartLicenseUpdateProcess());
+                Assert.True(await service.StartLicenseUpdateProcess());
             }
         }
 
