@@ -35,11 +35,10 @@ namespace Qualefen.BootstrapperApplication
         {
             if (!m_closeRequested)
             {
+                // The Close command closes this window, which WPF refuses while it is closing: it
+                // runs once this cancelled closing is over, as from the window's own close button.
                 e.Cancel = true;
-                if (m_viewModel.Close.CanExecute(null))
-                {
-                    m_viewModel.Close.Execute(null);
-                }
+                this.Dispatcher.BeginInvoke(new Action(() => m_viewModel.Close.Execute(null)));
             }
 
             base.OnClosing(e);

@@ -57,8 +57,8 @@ namespace Qualefen.BootstrapperApplication
             this.Close = new SimpleCommand(OnClose, CanClose);
             this.Execute = new SimpleCommand(OnExecute, CanExecute);
             this.DisplayLogFile = new SimpleCommand(OnDisplayLogFile);
-            this.DisplayOnlineLicenceTerms = new SimpleCommand(OnDisplayOnlineLicenceTerms);
-            this.DisplayOnlinePrivacyPolicy = new SimpleCommand(OnDisplayOnlinePrivacyPolicy);
+            this.DisplayOnlineLicenceTerms = new SimpleCommand(OnDisplayOnlineLicenceTerms, () => !string.IsNullOrEmpty(this.OnlineLicenceAddress));
+            this.DisplayOnlinePrivacyPolicy = new SimpleCommand(OnDisplayOnlinePrivacyPolicy, () => !string.IsNullOrEmpty(this.OnlinePrivacyPolicyAddress));
             this.OnlineLicenceAddress = onlineLicenseAddress;
             this.OnlinePrivacyPolicyAddress = onlinePrivacyPolicyAddress;
             m_versionFormatWithoutServiceRelease = versionFormatWithoutServiceRelease;
