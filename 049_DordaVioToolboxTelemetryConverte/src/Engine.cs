@@ -146,27 +146,34 @@ namespace DordaVio.Toolbox.TelemetryConverter
                 return message;
             };
 
+            // The whole file is read before the set-up is replaced, so a file that cannot be read
+            // leaves the set-up as it was.
+            ITelemetryInput input = null;
+            var outputs = new List<ITelemetryOutput>();
             using (var reader = new BinaryReader(File.OpenRead(filePath), Encoding.UTF8))
             {
                 if (reader.ReadUInt32() > s_currentVersion)
                     throw new PersistenceVersionTooNewException();
 
-                Reset();
-
                 var inputName = reader.ReadString();
                 if (inputName.Length > 0)
                 {
                     var settings = reader.ReadBytes(reader.ReadInt32());
-                    Input = (ITelemetryInput)Create(TelemetryInputs.Values, inputName, settings, m => new InvalidInput(inputName, invalid(m)));
+                    input = (ITelemetryInput)Create(TelemetryInputs.Values, inputName, settings, m => new InvalidInput(inputName, invalid(m)));
                 }
 
                 for (var count = reader.ReadInt32(); count > 0; --count)
                 {
                     var outputName = reader.ReadString();
                     var settings = reader.ReadBytes(reader.ReadInt32());
-                    AddOutput((ITelemetryOutput)Create(TelemetryOutputs.Values, outputName, settings, m => new InvalidOutput(outputName, invalid(m))));
+                    outputs.Add((ITelemetryOutput)Create(TelemetryOutputs.Values, outputName, settings, m => new InvalidOutput(outputName, invalid(m))));
                 }
             }
+
+            Reset();
+            Input = input;
+            foreach (var output in outputs)
+                AddOutput(output);
 
             return result;
         }
