@@ -1,13 +1,16 @@
 // Stand-in for the map controls of the Bing Maps WPF control (not served by the package feed):
 // Map shows no imagery; it keeps its centre and zoom level and turns locations into viewport
 // points with the spherical Mercator projection of 256-pixel map tiles, and back. It keeps its
-// credentials and mode and sets its view to fit locations. MapLayer is a panel of map
-// content and MapPolyline the line element that 044's trajectory line draws itself on.
+// credentials and mode and sets its view to fit locations. Its children lie on a MapLayer, a
+// panel that places each child with a position at that location's viewport point and lays the
+// others over the whole map; MapPolyline is the line element that the trajectory lines draw
+// themselves on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace Microsoft.Maps.MapControl.WPF
@@ -16,10 +19,47 @@ namespace Microsoft.Maps.MapControl.WPF
     {
     }
 
+    [ContentProperty("Children")]
     public class Map : Control
     {
         private Location m_center = new Location();
         private double m_zoomLevel = 1;
+        private readonly MapLayer m_layer = new MapLayer();
+
+        public Map()
+        {
+            AddVisualChild(m_layer);
+        }
+
+        /// <summary>
+        /// The content shown over the map.
+        /// </summary>
+        public UIElementCollection Children
+        {
+            get { return m_layer.Children; }
+        }
+
+        protected override int VisualChildrenCount
+        {
+            get { return 1; }
+        }
+
+        protected override Visual GetVisualChild(int index)
+        {
+            return m_layer;
+        }
+
+        protected override Size MeasureOverride(Size constraint)
+        {
+            m_layer.Measure(constraint);
+            return new Size();
+        }
+
+        protected override Size ArrangeOverride(Size arrangeBounds)
+        {
+            m_layer.Arrange(new Rect(arrangeBounds));
+            return arrangeBounds;
+        }
 
         public Location Center
         {
@@ -117,10 +157,24 @@ namespace Microsoft.Maps.MapControl.WPF
             return new Location(latitude, x * 360 - 180);
         }
 
+        /// <summary>
+        /// Every layer places its content again for the new view.
+        /// </summary>
         private void OnViewChangeOnFrame()
         {
+            InvalidateLayers(this);
             ViewChangeOnFrame?.Invoke(this, new MapEventArgs());
             ViewChangeEnd?.Invoke(this, new MapEventArgs());
+        }
+
+        private static void InvalidateLayers(DependencyObject element)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                (child as MapLayer)?.InvalidateArrange();
+                InvalidateLayers(child);
+            }
         }
 
         public Point LocationToViewportPoint(Location location)
@@ -147,11 +201,61 @@ namespace Microsoft.Maps.MapControl.WPF
 
     public class MapLayer : Panel
     {
+        public static readonly DependencyProperty PositionProperty =
+            DependencyProperty.RegisterAttached("Position", typeof(Location), typeof(MapLayer), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsParentArrange));
+
+        public static Location GetPosition(DependencyObject element)
+        {
+            return (Location)element.GetValue(PositionProperty);
+        }
+
+        public static void SetPosition(DependencyObject element, Location value)
+        {
+            element.SetValue(PositionProperty, value);
+        }
+
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            foreach (UIElement child in InternalChildren)
+                child.Measure(availableSize);
+            return new Size();
+        }
+
+        /// <summary>
+        /// A child with a position is centred on its viewport point in the map that holds this
+        /// layer; any other child covers the layer.
+        /// </summary>
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            DependencyObject map = this;
+            while (map != null && !(map is Map))
+                map = VisualTreeHelper.GetParent(map);
+
+            foreach (UIElement child in InternalChildren)
+            {
+                Location position = GetPosition(child);
+                if (position == null || map == null)
+                    child.Arrange(new Rect(finalSize));
+                else
+                {
+                    Point point = ((Map)map).LocationToViewportPoint(position);
+                    child.Arrange(new Rect(new Point(point.X - child.DesiredSize.Width / 2, point.Y - child.DesiredSize.Height / 2), child.DesiredSize));
+                }
+            }
+            return finalSize;
+        }
     }
 
     public class MapPolyline : Control
     {
-        public LocationCollection Locations { get; set; }
+        public static readonly DependencyProperty LocationsProperty =
+            DependencyProperty.Register("Locations", typeof(LocationCollection), typeof(MapPolyline), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+
+        public LocationCollection Locations
+        {
+            get { return (LocationCollection)GetValue(LocationsProperty); }
+            set { SetValue(LocationsProperty, value); }
+        }
 
         public Brush Stroke { get; set; }
 

@@ -1,10 +1,11 @@
 // Stand-in for more of the Bing Maps WPF control (not served by the package feed): the members the
 // Toolbox's map controls (part 008) call. Without the map service there is no imagery; the modes
-// and credentials are kept, the view is set from locations, and a map-items control and pushpin
-// place their content as plain controls.
+// and credentials are kept, the view is set from locations, a map-items control lays its items
+// on a MapLayer, and a pushpin is placed on its layer at its location.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Microsoft.Maps.MapControl.WPF
@@ -93,6 +94,12 @@ namespace Microsoft.Maps.MapControl.WPF
     /// </summary>
     public class MapItemsControl : ItemsControl
     {
+        static MapItemsControl()
+        {
+            var layer = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(MapLayer)));
+            layer.Seal();
+            ItemsPanelProperty.OverrideMetadata(typeof(MapItemsControl), new FrameworkPropertyMetadata(layer));
+        }
     }
 
     /// <summary>
@@ -100,7 +107,14 @@ namespace Microsoft.Maps.MapControl.WPF
     /// </summary>
     public class Pushpin : ContentControl
     {
-        public Location Location { get; set; }
+        public static readonly DependencyProperty LocationProperty =
+            DependencyProperty.Register("Location", typeof(Location), typeof(Pushpin), new FrameworkPropertyMetadata((d, e) => MapLayer.SetPosition(d, (Location)e.NewValue)));
+
+        public Location Location
+        {
+            get { return (Location)GetValue(LocationProperty); }
+            set { SetValue(LocationProperty, value); }
+        }
     }
 }
 

@@ -5,8 +5,9 @@ using Microsoft.Maps.MapControl.WPF;
 namespace Qualefen.Toolbox.Controls
 {
     /// <summary>
-    /// The pushpin at the end of the selected track segment. It takes keyboard focus, so the track
-    /// editor's keys move the segment end, and it reports while the mouse drags it.
+    /// The track editor's handle at the end of the selected track segment (and at either end of a
+    /// track marker). It takes keyboard focus, so the map does not refit while it is moved, and it
+    /// reports while the mouse drags it; MapControl moves what it stands for.
     /// </summary>
     public class DraggableSegmentEndPushpin : Pushpin, IDraggable
     {

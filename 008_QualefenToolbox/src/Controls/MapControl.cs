@@ -367,6 +367,68 @@ namespace Qualefen.Toolbox.Controls
             }
         }
 
+        /// <summary>
+        /// A handle of the track editor starts its edit when it takes the mouse: the end of the
+        /// selected segment edits the segments, the end of a marker edits that marker unless
+        /// another marker is being edited.
+        /// </summary>
+        protected override void OnGotMouseCapture(MouseEventArgs e)
+        {
+            base.OnGotMouseCapture(e);
+
+            DraggableSegmentEndPushpin pushpin = e.OriginalSource as DraggableSegmentEndPushpin;
+            if (Editor != null && pushpin != null)
+            {
+                if (pushpin.DataContext is MapSegmentModel)
+                    Editor.BeginEditingSegments();
+                else if (!Editor.IsEditingMarkers)
+                    Editor.BeginEditingMarker((MapMarkerModel)pushpin.DataContext);
+            }
+        }
+
+        /// <summary>
+        /// The dragged segment end moves to the track location under the pointer where the track
+        /// map allows it; the dragged marker end follows the pointer.
+        /// </summary>
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+
+            DraggableSegmentEndPushpin pushpin = e.OriginalSource as DraggableSegmentEndPushpin;
+            if (Editor != null && pushpin != null && pushpin.IsDragging)
+            {
+                Location location = m_map.ViewportPointToLocation(e.GetPosition(m_map));
+
+                if (pushpin.DataContext is MapSegmentModel)
+                    TrackMap.UpdateSegmentEnd((MapSegmentModel)pushpin.DataContext, TrackMap.HitTest(location, HitTestThreshold));
+                else if (pushpin.DataContext == Editor.EditingMarker)
+                {
+                    // The pushpin holds the marker's own start or end location.
+                    pushpin.Location.Latitude = location.Latitude;
+                    pushpin.Location.Longitude = location.Longitude;
+                    Redraw();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Releasing a handle ends its edit. A marker the editor refuses stays the edited one, so
+        /// resuming needs nothing more than dragging its ends again.
+        /// </summary>
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+
+            DraggableSegmentEndPushpin pushpin = e.OriginalSource as DraggableSegmentEndPushpin;
+            if (Editor != null && pushpin != null)
+            {
+                if (pushpin.DataContext is MapSegmentModel)
+                    Editor.EndEditingSegments();
+                else if (pushpin.DataContext == Editor.EditingMarker)
+                    Editor.EndEditingMarker(Editor.EditingMarker, () => { });
+            }
+        }
+
         private void ConnectButton(string partName, Action action)
         {
             ButtonBase button = Template.FindName(partName, this) as ButtonBase;
