@@ -83,7 +83,7 @@ namespace AdvancedMath.Tests
 
 				Assert.Contains(AdvancedMathManager.GetSingleInstance().Settings.Folders, f => f.Source == m_folder);
 				Assert.Contains(s_fast, ((IDataFactory<QuantifiedName, Channel, IDataBlocks>)tool).Keys);
-				Assert.Equal(360, ValueAtStart(tool, dataSelection, s_fast), 6);
+				Assert.Equal(360 / 3.6, ValueAtStart(tool, dataSelection, s_fast), 6);
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace AdvancedMath.Tests
 
 				((HostDataSelection)dataSelection).AddDataFactories(tool);
 				Assert.Equal(new[] { s_fast.Name }, manager.ExportableChannels);
-				Assert.Equal(360, ValueAtStart(tool, dataSelection, s_fast), 6);
+				Assert.Equal(360 / 3.6, ValueAtStart(tool, dataSelection, s_fast), 6);
 			}
 		}
 

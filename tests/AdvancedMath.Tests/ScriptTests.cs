@@ -37,7 +37,7 @@ public class TestChannels : ChannelCreators
 public class TestEvents : EventSetCreators
 {
 	[EventSetInfo(""Fast Entry"")]
-	public static EventSet FastEntry() { return PiMath.EventAtValue(Channel.GetChannel(""Speed"", Quantity.Velocity), 150.0, 1000.0, true); }
+	public static EventSet FastEntry() { return PiMath.EventAtValue(Channel.GetChannel(""Speed"", Quantity.Velocity), 150.0 / 3.6, 1000.0, true); }
 }
 
 public static class TestFunctions
@@ -113,9 +113,9 @@ public static class TestFunctions
 
 				double value = 0;
 				Assert.True(metrics.GetData(TopSpeed).Data.GetValue(ref value));
-				Assert.Equal(160, value, 6);
+				Assert.Equal(160 / 3.6, value, 6);
 				Assert.True(channels.GetData(DoubleSpeed).GetValueAtTime(dataSelection.StartTime, ref value));
-				Assert.Equal(240, value, 6);
+				Assert.Equal(240 / 3.6, value, 6);
 				var events = (IDataFactory<string, EventSet, IList<Event>>)tool;
 				Assert.Equal(new[] { "Fast Entry" }, events.Keys);
 				Assert.Equal(new[] { dataSelection.StartTime + Time.FromSeconds(1.5) }, events.GetData("Fast Entry").Data.Select(e => e.Time));

@@ -41,23 +41,25 @@ namespace AnalysisHost.Tests
 
 			Assert.Equal(2, oil.Data.Count);
 			Assert.True(oil.GetValueAtTime(start + Time.FromSeconds(1.25), InterpolationMode.Linear, out value, out exact));
-			Assert.Equal(4.96, value, 6);
+			Assert.Equal(4.96e5, value, 6);
 			// The samples from 3.0 s to 4.0 s are missing: the second block does not join the first.
 			Assert.False(oil.GetValueAtTime(start + Time.FromSeconds(3.5), InterpolationMode.Linear, out value, out exact));
 			Assert.True(oil.GetValueAtTime(start + Time.FromSeconds(3.5), InterpolationMode.Connected, out value, out exact));
-			Assert.Equal(4.405, value, 6);
+			Assert.Equal(4.405e5, value, 6);
 		}
 
 		[Fact]
-		public void ChannelInAnotherUnitIsConvertedFromTheUnitOfItsProperties()
+		public void ChannelDataIsHeldInSIWithTheUnitOfTheFileAsItsDisplayUnit()
 		{
 			DataSelection dataSelection = NewDataSelection();
 			dataSelection.Outing = SampleOuting();
-			Channel speed = dataSelection.GetChannel(s_speed, Unit.Mps);
+			Channel speed = Channel.GetChannel(s_speed);
+			speed.DataSelection = dataSelection;
 			double value = 0;
 
 			Assert.True(speed.GetValueAtTime(dataSelection.StartTime, ref value));
 			Assert.Equal(120 / 3.6, value, 6);
+			Assert.Equal(Unit.Kph, dataSelection.ADM.ChannelProperties[s_speed].GetPropertyValue(ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.Unit)));
 		}
 
 		[Fact]

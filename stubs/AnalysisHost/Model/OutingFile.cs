@@ -20,7 +20,9 @@
 //   <seconds> <value> <value> ...    a row, after the header: the time in seconds from time 0 (rising
 //                                    from row to row), then a value a channel, "-" for no sample. The
 //                                    samples of a channel between two "-" make one data block, which
-//                                    does not join the block before it.
+//                                    does not join the block before it. Values are held in the SI
+//                                    unit of their quantity; the unit in the file is the channel's
+//                                    display unit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -166,6 +168,10 @@ namespace AnalysisHost.Model
 		}
 
 		public QuantifiedName Name { get; private set; }
+
+		/// <summary>
+		/// The unit of the file, the channel's display unit.
+		/// </summary>
 		public Unit Unit { get; private set; }
 		public string UserUnit { get; private set; }
 		public int DecimalPlaces { get; private set; }
@@ -184,7 +190,7 @@ namespace AnalysisHost.Model
 			{
 				throw new FormatException(string.Format("{0}({1}): '{2}' is neither a number nor '-'", path, line, text));
 			}
-			m_values.Add(value);
+			m_values.Add(Name.Quantity == Quantity.UserType || double.IsNaN(value) ? value : UnitsDatabase.Instance.Convert(value, Name.Quantity, Unit, Unit.SI));
 			if (!double.IsNaN(value))
 			{
 				int point = text.IndexOf('.');
