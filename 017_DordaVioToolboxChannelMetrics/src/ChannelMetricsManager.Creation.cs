@@ -41,21 +41,21 @@ namespace DordaVio.Toolbox.ChannelMetrics
 		{
 			foreach (KeyValuePair<QuantifiedName, PropertySet> enabledChannel in m_enabledChannels)
 			{
-				using (DataAnalysis.ChannelMetrics channelMetrics = enabledChannel.Value.GetPropertyValue(s_channelPropertyMetricGenerationDisplayName) as DataAnalysis.ChannelMetrics)
+				// The property set owns the value it hands out (and disposes it when its values are
+				// read again), so it is not disposed here.
+				DataAnalysis.ChannelMetrics channelMetrics = enabledChannel.Value.GetPropertyValue(s_channelPropertyMetricGenerationDisplayName) as DataAnalysis.ChannelMetrics;
+				if (channelMetrics == null || channelMetrics.Properties == null)
 				{
-					if (channelMetrics == null || channelMetrics.Properties == null)
+					continue;
+				}
+				foreach (KeyValuePair<ChannelMetricType, ChannelMetricProperties> definition in channelMetrics.Properties)
+				{
+					if (definition.Value.Enabled && wanted(definition.Value))
 					{
-						continue;
-					}
-					foreach (KeyValuePair<ChannelMetricType, ChannelMetricProperties> definition in channelMetrics.Properties)
-					{
-						if (definition.Value.Enabled && wanted(definition.Value))
+						Scalar scalar = CreateStatisticScaler(enabledChannel.Key, definition.Key, definition.Value.InputChannelKey, dataSelection);
+						if (scalar != null)
 						{
-							Scalar scalar = CreateStatisticScaler(enabledChannel.Key, definition.Key, definition.Value.InputChannelKey, dataSelection);
-							if (scalar != null)
-							{
-								create(definition.Value, enabledChannel.Value, scalar);
-							}
+							create(definition.Value, enabledChannel.Value, scalar);
 						}
 					}
 				}

@@ -4,7 +4,6 @@
 // display, configuration page, tool or export engine over its ADM.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,6 +14,14 @@ using DordaVio.Toolbox;
 using DordaVio.Toolbox.Displays;
 using DordaVio.Toolbox.Export;
 using DordaVio.Toolbox.Tools;
+using Microsoft.Practices.Prism.Events;
+using Microsoft.Practices.Unity;
+using Qualefen.Toolbox;
+using Qualefen.Toolbox.Infrastructure;
+using ChannelPropertyFactory = DordaVio.DataAnalysis.ChannelPropertyFactory;
+using Quantity = DordaVio.Quantity;
+using Unit = DordaVio.Unit;
+using UnitsDatabase = DordaVio.UnitsDatabase;
 
 namespace AnalysisHost
 {
@@ -33,7 +40,7 @@ namespace AnalysisHost
 			m_adm = adm;
 			m_out = output;
 			string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-			m_tools = Find<ContainsToolsAttribute, ToolAttribute>(Path.Combine(baseDirectory, "Tools"), typeof(Tool), a => a.Types, a => a.Name);
+			m_tools = Find<ContainsToolsAttribute, ToolAttribute>(Path.Combine(baseDirectory, "Tools"), typeof(ITool), a => a.Types, a => a.Name);
 			m_exportEngines = Find<ContainsExportEnginesAttribute, ExportEngineAttribute>(Path.Combine(baseDirectory, "Export"), typeof(ExportEngine), a => a.Types, a => a.Name);
 		}
 
@@ -148,18 +155,15 @@ namespace AnalysisHost
 
 		private Form OpenPage(Type type, IDisplay display)
 		{
-			IConfigurationPage page;
-			try
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
 			{
-				page = (IConfigurationPage)Activator.CreateInstance(type);
-			}
-			catch (Exception e) when (SharedStateFailure(e) != null)
-			{
-				// 037's pages (and 042's trees) create 039's SharedState over the native host's
-				// shared state coclass, which needs the native host and COM.
-				m_out.WriteLine("Configuration page '{0}' needs the native host's shared state, which this stand-in cannot create ({1}).", PageName(type), SharedStateFailure(e).GetType().Name);
+				// 037's pages are built on 042's controls, which measure and draw their text, theme
+				// and scroll through Windows' own user32 and gdi32 (042's Filter, SkinScrollWnd,
+				// BaseMultiSelectTreeView); Mono has neither.
+				m_out.WriteLine("Configuration page '{0}' is built on controls that draw and scroll through Windows' user32 and gdi32, which Mono does not have: it opens on Windows only.", PageName(type));
 				return null;
 			}
+			IConfigurationPage page = (IConfigurationPage)Activator.CreateInstance(type);
 			type.GetProperty("Source").SetValue(page, new ConfigurationPageSource { Source = m_adm }, null);
 			page.Control = display;
 			((Control)page).Dock = DockStyle.Fill;
@@ -171,7 +175,8 @@ namespace AnalysisHost
 
 		/// <summary>
 		/// Makes the named tool for each data selection of the first task, joins its data to the
-		/// data selection and reports its channels, event sets, metrics and commands.
+		/// data selection and reports its channels (with their sample counts and ranges), event
+		/// sets (with their event counts), metrics (with their values) and commands.
 		/// </summary>
 		public bool OpenTool(string name)
 		{
@@ -191,6 +196,7 @@ namespace AnalysisHost
 				m_out.WriteLine("No {0} '{1}' was found.", kind, name);
 				return false;
 			}
+			GiveAppContainer();
 			Task task = m_adm.Tasks[0];
 			for (int i = 0; i < task.DataSelections.Count; i++)
 			{
@@ -199,40 +205,82 @@ namespace AnalysisHost
 				tool.ADM = m_adm;
 				dataSelection.AddDataFactories(tool);
 				m_out.WriteLine("{0} '{1}' on {2}:", kind, name, dataSelection.Caption);
-				Write("Channels", (tool as IDataFactory<QuantifiedName, Channel, IDataBlocks>)?.Keys);
-				Write("Event sets", (tool as IDataFactory<string, EventSet, IList<Event>>)?.Keys);
-				Write("Metrics", (tool as IDataFactory<QuantifiedName, Metric, Scalar>)?.Keys);
-				Write("Commands", tool.Commands.SelectMany(g => g.Commands).Select(c => c.Name));
-				Write("Data selection commands", tool.DataSelectionCommands.SelectMany(g => g.Commands).Select(c => c.Name));
+				IDataFactory<QuantifiedName, Channel, IDataBlocks> channels = tool as IDataFactory<QuantifiedName, Channel, IDataBlocks>;
+				IDataFactory<string, EventSet, IList<Event>> eventSets = tool as IDataFactory<string, EventSet, IList<Event>>;
+				IDataFactory<QuantifiedName, Metric, Scalar> metrics = tool as IDataFactory<QuantifiedName, Metric, Scalar>;
+				Write("Channels", channels?.Keys.Select(k => Describe(k, channels.GetData(k))));
+				Write("Event sets", eventSets?.Keys.Select(k => string.Format("{0}: {1} events", k, eventSets.GetData(k).Count)));
+				Write("Metrics", metrics?.Keys.Select(k => Describe(metrics.GetData(k))));
+				Write("Commands", tool.Commands?.SelectMany(g => g.Commands).Select(c => c.Name));
+				Write("Data selection commands", tool.DataSelectionCommands?.SelectMany(g => g.Commands).Select(c => c.Name));
 			}
 			return true;
 		}
 
-		private void Write<T>(string what, IEnumerable<T> names)
+		/// <summary>
+		/// 009's tool runs inside the Toolbox app, whose container holds what its maths resolve:
+		/// the channel alias resolver, the map settings and the map data (as 008's Bootstrapper and
+		/// CoreModule register them). The host gives the same, with no aliases and no map.
+		/// </summary>
+		private static void GiveAppContainer()
 		{
-			m_out.WriteLine("  {0}: {1}", what, names == null ? "-" : string.Join(", ", names));
+			if (PrismUnityContainer.Instance == null)
+			{
+				UnityContainer container = new UnityContainer();
+				container.RegisterInstance(new ChannelAliasResolver());
+				container.RegisterInstance<IMapSettings>(new MapSettings());
+				container.RegisterInstance(new MapDataProvider(new EventAggregator()));
+				PrismUnityContainer.Instance = container;
+			}
+		}
+
+		private void Write<T>(string what, IEnumerable<T> items)
+		{
+			List<T> list = items == null ? new List<T>() : items.ToList();
+			m_out.WriteLine("  {0}:{1}", what, list.Count == 0 ? " -" : string.Empty);
+			foreach (T item in list)
+			{
+				m_out.WriteLine("    {0}", item);
+			}
+		}
+
+		/// <summary>
+		/// A channel's samples: their number and range, in its display unit (the Unit of its
+		/// channel properties; the model holds SI).
+		/// </summary>
+		private string Describe(QuantifiedName name, Channel channel)
+		{
+			PropertySet properties = m_adm.ChannelProperties[name];
+			object unit = properties == null ? null : properties.GetPropertyValue(ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.Unit));
+			object userUnit = properties == null ? null : properties.GetPropertyValue(ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.UserUnit));
+			bool convert = unit is Unit && name.Quantity != Quantity.UserType && UnitsDatabase.Instance.IsValidUnit(name.Quantity, (Unit)unit);
+			List<double> values = new List<double>();
+			foreach (DataBlock block in channel.Data)
+			{
+				values.AddRange(block.Values.Where(v => !double.IsNaN(v)).Select(v => convert ? UnitsDatabase.Instance.Convert(v, name.Quantity, Unit.SI, (Unit)unit) : v));
+			}
+			return values.Count == 0
+				? string.Format("{0}: no samples", name.Name)
+				: string.Format("{0}: {1} samples, {2:0.###} to {3:0.###} {4}", name.Name, values.Count, values.Min(), values.Max(), convert ? userUnit : string.Empty).TrimEnd();
+		}
+
+		/// <summary>
+		/// A metric's value over the data selection, in its unit (named by its user unit, else by the
+		/// units database).
+		/// </summary>
+		private static string Describe(Metric metric)
+		{
+			string unit = metric.UnitString;
+			if (unit.Length == 0 && metric.Quantity != Quantity.UserType && UnitsDatabase.Instance.IsValidUnit(metric.Quantity, metric.Unit))
+			{
+				unit = UnitsDatabase.Instance.UnitAbbr(metric.Quantity, metric.Unit);
+			}
+			return string.Format("{0} = {1} {2}", metric.Label, metric.GetDisplayValue(metric.Data).ToString(metric.FormatString), unit).TrimEnd();
 		}
 
 		private static string PageName(Type type)
 		{
 			return ((ConfigurationPageAttribute)type.GetCustomAttributes(typeof(ConfigurationPageAttribute), false)[0]).Name;
-		}
-
-		/// <summary>
-		/// The exception, among e and its inner exceptions, thrown while 039's SharedState was being
-		/// created, or null.
-		/// </summary>
-		private static Exception SharedStateFailure(Exception e)
-		{
-			for (; e != null; e = e.InnerException)
-			{
-				StackFrame[] frames = new StackTrace(e, false).GetFrames();
-				if (frames != null && frames.Any(f => f.GetMethod() != null && f.GetMethod().DeclaringType == typeof(SharedState)))
-				{
-					return e;
-				}
-			}
-			return null;
 		}
 
 		/// <summary>

@@ -7,6 +7,8 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using DordaVio;
 using DordaVio.DataAnalysis;
+using DordaVio.Toolbox.Integration;
+using DordaVio.Toolbox.Integration.Native;
 
 namespace AnalysisHost.Model
 {
@@ -20,7 +22,8 @@ namespace AnalysisHost.Model
 		private readonly List<CaptionFormatField> m_captionFormat = new List<CaptionFormatField> { CaptionFormatField.Default };
 		private readonly List<Favorite> m_favorites = new List<Favorite>();
 		private readonly HostTasks m_tasks;
-		private readonly HostChannelPropertyFactory m_channelProperties;
+		private readonly ChannelPropertyFactoryClass m_channelStore;
+		private readonly TbxChannelPropertyFactory m_channelProperties;
 		private readonly HostEventPropertyFactory m_eventProperties;
 		private readonly HostConstantFactory m_constants = new HostConstantFactory();
 		private readonly HostCommonChannels m_commonChannels = new HostCommonChannels();
@@ -44,7 +47,8 @@ namespace AnalysisHost.Model
 		public HostADM()
 		{
 			m_tasks = new HostTasks(this);
-			m_channelProperties = new HostChannelPropertyFactory(m_colors);
+			m_channelStore = new ChannelPropertyFactoryClass { Colors = m_colors };
+			m_channelProperties = new TbxChannelPropertyFactory(m_channelStore);
 			m_eventProperties = new HostEventPropertyFactory(m_colors);
 			// As the native host's ADM does, the metric properties are the plug-in library's global
 			// factory, made by name so this model needs no reference to it.
@@ -134,6 +138,11 @@ namespace AnalysisHost.Model
 			return Constants.GetData(constantName);
 		}
 
+		/// <summary>
+		/// The channel property store under ChannelProperties, which loaded outings fill.
+		/// </summary>
+		internal ChannelPropertyFactoryClass ChannelStore { get { return m_channelStore; } }
+
 		internal void NotifyTasksChanged()
 		{
 			OnTasksChanged(EventArgs.Empty);
@@ -157,6 +166,7 @@ namespace AnalysisHost.Model
 			{
 				OnTerminating(EventArgs.Empty);
 				m_tasks.Dispose();
+				m_channelProperties.Dispose();
 			}
 			base.Dispose(disposing);
 		}

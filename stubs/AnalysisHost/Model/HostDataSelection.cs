@@ -157,7 +157,7 @@ namespace AnalysisHost.Model
 			{
 				foreach (OutingChannel channel in m_outing.Channels)
 				{
-					((HostChannelPropertyFactory)adm.ChannelProperties).Put(channel, m_outing.ReplaceProperties);
+					HostChannelProperties.Put(adm.ChannelStore, channel, m_outing.ReplaceProperties);
 					channelNames.Add(channel.Name);
 				}
 				foreach (string name in m_outing.EventNames)

@@ -1,101 +1,51 @@
 // Part of the stand-in for the native analysis host: the channel and event property factories of
-// the ADM, kept in memory. A loaded outing puts in the properties of its channels and event sets;
-// a key first asked for gets a set made from the key alone, as the host's factories make one.
+// the ADM, kept in memory (channels in the channel property store of
+// stubs/DordaVio.Toolbox.Integration.Native). A loaded outing puts in the properties of its
+// channels and event sets; a key first asked for gets a set made from the key alone, as the host's
+// factories make one.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using DordaVio;
 using DordaVio.DataAnalysis;
+using DordaVio.Toolbox.Integration.Native;
 
 namespace AnalysisHost.Model
 {
 	/// <summary>
-	/// The channel properties of the ADM, keyed by channel.
+	/// What an outing's channel puts in the ADM's channel property store (the stand-in for the
+	/// native host's, under 040's TbxChannelPropertyFactory): its unit in the file as its display
+	/// unit, its decimal places and range, and its metric generation settings.
 	/// </summary>
-	public sealed class HostChannelPropertyFactory : ChannelPropertyFactory
+	internal static class HostChannelProperties
 	{
-		private readonly PropertySets<QuantifiedName> m_sets;
-
-		internal HostChannelPropertyFactory(IList<Color> colors)
-		{
-			m_sets = new PropertySets<QuantifiedName>(colors, (key, set, color) => Fill(set, key, Unit.SI, null, 2, 0, 0, color),
-				key => OnAdded(new PropertyFactoryItemChangedEventArgs<QuantifiedName>(key)),
-				key => OnChanged(new PropertyFactoryItemChangedEventArgs<QuantifiedName>(key)),
-				key => OnRemoved(new PropertyFactoryItemChangedEventArgs<QuantifiedName>(key)));
-		}
-
-		public override int Count { get { return m_sets.Count; } }
-		public override ICollection<QuantifiedName> Keys { get { return m_sets.Keys; } }
-		public override ICollection<PropertySet> Values { get { return m_sets.Values; } }
-		public override PropertyFactory<QuantifiedName> Parent { get { return null; } }
-		public override bool ContainsKey(QuantifiedName key) { return m_sets.Contains(key); }
-
-		public override bool TryGetValue(QuantifiedName key, out PropertySet value)
-		{
-			value = m_sets.Get(key);
-			return true;
-		}
-
-		public override RemoveOption CanRemove(QuantifiedName key)
-		{
-			return OnQueryRemoval(new QueryRemovePropertyEventArgs<QuantifiedName>(key));
-		}
-
-		public override bool Remove(QuantifiedName key)
-		{
-			return CanRemove(key) == RemoveOption.Remove && m_sets.Remove(key);
-		}
-
 		/// <summary>
-		/// The global factory has no parent to go back to.
+		/// Puts in the properties of an outing's channel: added when new, replaced when asked. Each
+		/// metric the file names for the channel is "&lt;channel&gt; &lt;type&gt;", in its unit.
 		/// </summary>
-		public override void Revert(QuantifiedName key)
+		internal static void Put(ChannelPropertyFactoryClass store, OutingChannel channel, bool replace)
 		{
-		}
-
-		public override QuantifiedName LookupQuantifiedName(string userName, Quantity quantity)
-		{
-			return m_sets.Keys.FirstOrDefault(k => k.Name == userName && k.Quantity == quantity);
-		}
-
-		public override QuantifiedName[] SuggestQuantifiedName(string userName)
-		{
-			return m_sets.Keys.Where(k => string.Equals(k.Name, userName, StringComparison.OrdinalIgnoreCase)).ToArray();
-		}
-
-		/// <summary>
-		/// Puts in the properties of an outing's channel: added when new, replaced when asked.
-		/// </summary>
-		internal void Put(OutingChannel channel, bool replace)
-		{
-			m_sets.Put(channel.Name, replace, (key, set, color) => Fill(set, key, channel.Unit, channel.UserUnit, channel.DecimalPlaces, channel.Minimum, channel.Maximum, color));
-		}
-
-		private static void Fill(HostPropertySet set, QuantifiedName key, Unit unit, string userUnit, int decimalPlaces, double minimum, double maximum, Color color)
-		{
-			if (userUnit == null)
+			Dictionary<ChannelMetricType, ChannelMetricProperties> metrics = channel.Metrics.Distinct().ToDictionary(type => type, type => new ChannelMetricProperties
 			{
-				userUnit = key.Quantity == Quantity.UserType ? string.Empty : UnitsDatabase.Instance.UnitAbbr(key.Quantity, unit);
-			}
-			Put(set, StandardChannelProperty.Name, key.Name);
-			Put(set, StandardChannelProperty.DisplayName, key.Name);
-			Put(set, StandardChannelProperty.Quantity, key.Quantity);
-			Put(set, StandardChannelProperty.Unit, unit);
-			Put(set, StandardChannelProperty.UserUnit, userUnit);
-			Put(set, StandardChannelProperty.DecimalPlaces, decimalPlaces);
-			Put(set, StandardChannelProperty.DisplayMinimum, minimum);
-			Put(set, StandardChannelProperty.DisplayMaximum, maximum);
-			Put(set, StandardChannelProperty.Autoscale, true);
-			Put(set, StandardChannelProperty.Color, color);
-			Put(set, StandardChannelProperty.UseDefaultColor, true);
-			Put(set, StandardChannelProperty.DatabaseDisplayColour, color);
-			Put(set, StandardChannelProperty.MetricGeneration, false);
-		}
-
-		private static void Put(HostPropertySet set, StandardChannelProperty property, object value)
-		{
-			set.Put(GetStandardPropertyDisplayName(property), value);
+				Name = channel.Name.Name + " " + type,
+				Enabled = true,
+				Autoscale = true,
+				DisplayMinimum = channel.Minimum,
+				DisplayMaximum = channel.Maximum,
+				Units = channel.Unit,
+				DecimalPlaces = channel.DecimalPlaces
+			});
+			Dictionary<StandardChannelProperty, object> values = new Dictionary<StandardChannelProperty, object>
+			{
+				{ StandardChannelProperty.Unit, channel.Unit },
+				{ StandardChannelProperty.UserUnit, channel.UserUnit },
+				{ StandardChannelProperty.DecimalPlaces, channel.DecimalPlaces },
+				{ StandardChannelProperty.DisplayMinimum, channel.Minimum },
+				{ StandardChannelProperty.DisplayMaximum, channel.Maximum },
+				{ StandardChannelProperty.MetricGeneration, new ChannelMetricsClass(metrics) }
+			};
+			store.Put(channel.Name.ToString(), replace, values.ToDictionary(v => ChannelPropertyFactory.GetStandardPropertyDisplayName(v.Key), v => v.Value));
 		}
 	}
 

@@ -12,6 +12,9 @@
 //   lap <seconds>                    a lap marker (a beacon crossing) at that time.
 //   event <seconds> <set> <message>  an event of the event set named <set>; the message is the rest
 //                                    of the line.
+//   metrics <channel> <type> ...     metric generation on for the channel of that name: a metric of
+//                                    each ChannelMetricType given ("Max", "Mean"...), named
+//                                    "<channel> <type>" and shown in the channel's unit.
 //   time <channel> <channel> ...     the column header, once: the time column, then a column a
 //                                    channel, "Name[unit]" with a unit abbreviation of the units
 //                                    database ("Speed[kph]", "GpsTime[sec]", "Oil[bar]"), or plain
@@ -27,6 +30,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using DordaVio;
 using DordaVio.DataAnalysis;
 
@@ -53,6 +57,7 @@ namespace AnalysisHost.Model
 			List<double> times = new List<double>();
 			List<double> laps = new List<double>();
 			List<Tuple<double, string, string>> events = new List<Tuple<double, string, string>>();
+			List<Tuple<int, string[]>> metrics = new List<Tuple<int, string[]>>();
 			string[] lines = File.ReadAllLines(path);
 			for (int n = 0; n < lines.Length; n++)
 			{
@@ -71,6 +76,10 @@ namespace AnalysisHost.Model
 				else if (fields[0] == "event" && fields.Length >= 3 && TryNumber(fields[1], out seconds))
 				{
 					events.Add(Tuple.Create(seconds, fields[2], string.Join(" ", fields, 3, fields.Length - 3)));
+				}
+				else if (fields[0] == "metrics" && fields.Length >= 3)
+				{
+					metrics.Add(Tuple.Create(n + 1, fields));
 				}
 				else if (fields[0] == "time" && file.Channels.Count == 0 && times.Count == 0)
 				{
@@ -112,6 +121,17 @@ namespace AnalysisHost.Model
 			foreach (OutingChannel channel in file.Channels)
 			{
 				channel.MakeBlocks(ticks);
+			}
+			foreach (Tuple<int, string[]> line in metrics)
+			{
+				OutingChannel channel = file.Channels.Find(c => c.Name.Name == line.Item2[1]);
+				ChannelMetricType type = ChannelMetricType.Min;
+				string unknown = line.Item2.Skip(2).FirstOrDefault(t => !Enum.TryParse(t, out type) || !Enum.IsDefined(typeof(ChannelMetricType), type));
+				if (channel == null || unknown != null)
+				{
+					throw new FormatException(string.Format("{0}({1}): {2} is neither a channel of the header nor a metric type", path, line.Item1, channel == null ? line.Item2[1] : unknown));
+				}
+				channel.Metrics.AddRange(line.Item2.Skip(2).Select(t => (ChannelMetricType)Enum.Parse(typeof(ChannelMetricType), t)));
 			}
 			laps.Sort();
 			file.Laps.AddRange(laps.ConvertAll(t => zero + Time.FromSeconds(t)));
@@ -177,6 +197,7 @@ namespace AnalysisHost.Model
 		public int DecimalPlaces { get; private set; }
 		public double Minimum { get; private set; }
 		public double Maximum { get; private set; }
+		public readonly List<ChannelMetricType> Metrics = new List<ChannelMetricType>();
 
 		/// <summary>
 		/// The blocks of samples, split where the file has no sample.
