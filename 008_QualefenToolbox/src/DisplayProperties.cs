@@ -19,7 +19,7 @@ namespace Qualefen.Toolbox {
         #region Constructors
 
         /// <summary>
-        /// For a free-text unit: all units are UserDefined and the given string is returned as
+        /// For a free-text unit: all units are SI and the given string is returned as
         /// UnitString unchanged.
         /// </summary>
         protected DisplayProperties(string alias, string name, string userUnit, int decimalPlaces, Color color, 
@@ -27,7 +27,7 @@ namespace Qualefen.Toolbox {
             SupportedUnitScheme supportedUnitSchemes = SupportedUnitScheme.All, TimeFormat? customTimeFormat = null,
             bool showUnitStringWithName = true,
             Range displayRange = null, Range metricDisplayRange = null, Range usDisplayRange = null, Range ukDisplayRange = null)
-            : this(alias, name, Quantity.Unknown, Unit.UserDefined, Unit.UserDefined, Unit.UserDefined, decimalPlaces, color, valueComparer, highlightBest,
+            : this(alias, name, Quantity.Unknown, Unit.SI, Unit.SI, Unit.SI, decimalPlaces, color, valueComparer, highlightBest,
             valuesAreDeltas, supportedUnitSchemes, customTimeFormat, showUnitStringWithName, displayRange, metricDisplayRange, usDisplayRange, ukDisplayRange) {
 
             // Set after the chained constructor runs. A non-empty value here means UnitString

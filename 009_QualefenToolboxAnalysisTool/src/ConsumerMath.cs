@@ -317,7 +317,7 @@ namespace Qualefen.Toolbox.AnalysisTool
         }
 
         [MetricInfo(GearChangeCountMetricName, "The number of gear changes made", 
-            Quantity.Dimensionless, Unit.UserDefined, 0)]
+            Quantity.Dimensionless, Unit.SI, 0)]
         public static Scalar GearChangeCount()
         {
             EventSet gearChanges = EventSet.GetEvents(GearChangeEventSetName);

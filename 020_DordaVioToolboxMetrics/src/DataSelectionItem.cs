@@ -427,10 +427,10 @@ namespace DordaVio.Toolbox.Metrics
                 case SummaryStatistic.Average:
                 case SummaryStatistic.Duration:
                     double statValue = this.GetStatistic(statistic, metricIndex);
-                    // Values are stored in base units (Unit.Default) and only converted here when
+                    // Values are stored in base units (Unit.SI) and only converted here when
                     // both quantity and unit are set.
-                    if (quantity != Quantity.None && unit != Unit.Default)
-                        value = s_unitsDatabase.Convert(statValue, quantity, Unit.Default, unit);
+                    if (quantity != Quantity.None && unit != Unit.SI)
+                        value = s_unitsDatabase.Convert(statValue, quantity, Unit.SI, unit);
                     else
                         value = statValue;
                     break;
@@ -438,12 +438,12 @@ namespace DordaVio.Toolbox.Metrics
                 // any conversion that is not a pure scale is applied per value.
                 case SummaryStatistic.Total:
                     double sum = 0;
-                    if (quantity != Quantity.None && unit != Unit.Default)
+                    if (quantity != Quantity.None && unit != Unit.SI)
                     {
                         for (int rIndex = 0; rIndex < count; rIndex++)
                         {
                             double val = this.GetMetricValue(metricIndex, rIndex);
-                            sum += s_unitsDatabase.Convert(val, quantity, Unit.Default, unit);
+                            sum += s_unitsDatabase.Convert(val, quantity, Unit.SI, unit);
                         }
                     }
                     else
@@ -515,9 +515,9 @@ namespace DordaVio.Toolbox.Metrics
             if (!double.IsNaN(value) && metricIndex >= 0 && metricIndex < m_metrics.Count && m_haveRegions)
             {
                 var metric = m_metrics[metricIndex].Metric;
-                if (metric.Quantity != Quantity.None && metric.Unit != Unit.Default)
+                if (metric.Quantity != Quantity.None && metric.Unit != Unit.SI)
                 {
-                    retVal = s_unitsDatabase.Convert(value, metric.Quantity, Unit.Default, metric.Unit);
+                    retVal = s_unitsDatabase.Convert(value, metric.Quantity, Unit.SI, metric.Unit);
                 }
                 else
                 {

@@ -89,12 +89,12 @@ namespace DordaVio.Toolbox.Metrics
                     if (result == null)
                     {
                         double roundingValue;
-                        if (!isInDisplayUnit && Quantity != Quantity.None && Unit != Unit.Default)
+                        if (!isInDisplayUnit && Quantity != Quantity.None && Unit != Unit.SI)
                         {
-                            // Values arrive in the base unit (Unit.Default) unless isInDisplayUnit is
+                            // Values arrive in the base unit (Unit.SI) unless isInDisplayUnit is
                             // set, so they are converted to the chosen unit before rounding.
-                            // Quantity.None or Unit.Default values are used as they are.
-                            roundingValue = s_unitsDatabase.Convert(value, Quantity, Unit.Default, Unit);
+                            // Quantity.None or Unit.SI values are used as they are.
+                            roundingValue = s_unitsDatabase.Convert(value, Quantity, Unit.SI, Unit);
                         }
                         else
                         {

@@ -101,7 +101,7 @@ namespace DordaVio.Toolbox
             else if (name == UnitIdentifier)
             {
                 // New sets start with no unit, and the user unit starts as an empty string.
-                result = Unit.Default;
+                result = Unit.SI;
             }
             else if (name == UserUnitIdentifier)
             {

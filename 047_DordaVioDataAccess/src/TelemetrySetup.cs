@@ -135,7 +135,7 @@ namespace DordaVio.DataAccess
     /// </summary>
     /// <param name="name">The channel name.</param>
     /// <param name="dataType">The data type of the channel.</param>
-    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.Default).</param>
+    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.SI).</param>
     /// <param name="properties">The user-defined channel description record.</param>
     /// <param name="isWatch"><c>true</c> if the channel is a watch channel, <c>false</c> if the channel is a
     /// normal telemetry channel.</param>
@@ -153,7 +153,7 @@ namespace DordaVio.DataAccess
       // These writes change the caller's properties object and remain after the call returns.
       // Reusing one instance for several channels leaves it holding the unit of the last call.
       properties.UserUnit = unit;
-      properties.DisplayUnit = Unit.Default;
+      properties.DisplayUnit = Unit.SI;
 
       // Quantity.None is passed because the unit is carried in properties.UserUnit instead.
       AddBasicChannelCore( name, dataType, Quantity.None, properties, isWatch, groups );
@@ -165,7 +165,7 @@ namespace DordaVio.DataAccess
     /// </summary>
     /// <param name="name">The channel name.</param>
     /// <param name="dataType">The data type of the channel.</param>
-    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.Default).</param>
+    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.SI).</param>
     /// <param name="properties">The user-defined channel description record.</param>
     /// <param name="isWatch"><c>true</c> if the channel is a watch channel, <c>false</c> if the channel is a
     /// normal telemetry channel.</param>
@@ -229,7 +229,7 @@ namespace DordaVio.DataAccess
     /// <param name="name">The channel name.</param>
     /// <param name="rawDataType">Specifies the raw channel data type.</param>
     /// <param name="returnedDataType">The data type of the returned (normalized) data.</param>
-    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.Default).</param>
+    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.SI).</param>
     /// <param name="gain">The gain for normalizing the channel.</param>
     /// <param name="offset">The offset for normalizing the channel.</param>
     /// <param name="properties">The user-defined channel description record.</param>
@@ -248,7 +248,7 @@ namespace DordaVio.DataAccess
       // As with the basic channel, the caller's properties object is changed and keeps these units
       // afterwards.
       properties.UserUnit = unit;
-      properties.DisplayUnit = Unit.Default;
+      properties.DisplayUnit = Unit.SI;
 
 			// Quantity.None is passed because the unit travels in properties.UserUnit.
 			AddNormalizedChannelCore( name, rawDataType, returnedDataType, Quantity.None, gain, offset, properties, isWatch, groups );
@@ -261,7 +261,7 @@ namespace DordaVio.DataAccess
     /// <param name="name">The channel name.</param>
     /// <param name="rawDataType">Specifies the raw channel data type.</param>
     /// <param name="returnedDataType">The data type of the returned (normalized) data.</param>
-    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.Default).</param>
+    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.SI).</param>
     /// <param name="gain">The gain for normalizing the channel.</param>
     /// <param name="offset">The offset for normalizing the channel.</param>
     /// <param name="properties">The user-defined channel description record.</param>
@@ -321,7 +321,7 @@ namespace DordaVio.DataAccess
     /// </summary>
     /// <param name="name">The channel name.</param>
     /// <param name="dataType">Specifies the computed data type.</param>
-    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.Default).</param>
+    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.SI).</param>
     /// <param name="pcode">The Pcode for the computed channel.</param>
     /// <param name="properties">The user-defined channel description record.</param>
     /// <param name="isWatch"><c>true</c> if the channel is a watch channel, <c>false</c> if the channel is a
@@ -338,7 +338,7 @@ namespace DordaVio.DataAccess
       }
 
       properties.UserUnit = unit;
-      properties.DisplayUnit = Unit.Default;
+      properties.DisplayUnit = Unit.SI;
 
       // This calls the public Quantity overload rather than AddMathChannelCore, so properties is
       // checked a second time. The unit fields set above are kept, because that overload does not
@@ -352,7 +352,7 @@ namespace DordaVio.DataAccess
     /// </summary>
     /// <param name="name">The channel name.</param>
     /// <param name="dataType">Specifies the computed data type.</param>
-    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.Default).</param>
+    /// <param name="unit">Specifies the unit (DisplayUnit will be set to Unit.SI).</param>
     /// <param name="pcode">The Pcode for the computed channel.</param>
     /// <param name="properties">The user-defined channel description record.</param>
     /// <param name="isWatch"><c>true</c> if the channel is a watch channel, <c>false</c> if the channel is a

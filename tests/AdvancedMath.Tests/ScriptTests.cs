@@ -123,6 +123,33 @@ public static class TestFunctions
 		}
 
 		[Fact]
+		public void AScriptChannelOfAChannelNamedInAnyQuantityHasItsData()
+		{
+			File.WriteAllText(Path.Combine(m_folder, "Any.cs"), @"
+using DordaVio; using DordaVio.DataAnalysis;
+public class AnyChannels : ChannelCreators
+{
+	[ChannelInfo(""Any Speed"", Quantity.Velocity)]
+	public static Channel AnySpeed() { return Channel.GetChannel(""Speed""); }
+}");
+			string outing = Path.Combine(m_folder, "outing.txt");
+			File.WriteAllText(outing, "time Speed[m/s]\n0 30\n1 40\n");
+			ADM adm = new HostADM();
+			DataSelection dataSelection = adm.Tasks.AddNew().AddDataSelection();
+			dataSelection.Outing = new HostOutingFactory().GetOuting(outing);
+
+			using (AdvancedMathDataFactory tool = NewTool(m_folder, adm))
+			{
+				((HostDataSelection)dataSelection).AddDataFactories(tool);
+				Channel anySpeed = ((IDataFactory<QuantifiedName, Channel, IDataBlocks>)tool).GetData(new QuantifiedName("Any Speed", Quantity.Velocity));
+
+				double value = 0;
+				Assert.True(anySpeed.GetValueAtTime(dataSelection.StartTime + Time.FromSeconds(1), ref value));
+				Assert.Equal(40, value, 6);
+			}
+		}
+
+		[Fact]
 		public void FolderSetNotToBuildIsLeftOut()
 		{
 			File.WriteAllText(Path.Combine(m_folder, "Speed.cs"), Script);

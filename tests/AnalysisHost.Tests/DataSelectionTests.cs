@@ -49,15 +49,20 @@ namespace AnalysisHost.Tests
 		}
 
 		[Fact]
-		public void ChannelInAnotherUnitIsConvertedFromTheUnitOfItsProperties()
+		public void ChannelInAUnitIsConvertedFromSiWhateverUnitTheUserPicked()
 		{
 			DataSelection dataSelection = NewDataSelection();
-			dataSelection.Outing = SampleOuting();
-			Channel speed = dataSelection.GetChannel(s_speed, Unit.Mps);
+			string path = Path.GetTempFileName();
+			File.WriteAllText(path, "time Speed[m/s]\n0 27.77777778\n");
+			dataSelection.Outing = new HostOutingFactory().GetOuting(path);
+			// The user picked mph for Speed, as the alias resolver and channel metrics write it.
+			dataSelection.ADM.ChannelProperties[s_speed].SetPropertyValue(ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.Unit), Unit.Mph);
 			double value = 0;
 
-			Assert.True(speed.GetValueAtTime(dataSelection.StartTime, ref value));
-			Assert.Equal(120 / 3.6, value, 6);
+			Assert.True(dataSelection.GetChannel(s_speed, Unit.Mph).GetValueAtTime(dataSelection.StartTime, ref value));
+			Assert.Equal(62.137, value, 3);
+			Assert.True(dataSelection.GetChannel(s_speed, Unit.Mps).GetValueAtTime(dataSelection.StartTime, ref value));
+			Assert.Equal(27.778, value, 3);
 		}
 
 		[Fact]

@@ -39,11 +39,12 @@ namespace DataAnalysis.Tests
 		public void StatisticsFollowTheScalarsRegion()
 		{
 			var max = Statistics.Max(Sample());
+			// The 4 at the region's end belongs to the region that starts there.
 			max.TimeRegion = new TimeRegion(0, Time.FromSeconds(2));
-			Assert.Equal(4, Value(max));
+			Assert.Equal(3, Value(max));
+			// No samples there: NaN is the value.
 			max.TimeRegion = new TimeRegion(Time.FromSeconds(10), Time.FromSeconds(20));
-			double value = 0;
-			Assert.False(max.GetValue(ref value));
+			Assert.True(double.IsNaN(Value(max)));
 		}
 
 		[Fact]

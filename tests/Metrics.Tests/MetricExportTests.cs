@@ -52,6 +52,16 @@ namespace Metrics.Tests
 		}
 
 		[Fact]
+		public void TheOutingInformationLabelsEachPropertyByItsFirstName()
+		{
+			var cells = LapTables()[0].GetCells(true);
+
+			// Track Name and Outing Number have aliases (Venue, Number) of the same value.
+			Assert.Equal(new[] { "Caption", "Source", "Driver Name", "Track Name", "Outing Number", "Outing Date Time" },
+				Enumerable.Range(0, cells.GetLength(0)).Select(r => cells[r, 0].Text));
+		}
+
+		[Fact]
 		public void TheExcelExportRefusesWhatItCannotDo()
 		{
 			string message;

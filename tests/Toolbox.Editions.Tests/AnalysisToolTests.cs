@@ -59,6 +59,14 @@ namespace Toolbox.Editions.Tests
         }
 
         [Fact]
+        public void WithoutAnOdometerTheOutingDistanceIsTheIntegratedSpeed()
+        {
+            DataSelection lap = Lap("Speed[m/s]", "0 10", "1 10", "2 10", "3 10");
+
+            Assert.Equal(20, At(ConsumerMath.OutingDistance(), lap, 2), 6);
+        }
+
+        [Fact]
         public void GearCodesThirteenAndFifteenAreNeutralAndFourteenIsReverse()
         {
             DataSelection lap = Lap("Gear", "0 3", "1 13", "2 14", "3 15");

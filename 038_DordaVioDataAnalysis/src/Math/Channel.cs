@@ -368,7 +368,7 @@ namespace DordaVio.DataAnalysis
 		/// </summary>
 		public static Channel GetChannel(string name)
 		{
-			return new NamedChannel(new QuantifiedName(name));
+			return new NamedChannel(new QuantifiedName(name), true);
 		}
 
 		public static Channel GetChannel(string name, Quantity quantity)

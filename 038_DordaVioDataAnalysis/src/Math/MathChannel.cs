@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DordaVio.DataAnalysis
 {
@@ -459,12 +460,23 @@ namespace DordaVio.DataAnalysis
 	internal sealed class NamedChannel : Channel
 	{
 		private readonly QuantifiedName m_name;
+		private readonly bool m_anyQuantity;
 		private readonly CommonChannel? m_common;
 		private Channel m_channel;
 
 		public NamedChannel(QuantifiedName name)
+			: this(name, false)
+		{
+		}
+
+		/// <summary>
+		/// With <paramref name="anyQuantity"/>, the channel of that name in the quantity the data
+		/// selection has it in (the quantity of the name itself first).
+		/// </summary>
+		public NamedChannel(QuantifiedName name, bool anyQuantity)
 		{
 			m_name = name;
+			m_anyQuantity = anyQuantity;
 		}
 
 		public NamedChannel(CommonChannel common)
@@ -476,7 +488,7 @@ namespace DordaVio.DataAnalysis
 		{
 			get
 			{
-				if (m_name != null)
+				if (m_name != null && !(m_anyQuantity && m_channel != null))
 				{
 					return m_name;
 				}
@@ -512,6 +524,10 @@ namespace DordaVio.DataAnalysis
 			{
 				name = CommonName(newDataSelection.ADM.CommonChannels, m_common.Value);
 			}
+			if (m_anyQuantity && newDataSelection != null && newDataSelection.ChannelNames != null && !newDataSelection.ChannelNames.Contains(name))
+			{
+				name = newDataSelection.ChannelNames.FirstOrDefault(n => n.Name == m_name.Name) ?? name;
+			}
 			if (name != null && newDataSelection != null)
 			{
 				m_channel = newDataSelection.GetChannel(name);
@@ -541,7 +557,7 @@ namespace DordaVio.DataAnalysis
 
 		public override object Clone()
 		{
-			return m_name != null ? new NamedChannel(m_name) : new NamedChannel(m_common.Value);
+			return m_name != null ? new NamedChannel(m_name, m_anyQuantity) : new NamedChannel(m_common.Value);
 		}
 	}
 }

@@ -286,9 +286,22 @@ namespace DordaVio.DataAnalysis
 			get { return "F" + m_information.DecimalPlaces; }
 		}
 
+		/// <summary>
+		/// A scalar of its own for each read, over the metric's data selection: callers set its
+		/// region and dispose it.
+		/// </summary>
 		public override Scalar Data
 		{
-			get { return m_scalar; }
+			get
+			{
+				if (m_scalar == null)
+				{
+					return null;
+				}
+				Scalar data = (Scalar)m_scalar.Clone();
+				data.DataSelection = m_scalar.DataSelection;
+				return data;
+			}
 		}
 
 		public override DataState State

@@ -142,14 +142,13 @@ namespace DordaVio.DataAnalysis
 
 		protected abstract double Evaluate();
 
+		/// <summary>
+		/// NaN (no samples in the region, for example) is a value too, so that a scalar built on
+		/// this one can fall back on another.
+		/// </summary>
 		public override bool GetValueAtTime(long time, ref double value)
 		{
-			double result = Evaluate();
-			if (double.IsNaN(result))
-			{
-				return false;
-			}
-			value = result;
+			value = Evaluate();
 			return true;
 		}
 	}

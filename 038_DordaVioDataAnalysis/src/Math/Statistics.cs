@@ -16,6 +16,13 @@ namespace DordaVio.DataAnalysis
 			{
 				yield break;
 			}
+			// Laps meet at their markers: a sample at a region's end belongs to the region that
+			// starts there, unless it is the channel's last sample (the last lap keeps its end).
+			long last = long.MinValue;
+			foreach (DataBlock block in blocks)
+			{
+				last = block.Times.Count > 0 ? Math.Max(last, block.Times.End) : last;
+			}
 			foreach (DataBlock block in blocks)
 			{
 				ITimeArray times = block.Times;
@@ -27,7 +34,7 @@ namespace DordaVio.DataAnalysis
 				for (int i = 0; i < times.Count; i++)
 				{
 					long t = times[i];
-					if (t >= region.Start && t <= region.End && !double.IsNaN(values[i]))
+					if (t >= region.Start && (t < region.End || t == region.End && t == last) && !double.IsNaN(values[i]))
 					{
 						yield return new KeyValuePair<long, double>(t, values[i]);
 					}

@@ -142,7 +142,7 @@ namespace DordaVio.DataAnalysis
 
 		public static Type GetStandardPropertyType(StandardChannelProperty property)
 		{
-			return PropertyNames.TypeOf(property.ToString());
+			return PropertyNames.TypeOf(PropertyNames.Name(property));
 		}
 	}
 
@@ -173,7 +173,7 @@ namespace DordaVio.DataAnalysis
 
 		public static Type GetStandardPropertyType(StandardEventProperty property)
 		{
-			return PropertyNames.TypeOf(property.ToString());
+			return PropertyNames.TypeOf(PropertyNames.Name(property));
 		}
 	}
 

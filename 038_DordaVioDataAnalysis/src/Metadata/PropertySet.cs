@@ -116,15 +116,24 @@ namespace DordaVio.DataAnalysis
 	{
 		public static string DisplayName(Enum value)
 		{
-			// Aliases share a value; the first declared name is the one shown.
+			return DisplayName(Name(value));
+		}
+
+		/// <summary>
+		/// Aliases share a value; the first declared name (the lowest metadata token, in whatever
+		/// order the runtime lists the fields or picks a name for ToString) is the one used.
+		/// </summary>
+		public static string Name(Enum value)
+		{
+			FieldInfo first = null;
 			foreach (FieldInfo field in value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static))
 			{
-				if (field.GetValue(null).Equals(value))
+				if (field.GetValue(null).Equals(value) && (first == null || field.MetadataToken < first.MetadataToken))
 				{
-					return DisplayName(field.Name);
+					first = field;
 				}
 			}
-			return DisplayName(value.ToString());
+			return first == null ? value.ToString() : first.Name;
 		}
 
 		public static string DisplayName(string name)

@@ -59,27 +59,17 @@ namespace DordaVio.DataAnalysis
 		public abstract MediaChannel GetMediaChannel(string name);
 
 		/// <summary>
-		/// Gets a channel converted from its stored unit to <paramref name="unit"/>.
+		/// Gets a channel converted from its stored unit, SI, to <paramref name="unit"/>. (The Unit
+		/// property of its property set is the unit the user sees, not the stored one.)
 		/// </summary>
 		public Channel GetChannel(QuantifiedName name, Unit unit)
 		{
 			Channel channel = GetChannel(name);
-			if (channel == null)
-			{
-				return null;
-			}
-			// The channel's own unit is the Unit property of its property set.
-			PropertySet properties;
-			object stored = null;
-			if (ADM != null && ADM.ChannelProperties != null && ADM.ChannelProperties.TryGetValue(name, out properties))
-			{
-				stored = properties.GetPropertyValue(ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.Unit));
-			}
-			if (!(stored is Unit) || (Unit)stored == unit)
+			if (channel == null || unit == Unit.SI)
 			{
 				return channel;
 			}
-			Channel converted = channel.Convert(name.Quantity, (Unit)stored, unit);
+			Channel converted = channel.Convert(name.Quantity, Unit.SI, unit);
 			converted.DataSelection = this;
 			return converted;
 		}

@@ -322,7 +322,7 @@ namespace DordaVio.DataAnalysis
 		/// </summary>
 		public static string GetStandardPropertyDisplayName(StandardOutingProperty property)
 		{
-			return PropertyNames.DisplayName(property.ToString());
+			return PropertyNames.DisplayName(property);
 		}
 
 		private EventHandler m_propertiesChanged;

@@ -248,11 +248,11 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.ViewModels
 
 			if (Double.IsNaN(siValue) == false)
 			{
-				if (this.Quantity != Quantity.Unknown && this.Unit != Unit.Default)
+				if (this.Quantity != Quantity.Unknown && this.Unit != Unit.SI)
 				{
-					// The value is treated as SI (Unit.Default as source) and converted to the
+					// The value is treated as SI (Unit.SI as source) and converted to the
 					// configured unit; with an unknown quantity or unit it is shown unconverted.
-					result = s_unitsDatabase.Convert(siValue, this.Quantity, Unit.Default, this.Unit);
+					result = s_unitsDatabase.Convert(siValue, this.Quantity, Unit.SI, this.Unit);
 				}
 				else
 				{
