@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 
 namespace DordaVio.Toolbox.Controls.Definitions
 {
@@ -69,11 +71,12 @@ namespace DordaVio.Toolbox.Controls.Definitions
         }
 
         /// <summary>
-        /// The units that <see cref="Quantity"/> can be given in; none for a scalar.
+        /// The units that <see cref="Quantity"/> can be given in, each with its name within the
+        /// quantity (a bare Unit's own name may be another quantity's); none for a scalar.
         /// </summary>
-        public Unit[] Units
+        public KeyValuePair<Unit, string>[] Units
         {
-            get { return UnitsDatabase.Instance.IsValidQuantity(m_quantity) ? UnitsDatabase.Instance.Units(m_quantity) : new Unit[0]; }
+            get { return UnitsDatabase.Instance.IsValidQuantity(m_quantity) ? UnitsDatabase.Instance.Units(m_quantity).Select(u => new KeyValuePair<Unit, string>(u, UnitsDatabase.Instance.UnitDesc(m_quantity, u))).ToArray() : new KeyValuePair<Unit, string>[0]; }
         }
 
         public event EventHandler ContentsChanged;
