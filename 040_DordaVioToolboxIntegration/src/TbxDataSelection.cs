@@ -54,6 +54,7 @@ namespace DordaVio.Toolbox.Integration
          int m_mediaChannelFactoryCookie;
 
          TbxTimeRegionNavigator m_navigator;
+         bool m_timeRegionsRead;
          /// <summary>
          /// Tool type names from the last ReviewToolsOnCache, applied to wrappers created
          /// afterwards.
@@ -802,6 +803,37 @@ namespace DordaVio.Toolbox.Integration
             }
          }
 
+         /// <summary>
+         /// The regions (laps...) of the host's region finder, through the native navigator: read
+         /// on first use and again when the host reports a change.
+         /// </summary>
+         public override TimeRegions TimeRegions
+         {
+            get
+            {
+               if ( !m_timeRegionsRead )
+                  ReadTimeRegions();
+
+               return( base.TimeRegions );
+            }
+         }
+
+         private void ReadTimeRegions()
+         {
+            m_timeRegionsRead = true;
+            TbxTimeRegionNavigator navigator = Navigator as TbxTimeRegionNavigator;
+            base.TimeRegions.Set( navigator != null ? navigator.ReadRegions() : new List<TimeRegion>() );
+         }
+
+         /// <summary>
+         /// Reads the regions again and raises TimeRegionsChanged.
+         /// </summary>
+         internal void UpdateTimeRegions()
+         {
+            ReadTimeRegions();
+            OnTimeRegionsChanged( EventArgs.Empty );
+         }
+
          public override bool ShowHiddenRegions
          {
             get
@@ -1178,6 +1210,7 @@ namespace DordaVio.Toolbox.Integration
                      UpdateLocalConstantProxiesOnOutingChange(); 
                   }
 
+                  UpdateTimeRegions();
                   OnOutingChanged( EventArgs.Empty );
 
                   if( outing != null )
@@ -1276,6 +1309,8 @@ namespace DordaVio.Toolbox.Integration
 
                   if ( navigator != null )
                      navigator.Dispose();
+
+                  UpdateTimeRegions();
                }
             }
             finally
