@@ -110,7 +110,7 @@ namespace DordaVio.Toolbox.Displays.Dash
 					    m_channel.GetValueAtTime(m_cursor, InterpolationMode.Zoh, out value, out valid))
 				    {
 					    if (DisplayUnit != Unit.Default)
-						    value = UnitsDatabase.Instance.Convert(value, Quantity, Unit.Default, DisplayUnit);
+						    value = UnitsDatabase.Instance.Convert(value, Quantity, Unit.SI, DisplayUnit);
 					    m_value = value;
 				    }
                    

@@ -21,13 +21,13 @@ namespace Displays.Tests
 		public DashTests()
 		{
 			File.WriteAllText(m_outingFile,
-				"time Gear OilWarning\n" +
-				"0.0 3 0\n" +
-				"0.5 4 0\n" +
-				"1.0 4 1\n" +
-				"1.5 5 -\n" +
-				"2.0 5 -\n" +
-				"2.5 4 1\n");
+				"time Gear OilWarning Speed[kph]\n" +
+				"0.0 3 0 180\n" +
+				"0.5 4 0 200\n" +
+				"1.0 4 1 210\n" +
+				"1.5 5 - 220\n" +
+				"2.0 5 - 230\n" +
+				"2.5 4 1 240\n");
 			ADM adm = new HostADM();
 			m_dataSelection = adm.Tasks.AddNew().AddDataSelection();
 			m_dataSelection.Outing = new HostOutingFactory().GetOuting(m_outingFile);
@@ -73,6 +73,33 @@ namespace Displays.Tests
 			channel.IsDisplayVisible = true;
 			Assert.Equal(1, changes);
 			Assert.Equal(5.0, channel.Value);
+		}
+
+		/// <summary>
+		/// A channel shown in a unit, as DashControlChannel sets one from its ICD channel (whose
+		/// WPF colour does not load under Mono).
+		/// </summary>
+		private class KphChannel : DashChannel
+		{
+			public KphChannel() : base("Speed")
+			{
+				Quantity = Quantity.Speed;
+				DisplayUnit = Unit.Kph;
+			}
+
+			protected override void OnValueChanged()
+			{
+			}
+		}
+
+		[Fact]
+		public void DashChannelShowsTheFilesValueInItsDisplayUnit()
+		{
+			KphChannel channel = new KphChannel();
+			Consume(channel);
+
+			channel.Update(At(0.75));
+			Assert.Equal(200.0, channel.Value.Value, 6);
 		}
 
 		[Fact]

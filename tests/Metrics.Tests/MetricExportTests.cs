@@ -104,6 +104,7 @@ namespace Metrics.Tests
 			string script = File.ReadAllText(path);
 			Assert.StartsWith("Outings = {", script);
 			Assert.Contains("'Caption', 'sample-outing', ...", script);
+			Assert.Contains("'Properties', table(categorical({'Caption';'Source';'Driver Name';'Track Name';'Outing Number';'Outing Date Time'}),{'sample-outing';", script);
 			Assert.Contains("'Metrics', table([160.0],[143.9],[118.7],[118.7],[160.0], 'VariableNames',{'Lap 1';'Lap 2';'Lap 3';'Min';'Max'}, 'RowNames', {'Top Speed (kph)'})...", script);
 		}
 

@@ -91,8 +91,8 @@ namespace DordaVio.Toolbox.Metrics.Export
                         if (hasOutingInfo)
                         {
                             var outingProperties = ((OutingInfoTable)tables[outingIndex]).Properties;
-                            sb.AppendLine("  'Properties', table(categorical({" + String.Join(";", outingProperties.Keys) + "})," +
-                                @"{" + String.Join(";", outingProperties.Values) + "}," +
+                            sb.AppendLine("  'Properties', table(categorical({" + String.Join(";", outingProperties.Keys.Select(k => "'" + k + "'")) + "})," +
+                                @"{" + String.Join(";", outingProperties.Values.Select(v => "'" + v + "'")) + "}," +
                                             "'VariableNames',{'Property','Value'}), ...");
                         }
                         if (!String.IsNullOrEmpty(regionType))
