@@ -1,10 +1,6 @@
-using System;
-using System.Configuration;
-using System.IO;
 using System.Windows;
 using Microsoft.Practices.Prism.Modularity;
 using Qualefen.Toolbox.CarAnalysis;
-using Qualefen.Toolbox.Infrastructure;
 
 namespace Qualefen.Toolbox.Generic
 {
@@ -12,44 +8,9 @@ namespace Qualefen.Toolbox.Generic
     /// The Generic edition: the car analysis pages and the Qualefen channels, metrics and settings
     /// on the core module.
     /// </summary>
-    public sealed class GenericApplication : IApplication
+    public sealed class GenericApplication : ToolboxApplication
     {
-        /// <summary>
-        /// A user settings file that cannot be read is deleted, so the settings start again from
-        /// their defaults; false when the file cannot be named or deleted.
-        /// </summary>
-        public bool VerifyAndUpgradeConfigFile()
-        {
-            try
-            {
-                ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
-                return true;
-            }
-            catch (ConfigurationException ex)
-            {
-                if (string.IsNullOrEmpty(ex.Filename))
-                    return false;
-                try
-                {
-                    File.Delete(ex.Filename);
-                    return true;
-                }
-                catch (IOException)
-                {
-                    return false;
-                }
-                catch (UnauthorizedAccessException)
-                {
-                    return false;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Creates the application with its resources and runs the bootstrapper; returns when the
-        /// main window has closed, after the account settings are saved.
-        /// </summary>
-        public void Run()
+        public override void Run()
         {
             App app = new App();
             app.InitializeComponent();
@@ -60,30 +21,12 @@ namespace Qualefen.Toolbox.Generic
             }
         }
 
-        public void Activate()
-        {
-            Application app = Application.Current;
-            if (app != null)
-            {
-                app.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    Window window = app.MainWindow;
-                    if (window != null)
-                    {
-                        if (window.WindowState == WindowState.Minimized)
-                            window.WindowState = WindowState.Normal;
-                        window.Activate();
-                    }
-                }));
-            }
-        }
-
-        public DependencyObject CreateShell()
+        public override DependencyObject CreateShell()
         {
             return new Shell();
         }
 
-        public void AddModules(ModuleCatalog catalog)
+        public override void AddModules(ModuleCatalog catalog)
         {
             catalog.AddModule(typeof(CarAnalysisModule));
             catalog.AddModule(typeof(QualefenModule));
@@ -93,7 +36,7 @@ namespace Qualefen.Toolbox.Generic
         /// The Qualefen aliases are added before the core module configures the resolvers on the
         /// ADM.
         /// </summary>
-        public void Initialize()
+        public override void Initialize()
         {
             QualefenModule.ConfigureAliases();
         }
