@@ -544,7 +544,7 @@ namespace Qualefen.BootstrapperApplication
                     {
                         this.Model.Restart();
                     }
-                    else if (this.Model.CanLaunch)
+                    else if (this.Model.Operation != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.Remove && this.Model.CanLaunch)
                     {
                         this.Model.Launch();
                     }
