@@ -235,7 +235,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
                             foreach (var entry in archive.Entries)
                             {
                                 // Note, assumes that the extracted path is the same as the archived path
-                                var extractedPath = Path.Combine(destinationDirectory, entry.FullName);
+                                var extractedPath = CombineWithinDirectory(destinationDirectory, entry.FullName);
 
                                 // Just in case the sub directories within the archive do not exist
                                 var extractedDirectory = Path.GetDirectoryName(extractedPath);
@@ -382,7 +382,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
                         foreach (var entry in archive.Entries)
                         {
                             // Note, assumes that the extracted path is the same as the archived path
-                            var extractedPath = Path.Combine(destinationDirectory, entry.FullName);
+                            var extractedPath = CombineWithinDirectory(destinationDirectory, entry.FullName);
 
                             // Just in case the sub directories within the archive do not exist
                             var extractedDirectory = Path.GetDirectoryName(extractedPath);
@@ -523,6 +523,24 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
             }
 
             this.PropertyChanged?.Invoke(this, args);
+        }
+
+        /// <summary>
+        /// Combines a directory with an archive entry name, requiring the result to lie within the directory
+        /// </summary>
+        /// <param name="directory">The destination directory</param>
+        /// <param name="entryName">The archive entry name</param>
+        /// <returns>The combined path</returns>
+        private static string CombineWithinDirectory(string directory, string entryName)
+        {
+            var combined = Path.Combine(directory, entryName);
+            var root = Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(combined).StartsWith(root, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new IOException(string.Format(CultureInfo.InvariantCulture, "Archive entry {0} lies outside the destination directory", entryName));
+            }
+
+            return combined;
         }
 
         /// <summary>
