@@ -635,7 +635,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 		/// <param name="parameterValues">Parameters will be inserted into the description at the points indicated with {0}, {1} etc.</param>
 		protected void AddLogEntry(Severity severity, string description, params object[] parameterValues)
 		{
-			LogWriter.AddLogEntry(severity, m_logSource, description, parameterValues);
+			LogWriter?.AddLogEntry(severity, m_logSource, description, parameterValues);
 		}
 
 		/// <summary>
@@ -714,26 +714,26 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 							// If the application needs to shutdown, request that before attempting to install
 							if (update.Flags.HasFlag(AvailableUpdateFlags.RequiresApplicationClose))
 							{
-								LogWriter.AddLogEntry(Severity.Information, m_logSource, "Requesting application shutdown to complete installation");
+								LogWriter?.AddLogEntry(Severity.Information, m_logSource, "Requesting application shutdown to complete installation");
 
 								// Raised on the download thread, not the dispatcher. The update
 								// stays queued and is installed by DoInstall during Dispose.
 								RequestCloseApplication?.Invoke(this, EventArgs.Empty);
 
-								LogWriter.AddLogEntry(Severity.Information, m_logSource, "Application shutdown requested. Updates will be installed on shutdown");
+								LogWriter?.AddLogEntry(Severity.Information, m_logSource, "Application shutdown requested. Updates will be installed on shutdown");
 							}
 							else
 							{
 								// Check if we need to close a modal window before the download can continue
 								if (update.Flags.HasFlag(AvailableUpdateFlags.CloseBlockingWindowAfterDownload))
 								{
-									LogWriter.AddLogEntry(Severity.Information, m_logSource, "Download complete");
+									LogWriter?.AddLogEntry(Severity.Information, m_logSource, "Download complete");
 
 									// Also raised on the download thread. The install below starts
 									// only after the handlers return.
 									RequestCloseBlockingWindow?.Invoke(this, EventArgs.Empty);
 
-									LogWriter.AddLogEntry(Severity.Information, m_logSource, "Starting update installation");
+									LogWriter?.AddLogEntry(Severity.Information, m_logSource, "Starting update installation");
 								}
 
 								DoInstall();
@@ -918,7 +918,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 			{
 				State = UpdateState.Installing;
 
-				LogWriter.AddLogEntry(Severity.Information, m_logSource, "Installing {0} updates", m_pendingInstalls.Count);
+				LogWriter?.AddLogEntry(Severity.Information, m_logSource, "Installing {0} updates", m_pendingInstalls.Count);
 
 				while (m_pendingInstalls.Any())
 				{
@@ -962,7 +962,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 		{
 			// Removing it keeps the installed release out of AnyAvailable and out of the next
 			// Save.
-			LogWriter.AddLogEntry(Severity.Information, m_logSource, "Installed {0}", update.Name);
+			LogWriter?.AddLogEntry(Severity.Information, m_logSource, "Installed {0}", update.Name);
 
 			// Remove the update from the list
 			Updates.Remove(update);
@@ -975,7 +975,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 		/// <param name="errorMessage">Error message indicating why the update failed to install</param>
 		protected virtual void OnInstallFailed(IAvailableUpdate update, string errorMessage)
 		{
-			LogWriter.AddLogEntry(Severity.Information, m_logSource, "Failed to install {0}", update.Name);
+			LogWriter?.AddLogEntry(Severity.Information, m_logSource, "Failed to install {0}", update.Name);
 		}
 
 		/// <summary>
@@ -984,7 +984,15 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 		/// <param name="e">Property change values</param>
 		protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
 		{
-			PropertyChanged?.Invoke(this, e);
+			// For compatibility when bridged with WinForms using ElementHost, we must invoke PropertyChanged always on the main thread
+			if (s_dispatcher.CheckAccess())
+			{
+				PropertyChanged?.Invoke(this, e);
+			}
+			else // Marshal onto the dispatcher
+			{
+				s_dispatcher.BeginInvoke(new Action(() => OnPropertyChanged(e)));
+			}
 		}
 
 		/// <summary>
