@@ -86,10 +86,13 @@ namespace Qualefen.Infrastructure {
                     catch(NullReferenceException x) {
                         exception = x;
                     }
+                    catch(InvalidOperationException x) {
+                        exception = x;
+                    }
 
                     // onCompleted runs only when no exception was caught; the first VersionInfo
-                    // element wins if several exist, and none makes First throw an uncaught
-                    // InvalidOperationException.
+                    // element wins if several exist, and none makes First throw an
+                    // InvalidOperationException, which is caught above and reported as an error.
                     if(exception == null) {
                         onCompleted.Invoke(latestVersionInfo);
                     }

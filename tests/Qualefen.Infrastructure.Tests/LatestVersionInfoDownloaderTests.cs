@@ -44,5 +44,14 @@ namespace Qualefen.Infrastructure.Tests
             Assert.Null(info);
             Assert.IsType<NullReferenceException>(error);
         }
+
+        [Fact]
+        public void ReportsAManifestWithoutVersionInfoAsAnError()
+        {
+            var (info, error) = Download("<Latest><Release>4.2</Release></Latest>");
+
+            Assert.Null(info);
+            Assert.IsType<InvalidOperationException>(error);
+        }
     }
 }
