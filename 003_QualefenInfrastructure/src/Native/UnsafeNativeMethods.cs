@@ -1,6 +1,7 @@
 namespace Qualefen.Infrastructure.Native
 {
     using System.Runtime.InteropServices;
+    using System.Text;
 
     internal static class UnsafeNativeMethods
     {
@@ -25,7 +26,7 @@ namespace Qualefen.Infrastructure.Native
         internal static extern int GetGeoInfo(
             [In] int geoId, 
             [In] SYSGEOTYPE geoType, 
-            out string lpGeoData, 
+            [Out] StringBuilder lpGeoData, 
             [In] int cchData, 
             [In] int langId);
     }
