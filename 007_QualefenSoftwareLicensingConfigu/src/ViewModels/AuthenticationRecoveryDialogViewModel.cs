@@ -19,6 +19,7 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
 
 		private string m_failureReason;
 		private bool m_isBusy;
+		private bool m_isDialogShown;
 
 		private const string s_source = nameof(AuthenticationRecoveryDialogViewModel);
 
@@ -149,9 +150,9 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
 			}
 			catch (AuthenticationCancelledException)
 			{
-				// A cancellation leaves errorMessage empty, so it takes the failure branch below
-				// with an empty message and the dialog is shown again.
+				// A cancellation records no error and leaves the dialog open for another attempt.
 				m_logger.LogInformation(s_source, "User canceled sign-in from AuthenticationRecoveryDialog.");
+				return;
 			}
 			catch (Microsoft.Identity.Client.MsalException msalEx)
 			{
@@ -189,9 +190,12 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
 				m_logger.LogError(s_source, errorMessage);
 				FailureReason = errorMessage;
 				DialogResult = AuthenticationRecoveryDialogResult.Error;
-				// The same instance opens a new modal dialog showing the updated FailureReason,
-				// and its result is not used here.
-				ShowAuthenticationRecoveryDialog();
+				// When no dialog is open, the same instance opens a new modal dialog showing the
+				// updated FailureReason, and its result is not used here.
+				if (!m_isDialogShown)
+				{
+					ShowAuthenticationRecoveryDialog();
+				}
 			}
 		}
 
@@ -269,7 +273,15 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
 				}
 
 				// Show as modal dialog
-				dialogView.ShowDialog();
+				m_isDialogShown = true;
+				try
+				{
+					dialogView.ShowDialog();
+				}
+				finally
+				{
+					m_isDialogShown = false;
+				}
 			}
 
 			m_logger.LogInformation(s_source, $"AuthenticationRecoveryDialog closed with result: {DialogResult}");
