@@ -254,6 +254,10 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
             {
                 message = Resources.Error_FileDoesNotExist;
             }
+            catch (UnauthorizedAccessException)
+            {
+                message = Resources.Error_InsufficientPermission;
+            }
             catch (IOException)
             {
                 message = Resources.Error_IOError;
