@@ -407,8 +407,8 @@ namespace Qualefen.SoftwareLicensing.Configuration.ViewModels
         private async void AddServersToServiceSearchTableAndRefreshAsync()
         {
             NetworkServers.UpdateIntegratedManagerConfig();
-            // This is a deferred query over Servers, so each loop below runs it again.
-            IEnumerable<NetworkServerViewModel> serversNotInSearchTable = this.GetServersNotInServiceSearchTable();
+            // The query over Servers is run once here, so every loop below sees the same servers.
+            IEnumerable<NetworkServerViewModel> serversNotInSearchTable = this.GetServersNotInServiceSearchTable()?.ToList();
             if (serversNotInSearchTable != null && serversNotInSearchTable.Any())
             {
                 foreach (NetworkServerViewModel server in serversNotInSearchTable)
