@@ -185,6 +185,10 @@ namespace Qualefen.Toolbox.Accounts
             {
                 LoginMessage = Resources.LoginCancelled;
             }
+            catch (Exception e)
+            {
+                LoginMessage = Resources.FailedToObtainUserInformation + "(" + e.Message + ")";
+            }
 
             if (userInfo != null)
             {
