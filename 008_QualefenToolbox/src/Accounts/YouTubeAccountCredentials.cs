@@ -61,7 +61,9 @@ namespace Qualefen.Toolbox.Accounts
             {
                 // The returned task is not awaited, so Load returns while the log in is still
                 // running and Status moves to LoggingIn and later to its outcome.
-                LogInAsync(UserName, null, CancellationToken.None);
+                LogInAsync(UserName, null, CancellationToken.None).ContinueWith(
+                    t => { var unused = t.Exception; Status = AccountStatus.LoggedOut; },
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
             else
             {
@@ -98,6 +100,7 @@ namespace Qualefen.Toolbox.Accounts
             // later calls only reauthorize it.
             if (UserCredential == null)
             {
+                m_cancelLogInEvent.Reset();
                 using (var steam = new MemoryStream(Resources.YouTubeClientSecrets))
                 {
                     var secrets = GoogleClientSecrets.Load(steam);
@@ -197,6 +200,7 @@ namespace Qualefen.Toolbox.Accounts
             }
             // The name is cleared even when no credential was held.
             UserName = null;
+            Status = AccountStatus.LoggedOut;
         }
 
         /// <summary>
