@@ -78,9 +78,8 @@ namespace Qualefen.Toolbox.AnalysisTool
                         distance -= distanceAtLaunch;
                     }
 
-                    // Only samples that changed from a valid previous sample are evaluated, which
-                    // also keeps the interpolation from dividing by zero.
-                    if (!double.IsNaN(sample) && !double.IsNaN(lastSample) && sample != lastSample)
+                    // Only samples with a valid previous sample are evaluated.
+                    if (!double.IsNaN(sample) && !double.IsNaN(lastSample))
                     {
                         if (sample <= m_movingThreshold)
                         {
@@ -115,18 +114,21 @@ namespace Qualefen.Toolbox.AnalysisTool
                         }
 
                         // Crossing speed threshold
-                        if (speedThresholdIndex < m_speedThresholds.Count)
+                        while (speedThresholdIndex < m_speedThresholds.Count)
                         {
                             var threshold = m_speedThresholds[speedThresholdIndex];
                             // A crossing needs the previous sample below and the current one at or
-                            // above the threshold; only one threshold per list can fire per
-                            // sample.
+                            // above the threshold; a step may cross several speed thresholds.
                             if (lastSample < threshold && sample >= threshold)
                             {
                                 var interpolatedTime = InterpolateTime(sampleTime, lastSampleTime, sample, lastSample, threshold);
                                 AddEvent(interpolatedTime, m_eventName, threshold.TextWithUnit);
                                 addedEvent = true;
                                 speedThresholdIndex++;
+                            }
+                            else
+                            {
+                                break;
                             }
                         }
 

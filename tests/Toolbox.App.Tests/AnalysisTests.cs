@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using AnalysisHost.Model;
 using DordaVio;
 using DordaVio.DataAnalysis;
@@ -45,6 +47,27 @@ namespace Toolbox.App.Tests
             Channel odometer = lap.GetChannel(new QuantifiedName("Odo", Quantity.Length));
 
             Assert.Equal(300, ValueAt(calculated.AdjustDistance(odometer, 1), lap, 3), 6);
+        }
+
+        /// <summary>
+        /// One step jumps past both speed thresholds, and the distance threshold is crossed while
+        /// the speed reads the same as before: every milestone of the run is marked.
+        /// </summary>
+        [Fact]
+        public void PerformanceMarkersMarkEveryThresholdOfARun()
+        {
+            DataSelection lap = new HostADM().Tasks.AddNew().AddDataSelection();
+            lap.Outing = Outings.Load("Speed[m/s] Dist[m]", "0 0 0", "1 10 5", "2 30 25", "3 30 55", "4 0 70");
+            var mps15 = new SiValue(Quantity.Velocity, Unit.Mps, 15);
+            var mps25 = new SiValue(Quantity.Velocity, Unit.Mps, 25);
+            var metres40 = new SiValue(Quantity.Length, Unit.Metre, 40);
+            var markers = new PerformanceMarkers("Performance marker", lap.GetChannel(new QuantifiedName("Speed", Quantity.Velocity)),
+                lap.GetChannel(new QuantifiedName("Dist", Quantity.Length)), new SiValue(Quantity.Velocity, Unit.Mps, 0),
+                new List<SiValue> { mps15, mps25 }, new List<SiValue> { metres40 });
+            markers.DataSelection = lap;
+
+            Assert.Equal(new[] { PerformanceMarkers.MessageForLaunch, mps15.TextWithUnit, mps25.TextWithUnit, metres40.TextWithUnit, PerformanceMarkers.MessageForHalt },
+                markers.Data.Select(e => e.Message));
         }
     }
 }

@@ -124,6 +124,22 @@ namespace Toolbox.Editions.Tests
             Assert.True(double.IsNaN(Value(new FastestSequence(markers, new SiValue(Quantity.Velocity, Unit.Kph, 200), false), lap)));
         }
 
+        [Fact]
+        public void PerformanceMarkersMarkEveryThresholdOfARun()
+        {
+            DataSelection lap = Lap("Speed[m/s] Dist[m]", "0 0 0", "1 10 5", "2 30 25", "3 30 55", "4 0 70");
+            var mps15 = new SiValue(Quantity.Velocity, Unit.Mps, 15);
+            var mps25 = new SiValue(Quantity.Velocity, Unit.Mps, 25);
+            var metres40 = new SiValue(Quantity.Length, Unit.Metre, 40);
+            var markers = new PerformanceMarkers("Performance marker", lap.GetChannel(new QuantifiedName("Speed", Quantity.Velocity)),
+                lap.GetChannel(new QuantifiedName("Dist", Quantity.Length)), new SiValue(Quantity.Velocity, Unit.Mps, 0),
+                new List<SiValue> { mps15, mps25 }, new List<SiValue> { metres40 });
+            markers.DataSelection = lap;
+
+            Assert.Equal(new[] { PerformanceMarkers.MessageForLaunch, mps15.TextWithUnit, mps25.TextWithUnit, metres40.TextWithUnit, PerformanceMarkers.MessageForHalt },
+                markers.Data.Select(e => e.Message));
+        }
+
         private static double Value(Scalar scalar, DataSelection lap)
         {
             scalar.DataSelection = lap;

@@ -111,7 +111,7 @@ namespace Qualefen.Toolbox.Analysis
                     }
 
                     // Only process if we have both previous and current states
-                    if (!double.IsNaN(speed) && !double.IsNaN(previousSpeed) && speed != previousSpeed)
+                    if (!double.IsNaN(speed) && !double.IsNaN(previousSpeed))
                     {
                         // Check for a HALT
                         if (speed <= this.m_movingThreshold)
@@ -149,7 +149,7 @@ namespace Qualefen.Toolbox.Analysis
                         }
 
                         // Check for speed milestone
-                        if (speedThresholdCounter < this.m_speedThresholds.Count)
+                        while (speedThresholdCounter < this.m_speedThresholds.Count)
                         {
                             SiValue speedThreshold = this.m_speedThresholds[speedThresholdCounter];
 
@@ -160,6 +160,10 @@ namespace Qualefen.Toolbox.Analysis
                                 containsEvent = true;
 
                                 ++speedThresholdCounter;
+                            }
+                            else
+                            {
+                                break;
                             }
                         }
 
