@@ -21,6 +21,12 @@ namespace Qualefen.Toolbox.Commands
             this.m_mainViewNavigation = mainViewNavigation;
             this.m_openOutingsVM = openOutingsViewModel;
 
+            // Re-evaluates this command whenever the panel toggle's executability changes.
+            if (this.m_mainViewNavigation != null)
+            {
+                this.m_mainViewNavigation.ToggleOutingManagement.CanExecuteChanged += (sender, e) => this.RaiseCanExecuteChanged();
+            }
+
             // Subscribers cannot exist yet inside the constructor, so this raise reaches no
             // handler.
             if (this.CanExecute)
