@@ -26,8 +26,8 @@ namespace Qualefen.Toolbox {
             // whenever that alias changes.
             m_channelAliasResolver.AliasChanged += m_channelAliasResolver_AliasChanged;
 
-            // Both selections must exist at this point, because HookupChannels dereferences them
-            // without a null check.
+            // A selection that does not exist at this point leaves its channel unbound until the
+            // selections change.
             HookupChannels();
         }
 
@@ -231,6 +231,13 @@ namespace Qualefen.Toolbox {
         protected override void OnDataSelectionsChanged() {
             base.OnDataSelectionsChanged ();
 
+            if (m_channelAliasResolver != null) {
+                CleanupChannel(ref m_currentDistanceChannel);
+                CleanupChannel(ref m_datumDistanceChannel);
+
+                HookupChannels();
+            }
+
             // A change to the selection list can replace either lap, so both events are raised. A
             // datum change only affects the datum event.
             if (m_currentDataSelectionChanged != null) m_currentDataSelectionChanged(this, EventArgs.Empty);
@@ -270,14 +277,14 @@ namespace Qualefen.Toolbox {
             // channel name.
             var qn = cdp != null ? cdp.Name : new QuantifiedName(s_distanceChannelAlias, Quantity.Length);
 
-            if (m_currentDistanceChannel == null) {
+            if (m_currentDistanceChannel == null && CurrentDataSelection != null) {
                 m_currentDistanceChannel = CurrentDataSelection.GetChannel(qn);
                 m_currentDistanceChannel.DataChanged += channel_DataChanged;
                 m_currentDistanceChannel.StateChanged += channel_StateChanged;
                 m_currentDistanceChannel.Terminating += channel_Terminating;
             }
 
-            if (m_datumDistanceChannel == null) {
+            if (m_datumDistanceChannel == null && DatumDataSelection != null) {
                 m_datumDistanceChannel = DatumDataSelection.GetChannel(qn);
                 m_datumDistanceChannel.DataChanged += channel_DataChanged;
                 m_datumDistanceChannel.StateChanged += channel_StateChanged;
