@@ -255,6 +255,7 @@ namespace Qualefen.Toolbox.Controls
                     m_map.MouseLeftButtonUp -= m_map_MouseLeftButtonUp;
                     m_map.MouseMove -= m_map_MouseMove;
                     m_map.MouseLeave -= m_map_MouseLeave;
+                    m_map.ViewChangeEnd -= m_map_ViewChangeEnd;
 
                     m_map = null;
                 }
