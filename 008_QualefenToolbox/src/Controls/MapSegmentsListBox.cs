@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Qualefen.Toolbox.Infrastructure;
 using Qualefen.Toolbox.Models;
 using Qualefen.Toolbox.ViewModels;
@@ -270,6 +271,7 @@ namespace Qualefen.Toolbox.Controls
                     {
                         m_currentMapUpdatePending = false;
                         OnUpdateCurrentMapSegments();
+                        Dispatcher.BeginInvoke(DispatcherPriority.Loaded, (Action)UpdateItemVisibility);
                     }));
             }
         }
@@ -326,6 +328,7 @@ namespace Qualefen.Toolbox.Controls
                     {
                         m_trackMapUpdatePending = false;
                         OnUpdateTrackMapSegments();
+                        Dispatcher.BeginInvoke(DispatcherPriority.Loaded, (Action)UpdateItemVisibility);
                     }));
             }
         }
