@@ -209,13 +209,13 @@ namespace Qualefen.Toolbox.Controls
 
         /// <summary>
         /// Always clears first, so an empty or null name list, or a missing selection, leaves no
-        /// metrics. Names the resolver does not know are skipped. Source must not be null when
-        /// names are present, or this throws.
+        /// metrics. Names the resolver does not know are skipped. A null Source also leaves no
+        /// metrics.
         /// </summary>
         private void UpdateMetrics(ObservableStringCollection names, List<TimeRegionsMetricViewModel> timeRegionsMetrics, bool corners, bool current)
         {
             timeRegionsMetrics.Clear();
-            if (names != null && names.Any())
+            if (names != null && names.Any() && Source != null)
             {
                 var dataSelection = Source.GetDataSelection(current);
                 if (dataSelection != null)
