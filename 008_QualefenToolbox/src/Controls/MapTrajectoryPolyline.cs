@@ -241,8 +241,8 @@ namespace Qualefen.Toolbox.Controls
                 {
                     dc.DrawGeometry(null, OutlinePen, geometry);
                 }
-                // FillPen is drawn unconditionally. In point mode its Brush is read as well, so
-                // FillPen must be set whenever locations are shown.
+                // FillPen is drawn unconditionally. In point mode its Brush is read as well when
+                // FillPen is set.
                 dc.DrawGeometry(null, FillPen, geometry);
             }
             else
@@ -252,7 +252,7 @@ namespace Qualefen.Toolbox.Controls
                     // Each dot's radius is StrokeThickness, so its diameter is twice that; a
                     // thickness of 3 gives dots 6 pixels wide. The outline pen rims each dot,
                     // falling back to the fill pen when no outline pen is set.
-                    dc.DrawEllipse(FillPen.Brush, OutlinePen ?? FillPen, point, StrokeThickness, StrokeThickness);
+                    dc.DrawEllipse(FillPen != null ? FillPen.Brush : null, OutlinePen ?? FillPen, point, StrokeThickness, StrokeThickness);
                 }
             }
         }
