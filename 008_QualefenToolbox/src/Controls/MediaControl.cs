@@ -683,6 +683,7 @@ namespace Qualefen.Toolbox.Controls
                 HookupMediaChannel();
                 UpdateScrubberTimeRange();
                 UpdateScrubberFromCursor();
+                UpdateHasData();
             }
         }
 
@@ -878,7 +879,7 @@ namespace Qualefen.Toolbox.Controls
                 // time.
                 m_processingCursorUpdate = true;
 
-                if (m_scrubber != null && m_scrubber.Visibility == Visibility.Visible)
+                if (m_scrubber != null && m_scrubber.Visibility == Visibility.Visible && (m_comparisonTaskSource != null || m_task != null))
                 {
                     long cursorTime;
 
@@ -912,6 +913,8 @@ namespace Qualefen.Toolbox.Controls
 
         void TogglePlayback()
         {
+            if (m_controller == null)
+                return;
             PlaybackState stateWhenCalled = m_controller.State;
             UpdateActiveDataSelection();
             // The state is captured before dispatching so that DoTogglePlayback can drop a second
