@@ -89,7 +89,7 @@ namespace Qualefen.Toolbox.Controls
             m_chart.ShowCursorValues = DefaultShowCursorValues;
             m_chart.ShowSegmentLabels = DefaultShowSegmentLabels;
             m_chart.ShowSplitsBar = DefaultShowSplitsBar;
-            m_chart.ShowStatistics = DefaultShowStatistics;
+            m_chart.ShowStatistics = DependencyPropertyHelper.GetValueSource(this, ShowStatisticsProperty).BaseValueSource == BaseValueSource.Default ? DefaultShowStatistics : ShowStatistics;
             }
 
         #endregion
