@@ -132,8 +132,13 @@ namespace Qualefen.Toolbox.Controls
         /// </summary>
         protected virtual void OnUpdateSelectableCollection()
         {
-            // m_modelTimeRegions is not null-checked here, so a model cleared before the queued
-            // rebuild runs throws.
+            // A model cleared before the queued rebuild runs leaves no collection to show.
+            if (this.m_modelTimeRegions == null)
+            {
+                this.SelectableCollection = null;
+                return;
+            }
+
             this.SelectableCollection = new TimeRegionViewModelCollection(this.m_modelTimeRegions.Select(region => new TimeRegionViewModel(region)), this.TimeRegionsModel);
             
             // Sizes depend on the new items, so they are recomputed straight after the collection
