@@ -611,21 +611,26 @@ namespace Qualefen.Toolbox.Controls
       {
 
         // One entry per view model, in the same order, so HighlightValues[i] belongs to
-        // ViewModels[i].
+        // ViewModels[i]. Each entry is its own string instance, so equal texts stay apart.
         foreach (TimeRegionsMetricViewModel model in ViewModels)
         {
           // An index of -1 means the model has no highlight value, so a placeholder is shown.
           if (model.HighlightValueIndex == -1)
           {
-            HighlightValues.Add(ToolboxAssets.String_NoValue);
+            HighlightValues.Add(CopyOf(ToolboxAssets.String_NoValue));
           }
           else
           {
-            HighlightValues.Add(model.HighlightValue);
+            HighlightValues.Add(CopyOf(model.HighlightValue));
           }
 
         }
       }
+    }
+
+    private static string CopyOf(string value)
+    {
+      return value == null ? null : String.Copy(value);
     }
 
     private void UpdateColumnWidths()
@@ -820,6 +825,8 @@ namespace Qualefen.Toolbox.Controls
       {
         UpdateHighlightValues();
         UpdateValueFontSize();
+
+        OnPropertyChanged(s_heightPerItemChanged);
       }
       
       if ((flags & DirtyFlags.ColumnWidths) == DirtyFlags.ColumnWidths)
@@ -841,6 +848,15 @@ namespace Qualefen.Toolbox.Controls
     {
       // Relies on HighlightValues lining up index for index with ViewModels.
       int index = HighlightValues.IndexOf((string)obj);
+
+      for (int i = 0; i < HighlightValues.Count; i++)
+      {
+        if (ReferenceEquals(HighlightValues[i], obj))
+        {
+          index = i;
+          break;
+        }
+      }
 
       return ViewModels[index].IsDataAvailable;
     }
