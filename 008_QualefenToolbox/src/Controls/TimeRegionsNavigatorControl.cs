@@ -225,6 +225,8 @@ namespace Qualefen.Toolbox.Controls
             {
                 m_trackMapModel.SegmentsChanged += m_trackMapModel_SegmentsChanged;
             }
+
+            UpdateSelectionMode();
         }
 
         #endregion
