@@ -40,7 +40,7 @@ namespace Qualefen.Toolbox
 
         /// <summary>
         /// Keeps SelectedGroup pointing at a member: the first item is picked when the first group
-        /// arrives or when the selected group is removed. Reset and Replace actions leave the
+        /// arrives or when the selected group is removed or reset away. Replace actions leave the
         /// selection as it is.
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
@@ -51,6 +51,12 @@ namespace Qualefen.Toolbox
                     // The selection is fixed before listeners are told of the change, so their
                     // handlers already see the new SelectedGroup.
                     if (e.OldItems.Contains(SelectedGroup))
+                    {
+                        SelectedGroup = this.FirstOrDefault();
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    if (SelectedGroup != null && !this.Contains(SelectedGroup))
                     {
                         SelectedGroup = this.FirstOrDefault();
                     }
