@@ -125,8 +125,8 @@ namespace Qualefen.Toolbox {
         /// </summary>
         public string UnitString {
             get {
-                // The first computed value is cached in m_unitString. Changing the scheme later
-                // does not change the string, even though Unit does.
+                // Free-text and time-format strings are cached in m_unitString; the units database
+                // abbreviation is looked up on each read so that it follows the current scheme.
                 if (string.IsNullOrEmpty(m_unitString) && Name.Quantity != Quantity.Unknown) {
                     // A custom time format takes precedence over the units database for the unit
                     // string.
@@ -146,7 +146,7 @@ namespace Qualefen.Toolbox {
                                 throw new UnexpectedEnumValueException("CustomTimeFormat.Value", (int)CustomTimeFormat.Value, typeof(TimeFormat));
                         }
                     } else if(m_unitSchemeManager != null) {
-                        m_unitString = UnitsDatabase.Instance.UnitAbbr(Name.Quantity, Unit);
+                        return UnitsDatabase.Instance.UnitAbbr(Name.Quantity, Unit);
                     }
                 }
                 

@@ -66,6 +66,18 @@ namespace Toolbox.App.Tests
         }
 
         [Fact]
+        public void UnitStringFollowsASchemeChangeAfterItWasRead()
+        {
+            var manager = new UnitSchemeManager { UnitScheme = UnitScheme.Metric };
+            var speed = new ChannelDisplayProperties("Speed", "Speed", Quantity.Velocity, Unit.Kph, Unit.Mph, Unit.Mph, 0, Color.Blue);
+            speed.SetUnitSchemeManager(manager);
+            Assert.Equal("kph", speed.UnitString);
+
+            manager.UnitScheme = UnitScheme.US;
+            Assert.Equal("Speed (mph)", speed.NameAndUnit);
+        }
+
+        [Fact]
         public void AliasesNeedAUnitSchemeManagerAndSkipPropertiesTheSchemeDoesNotSupport()
         {
             var resolver = new MetricAliasResolver();
