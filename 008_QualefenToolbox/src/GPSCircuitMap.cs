@@ -541,8 +541,8 @@ namespace Qualefen.Toolbox
 
         void m_currentMap_SegmentsChanged(object sender, EventArgs e)
         {
-            // only display current map if no other maps available
-            if (!TrackMapValid && !DatumMapValid)
+            // current map only affects the display (directly or via track outline validity) if no datum map available
+            if (!DatumMapValid)
             {
                 GenerateMapPoints();
             }
@@ -550,11 +550,8 @@ namespace Qualefen.Toolbox
 
         void m_datumMap_SegmentsChanged(object sender, EventArgs e)
         {
-            // only display datum map if no track map available
-            if (!TrackMapValid)
-            {
-                GenerateMapPoints();
-            }
+            // datum map affects both its own display and whether the track map is valid
+            GenerateMapPoints();
         }
 
         void m_splits_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
