@@ -25,6 +25,10 @@ namespace Qualefen.Toolbox
 			// map.
 			eventAggregator.GetEvent<GPSCircuitMapSetEvent>().Subscribe(OnMapSet);
 			m_map = map;
+			if (m_map != null)
+			{
+				m_map.PointsChanged += m_map_PointsChanged;
+			}
 		}
 
 		public double Length
