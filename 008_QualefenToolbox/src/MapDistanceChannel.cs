@@ -294,6 +294,13 @@ namespace Qualefen.Toolbox
 
             this.UpdateTimeRegion();
 
+            while (m_timeRegion == null && dirtyRangeStartIndex < dirtyRangeEndIndex)
+            {
+                dirtyRangeStartIndex++;
+                m_time = times[dirtyRangeStartIndex];
+                this.UpdateTimeRegion();
+            }
+
             // Values outside any lap are left as they are.
             if (m_timeRegion != null)
             {
@@ -646,7 +653,7 @@ namespace Qualefen.Toolbox
         {
             // A time past the last region still belongs to the last region. Times before the first
             // region, or in gaps between regions, give no region.
-            m_timeRegion = m_timeRegions.FirstOrDefault(region => region.Start <= m_time && region.End >= m_time);
+            m_timeRegion = m_timeRegions.LastOrDefault(region => region.Start <= m_time && region.End >= m_time);
 
             if (m_timeRegion == null && m_timeRegions.Any() && m_time > m_timeRegions.Last().End)
             {
@@ -655,10 +662,13 @@ namespace Qualefen.Toolbox
 
             if (m_timeRegion != null)
             {
-                var regionIndex = m_timeRegions.ToList().IndexOf(m_timeRegion);
-                if (!m_firstRegionIndex.HasValue) { m_firstRegionIndex = regionIndex; }
+                var regionList = m_timeRegions.ToList();
+                var regionIndex = regionList.IndexOf(m_timeRegion);
+                var firstDataTime = m_blocks[0].Times[0];
+                var firstRegionIndex = regionList.FindIndex(region => region.End > firstDataTime);
+                m_firstRegionIndex = firstRegionIndex >= 0 ? firstRegionIndex : regionIndex;
 
-                // Each lap adds one map length. The first region seen becomes lap zero, so the
+                // Each lap adds one map length. The first region reaching the data becomes lap zero, so the
                 // third region after it starts at 2 × map length.
                 m_timeRegionStartMapDistance = (regionIndex - m_firstRegionIndex.Value) * m_mapLength;
                 m_timeRegionEndMapDistance = m_timeRegionStartMapDistance + m_mapLength;
@@ -709,14 +719,14 @@ namespace Qualefen.Toolbox
                     throw new ArgumentOutOfRangeException();
                 }
 
+                // Moves to the next lap once the time passes the current lap's end.
+                if (m_timeRegion == null || m_time > m_timeRegion.End)
+                {
+                    this.UpdateTimeRegion();
+                }
+
                 if (m_timeRegion != null)
                 {
-                    // Moves to the next lap once the time passes the current lap's end.
-                    if (m_time > m_timeRegion.End)
-                    {
-                        this.UpdateTimeRegion();
-                    }
-
                     // Scales logged distance onto the map. Example: 50 m into a lap of 200 m
                     // logged on a 400 m map gives start offset + 100.
                     values[valueIndex] = m_timeRegionStartMapDistance + (distance - m_timeRegionStartDistance) * m_mapLength / m_timeRegionTrackLength;
