@@ -218,6 +218,7 @@ namespace Qualefen.Toolbox.Models
 
 		private void DoUpdate()
 		{
+			if (TimeRegions == null) { return; }
 			m_selectedTimeRegion = (m_dataSelection != null) ? m_dataSelection.TimeRegion : null;
 			if (!TimeRegions.Any())
 			{
