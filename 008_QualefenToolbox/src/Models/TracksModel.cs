@@ -98,9 +98,22 @@ namespace Qualefen.Toolbox.Models
         private async void RefreshTracks()
         {
             m_cancellationTokenSource = new CancellationTokenSource();
-            await m_trackManager.Refresh(m_cancellationTokenSource.Token);
-            // Cleared once the refresh finishes, so Dispose only cancels a refresh still running.
-            m_cancellationTokenSource = null;
+            try
+            {
+                await m_trackManager.Refresh(m_cancellationTokenSource.Token);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception)
+            {
+                // A failed refresh leaves the tracks as they were.
+            }
+            finally
+            {
+                // Cleared once the refresh finishes, so Dispose only cancels a refresh still running.
+                m_cancellationTokenSource = null;
+            }
         }
 
         internal bool AddTrack(IMapModel mapModel, string name, out string errorMessage)
