@@ -63,6 +63,18 @@ namespace Qualefen.Toolbox
         }
 
         /// <summary>
+        /// Set item
+        /// </summary>
+        /// <param name="index"> Index </param>
+        /// <param name="item"> Item </param>
+        protected override void SetItem(int index, OutingInfoViewModel item)
+        {
+            Items[index].PropertyChanged -= ItemOnPropertyChanged;
+            item.PropertyChanged += ItemOnPropertyChanged;
+            base.SetItem(index, item);
+        }
+
+        /// <summary>
         /// Clear items
         /// </summary>
         protected override void ClearItems()

@@ -8,6 +8,7 @@ using DordaVio;
 using Qualefen.Toolbox;
 using Qualefen.Toolbox.Accounts;
 using Qualefen.Toolbox.Infrastructure;
+using Qualefen.Toolbox.ViewModels;
 using Xunit;
 
 namespace Toolbox.App.Tests
@@ -112,6 +113,23 @@ namespace Toolbox.App.Tests
             Assert.Equal(opened, recent.FileLastOpenedDate);
             Assert.True(Assert.Single(current.LoadFavoriteOutings()).IsFavorite);
             Assert.Empty(datum.LoadRecentOutings());
+        }
+
+        [Fact]
+        public void AnOutingPutInPlaceOfAnotherIsWatchedAndTheOneReplacedIsNot()
+        {
+            var outings = new OutingInfoViewModelsCollection { new OutingInfoViewModel { OutingName = "Run 1" } };
+            OutingInfoViewModel replaced = outings[0];
+            var replacement = new OutingInfoViewModel { OutingName = "Run 2" };
+            outings[0] = replacement;
+            var changed = new List<object>();
+            outings.CollectionChanged += (sender, e) => changed.Add(e.NewItems[0]);
+
+            replaced.OutingName = "Run 1 again";
+            replacement.OutingName = "Run 2 again";
+
+            Assert.NotEmpty(changed);
+            Assert.All(changed, item => Assert.Same(replacement, item));
         }
 
         [Fact]
