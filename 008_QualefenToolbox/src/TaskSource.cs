@@ -64,6 +64,12 @@ namespace Qualefen.Toolbox
                     m_comparisonModeManager.ComparisonModeChanged -= m_comparisonModeManager_ComparisonModeChanged;
                     m_comparisonModeManager = null;
                 }
+
+                if (m_task != null)
+                {
+                    m_task.DataSelectionsChanged -= m_task_DataSelectionsChanged;
+                    m_task.DatumChanged -= m_task_DatumChanged;
+                }
             }
         }
 
