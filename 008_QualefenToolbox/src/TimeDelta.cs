@@ -372,10 +372,9 @@ namespace Qualefen.Toolbox
                         {
                             time += interval;
                         }
-                        else
+                        else if (i < dirtyRangeEndIndex)
                         {
-                            // On the last index this reads times[dirtyRangeEndIndex + 1], the
-                            // sample after the dirty range.
+                            // Reads the time of the next sample within the dirty range.
                             time = times[i + 1];
                         }
 

@@ -53,5 +53,22 @@ namespace Toolbox.App.Tests
 
             Assert.Equal(Time.FromSeconds(3), ComparisonTaskSource.FindCursorTimeMatchingValue(Time.FromSeconds(3), fast, slow, fastDistance, null));
         }
+
+        [Fact]
+        public void TimeDeltaToTheDatumIsWorkedOutOverTheWholeLap()
+        {
+            var adm = new HostADM();
+            adm.CommonChannels.LapDistance = s_distance;
+            adm.CommonChannels.GlobalTime = s_distance;
+            Task task = adm.Tasks.AddNew();
+            // The first selection is the datum: 40 m in 4 s; the other lap covers 40 m in 8 s.
+            Selection(task, "0 0", "1 10", "2 20", "3 30", "4 40");
+            DataSelection slow = Selection(task, "0 0", "1 5", "2 10", "3 15", "4 20", "5 25", "6 30", "7 35", "8 40", "9 45");
+            var delta = new TimeDelta { DataSelection = slow };
+
+            double value = 0;
+            Assert.True(delta.GetValueAtTime(slow.StartTime + Time.FromSeconds(8), ref value));
+            Assert.Equal(4, value, 6);
+        }
     }
 }
