@@ -440,7 +440,7 @@ namespace Qualefen.Toolbox.ViewModels
                 else
                 {
                     // Negative value, but rounded to the display precision the value could be no different to zero?
-                    double roundedValue = Math.Round(deltaDisplayValue, m_properties.DecimalPlaces);
+                    double roundedValue = Math.Round(deltaDisplayValue, Math.Max(0, m_properties.DecimalPlaces));
                     // The "N" format on this framework drops the minus when a negative value
                     // rounds to zero, e.g. -0.04 at one decimal place gives "0.0". The minus is
                     // added back so the result reads "(-0.0)" and still shows the direction. Other
@@ -483,6 +483,9 @@ namespace Qualefen.Toolbox.ViewModels
         void m_comparisonTaskSource_DatumDataSelectionChanged(object sender, EventArgs e)
         {
             HookupDatumDataSelection();
+            RaisePropertyChanged(() => IsDatumLoaded);
+            RaisePropertyChanged(() => DatumValue);
+            RaisePropertyChanged(() => DeltaValue);
         }
 
         /// <summary>
@@ -492,9 +495,11 @@ namespace Qualefen.Toolbox.ViewModels
         /// <param name="e">Ignored.</param>
         void m_datumDataSelection_OutingChanged(object sender, EventArgs e)
         {
-            // Only availability is announced here; the datum counts as loaded only while the
-            // selection has an outing.
+            // The datum counts as loaded only while the selection has an outing, and the datum
+            // and delta values follow it.
             RaisePropertyChanged(() => IsDatumLoaded);
+            RaisePropertyChanged(() => DatumValue);
+            RaisePropertyChanged(() => DeltaValue);
         }
 
         /// <summary>

@@ -409,7 +409,7 @@ namespace Qualefen.Toolbox.ViewModels
                     // A small negative delta can format with no minus sign. If it rounds to zero
                     // at the metric's decimal places, a minus sign is prepended so the direction
                     // is kept. For example, -0.01 at one place gives "(-0.0)".
-                    double roundDisplayValue = Math.Round(deltaDisplayValue, this.m_metric.DecimalPlaces);
+                    double roundDisplayValue = Math.Round(deltaDisplayValue, Math.Max(0, this.m_metric.DecimalPlaces));
                     if (roundDisplayValue == 0)
                         formattedValue = "-" + formattedValue;
                 }
