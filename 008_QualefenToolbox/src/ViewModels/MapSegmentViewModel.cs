@@ -68,9 +68,14 @@ namespace Qualefen.Toolbox.ViewModels
         /// unmanaged resources.</param>
         protected virtual void Dispose(bool disposing)
         {
+            if (this.m_unitSchemeManager != null)
+            {
+                this.m_unitSchemeManager.UnitSchemeChanged -= this.unitSchemeManager_UnitSchemeChanged;
+            }
+
             if (this.MapSegment != null)
             {
-                this.MapSegment.Locations.CollectionChanged -= this.MapSegment_LengthChanged;
+                this.MapSegment.LengthChanged -= this.MapSegment_LengthChanged;
                 this.MapSegment.IsSelectedChanged -= this.MapSegment_IsSelectedChanged;
                 // Nulling the segment makes every property that reads MapSegment throw after
                 // disposal.

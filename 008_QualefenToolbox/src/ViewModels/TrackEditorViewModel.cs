@@ -79,6 +79,7 @@ namespace Qualefen.Toolbox.ViewModels
                 // editor never prompts on shutdown.
                 IsSaveRequired = false;
                 UnhookSegments();
+                m_unitSchemeManager.UnitSchemeChanged -= new EventHandler(unitSchemeManager_UnitSchemeChanged);
                 if (TrackMap != null)
                 {
                     TrackMap.SegmentsChanged -= new EventHandler(TrackMap_SegmentsChanged);
