@@ -392,11 +392,16 @@ namespace Qualefen.Toolbox.ViewModels
         private void m_comparisonTaskSource_DatumDataSelectionChanged(object sender, EventArgs e)
         {
             HookupDatumDataSelection();
+            this.RaisePropertyChanged(() => IsDatumLoaded);
+            this.RaisePropertyChanged(() => DatumValue);
+            this.RaisePropertyChanged(() => DeltaValue);
         }
 
         private void m_datumDataSelection_OutingChanged(object sender, EventArgs e)
         {
             this.RaisePropertyChanged(() => IsDatumLoaded);
+            this.RaisePropertyChanged(() => DatumValue);
+            this.RaisePropertyChanged(() => DeltaValue);
         }
 
         private void m_datumDataSelection_Terminating(object sender, EventArgs e)
