@@ -385,9 +385,9 @@ namespace Qualefen.Toolbox.ViewModels
 			var favoriteOutings = m_recentOutingsListStorage.LoadFavoriteOutings();
 			var recentOutings = m_recentOutingsListStorage.LoadRecentOutings();
 
-			// Favourites come first; if the recent list is null, the null passes through and an
-			// empty collection is built.
-			m_outings = CreateOutingsCollection(favoriteOutings != null ? favoriteOutings.Concat(recentOutings) : recentOutings);
+			// Favourites come first; a missing recent list counts as empty, and if both lists are
+			// missing an empty collection is built.
+			m_outings = CreateOutingsCollection(favoriteOutings != null ? favoriteOutings.Concat(recentOutings ?? Enumerable.Empty<OutingInfo>()) : recentOutings);
 
 			// Watch out for changes to the (recent outings) collection
 			m_outings.CollectionChanged += m_outings_CollectionChanged;
@@ -441,7 +441,7 @@ namespace Qualefen.Toolbox.ViewModels
                 if (outingX.IsSeparator)
                 {
                     // The separator sorts after any favourite and before anything else.
-                    result = outingY.IsFavorite ? 1 : -1;
+                    result = outingY.IsSeparator ? 0 : (outingY.IsFavorite ? 1 : -1);
                 }
                 else if (outingX.IsFavorite)
                 {
