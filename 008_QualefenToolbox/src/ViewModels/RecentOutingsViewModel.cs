@@ -34,8 +34,8 @@ namespace Qualefen.Toolbox.ViewModels
     #region Private Constants
 
     /// <summary>
-    /// When this many recent outings are reached, the last entry is dropped before a new one is
-    /// appended.
+    /// When this many recent outings are reached, the least recently opened entry is dropped before
+    /// a new one is appended.
     /// </summary>
     private const int RecentOutingsListMaxCount = 20;
 
@@ -367,7 +367,7 @@ namespace Qualefen.Toolbox.ViewModels
       // Does the recently-loaded outings list already have the max count yet?
       if (RecentOutings.Count == RecentOutingsListMaxCount)
       {
-        RecentOutings.RemoveAt(RecentOutings.Count - 1);
+        RecentOutings.Remove(RecentOutings.OrderBy(o => o.FileLastOpenedDate).First());
       }
 
       RecentOutings.Add(outing);
