@@ -121,6 +121,12 @@ namespace Qualefen.Toolbox.ViewModels
         {
         }
 
+        internal static string ToValidFileName(string name)
+        {
+            char[] invalidChars = Path.GetInvalidFileNameChars();
+            return new string(name.Select(c => invalidChars.Contains(c) ? '_' : c).ToArray());
+        }
+
         #endregion
 
         #region Commands
@@ -144,11 +150,11 @@ namespace Qualefen.Toolbox.ViewModels
                 // This fixed name is the same for every track, so each export replaces the
                 // previous track's file.
                 string pdr1TrackFilePath = Path.Combine(SelectedDrive.RootDirectory.Name, s_pdr1TrackMapFileName);
-                // For track "Monza" on drive E this gives "E:\Monza.gpx"; the track name is used
-                // as the file name unchanged.
+                // For track "Monza" on drive E this gives "E:\Monza.gpx"; characters of the track
+                // name that are not allowed in file names are replaced by '_'.
                 string pdr2TrackFilePath = Path.Combine(
                     SelectedDrive.RootDirectory.Name,
-                    string.Format(CultureInfo.InvariantCulture, "{0}{1}", m_track.Name, s_trackFileExtension));
+                    string.Format(CultureInfo.InvariantCulture, "{0}{1}", ToValidFileName(m_track.Name), s_trackFileExtension));
 
                 // Only the track-named file asks before overwriting; the fixed-name file is always
                 // replaced without asking.
