@@ -742,7 +742,8 @@ namespace Qualefen.Toolbox.ViewModels
                                 // AutoClose runs only after the marker is aligned, and before the
                                 // track is named and added.
                                 track.AutoClose();
-                                var name = track.Name;
+                                // Characters not allowed in file names are replaced by '_', as in the SD export.
+                                var name = TrackExportToSDDialogViewModel.ToValidFileName(track.Name);
                                 var existingNames = Tracks.Where(t => t.TrackManagerEntry.IsInRootOfUserLibrary).Select(t => t.TrackManagerEntry.Name);
                                 if (existingNames.Contains(name, StringComparer.OrdinalIgnoreCase))
                                     name = NumberedNameGenerator.Generate(name, existingNames);
@@ -770,6 +771,15 @@ namespace Qualefen.Toolbox.ViewModels
                                 error = Resources.Error_NoFinishLine;
                             else if (finishMarkers.Count() != 1)
                                 error = Resources.Error_TooManyFinishLines;
+                            else
+                            {
+                                // Characters not allowed in file names are replaced by '_', as in the SD export.
+                                var name = TrackExportToSDDialogViewModel.ToValidFileName(track.Name);
+                                var existingNames = Tracks.Where(t => t.TrackManagerEntry.IsInRootOfUserLibrary).Select(t => t.TrackManagerEntry.Name);
+                                if (existingNames.Contains(name, StringComparer.OrdinalIgnoreCase))
+                                    name = NumberedNameGenerator.Generate(name, existingNames);
+                                Model.TrackManager.AddTrack(name, track, out error);
+                            }
                         }
                     }
                 }
@@ -1069,7 +1079,7 @@ namespace Qualefen.Toolbox.ViewModels
                         lock (m_updatingTrackCommandsLock)
                         {
                             m_updatingTrackCommands = false;
-                            RaiseCurrentTrackCommandsCanExecuteChanged();
+                            RaiseSelectedTrackCommandsCanExecuteChanged();
                             m_tracksListCollectionView.Refresh();
                         }
                     });
