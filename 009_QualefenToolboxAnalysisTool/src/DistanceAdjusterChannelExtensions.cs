@@ -30,7 +30,7 @@ namespace Qualefen.Toolbox.AnalysisTool
             var criteriaNotSatisfied = PiMath.Equal(criteriaSuccess, 0.0);
             // Exactly one term is non-zero: the ratio when inside the band, otherwise 1 from the
             // not-satisfied flag.
-            var scalingFactorComponent = (criteriaSuccess * factorScale) + criteriaNotSatisfied;
+            var scalingFactorComponent = new IfNotNaN(criteriaSuccess * factorScale, criteriaSuccess) + criteriaNotSatisfied;
 
             var result = calculatedDistance * scalingFactorComponent;
 

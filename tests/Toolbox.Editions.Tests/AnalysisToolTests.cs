@@ -67,6 +67,16 @@ namespace Toolbox.Editions.Tests
         }
 
         [Fact]
+        public void AStationaryDistanceIsLeftUnscaledByTheOdometer()
+        {
+            DataSelection lap = Lap("Dist[m] Odo[m]", "0 5 7", "1 5 7", "2 5 7");
+            Channel distance = lap.GetChannel(new QuantifiedName("Dist", Quantity.Length));
+            Channel odometer = lap.GetChannel(new QuantifiedName("Odo", Quantity.Length));
+
+            Assert.Equal(5, At(distance.AdjustDistance(odometer, 5), lap, 1), 6);
+        }
+
+        [Fact]
         public void GearCodesThirteenAndFifteenAreNeutralAndFourteenIsReverse()
         {
             DataSelection lap = Lap("Gear", "0 3", "1 13", "2 14", "3 15");

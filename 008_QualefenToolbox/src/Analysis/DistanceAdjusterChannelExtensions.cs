@@ -36,7 +36,7 @@ namespace Qualefen.Toolbox.Analysis
             Scalar notInThreshold = PiMath.Equal(isInThreshold, (Scalar)0d);
 
             // Exactly one of the two flags is 1, so this selects either the ratio or 1.
-            Scalar limitedRatio = isInThreshold * ratio + notInThreshold;
+            Scalar limitedRatio = new IfNotNaN(isInThreshold * ratio, isInThreshold) + notInThreshold;
 
             Channel final = calculatedDistance * limitedRatio;
 
