@@ -54,16 +54,31 @@ namespace Qualefen.Toolbox.AnalysisTool
                         var sourceTimes = block.Times;
                         int count = sourceTimes.Count;
 
+                        // In append mode only the samples from the dirty range on are new.
+                        int first = 0;
+                        if (append)
+                        {
+                            while (first < count && sourceTimes[first] < startTime)
+                            {
+                                first++;
+                            }
+                            if (first == count)
+                            {
+                                continue;
+                            }
+                            count -= first;
+                        }
+
                         ITimeArray newTimes;
                         if (sourceTimes.Periodic)
                         {
                             // Periodic blocks keep their interval and count; only the start moves.
-                            newTimes = new PeriodicTimeArray(sourceTimes.Start + timeSpan, sourceTimes.Interval, sourceTimes.Count);
+                            newTimes = new PeriodicTimeArray(sourceTimes[first] + timeSpan, sourceTimes.Interval, count);
                         }
                         else
                         {
                             long[] times = new long[count];
-                            sourceTimes.CopyToArray(times, 0, 0, count);
+                            sourceTimes.CopyToArray(times, first, 0, count);
                             for (int i = 0; i < count; i++)
                             {
                                 times[i] += timeSpan;
@@ -73,14 +88,17 @@ namespace Qualefen.Toolbox.AnalysisTool
                         }
 
                         double[] values = new double[count];
-                        block.Values.CopyToArray(values, 0, 0, count);
+                        block.Values.CopyToArray(values, first, 0, count);
                         var newBlock = new MathDataBlock(newTimes, values, block.Join);
                         newBlocks.Add(newBlock);
                     }
 
                     if (append)
                     {
-                        AppendBlocks(newBlocks);
+                        if (newBlocks.Count > 0)
+                        {
+                            AppendBlocks(newBlocks);
+                        }
                     }
                     else
                     {

@@ -54,18 +54,33 @@ namespace Qualefen.Toolbox.Analysis
                         ITimeArray sourceTimeArray = sourceDataBlock.Times;
                         int count = sourceTimeArray.Count;
 
+                        // In append mode only the samples from the dirty range on are new.
+                        int first = 0;
+                        if (append)
+                        {
+                            while (first < count && sourceTimeArray[first] < startTime)
+                            {
+                                first++;
+                            }
+                            if (first == count)
+                            {
+                                continue;
+                            }
+                            count -= first;
+                        }
+
                         // shift all the data in blocks
                         MathTimeArray newTimeArray;
                         if (sourceTimeArray.Periodic)
                         {
                             // Periodic blocks only need their start moved; interval and count are
                             // kept.
-                            newTimeArray = new PeriodicTimeArray(sourceTimeArray.Start + shiftTics, sourceTimeArray.Interval, sourceTimeArray.Count);
+                            newTimeArray = new PeriodicTimeArray(sourceTimeArray[first] + shiftTics, sourceTimeArray.Interval, count);
                         }
                         else
                         {
                             long[] temp = new long[count];
-                            sourceTimeArray.CopyToArray(temp, 0, 0, count);
+                            sourceTimeArray.CopyToArray(temp, first, 0, count);
                             for (int i = 0; i < count; i++)
                             {
                                 temp[i] += shiftTics;
@@ -75,7 +90,7 @@ namespace Qualefen.Toolbox.Analysis
                         }
 
                         double[] tempArray = new double[count];
-                        sourceDataBlock.Values.CopyToArray(tempArray, 0, 0, count);
+                        sourceDataBlock.Values.CopyToArray(tempArray, first, 0, count);
                         // Values and join setting are copied unchanged; only the times move.
                         MathDataBlock outputBlock = new MathDataBlock(newTimeArray, tempArray, sourceDataBlock.Join);
 
@@ -84,7 +99,10 @@ namespace Qualefen.Toolbox.Analysis
 
                     if (append)
                     {
-                        this.AppendBlocks(finalDataBlocks);
+                        if (finalDataBlocks.Count > 0)
+                        {
+                            this.AppendBlocks(finalDataBlocks);
+                        }
                     }
                     else
                     {
