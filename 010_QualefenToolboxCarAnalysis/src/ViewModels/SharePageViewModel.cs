@@ -472,6 +472,8 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
 
       RaisePropertyChanged(() => DurationSeconds);
       RaisePropertyChanged(() => DurationString);
+      RaisePropertyChanged(() => IsOutingLoaded);
+      PreviewClipCommand.RaiseCanExecuteChanged();
     }
 
     void m_dataSelection_TimesChanged(object sender, EventArgs e)
@@ -694,6 +696,7 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
       ShowProgress(Resources.ProgressMessage_UploadingClipToYouTube);
 
       YouTubeUploadClipResult result = null;
+      bool handled = false;
 
       try
       {
@@ -706,14 +709,16 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
       catch (TaskCanceledException)
       {
         Debug.WriteLine("Upload of clip to YouTube was cancelled");
+        handled = true;
       }
       catch (Exception ex)
       {
         ShowError(ex.Message, Resources.ErrorCaption_YouTubeUploadFailed);
+        handled = true;
       }
 
-      // Only a non-null result carries its own message. Otherwise the generic resource text is
-      // shown.
+      // Only a non-null result carries its own message. Otherwise, unless the call was cancelled
+      // or threw, the generic resource text is shown.
       if (result != null)
       {
         if (!result.Success)
@@ -721,7 +726,7 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
           ShowError(result.Message, Resources.ErrorCaption_YouTubeUploadFailed);
         }
       }
-      else
+      else if (!handled)
       {
         ShowError(Resources.ErrorMessage_YouTubeUploadFailed, Resources.ErrorCaption_YouTubeUploadFailed);
       }
@@ -755,6 +760,7 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
       };
 
       QualefenLiveUploadClipResult result = null;
+      bool handled = false;
       try
       {
         result = await Accounts.QualefenLive.UploadClipAsync(clip, m_cancellationSource.Token);
@@ -762,10 +768,12 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
       catch (TaskCanceledException)
       {
         Debug.WriteLine("Upload of clip to QualefenLive was cancelled");
+        handled = true;
       }
       catch (Exception ex)
       {
         ShowError(ex.Message, Resources.ErrorCaption_QualefenLiveUploadFailed);
+        handled = true;
       }
 
       if (result != null)
@@ -783,7 +791,7 @@ namespace Qualefen.Toolbox.CarAnalysis.ViewModels
           ShowError(result.Message, Resources.ErrorCaption_QualefenLiveUploadFailed);
         }
       }
-      else
+      else if (!handled)
       {
         ShowError(Resources.ErrorMessage_QualefenLiveUploadFailed, Resources.ErrorCaption_QualefenLiveUploadFailed);
       }
