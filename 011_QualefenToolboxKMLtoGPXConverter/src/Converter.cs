@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
@@ -33,10 +34,12 @@ namespace Qualefen.Toolbox.KMLtoGPXConverter {
 			// else is parsed as KML directly.
 			if (Path.GetExtension(m_kmlFileName) == ".kmz") {
 				m_kmlFileName = Path.Combine( m_tempLocation, s_doc );
-				// ExtractToDirectory throws if doc.kml is already in the temp folder, for example
-				// from an earlier import.
+				// Only doc.kml is extracted, overwriting any copy left from an earlier import.
 				File.Delete(m_kmlFileName); // Just in case
-				ZipFile.ExtractToDirectory(InputFileName, m_tempLocation);
+				using (var archive = ZipFile.OpenRead(InputFileName)) {
+					var entry = archive.GetEntry(s_doc);
+					if (entry != null) entry.ExtractToFile(m_kmlFileName, true);
+					}
 				}
 			}
 
@@ -58,6 +61,7 @@ namespace Qualefen.Toolbox.KMLtoGPXConverter {
 			// Only the first coordinates element in the document is read; any later placemarks are
 			// ignored.
 			var node = nav.SelectSingleNode("//ns:coordinates", nsmgr);
+			if (node == null) return new List<GpsLocation>();
 			var innerXml = node.InnerXml;
 			// Tuples are split on single spaces only. Empty entries from repeated spaces fail the
 			// check below and are skipped.
@@ -70,7 +74,7 @@ namespace Qualefen.Toolbox.KMLtoGPXConverter {
 				double altitude;
 				// KML gives longitude first. Tuples without exactly three parsable values, such as
 				// ones with no altitude, are dropped.
-				if (strings.Count == 3 && double.TryParse(strings[0], out longitude) && double.TryParse(strings[1], out latitude) && double.TryParse(strings[2], out altitude)) {
+				if (strings.Count == 3 && double.TryParse(strings[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out longitude) && double.TryParse(strings[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out latitude) && double.TryParse(strings[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out altitude)) {
 					locations.Add(new GpsLocation(latitude, longitude, altitude));
 					}
 				}
@@ -139,16 +143,16 @@ namespace Qualefen.Toolbox.KMLtoGPXConverter {
 			var refLocation = locations[0];
 			var cmtNode = doc.CreateElement( "cmt" );
 			var att = doc.CreateAttribute( "marklatdegs" );
-			att.Value = refLocation.Latitude.ToString( "f9" );
+			att.Value = refLocation.Latitude.ToString( "f9", CultureInfo.InvariantCulture );
 			cmtNode.Attributes.Append( att );
 			att = doc.CreateAttribute( "marklondegs" );
-			att.Value = refLocation.Longitude.ToString( "f9" );
+			att.Value = refLocation.Longitude.ToString( "f9", CultureInfo.InvariantCulture );
 			cmtNode.Attributes.Append( att );
 			att = doc.CreateAttribute( "markcourse" );
-			att.Value = refLocation.Course.ToString( "f9" );
+			att.Value = refLocation.Course.ToString( "f9", CultureInfo.InvariantCulture );
 			cmtNode.Attributes.Append( att );
 			att = doc.CreateAttribute( "numpoints" );
-			att.Value = locations.Count.ToString( "f9" );
+			att.Value = locations.Count.ToString( "f9", CultureInfo.InvariantCulture );
 			cmtNode.Attributes.Append( att );
 			trkNode.AppendChild( cmtNode );
 			var trksegNode = doc.CreateElement( "trkseg" );
@@ -175,16 +179,16 @@ namespace Qualefen.Toolbox.KMLtoGPXConverter {
 			maxLongitude += longitudeDiff;
 			var boundsNode = doc.CreateElement( "bounds" );
 			var att = doc.CreateAttribute( "minlat" );
-			att.Value = minLatitude.ToString( "f9" );
+			att.Value = minLatitude.ToString( "f9", CultureInfo.InvariantCulture );
 			boundsNode.Attributes.Append( att );
 			att = doc.CreateAttribute( "minlon" );
-			att.Value = minLongitude.ToString( "f9" );
+			att.Value = minLongitude.ToString( "f9", CultureInfo.InvariantCulture );
 			boundsNode.Attributes.Append( att );
 			att = doc.CreateAttribute( "maxlat" );
-			att.Value = maxLatitude.ToString( "f9" );
+			att.Value = maxLatitude.ToString( "f9", CultureInfo.InvariantCulture );
 			boundsNode.Attributes.Append( att );
 			att = doc.CreateAttribute( "maxlon" );
-			att.Value = maxLongitude.ToString( "f9" );
+			att.Value = maxLongitude.ToString( "f9", CultureInfo.InvariantCulture );
 			boundsNode.Attributes.Append( att );
 			gpxNode.AppendChild( boundsNode );
 			var trkNode = doc.CreateElement( "trk" );
@@ -202,17 +206,17 @@ namespace Qualefen.Toolbox.KMLtoGPXConverter {
 			foreach (var location in locations) {
 				var trkptNode = doc.CreateElement( "trkpt" );
 				var att = doc.CreateAttribute( "lat" );
-				att.Value = location.Latitude.ToString( "f9" );
+				att.Value = location.Latitude.ToString( "f9", CultureInfo.InvariantCulture );
 				trkptNode.Attributes.Append( att );
 				att = doc.CreateAttribute( "lon" );
-				att.Value = location.Longitude.ToString( "f9" );
+				att.Value = location.Longitude.ToString( "f9", CultureInfo.InvariantCulture );
 				trkptNode.Attributes.Append( att );
 				trksegNode.AppendChild( trkptNode );
 				var courseNode = doc.CreateElement( "course" );
-				courseNode.InnerText = location.Course.ToString( "f1" );
+				courseNode.InnerText = location.Course.ToString( "f1", CultureInfo.InvariantCulture );
 				trkptNode.AppendChild( courseNode );
 				var elevNode = doc.CreateElement( "ele" );
-				elevNode.InnerText = location.Altitude.ToString("f0");
+				elevNode.InnerText = location.Altitude.ToString("f0", CultureInfo.InvariantCulture);
 				trkptNode.AppendChild( elevNode );
 				var timeNode = doc.CreateElement( "time" );
 				timeNode.InnerText = timestamp;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -76,6 +77,23 @@ namespace KmlToGpx.Tests
             File.WriteAllText(kmlPath, Kml(s_lap));
 
             AssertLap(ConvertAndLoad(kmlPath), "Lap");
+        }
+
+        [Fact]
+        public void ARouteIsReadAndWrittenWithDecimalPointsUnderACommaCulture()
+        {
+            string kmlPath = Path.Combine(m_folder, "Lap.kml");
+            File.WriteAllText(kmlPath, Kml(s_lap));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                AssertLap(ConvertAndLoad(kmlPath), "Lap");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
