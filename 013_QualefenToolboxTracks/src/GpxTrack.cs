@@ -105,6 +105,10 @@ namespace Qualefen.Toolbox.Tracks
 			{
 				throw new IOException(string.Format(CultureInfo.CurrentCulture, TracksResources.Error_InvalidXml, ex.Message));
 			}
+			catch (FormatException ex)
+			{
+				throw new IOException(ex.Message, ex);
+			}
 			return track;
 		}
 		/// <summary>
@@ -741,7 +745,7 @@ namespace Qualefen.Toolbox.Tracks
 				// repeated point.
 				trackPoints.Add(startFinishPoint);
 				// this comment is darn useful to Marlin so it doesn't have to work out how to calculate the start finish point itself
-				string comment = string.Format("marklatdegs=\"{0:G10}\" marklondegs=\"{1:G10}\" markcourse=\"{2:G10}\" numpoints=\"{3}\"",
+				string comment = string.Format(CultureInfo.InvariantCulture, "marklatdegs=\"{0:G10}\" marklondegs=\"{1:G10}\" markcourse=\"{2:G10}\" numpoints=\"{3}\"",
 					startFinishPoint.Latitude, startFinishPoint.Longitude, startFinishPoint.Heading, trackPoints.Count);
 				trackElement.Add(new XElement(s_commentElementName, comment));
 				// Handle the track points in the segment.
