@@ -91,6 +91,14 @@ namespace Qualefen.Toolbox.Tracks
                     {
                         downloadAndParseException = exception;
                     }
+                    catch (ArgumentException exception)
+                    {
+                        downloadAndParseException = exception;
+                    }
+                    catch (OverflowException exception)
+                    {
+                        downloadAndParseException = exception;
+                    }
 
                     // Raise trigger
 
