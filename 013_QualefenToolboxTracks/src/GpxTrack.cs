@@ -75,9 +75,10 @@ namespace Qualefen.Toolbox.Tracks
 				XElement metadataElement = gpxElement.Element(s_metadataElementName);
 				ParseName(track, metadataElement);
 				ParseType(track, metadataElement);
-				ParseBounds(track, gpxElement);
 				ParseMarkers(track, gpxElement);
 				ParseSegments(track, trackElement);
+				// Bounds are parsed after the segments, whose setter drops any bounds already set.
+				ParseBounds(track, gpxElement);
 				// Direction must be parsed after the segments, because when no direction keyword
 				// is present it is derived from the segment points.
 				ParseDirection(track, metadataElement);

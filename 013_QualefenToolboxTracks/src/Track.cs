@@ -228,6 +228,7 @@ namespace Qualefen.Toolbox.Tracks
             {
                 m_segments = new List<TrackSegment>(value);
                 m_pathGeometry = null;
+                m_boundsDetermined = false;
             }
         }
 
@@ -448,6 +449,9 @@ namespace Qualefen.Toolbox.Tracks
             fromPoint.Shift(fromToSfVector);
             toPoint.Latitude = fromPoint.Latitude;
             toPoint.Longitude = fromPoint.Longitude;
+
+            m_pathGeometry = null;
+            m_boundsDetermined = false;
         }
 
         private void Close(List<TrackPoint> points, TrackMarker startFinish, Vector perpVector, Vector offsetVector)
@@ -617,12 +621,13 @@ namespace Qualefen.Toolbox.Tracks
             else
             {
                 // Points before the index move to a new segment placed in front, and this segment
-                // keeps the point at the index onward. Its first point is then overwritten with
-                // the crossing data so the later part starts exactly on the crossing.
+                // keeps the point at the index onward. Its first point, of which an earlier segment
+                // holds a copy (always after a split), is then overwritten with the crossing data
+                // so the later part starts exactly on the crossing.
                 SplitSegmentAt(crossingPoint.Segment, crossingPoint.IndexOfPointBeforeIntersectionInSegment);
 
                 TrackPoint first = crossingPoint.Segment.Points.First();
-                if (first.Distance != crossingPoint.Distance)
+                if (crossingPoint.Segment != m_segments.First() && first.Distance != crossingPoint.Distance)
                 {
                     first.Altitude = crossingPoint.Altitude;
                     first.Distance = crossingPoint.Distance;
@@ -709,6 +714,9 @@ namespace Qualefen.Toolbox.Tracks
 
                     break;
             }
+
+            m_pathGeometry = null;
+            m_boundsDetermined = false;
         }
 
         /// <summary>
@@ -811,7 +819,7 @@ namespace Qualefen.Toolbox.Tracks
 
             for (int index = 1; index <= count; index++)
             {
-                TrackSegment secondSegment = m_segments[segmentIndex + index];
+                TrackSegment secondSegment = m_segments[segmentIndex + 1];
 
                 // Append all of the points in the second segment, skipping the (redundant) first point.
                 foreach (TrackPoint p in secondSegment.Points.Skip(1))

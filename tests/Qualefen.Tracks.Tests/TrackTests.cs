@@ -54,6 +54,22 @@ namespace Qualefen.Tracks.Tests
         }
 
         [Fact]
+        public void MergingTwoFollowingSegmentsGivesBackTheSegment()
+        {
+            Track track = GpxTrackTests.Parse(GpxTrackTests.LoopGpx);
+            TrackSegment corner = track.Segments.Last();
+            var points = corner.Points.Select(p => Tuple.Create(p.Latitude, p.Longitude)).ToList();
+            track.SplitSegmentAt(corner, 2);
+            track.SplitSegmentAt(corner, 1);
+            Assert.Equal(4, track.Segments.Count());
+
+            track.MergeSegments(1, 2);
+
+            Assert.Equal(2, track.Segments.Count());
+            Assert.Equal(points, track.Segments.Last().Points.Select(p => Tuple.Create(p.Latitude, p.Longitude)));
+        }
+
+        [Fact]
         public void SplittingAtAStartLineDropsWhatWentBeforeAndRestartsTheDistance()
         {
             Track track = GpxTrackTests.Parse(GpxTrackTests.LoopGpx);
