@@ -366,9 +366,9 @@ namespace Qualefen.UI.ApplicationUpdates
                 case UpdateState.Installing: applicationUpdateState = ApplicationUpdateState.Installing; break;
                 case UpdateState.DownloadCancelled:
                 case UpdateState.DownloadError:
-                    // The cancelled and error states throw here, even though UpdateCommands and
-                    // IsBlocking accept them.
-                    throw new NotImplementedException(String.Format("State '{0}' is not supported in this view.", Service.State));
+                    // The cancelled and error states have no view state of their own, so the
+                    // current one is kept while the commands are still recalculated.
+                    applicationUpdateState = m_state; break;
                 default:
                     throw new NotImplementedException(String.Format("State '{0}' is not supported in this view.", Service.State));
             }
