@@ -87,6 +87,7 @@ namespace Qualefen.UI.AttachedProperties
         private static void CreateShowStoryboard(FrameworkElement control)
         {
             var storyboard = CreateStoryboard(control, VisibleOpacityProperty, TimeSpan.Zero);
+            var hideStoryboard = CreateStoryboard(control, HiddenOpacityProperty, TimeSpan.Zero);
             var lastVisibleEventTime = DateTime.Now;
             // The timer polls every 100 ms while running, and each tick decides whether to show or
             // hide.
@@ -139,38 +140,13 @@ namespace Qualefen.UI.AttachedProperties
                  }
                  else
                  {
-                     // Only the move handler is detached here. The key and button handlers stay
-                     // attached and can still restart this timer.
-                     control.MouseMove -= mouseMoveHandler;
+                     // All handlers stay attached. The pointer position is recorded so only an
+                     // actual move, key or button press restarts this timer and shows the overlay.
                      timer.Stop();
-                     CreateHideUntilMouseMovesStoryboard(control);
+                     originalPosition = Mouse.GetPosition(control);
+                     hideStoryboard.Begin(control, HandoffBehavior.SnapshotAndReplace);
                  }
              };
-        }
-
-        private static void CreateHideUntilMouseMovesStoryboard(FrameworkElement control)
-        {
-            // Hides at once and records the pointer position, so only an actual move brings the
-            // overlay back.
-            CreateStoryboard(control, HiddenOpacityProperty, TimeSpan.Zero).Begin(control, HandoffBehavior.SnapshotAndReplace);
-            var originalPosition = Mouse.GetPosition(control);
-
-            // Declared before assignment so the lambda can unsubscribe itself.
-            MouseEventHandler? mouseMoveHandler = null;
-            mouseMoveHandler = (sender, e) =>
-            {
-                var position = e.GetPosition(control);
-
-                if (position != originalPosition)
-                {
-                    originalPosition = position;
-                    control.MouseMove -= mouseMoveHandler;
-                    // Every return to the shown state builds a new timer and a new set of
-                    // handlers.
-                    CreateShowStoryboard(control);
-                }
-            };
-            control.MouseMove += mouseMoveHandler;
         }
 
         private static void CreateHideStoryboard(FrameworkElement control)
