@@ -164,6 +164,27 @@ namespace Qualefen.UI.AttachedProperties
 
                 s_scrollViewers.Add(scrollViewer, key);
                 scrollViewer.ScrollChanged += scrollViewer_ScrollChanged;
+
+                scrollViewer.Unloaded -= scrollViewer_Unloaded;
+                scrollViewer.Unloaded += scrollViewer_Unloaded;
+                scrollViewer.Loaded -= scrollViewer_Loaded;
+                scrollViewer.Loaded += scrollViewer_Loaded;
+            }
+        }
+
+        private static void scrollViewer_Unloaded(object? sender, RoutedEventArgs e)
+        {
+            if (sender is ScrollViewer scrollViewer)
+            {
+                UnhookScrollViewer(scrollViewer);
+            }
+        }
+
+        private static void scrollViewer_Loaded(object? sender, RoutedEventArgs e)
+        {
+            if (sender is ScrollViewer scrollViewer && !s_scrollViewers.ContainsKey(scrollViewer))
+            {
+                HookupScrollViewer(scrollViewer, GetScrollGroup(scrollViewer));
             }
         }
 
