@@ -36,7 +36,25 @@ namespace Qualefen.UI.Controls
         private static void OnTabControlChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var tabHeaderPanel = (AttachableTabHeaderPanel)d;
+            var oldTabControl = e.OldValue as TabControl;
+            if (oldTabControl != null)
+            {
+                oldTabControl.SelectionChanged -= tabHeaderPanel.TabControl_SelectionChanged;
+            }
+            var newTabControl = e.NewValue as TabControl;
+            if (newTabControl != null)
+            {
+                newTabControl.SelectionChanged += tabHeaderPanel.TabControl_SelectionChanged;
+            }
             tabHeaderPanel.UpdateHeaders();
+        }
+
+        private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (TabControl != null && e.OriginalSource == TabControl && SelectedIndex != TabControl.SelectedIndex)
+            {
+                SelectedIndex = TabControl.SelectedIndex;
+            }
         }
 
         private void UpdateHeaders()
@@ -69,6 +87,13 @@ namespace Qualefen.UI.Controls
                             Items.Add(new ListBoxItem()
                             {
                                 Content = headerFramework.Clone()
+                            });
+                        }
+                        else
+                        {
+                            Items.Add(new ListBoxItem()
+                            {
+                                Content = tabItem.Header
                             });
                         }
                     }
