@@ -120,11 +120,12 @@ namespace Qualefen.UI.Controls
             DateTime lastVisibleEventTime = DateTime.Now;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = HoverEnterThreshold;
-            control.PreviewKeyDown += (sender, e) =>
+            KeyEventHandler keyDownHandler = (sender, e) =>
                 {
                     lastVisibleEventTime = DateTime.Now;
                     timer.Start();
                 };
+            control.PreviewKeyDown += keyDownHandler;
             // Baseline position for telling real movement apart from events that repeat the same
             // point.
             Point originalPosition = Mouse.GetPosition(control);
@@ -140,15 +141,17 @@ namespace Qualefen.UI.Controls
                         timer.Start();
                     }
                 };
-            control.PreviewMouseDown += (sender, e) =>
+            MouseButtonEventHandler mouseDownHandler = (sender, e) =>
                 {
                     lastVisibleEventTime = DateTime.Now;
                     timer.Start();
                 };
+            control.PreviewMouseDown += mouseDownHandler;
             control.MouseMove += mouseMoveHandler;
             // Stopping the timer on leave halts the show restarts. This lets the 2 s delayed hide
             // storyboard attached by CreateHideStoryboard take effect.
-            control.MouseLeave += (sender, e) => timer.Stop();
+            MouseEventHandler mouseLeaveHandler = (sender, e) => timer.Stop();
+            control.MouseLeave += mouseLeaveHandler;
             timer.Tick += (sender, e) =>
                 {
                     // Ticks arrive every 100 ms while active. Within 3 s of the last input each
@@ -160,9 +163,12 @@ namespace Qualefen.UI.Controls
                     }
                     else
                     {
-                        // The move handler is removed before hiding. Otherwise pointer movement
+                        // The handlers of this cycle are removed before hiding. Otherwise pointer movement
                         // would keep refreshing the activity time while the control is hidden.
                         control.MouseMove -= mouseMoveHandler;
+                        control.PreviewKeyDown -= keyDownHandler;
+                        control.PreviewMouseDown -= mouseDownHandler;
+                        control.MouseLeave -= mouseLeaveHandler;
                         timer.Stop();
                         CreateHideUntilMouseMovesStoryboard(control);
                     }
