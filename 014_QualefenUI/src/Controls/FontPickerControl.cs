@@ -426,16 +426,22 @@ namespace Qualefen.UI.Controls
                 i++;
             }
 
+            if (m_partPreviewTextBox != null && Control.FontSizeProperty.IsValidValue((double)fontSize))
+            {
+                m_partPreviewTextBox.FontSize = fontSize;
+            }
+
+            if (m_partFontSizeListBox == null)
+            {
+                return;
+            }
+
             if (fontFound)
             {
                 // The index matches because the list box items are m_defaultFontSizes in the same
                 // order.
                 m_partFontSizeListBox.SelectedItem = m_partFontSizeListBox.Items[i];
                 m_partFontSizeListBox.ScrollIntoView(m_partFontSizeListBox.SelectedItem);
-                if (m_partPreviewTextBox != null)
-                {
-                    m_partPreviewTextBox.FontSize = fontSize;
-                }
             }
             else
             {
