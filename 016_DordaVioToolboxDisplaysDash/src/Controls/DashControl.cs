@@ -603,7 +603,9 @@ namespace DordaVio.Toolbox.Displays.Dash.Controls {
             m_overlays.Clear();
             m_overlaysByName.Clear();
             // Clearing the grid also removes overlays, which were added to it alongside the pages.
-            m_pageGrid.Children.Clear();
+            if (m_pageGrid != null) {
+                m_pageGrid.Children.Clear();
+            }
 
             HaveAdditionalLights = false;
 
