@@ -65,9 +65,10 @@ namespace DordaVio.Toolbox.Displays.Dash
             m_refCount--;
             if (m_refCount == 0)
             {
-                // Must run before Dispose, which sets DataSelection to null and would leave no key
-                // to remove.
-                s_instances.Remove(this.m_dataSelection);
+                // The entry is found by value, since DataSelection may already be null after the
+                // selection terminated.
+                foreach (var pair in s_instances.Where(p => p.Value == this).ToArray())
+                    s_instances.Remove(pair.Key);
                 Dispose();
             }
         }
