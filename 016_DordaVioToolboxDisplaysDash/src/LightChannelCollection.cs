@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
@@ -30,7 +31,7 @@ namespace DordaVio.Toolbox.Displays.Dash
         internal void Configure(IEnumerable<Led> leds, LightPatternChannel pattern, int startingLED, IDictionary<int, int> colorMap)
         {
             // Reconfiguring replaces the previous lights entirely.
-            m_items.Clear();
+            Clear();
 
             // Each LED gets the next bit in turn. With startingLED 2, the first LED tests mask 0x4
             // and the second 0x8.
@@ -76,6 +77,13 @@ namespace DordaVio.Toolbox.Displays.Dash
 
         internal void Clear()
         {
+            // The removed lights are disposed, so they leave their pattern and channel.
+            foreach (var item in m_items)
+            {
+                var disposable = item as IDisposable;
+                if (disposable != null)
+                    disposable.Dispose();
+            }
             m_items.Clear();
         }
     }
