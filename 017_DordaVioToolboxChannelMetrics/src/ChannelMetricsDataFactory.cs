@@ -193,11 +193,12 @@ namespace DordaVio.Toolbox.ChannelMetrics
                     // never affects the manager's ADM.
                     if (s_channelMetricsManagerOwner == this)
                     {
+                        m_channelMetricsManager = ChannelMetricsManager.GetSingleInstance();
                         m_channelMetricsManager.ADM = value;
 
                         // Setting null on the owner ends the session's manager. Other instances
                         // still hold their m_channelMetricsManager reference to that disposed
-                        // instance, since the reference is taken only in the constructor.
+                        // instance, since a non-owner takes the reference only in the constructor.
                         if (value == null)
                         {
                             ChannelMetricsManager.DisposeSingleInstance();
