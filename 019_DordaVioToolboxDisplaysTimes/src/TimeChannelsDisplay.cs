@@ -1321,7 +1321,7 @@ namespace DordaVio.Toolbox.Displays.Times
                 // Move one down
                 m_selectedEntryIndex++;
             }
-            else
+            else if (m_selectedEntryIndex > 0)
             {
                 // Move one up
                 m_selectedEntryIndex--;
