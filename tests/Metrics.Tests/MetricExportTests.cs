@@ -109,6 +109,29 @@ namespace Metrics.Tests
 		}
 
 		[Fact]
+		public void TheMatlabExportDoublesTheQuoteInACaption()
+		{
+			var adm = new HostADM();
+			var dataSelection = (HostDataSelection)adm.Tasks.AddNew().AddDataSelection();
+			string outing = Path.Combine(Path.GetTempPath(), "Sam's run " + Guid.NewGuid().ToString("N") + ".txt");
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-outing.txt"), outing);
+			dataSelection.Outing = new HostOutingFactory().GetOuting(outing);
+			dataSelection.AddDataFactories(new DataFactoryBase<TopSpeedMaths> { ADM = adm });
+			var table = new TimeRegionsMetricTable { TaskSource = new DesignerSingleDataSelectionSource { Source = adm, TaskIndex = 0, DataSelectionIndex = 0 } };
+			table.Names.Add(MetricTablesTests.TopSpeed);
+			MetricTablesTests.RunDispatcher();
+			string path = NewPath(".m");
+			string message;
+
+			Assert.True(Matlab.Export(table.ToOutingInfoTables().Concat(new[] { table.ToExportTable() }).ToArray(), true, path, FileFormat.Matlab, _ => { }, out message), message);
+
+			string caption = "'" + Path.GetFileNameWithoutExtension(outing).Replace("'", "''") + "'";
+			string script = File.ReadAllText(path);
+			Assert.Contains("'Caption', " + caption + ", ...", script);
+			Assert.Contains("{'Caption';'Source';'Driver Name';'Track Name';'Outing Number';'Outing Date Time'}),{" + caption + ";", script);
+		}
+
+		[Fact]
 		public void TheAsciiExportWritesTabDelimitedTables()
 		{
 			string path = NewPath(".txt");

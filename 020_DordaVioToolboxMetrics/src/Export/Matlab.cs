@@ -84,26 +84,24 @@ namespace DordaVio.Toolbox.Metrics.Export
                         }
 
                         sb.AppendLine(" struct( ...");
-                        // Captions, property values and names are inserted as they are, so a
-                        // single quote in any of them would end the quoted text early in the
-                        // generated script.
-                        sb.AppendLine("  'Caption', '" + outing.Caption + "', ...");
+                        sb.AppendLine("  'Caption', '" + EscapeQuotes(outing.Caption) + "', ...");
                         if (hasOutingInfo)
                         {
                             var outingProperties = ((OutingInfoTable)tables[outingIndex]).Properties;
-                            sb.AppendLine("  'Properties', table(categorical({" + String.Join(";", outingProperties.Keys.Select(k => "'" + k + "'")) + "})," +
-                                @"{" + String.Join(";", outingProperties.Values.Select(v => "'" + v + "'")) + "}," +
+                            sb.AppendLine("  'Properties', table(categorical({" + String.Join(";", outingProperties.Keys.Select(k => "'" + EscapeQuotes(k) + "'")) + "})," +
+                                @"{" + String.Join(";", outingProperties.Values.Select(v => "'" + EscapeQuotes(v) + "'")) + "}," +
                                             "'VariableNames',{'Property','Value'}), ...");
                         }
                         if (!String.IsNullOrEmpty(regionType))
                         {
-                            sb.AppendLine("  'RegionType', '" + regionType + "', ...");
+                            sb.AppendLine("  'RegionType', '" + EscapeQuotes(regionType) + "', ...");
                         }
                         sb.AppendLine("  'Metrics', table(" +
                                       string.Join(",", regionColumns) +
                                       ", 'VariableNames',{" +
-                                      string.Join(";", regionNames) +
-                                      "}, 'RowNames', {" + String.Join(";", metricNames.Select(name => "'" + name.Name + " (" + name.Unit + ")'")) + "})...");
+                                      // Region names come quoted; the text between the quotes is escaped.
+                                      string.Join(";", regionNames.Select(name => "'" + EscapeQuotes(name.Substring(1, name.Length - 2)) + "'")) +
+                                      "}, 'RowNames', {" + String.Join(";", metricNames.Select(name => "'" + EscapeQuotes(name.Name) + " (" + name.Unit + ")'")) + "})...");
                         sb.AppendLine(" ), ...");
                         outingIndex++;
 
@@ -174,6 +172,14 @@ namespace DordaVio.Toolbox.Metrics.Export
                 errorMessage = "Invalid file path";
             }
             return returnValue;
+        }
+
+        /// <summary>
+        /// Doubles single quotes so the text can sit inside a quoted Matlab string.
+        /// </summary>
+        private static string EscapeQuotes(string text)
+        {
+            return text?.Replace("'", "''");
         }
     }
 }
