@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using AnalysisHost.Model;
 using ClosedXML.Excel;
+using DordaVio.Toolbox;
+using DordaVio.Toolbox.Displays;
 using DordaVio.Toolbox.Metrics;
 using DordaVio.Toolbox.Metrics.Export;
 using Xunit;
@@ -91,6 +94,28 @@ namespace Metrics.Tests
 			Assert.Equal("Top Speed", (string)metric.Attribute("Name"));
 			Assert.Equal("kph", (string)metric.Attribute("Unit"));
 			Assert.Equal(new[] { "160.0", "143.9", "118.7", "118.7", "160.0" }, metric.Elements().Select(r => (string)r.Attribute("Value")));
+		}
+
+		[Fact]
+		public void TheXmlExportReadsEachOutingsOwnColumnsWhenTheirLapCountsDiffer()
+		{
+			DesignerSingleDataSelectionSource source = MetricTablesTests.NewSource();
+			string second = Path.Combine(Path.GetTempPath(), "Metrics.Tests-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(second, "lap 1\ntime Speed[kph]\n0 100\n1 130\n2 110\n");
+			var dataSelection = (HostDataSelection)source.Task.AddDataSelection();
+			dataSelection.Outing = new HostOutingFactory().GetOuting(second);
+			dataSelection.AddDataFactories(new DataFactoryBase<TopSpeedMaths> { ADM = source.Source });
+			var table = new TimeRegionsMetricTable { ShowMinimum = true, ShowMaximum = true, TaskSource = source };
+			table.Names.Add(MetricTablesTests.TopSpeed);
+			MetricTablesTests.RunDispatcher();
+			string path = NewPath(".xml");
+			string message;
+
+			Assert.True(Xml.Export(table.ToOutingInfoTables().Concat(new[] { table.ToExportTable() }).ToArray(), true, path, FileFormat.Xml, _ => { }, out message), message);
+
+			XNamespace ns = "http://schemas.qualefen.com/tbx.metricsexport/v1";
+			XElement outing = XDocument.Load(path).Root.Elements(ns + "Outing").Last();
+			Assert.Equal(new[] { "'Lap 1'", "'Lap 2'", "'Min'", "'Max'" }, outing.Element(ns + "Regions").Elements().Select(r => (string)r.Attribute("Name")));
 		}
 
 		[Fact]

@@ -102,10 +102,8 @@ namespace DordaVio.Toolbox.Metrics.Export
 						// None
 						break;
 					case OutingLayout.GroupedColumns:
-						// This adds the current outing's count, not each earlier outing's own
-						// count. Offsets are therefore only exact when all outings have the same
-						// count.
-						columnOffset += itemsThisOuting;
+						// Each earlier outing adds its own count.
+						columnOffset += Outings[i].Count;
 						break;
 					case OutingLayout.SingleColumns:
 						++columnOffset;
