@@ -1240,7 +1240,7 @@ namespace DordaVio.Toolbox.Metrics
                     {
                         // A cell is emitted only up to its own sub-row count. After that the cell
                         // gets a null placeholder, so every row keeps the same column positions.
-                        if (subRow <= CellSubRows(col, row))
+                        if (subRow < CellSubRows(col, row))
                         {
                             int span = CellSpan(col, row);
                             string text = CellText(col, row, subRow, true, out StringAlignment align, out Color ignore);

@@ -119,6 +119,23 @@ namespace Metrics.Tests
 		}
 
 		[Fact]
+		public void TheXmlExportNamesTheStatisticRegionsOfABetweenEventsTableOnce()
+		{
+			var table = new BetweenEventsMetricTable { ShowMinimum = true, TaskSource = MetricTablesTests.NewSource() };
+			table.Names.Add(MetricTablesTests.TopSpeed);
+			MetricTablesTests.RunDispatcher();
+			table.SetEvents("Alarms", "Driver");
+			string path = NewPath(".xml");
+			string message;
+
+			Assert.True(Xml.Export(table.ToOutingInfoTables().Concat(new[] { table.ToExportTable() }).ToArray(), true, path, FileFormat.Xml, _ => { }, out message), message);
+
+			XNamespace ns = "http://schemas.qualefen.com/tbx.metricsexport/v1";
+			XElement regions = XDocument.Load(path).Root.Element(ns + "Outing").Element(ns + "Regions");
+			Assert.Equal(new[] { "'00:02.500 - 00:06.000'", "'Min'" }, regions.Elements().Select(r => (string)r.Attribute("Name")));
+		}
+
+		[Fact]
 		public void TheMatlabExportWritesAStructPerOuting()
 		{
 			string path = NewPath(".m");

@@ -50,7 +50,12 @@ namespace DordaVio.Toolbox.Metrics.Export
 					List<string> regionRows = new List<string>();
 					for (int j = 0; j < RegionHeaderRowCount; ++j)
 					{
-						regionRows.Add(cells[OutingHeaderRowCount + j, columnOffset + i].Text);
+						// A statistic header has one sub-row; the sub-rows below it are empty.
+						TableCell cell = cells[OutingHeaderRowCount + j, columnOffset + i];
+						if (cell != null)
+						{
+							regionRows.Add(cell.Text);
+						}
 					}
 					regions[i] = "'" + string.Join(" - ", regionRows) + "'";
 				}
