@@ -125,12 +125,20 @@ namespace DordaVio.Toolbox.Metrics
         public void SetIncludeOutLaps(bool includeOutLaps)
         {
             m_includeOutLaps = includeOutLaps;
+            if (m_useAboveAverageMinimumDuration)
+            {
+                m_minimumDurationSeconds = double.MaxValue;
+            }
             MarkRegionsDirty();
         }
 
         public void SetIncludeInLaps(bool includeInLaps)
         {
             m_includeInLaps = includeInLaps;
+            if (m_useAboveAverageMinimumDuration)
+            {
+                m_minimumDurationSeconds = double.MaxValue;
+            }
             MarkRegionsDirty();
         }
 
@@ -174,7 +182,7 @@ namespace DordaVio.Toolbox.Metrics
                     // before the hidden and slow filters apply. For example, laps of 90, 100 and
                     // 110 seconds give 100, so only the 110-second lap passes the strict
                     // comparison. The result is stored, so it is reused until m_regions_Changed
-                    // resets the sentinel.
+                    // or a change to the out-lap or in-lap setting resets the sentinel.
                     if (m_minimumDurationSeconds == double.MaxValue)
                     {
                         m_minimumDurationSeconds = double.MinValue;
