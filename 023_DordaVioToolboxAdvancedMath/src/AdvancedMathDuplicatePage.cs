@@ -157,7 +157,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 							// and the cell reverts to the last accepted name. For example, if
 							// NewName is "Speed2" and the user types the original "Speed", the
 							// cell shows "Speed2" again.
-							if (newName != null && importHelper.MathDescription.Name != newName.ToString())
+							if (newName != null && !Convert.IsDBNull(newName) && importHelper.MathDescription.Name != newName.ToString())
 							{
 								importHelper.NewName = newName.ToString();
 							}
