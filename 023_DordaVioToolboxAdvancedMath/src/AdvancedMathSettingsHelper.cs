@@ -214,15 +214,15 @@ namespace DordaVio.Toolbox.AdvancedMath
                 switch (fp.FolderUse)
                 {
                     case FolderProperties.FolderUsage.ThisWorkbook:
-                        m_thisWorkbookFolders.Add(fp);
+                        m_thisWorkbookFolders.Add(new FolderProperties(fp));
                         break;
                     case FolderProperties.FolderUsage.AllWorkbooks:
-                        m_allWorkbookFolders.Add(fp);
+                        m_allWorkbookFolders.Add(new FolderProperties(fp));
                         break;
                     case FolderProperties.FolderUsage.Both:
-                        // A Both entry goes into the workbook list itself and into the user list
-                        // as a copy, as in AddFolder.
-                        m_thisWorkbookFolders.Add(fp);
+                        // A Both entry goes into the workbook list and into the user list, each
+                        // as its own copy of the merged entry.
+                        m_thisWorkbookFolders.Add(new FolderProperties(fp));
                         FolderProperties newProps = new FolderProperties(fp);
                         m_allWorkbookFolders.Add(newProps);
                         break;
@@ -266,6 +266,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                     }
                 }
             }
+            m_foldersListDirty = true;
             SettingsChanged();
         }
 

@@ -39,5 +39,22 @@ namespace AdvancedMath.Tests
 				settings.RemoveFolder(new FolderProperties("All", all));
 			}
 		}
+
+		[Fact]
+		public void EveryChangeOfAWorkbookFolderBuildFlagIsSignalled()
+		{
+			string workbook = Path.Combine(Path.GetTempPath(), "AdvancedMath.Tests.Workbook." + Guid.NewGuid().ToString("N"));
+			var settings = new AdvancedMathSettingsHelper();
+			settings.AddFolder(new FolderProperties("Workbook", workbook) { FolderUse = FolderProperties.FolderUsage.ThisWorkbook });
+			int changes = 0;
+			settings.AdvancedMathFoldersChanged += (sender, e) => changes++;
+
+			settings.Folders.Find(f => f.Source == workbook).Build = FolderProperties.BuildFolder.No;
+			settings.UpdateSettings();
+			settings.Folders.Find(f => f.Source == workbook).Build = FolderProperties.BuildFolder.Yes;
+			settings.UpdateSettings();
+
+			Assert.Equal(2, changes);
+		}
 	}
 }
