@@ -406,7 +406,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                     numOfNodesSelected = m_mathDescriptionExplorer.SelectedNodes.Count;
 
                     //Remove Selected Functions
-                    foreach (Node selectedNode in m_mathDescriptionExplorer.SelectedNodes)
+                    foreach (Node selectedNode in m_mathDescriptionExplorer.SelectedNodes.Cast<Node>().ToList())
                     {
                         // The node's Index is read before the node leaves the tree, so it still
                         // matches the entry's position in m_mathDescriptions. This relies on
@@ -459,7 +459,7 @@ namespace DordaVio.Toolbox.AdvancedMath
             string name;
             object[] parameters;
 
-            foreach (Node node in m_mathDescriptionExplorer.SelectedNodes)
+            foreach (Node node in m_mathDescriptionExplorer.SelectedNodes.Cast<Node>().ToList())
             {
                 // Each copy is added before the next name is chosen, so several copies get
                 // distinct names.
