@@ -406,7 +406,7 @@ namespace DordaVio.Toolbox.AdvancedMath.BasicFuntionEditorPropertyModels
         /// <summary>
         /// Unlike the parameterless overload, this ignores the filter attributes and is rebuilt on
         /// every call. It also gives no description, converter or category and hooks no dirty
-        /// events. Every value must be non-null, because its runtime type becomes the property
+        /// events. Null values get no property, because the runtime type becomes the property
         /// type.
         /// </summary>
         public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
@@ -417,6 +417,11 @@ namespace DordaVio.Toolbox.AdvancedMath.BasicFuntionEditorPropertyModels
             // Iterate the values
             foreach (KeyValuePair<string, object> prop in this.Values)
             {
+                if (prop.Value == null)
+                {
+                    continue;
+                }
+
                 // Create a new property descriptor for the value and add it to the list
                 propList.Add(new CustomPropertyDescriptor(this, prop.Key, prop.Key, prop.Value.GetType(), new Attribute[] { }, string.Empty, null, null));
             }
