@@ -746,7 +746,7 @@ namespace DordaVio.Toolbox.AdvancedMath
         // Delete is ignored while a label is being edited, so the key edits the text instead of
         // deleting the file.
         case Keys.Delete:
-          if (m_scriptFileExplorer.SelectedNode.IsEditing == false)
+          if (m_scriptFileExplorer.SelectedNode != null && m_scriptFileExplorer.SelectedNode.IsEditing == false)
           {
             FileProperties fileProps = this.SelectedFileProperty;
             if (fileProps != null)
@@ -770,7 +770,7 @@ namespace DordaVio.Toolbox.AdvancedMath
         // edit.
         case Keys.Return:
           {
-            if (m_scriptFileExplorer.SelectedNode.IsEditing == false)
+            if (m_scriptFileExplorer.SelectedNode != null && m_scriptFileExplorer.SelectedNode.IsEditing == false)
             {
               FileProperties fileProps = this.SelectedFileProperty;
               if (fileProps != null && (this.FileNodeSelected != null))
