@@ -44,6 +44,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                                                     UpdateLibraryPropertyGrid();
                                                 });
 
+            m_mathDescriptionItems.CollectionChanged += (sender, e) => UpdateCount();
             m_isTextBoxEnabled = false;
             m_isFunctionsComboBoxEnabled = false;
             m_advancedMathManager = AdvancedMathManager.GetSingleInstance();
@@ -107,7 +108,7 @@ namespace DordaVio.Toolbox.AdvancedMath
             {
                 if (m_count != value)
                 {
-                    UpdateCount();
+                    m_count = value;
                     OnPropertyChanged("Count");
                 }
             }
@@ -289,7 +290,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 
         private void UpdateCount()
         {
-            m_count = m_mathDescriptionItems.Count;
+            Count = m_mathDescriptionItems.Count;
         }
 
         /// <summary>
