@@ -277,6 +277,12 @@ namespace DordaVio.Toolbox.AdvancedMath
             m_channelDescriptions.Clear();
             m_eventDescriptions.Clear();
             m_metricDescriptions.Clear();
+            m_channelDataConflict.Clear();
+            m_eventDataConflict.Clear();
+            m_metricDataConflict.Clear();
+            IsChannelConflict = false;
+            IsEventConflict = false;
+            IsMetricConflict = false;
 
             // Attempt to deserialize the given channel and event information
             BinaryFormatter bf = new BinaryFormatter();

@@ -166,5 +166,27 @@ namespace AdvancedMath.Tests
 				Assert.Equal(2, manager.ExportableChannels.Count);
 			}
 		}
+
+		[Fact]
+		public void AFileReadAgainAfterItsConflictIsGoneBringsNoStaleConflict()
+		{
+			string file = Path.Combine(m_folder, "definitions.pxa");
+			using (AdvancedMathDataFactory tool = ScriptTests.NewTool(m_folder, new HostADM()))
+			{
+				AdvancedMathManager manager = AdvancedMathManager.GetSingleInstance();
+				DefineFast(manager);
+				manager.ExportMathDescriptions(new List<string> { s_fast.Name }, new List<string>(), new List<string>(), file);
+				ImportWizardHelper import = Import(file);
+				Assert.Single(import.ChannelDataConflicts);
+				manager.ChannelMathDescriptions = new List<MathDescription>();
+
+				typeof(ImportWizardHelper).GetMethod("GetMathDescriptions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(import, null);
+				import.CreateSummary();
+				import.DoResult();
+
+				Assert.Empty(import.ChannelDataConflicts);
+				Assert.Equal(new[] { s_fast.Name }, manager.ExportableChannels);
+			}
+		}
 	}
 }
