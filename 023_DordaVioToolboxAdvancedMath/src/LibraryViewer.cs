@@ -209,6 +209,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 					if (assemblyName != null && assemblyName.Name != "DordaVio.Toolbox" && assemblyName.Name != "DordaVio.DataAnalysis")
 					{
 						var add = true;
+						ListViewItem removedItem = null;
 						foreach (ListViewItem item in m_libraryView.Items)
 						{
 							var text = item.Tag as string;
@@ -229,6 +230,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 								// On Yes, the old entry goes and the file is overwritten, because
 								// Copy is called with overwrite set to true.
 								m_libraryView.Items.Remove(item);
+								removedItem = item;
 							}
 							// Leaving the loop right after Remove stops the enumeration from going
 							// on over a changed collection.
@@ -261,6 +263,9 @@ namespace DordaVio.Toolbox.AdvancedMath
 									m_librariesChanged = true;
 									flag = true;
 								}
+								catch (IOException)
+								{
+								}
 								catch (UnauthorizedAccessException)
 								{
 								}
@@ -288,6 +293,10 @@ namespace DordaVio.Toolbox.AdvancedMath
 							}
 							else
 							{
+								if (removedItem != null)
+								{
+									m_libraryView.Items.Add(removedItem);
+								}
 								MessageBox.Show("This assembly could not be imported", "Add Library", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							}
 						}
@@ -315,6 +324,9 @@ namespace DordaVio.Toolbox.AdvancedMath
 						File.Delete(text);
 						m_librariesChanged = true;
 						flag = true;
+					}
+					catch (IOException)
+					{
 					}
 					catch (NotSupportedException)
 					{
@@ -389,6 +401,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 				var stringBuilder = new StringBuilder(ApplicationDataLocation.ApplicationDataDirectory);
 				stringBuilder.Append(fileInfo.Name);
 				var flag = true;
+				ListViewItem removedItem = null;
 				foreach (ListViewItem item in m_dependencyView.Items)
 				{
 					var text = item.Tag as string;
@@ -405,6 +418,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 					else
 					{
 						m_dependencyView.Items.Remove(item);
+						removedItem = item;
 					}
 					break;
 				}
@@ -438,6 +452,9 @@ namespace DordaVio.Toolbox.AdvancedMath
 						m_librariesChanged = true;
 						flag2 = true;
 					}
+					catch (IOException)
+					{
+					}
 					catch (UnauthorizedAccessException)
 					{
 					}
@@ -460,6 +477,10 @@ namespace DordaVio.Toolbox.AdvancedMath
 				}
 				else
 				{
+					if (removedItem != null)
+					{
+						m_dependencyView.Items.Add(removedItem);
+					}
 					MessageBox.Show("This dependent file could not be imported", "Add Library", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
 			}
@@ -479,6 +500,9 @@ namespace DordaVio.Toolbox.AdvancedMath
 						File.Delete(text);
 						m_librariesChanged = true;
 						flag = true;
+					}
+					catch (IOException)
+					{
 					}
 					catch (NotSupportedException)
 					{

@@ -131,6 +131,10 @@ namespace DordaVio.Toolbox.AdvancedMath
             }
             else
             {
+                if (existing != null)
+                {
+                    Libraries.Add(existing);
+                }
                 MessageBox.Show("This assembly could not be imported", "Add Library", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
@@ -170,6 +174,10 @@ namespace DordaVio.Toolbox.AdvancedMath
             }
             else
             {
+                if (existing != null)
+                {
+                    Dependencies.Add(existing);
+                }
                 MessageBox.Show("This dependent file could not be imported", "Add Library", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
@@ -254,6 +262,11 @@ namespace DordaVio.Toolbox.AdvancedMath
                     File.SetAttributes(path, FileAttributes.Normal);
                     File.Delete(path);
                     m_librariesChanged = true;
+                }
+                catch (IOException)
+                {
+                    MessageBox.Show("File " + path + " could not be removed", "Delete Library", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return false;
                 }
                 catch (NotSupportedException)
                 {
