@@ -265,10 +265,9 @@ namespace DordaVio.Toolbox.AdvancedMath
         /// </returns>
         public override int GetHashCode()
         {
-            // This hashes the references of the parameter array and the summary list, so two equal
-            // descriptions with distinct arrays hash differently. It also throws if the function
-            // name is null.
-            return m_functionName.GetHashCode() ^ m_name.GetHashCode() ^ m_functionParameters.GetHashCode() ^ (m_parameterSummary?.GetHashCode() ?? 0);
+            // Only the names are hashed, so equal descriptions with distinct parameter arrays or
+            // summary lists hash alike. It also throws if the function name is null.
+            return m_functionName.GetHashCode() ^ m_name.GetHashCode();
         }
 
         /// <summary>
@@ -291,9 +290,9 @@ namespace DordaVio.Toolbox.AdvancedMath
                     result = true;
                     for (int i = 0; (result && (i < length)); i++)
                     {
-                        // Parameters are compared with object ==, which means reference equality
-                        // for boxed values, so equal numbers in different boxes compare unequal.
-                        result = m_functionParameters[i] == other.m_functionParameters[i];
+                        // Parameters are compared by value, so equal numbers in different boxes
+                        // compare equal.
+                        result = object.Equals(m_functionParameters[i], other.m_functionParameters[i]);
                     }
 
                     if (result)
