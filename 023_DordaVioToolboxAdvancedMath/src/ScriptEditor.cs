@@ -135,15 +135,15 @@ namespace DordaVio.Toolbox.AdvancedMath
                     }
                     catch (UnauthorizedAccessException)
                     {
-                        //Do nothing
+                        return;
                     }
                     catch (IOException)
                     {
-                        //Do nothing
+                        return;
                     }
                     catch (SecurityException)
                     {
-                        //Do nothing
+                        return;
                     }
 
                     CsControl csControl = tab.Control as CsControl;
@@ -420,8 +420,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 
         /// <summary>
         /// Acts on the selected tab. Cancel keeps the tab open, No discards the changes, and Yes
-        /// writes the text only if the file still exists. Write errors are ignored and the tab
-        /// still closes.
+        /// writes the text only if the file still exists. If the write fails the tab stays open.
         /// </summary>
         private void m_csControlTabs_ClosePressed(object sender, EventArgs e)
         {
@@ -448,12 +447,15 @@ namespace DordaVio.Toolbox.AdvancedMath
                             }
                             catch (IOException)
                             {
+                                removeTab = false;
                             }
                             catch (UnauthorizedAccessException)
                             {
+                                removeTab = false;
                             }
                             catch (SecurityException)
                             {
+                                removeTab = false;
                             }
                         }
                     }
