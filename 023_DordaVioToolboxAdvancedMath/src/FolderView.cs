@@ -293,7 +293,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 
           foreach (FileInfo f in files)
           {
-            if (f.Name.CompareTo(filename) == 0)
+            if (string.Equals(f.Name, filename, StringComparison.OrdinalIgnoreCase))
             {
               found = true;
               break;

@@ -305,7 +305,7 @@ namespace DordaVio.Toolbox.AdvancedMath
         {
             // Picks the first free name in the order NewScript1.cs, NewScript2.cs, and so on. A
             // folder holding NewScript1.cs and NewScript2.cs gets NewScript3.cs. Only top-level
-            // .cs files are checked, with a culture-sensitive, case-sensitive CompareTo.
+            // .cs files are checked, with an ordinal comparison that ignores letter case.
             TreeNodeContent newFile = null;
             DirectoryInfo di = new DirectoryInfo(folderProperties.Source);
             FileInfo[] fileInfoArray = di.GetFiles("*.cs", SearchOption.TopDirectoryOnly);
@@ -318,7 +318,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 
                 foreach (FileInfo fileInfo in fileInfoArray)
                 {
-                    if (fileInfo.Name.CompareTo(newFileName) == 0)
+                    if (string.Equals(fileInfo.Name, newFileName, StringComparison.OrdinalIgnoreCase))
                     {
                         nameExists = true;
                         break;
