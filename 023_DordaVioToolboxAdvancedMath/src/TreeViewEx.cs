@@ -13,7 +13,7 @@ namespace DordaVio.Toolbox.AdvancedMath
         /// Field order and types must match the native TVITEM, because SendMessage marshals this
         /// struct by reference.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Auto)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct TVITEM
         {
             public UInt32 nMask;
@@ -25,7 +25,7 @@ namespace DordaVio.Toolbox.AdvancedMath
             public int iImage;
             public int iSelectedImage;
             public int cChildren;
-            public int lParam;
+            public IntPtr lParam;
 
             public void Zero()
             {
@@ -38,7 +38,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                 iImage = 0;
                 iSelectedImage = 0;
                 cChildren = 0;
-                lParam = 0;
+                lParam = IntPtr.Zero;
             }
         }
 
