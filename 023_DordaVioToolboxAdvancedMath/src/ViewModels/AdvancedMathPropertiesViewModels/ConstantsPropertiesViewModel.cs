@@ -96,15 +96,15 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels.AdvancedMathPropertiesViewMod
 					// unit.
 					Unit = new ConstantUnitProperty(m_qty){Unit = ConstantWraper.Unit};
 					// If the stored unit cannot be parsed or does not belong to the quantity, it
-					// is replaced by the quantity's default unit. Only in that case are the
-					// wrapper's Quantity and the change events updated.
+					// is replaced by the quantity's default unit.
 					if (!s_db.UnitFromUnitDesc(ConstantWraper.Unit, out var tempUnit) || !s_db.IsValidUnit(m_qty, tempUnit))
 					{
 						var u = s_db.DefaultUnit(m_qty);
 						ConstantWraper.Unit = s_db.UnitDesc(m_qty, u);
-						ConstantWraper.Quantity = value;
-						OnPropertyChanged(nameof(Quantity));
+						Unit = new ConstantUnitProperty(m_qty){Unit = ConstantWraper.Unit};
 					}
+					ConstantWraper.Quantity = value;
+					OnPropertyChanged(nameof(Quantity));
 				}
 			}
 		}
