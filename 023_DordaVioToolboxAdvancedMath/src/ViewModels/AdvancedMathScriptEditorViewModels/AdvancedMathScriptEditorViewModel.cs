@@ -168,8 +168,11 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels.AdvancedMathScriptEditorViewM
 
         private void CloseWindow(Window window)
         {
-            // The window closes whatever the user answers, Cancel included.
-            SaveModifiedFiles();
+            // The window stays open if the user answers Cancel.
+            if (SaveModifiedFiles() == MessageBoxResult.Cancel)
+            {
+                return;
+            }
             window.Close();
         }
 
