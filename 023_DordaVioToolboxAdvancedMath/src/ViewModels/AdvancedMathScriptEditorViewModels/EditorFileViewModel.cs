@@ -276,10 +276,10 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels.AdvancedMathScriptEditorViewM
 
         private void EditDrillDown(EditIntellisenseArgs e)
         {
-            // A null source clears the current list in place and does not enter drill-down mode.
+            // A null source replaces the current list with an empty one and does not enter drill-down mode.
             if (e.ItemsSource == null)
             {
-                IntellisenseItems.Clear();
+                IntellisenseItems = new List<CustomIntellisenseItem>();
                 return;
             }
             var items = new List<CustomIntellisenseItem>(e.ItemsSource.OfType<CustomIntellisenseItem>());
