@@ -192,12 +192,18 @@ namespace DordaVio.Toolbox.Controls.Controls
         #endregion
 
         /// <summary>
-        /// OnApplyTemplate seeds the text from Key only; with QuantifiedName binding the text stays
-        /// empty until QuantifiedName changes again.
+        /// OnApplyTemplate seeds the text from Key, or from QuantifiedName when Key is null.
         /// </summary>
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+
+            if (m_browseButton != null)
+                m_browseButton.Click -= browseButton_Click;
+            if (m_textBox != null)
+                m_textBox.LostFocus -= textBox_LostFocus;
+            m_browseButton = null;
+            m_textBox = null;
 
             var browseButton = BrowseButton;
             if (browseButton != null)
@@ -207,7 +213,7 @@ namespace DordaVio.Toolbox.Controls.Controls
             if (textBox != null)
             {
                 textBox.LostFocus += textBox_LostFocus;
-                textBox.Text = Key == null ? string.Empty : Key;
+                textBox.Text = Key != null ? Key : (QuantifiedName == null ? string.Empty : QuantifiedName.Name);
             }
         }
 
@@ -273,9 +279,9 @@ namespace DordaVio.Toolbox.Controls.Controls
             // Preselection goes through the default collection view of the dialog's list, and the
             // chosen item is read back from the same view after the dialog closes.
             ICollectionView view = System.Windows.Data.CollectionViewSource.GetDefaultView(window.Names);
-            // The match is against Key, so in QuantifiedName mode nothing is preselected unless
-            // Key is also set.
-            view.MoveCurrentTo(window.Names.FirstOrDefault(n => n.Name == Key));
+            // The match is against Key, or against the QuantifiedName's name when Key is null.
+            var currentName = Key ?? (QuantifiedName == null ? null : QuantifiedName.Name);
+            view.MoveCurrentTo(window.Names.FirstOrDefault(n => n.Name == currentName));
             if (window.ShowDialog().GetValueOrDefault())
             {
                 var selected = (QuantifiedName)view.CurrentItem;
