@@ -25,9 +25,9 @@ namespace DordaVio.Toolbox.Controls.Controls
             {
                 var curChildContainer = (TreeViewItem)generator.ContainerFromItem(curChildItem);
                 // A child without a generated container, such as a collapsed or virtualized node,
-                // stops the search at that level. Items beyond it are not examined.
+                // is skipped. Items beyond it are still examined.
                 if (curChildContainer == null)
-                    break;
+                    continue;
                 var curChildGenerator = curChildContainer.ItemContainerGenerator;
                 resultContainer = (TreeViewItem)curChildGenerator.ContainerFromItem(item);
                 if (resultContainer != null)
