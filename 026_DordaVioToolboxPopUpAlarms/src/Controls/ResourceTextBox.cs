@@ -218,9 +218,9 @@ namespace DordaVio.Toolbox.PopUpAlarms.Controls
 			if( textBox != null )
 			{
 				textBox.LostFocus += textBox_LostFocus;
-				// Shows the current Key once the template exists, since Key may have been set
-				// before the template parts could be found.
-				textBox.Text = Key ?? string.Empty;
+				// Shows the current Key or QuantifiedName once the template exists, since either
+				// may have been set before the template parts could be found.
+				textBox.Text = Key ?? ( QuantifiedName != null ? QuantifiedName.Name : string.Empty );
 			}
 		}
 
