@@ -55,13 +55,14 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions
 
       /// <summary>
       /// Builds a new comparison under the same root and copies the channel, delays, bit field and
-      /// entry. The operator is not among the copied values.
+      /// entry. The operator is copied as well.
       /// </summary>
       public override Comparison Clone()
       {
          BitFieldComparison comparison =
             new BitFieldComparison( (AlarmDefinitions)Root )
             {
+               Operator = Operator,
                Channel = Channel,
                TrueDelay = TrueDelay,
                FalseDelay = FalseDelay,
