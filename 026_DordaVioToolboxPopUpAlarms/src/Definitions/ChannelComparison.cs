@@ -162,7 +162,13 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions
          }
          private set
          {
+            m_comparisonValue.ContentsChanged -= m_comparisonValue_ContentsChanged;
+            m_comparisonValue.QuantityChanged -= m_comparisonValue_QuantityChanged;
+            m_comparisonValue.UnitChanged -= m_comparisonValue_UnitChanged;
             m_comparisonValue = value;
+            m_comparisonValue.ContentsChanged += m_comparisonValue_ContentsChanged;
+            m_comparisonValue.QuantityChanged += m_comparisonValue_QuantityChanged;
+            m_comparisonValue.UnitChanged += m_comparisonValue_UnitChanged;
          }
       }
 
