@@ -208,7 +208,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Definitions.ViewModels
         /// </summary>
         private void Comparison_BitFieldChanged(object sender, EventArgs e)
         {
-            Comparison.BitFieldEntry = BitFieldEntries.FirstOrDefault() ?? String.Empty;
+            Comparison.BitFieldEntry = GetBitFieldEntries(false).FirstOrDefault() ?? String.Empty;
             OnPropertyChanged("BitFieldEntries");
             Validate();
         }
