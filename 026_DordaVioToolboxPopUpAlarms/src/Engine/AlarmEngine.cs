@@ -290,6 +290,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
                 // A reset rebuilds the list from the monitor's current outings.
                 case NotifyCollectionChangedAction.Reset:
                     CleanUpOutings();
+                    shouldUpdateAnyTriggered = true;
                     foreach (OutingMonitor outingMonitor in m_admMonitor.Outings)
                     {
                         shouldUpdateAnyTriggered |= AddOuting(outingMonitor);
