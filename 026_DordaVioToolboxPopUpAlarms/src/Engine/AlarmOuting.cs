@@ -102,7 +102,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
       {
         // A qualifier can be bound before its definition is added; it then has no evaluator until
         // ReplaceQualifier supplies one.
-        qualifierData = new AlarmQualifierData(name, OnQualifierDataNoLongerUsed);
+        qualifierData = new AlarmQualifierData(name, n => OnQualifierDataNoLongerUsed(n, qualifierData));
         Qualifier qualifier;
         if (m_qualifierDefinitions.TryGetValue(name, out qualifier))
         {
@@ -118,6 +118,15 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
     void OnQualifierDataNoLongerUsed(string name)
     {
       m_qualifiers.Remove(name);
+    }
+
+    private void OnQualifierDataNoLongerUsed(string name, AlarmQualifierData data)
+    {
+      AlarmQualifierData current;
+      if (m_qualifiers.TryGetValue(name, out current) && ReferenceEquals(current, data))
+      {
+        m_qualifiers.Remove(name);
+      }
     }
 
     internal void AddAlarm(Alarm alarm)
