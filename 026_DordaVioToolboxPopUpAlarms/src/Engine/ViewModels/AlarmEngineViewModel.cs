@@ -237,11 +237,12 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
 		{
 			// Acknowledgement is posted to the engine's main thread because the evaluators belong
 			// to that thread; the command returns before any alarm is acknowledged.
+			// The snapshot is taken here on the UI thread, which owns the view-model collections,
+			// and before clearing IsSelected below raises events that can change the selection.
+			var selectedAlarms = SelectedAlarms.ToList();
 			MainThreadDispatcher.InvokeAsync( () =>
 			{
-				// A second snapshot is taken because clearing IsSelected below raises events that
-				// can change which alarms count as selected.
-				foreach ( var alarm in SelectedAlarms.ToList() )
+				foreach ( var alarm in selectedAlarms )
 				{
 					// Deselecting before acknowledging drops the alarm from the selection even if
 					// Acknowledge throws part way through the loop.
