@@ -392,10 +392,9 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
 					if ( m_comparisonChannel != null )
 					{
 						// Unregister from events we never got to fire because we're being destroyed.
-						if ( m_allowBitFields )
-						{
-							m_comparisonChannel.Definition.StatusChannelDefinitionChanged -= m_comparisonChannel_Definition_StatusChannelDefinitionChanged;
-						}
+						// Unconditional: HookUpComparisonChannel has already set m_allowBitFields for the new
+						// channel, and removing a handler that was never added does nothing.
+						m_comparisonChannel.Definition.StatusChannelDefinitionChanged -= m_comparisonChannel_Definition_StatusChannelDefinitionChanged;
 
 						m_comparisonChannel.Dispose();
 					}
@@ -463,6 +462,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine.ViewModels
 				{
 					if ( !m_isDisposed )
 					{
+						HookUpComparisonChannel();
 						HookUpDisplayChannel();
 						UpdateSummaryPrefix();
 						UpdateSummaryWorstBreachValue();
