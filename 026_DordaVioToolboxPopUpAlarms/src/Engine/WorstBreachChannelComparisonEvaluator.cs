@@ -13,7 +13,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
         private readonly DordaVio.Toolbox.PopUpAlarms.Engine.AlarmEvaluator m_evaluator;
         private readonly DordaVio.Toolbox.PopUpAlarms.Definitions.ChannelComparison m_comparison;
         /// <summary>
-        /// Starts at 0 and is reset to the comparison value each time the alarm clears, so each
+        /// Starts at the comparison value and is reset to it each time the alarm clears, so each
         /// raised period records its own worst value.
         /// </summary>
         private double m_worstBreachValue;
@@ -31,6 +31,7 @@ namespace DordaVio.Toolbox.PopUpAlarms.Engine
             // This subscription is never removed here, so the evaluator stays reachable from
             // m_evaluator for as long as that object lives.
             m_evaluator.TriggerStateChanged += new System.EventHandler(m_evaluator_TriggerStateChanged);
+            m_worstBreachValue = ComparisonValueInSI;
             Evaluate();
         }
 
