@@ -429,6 +429,7 @@ namespace DordaVio.Toolbox.Export.Metrics.Definitions
             ManualFilePathModeChanged?.Invoke(this, EventArgs.Empty);
             OnPropertyChanged(nameof(ManualExportFilePathMode));
             Configurations.FirePersistedStateChanged();
+            Configurations.Validate();
         }
 
         /// <summary>
