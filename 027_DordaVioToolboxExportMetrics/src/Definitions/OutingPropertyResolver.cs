@@ -29,11 +29,11 @@ namespace DordaVio.Toolbox.Export.Metrics.Definitions
         private const string s_configurationNameProperty = "ConfigurationName";
         private const string s_engineTestProperty = "EngineTest";
         /// <summary>
-        /// Separator and volume characters are left out so that a template can still name
+        /// The separator character is left out so that a template can still name
         /// subfolders; every other character invalid in a file name is replaced after token
         /// expansion.
         /// </summary>
-        private static readonly IEnumerable<char> s_relativePathCharactersToReplace = Path.GetInvalidFileNameChars().Where(c => c != Path.DirectorySeparatorChar && c != Path.VolumeSeparatorChar).ToList();
+        private static readonly IEnumerable<char> s_relativePathCharactersToReplace = Path.GetInvalidFileNameChars().Where(c => c != Path.DirectorySeparatorChar).ToList();
         /// <summary>
         /// Checked only after the drive segment is stripped, so the colon in "C:" is never reported
         /// as invalid.
