@@ -1292,12 +1292,12 @@ namespace DordaVio.Toolbox.Metrics
 
                 TableRow row = new TableRow();
                 row.Add(new TableCell("Caption", 1, StringAlignment.Far));
-                row.Add(new TableCell(outing.Caption, 1, StringAlignment.Near));
+                row.Add(new TableCell(outing?.Caption ?? string.Empty, 1, StringAlignment.Near));
                 outingInfoTable.Add(row);
 
                 row = new TableRow();
                 row.Add(new TableCell("Source", 1, StringAlignment.Far));
-                row.Add(new TableCell(outing.Source, 1, StringAlignment.Near));
+                row.Add(new TableCell(outing?.Source ?? string.Empty, 1, StringAlignment.Near));
                 outingInfoTable.Add(row);
 
                 foreach (var entry in dataSelection.OutingProperties)

@@ -33,7 +33,7 @@ namespace DordaVio.Toolbox.Export.Metrics.Exporters
             Source = source;
             // Status is built from Configuration and Source, so those two must be assigned on the
             // lines above before GenerateOutputFilePath runs.
-            Status = new ExportStatus(configuration.Name, triggerType, GenerateOutputFilePath(), configuration.FileFormat, source.DataSelection.Outing.Caption, source.DataSelection.Task.Color, source.DataSelection.Color);
+            Status = new ExportStatus(configuration.Name, triggerType, GenerateOutputFilePath(), configuration.FileFormat, source.DataSelection.Outing?.Caption ?? string.Empty, source.DataSelection.Task.Color, source.DataSelection.Color);
             m_metricTable = source.Table;
             m_callback = callback;
         }
@@ -226,6 +226,10 @@ namespace DordaVio.Toolbox.Export.Metrics.Exporters
                     {
                         Configuration.LastUsedManualExportPath = Status.FilePath;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             // For non-manual triggers this is true only when the generated path is non-empty.
