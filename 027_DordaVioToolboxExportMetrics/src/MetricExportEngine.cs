@@ -168,6 +168,10 @@ namespace DordaVio.Toolbox.Export.Metrics
 
                 m_admMonitor.Dispose();
                 m_admMonitor = null;
+
+                // Registers the event names again without a monitor, so the next monitor's
+                // selections are hooked to them in HookupDataSelections.
+                HookupTriggerEvents(m_configurations.Items);
             }
 
             CleanUpExports();
@@ -583,14 +587,15 @@ namespace DordaVio.Toolbox.Export.Metrics
 
                     if (exporter.Status.TriggerType == TriggerType.Manual)
                     {
+                        string filePath = exporter.FilePath;
                         // Show message in main thread (UI thread)
-                        m_dispatcher.Invoke(new Action(() =>
+                        m_dispatcher.BeginInvoke(new Action(() =>
                         {
                             switch (result)
                             {
                                 case ExportResult.Succeeded:
                                     WindowHandleMessageBox.Show(ParentWindowHandle, "Successfully exported \"" + exporter.Configuration.Name +
-                                        "\" to\r\n\"" + exporter.FilePath + "\".", s_dialogTitle, MessageBoxButton.OK);
+                                        "\" to\r\n\"" + filePath + "\".", s_dialogTitle, MessageBoxButton.OK);
                                     break;
                                 case ExportResult.Failed:
                                     WindowHandleMessageBox.Show(ParentWindowHandle, "Export failed.\r\n" + exporter.Status.ErrorMessage + ".",
