@@ -359,15 +359,16 @@ namespace DordaVio.Diagnostics
 		}
 
 		/// <summary>
-		/// { and &lt; become (, } and &gt; become ), and " becomes ' inside the quoted attributes;
-		/// null gives an empty string.
+		/// &amp; becomes &amp;amp;, { and &lt; become (, } and &gt; become ), and " becomes ' inside the
+		/// quoted attributes; null gives an empty string.
 		/// </summary>
 		private static string FormatForXml(string unformatted)
 		{
 			string formatted;
 			if (unformatted != null)
 			{
-				formatted = unformatted.Replace("{", "(");
+				formatted = unformatted.Replace("&", "&amp;");
+				formatted = formatted.Replace("{", "(");
 				formatted = formatted.Replace("}", ")");
 				formatted = formatted.Replace("<", "(");
 				formatted = formatted.Replace(">", ")");

@@ -52,5 +52,25 @@ namespace DordaVio.Tests
             Directory.Delete(dataHome, true);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
         }
+
+        [Fact]
+        public void AnAmpersandInAnEntryKeepsTheLogFileReadable()
+        {
+            string dataHome = Path.Combine(Path.GetTempPath(), "dordavio-log-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+
+            Log.Start();
+            using (new XmlLogWriter("LogTest", "amp", false))
+            {
+                Log.Add(Severity.Warning, "Oil & Water", "Fish & chips");
+                Log.End();
+            }
+
+            XElement item = XDocument.Load(XmlLogWriter.LogLocation).Root.Elements("item").First();
+            Assert.Equal("Oil & Water", (string)item.Attribute("source"));
+            Assert.Equal("Fish & chips", (string)item.Attribute("description"));
+            Directory.Delete(dataHome, true);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+        }
     }
 }
