@@ -35,6 +35,7 @@ namespace DordaVio.Toolbox.Displays.Colour
             m_dataSelection.OutingChanged += m_dataSelection_OutingChanged;
             m_dataSelectionItemHandler = dataSelectionItemHandler;
             m_dataSelectionItemHandler.IsPausedChanged += m_dataSelectionItemHandler_IsPausedChanged;
+            m_isPaused = m_dataSelectionItemHandler.IsPaused;
             m_colour = m_dataSelection.Color;
             m_isRealTime = m_dataSelection.RealTime;
             OnOutingChanged();
