@@ -53,6 +53,13 @@ namespace DordaVio.Toolbox.Displays.Colour
                     }
                     m_dataSelectionItems.Clear();
                 }
+
+                if (m_taskSource != null)
+                {
+                    m_taskSource.SourceChanged -= m_taskSource_SourceChanged;
+                    m_taskSource.TaskChanged -= m_taskSource_TaskChanged;
+                }
+                UnhookTask();
             }
         }
 
@@ -171,7 +178,7 @@ namespace DordaVio.Toolbox.Displays.Colour
 
         /// <summary>
         /// Items are disposed and cleared first, so none stays subscribed to a terminating task.
-        /// The rebuild then reflects whatever the source reports now, and the task's own events are
+        /// The view models are then rebuilt from the emptied list, and the task's own events are
         /// detached last.
         /// </summary>
         public void m_task_Terminating(object sender, EventArgs e)
@@ -184,7 +191,7 @@ namespace DordaVio.Toolbox.Displays.Colour
                 }
                 m_dataSelectionItems.Clear();
             }
-            ConnectToDataSelections();
+            CreateDataSelectionItemViewModels();
             UnhookTask();
         }
 
