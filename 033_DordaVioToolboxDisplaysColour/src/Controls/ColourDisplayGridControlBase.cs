@@ -377,7 +377,7 @@ namespace DordaVio.Toolbox.Displays.Colour.Controls
         {
             if (m_topLevelBorder != null && m_horizontalScrollViewer != null && m_leftColumnListView != null)
             {
-                m_horizontalScrollViewer.Height = m_leftColumnListView.Height < m_topLevelBorder.Height ? m_leftColumnListView.Height : m_leftColumnListView.Height;
+                m_horizontalScrollViewer.Height = m_leftColumnListView.Height < m_topLevelBorder.Height ? m_leftColumnListView.Height : m_topLevelBorder.Height;
             }
         }
 
