@@ -167,8 +167,8 @@ namespace DordaVio.Toolbox.Displays.Colour.Controls
         /// </summary>
         protected override void m_task_CursorTimeChanged(object sender, System.EventArgs e)
         {
-            // Assumes an item is set; a cursor change with no item would throw here.
-            if(!m_dataSelectionItem.IsRealTime || m_dataSelectionItem.IsPaused)
+            // With no item set, the cursor change is passed on like any non-live selection.
+            if(m_dataSelectionItem == null || !m_dataSelectionItem.IsRealTime || m_dataSelectionItem.IsPaused)
             {
                 base.m_task_CursorTimeChanged(sender, e);
             }
