@@ -1187,6 +1187,7 @@ namespace DordaVio.Icd.Controls
                 // If flashing is defined and we have an alarm...
                 if (m_flashProvider != null && m_activeAlarm != null && m_flashValue)
                 {
+                    m_alarmBrush.Color = AlarmColor;
                     color = m_alarmBrush;
                 }
                 else
@@ -1739,8 +1740,9 @@ namespace DordaVio.Icd.Controls
             {
                 m_alarmColorSource.ColorChanged += m_alarmColorSource_ColorChanged;
             }
-            // The alarm colour source only feeds the AlarmColor getter. The brush colour itself is
-            // copied only in OnAlarmColorPropertyChanged.
+            // The alarm colour source feeds the AlarmColor getter, so the brush colour is
+            // refreshed from it here.
+            m_alarmBrush.Color = AlarmColor;
             UpdateValueColor();
         }
 
@@ -1751,6 +1753,7 @@ namespace DordaVio.Icd.Controls
         /// <param name="e">Arguments.</param>
         private void m_alarmColorSource_ColorChanged(object sender, EventArgs e)
         {
+            m_alarmBrush.Color = AlarmColor;
             UpdateValueColor();
         }
 
