@@ -136,6 +136,9 @@ namespace DordaVio.Icd.Controls
                 // Detaches the two handlers attached in the constructor.
                 Loaded -= BaseDashControl_Loaded;
                 IsVisibleChanged -= BaseDashControl_IsVisibleChanged;
+
+                UnhookActiveScaleChannel();
+                UnhookActiveRotateChannel();
             }
         }
 
