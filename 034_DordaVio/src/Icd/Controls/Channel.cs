@@ -147,11 +147,8 @@ namespace DordaVio.Icd.Controls
             // property.
             SetValue(TickColorSourceProperty, new ColorSource());
 
-            // This has to follow the SetValue calls above. Until they run, the Gradient and
-            // BitFields getters return the null metadata default, and subscribing would throw a
-            // NullReferenceException.
-            Gradient.CollectionChanged += Gradient_CollectionChanged;
-            BitFields.CollectionChanged += DefaultBitFields_CollectionChanged;
+            // The Gradient and BitFields property callbacks subscribe to the collections assigned
+            // above and to the items they hold.
         }
 
         /// <summary>
@@ -437,6 +434,14 @@ namespace DordaVio.Icd.Controls
         public event EventHandler GradientChanged;
 
         /// <summary>
+        /// Forward a gradient stop change to the current GradientChanged subscribers
+        /// </summary>
+        private void GradientStop_Changed(object sender, EventArgs e)
+        {
+            GradientChanged?.Invoke(sender, e);
+        }
+
+        /// <summary>
         /// Perform required initialization when the Gradient property changes
         /// </summary>
         /// <param name="sender">The object requesting the change</param>
@@ -451,8 +456,8 @@ namespace DordaVio.Icd.Controls
             {
                 foreach(GradientStop stop in e.OldItems)
                 {
-                    stop.ValueChanged -= GradientChanged;
-                    stop.ColorChanged -= GradientChanged;
+                    stop.ValueChanged -= GradientStop_Changed;
+                    stop.ColorChanged -= GradientStop_Changed;
                 }
             }
 
@@ -462,8 +467,8 @@ namespace DordaVio.Icd.Controls
             {
                 foreach (GradientStop stop in e.NewItems)
                 {
-                    stop.ValueChanged += GradientChanged;
-                    stop.ColorChanged += GradientChanged;
+                    stop.ValueChanged += GradientStop_Changed;
+                    stop.ColorChanged += GradientStop_Changed;
                 }
             }
         }
@@ -691,12 +696,12 @@ namespace DordaVio.Icd.Controls
             {
                 foreach (BitField bitField in e.OldItems)
                 {
-                    bitField.BitFieldNameChanged -= BitFieldsChanged;
-                    bitField.AbbrChanged -= BitFieldsChanged;
-                    bitField.BitmaskChanged -= BitFieldsChanged;
-                    bitField.DefaultColorChanged -= BitFieldsChanged;
-                    bitField.DefaultTextChanged -= BitFieldsChanged;
-                    bitField.EntriesChanged -= BitFieldsChanged;
+                    bitField.BitFieldNameChanged -= BitField_Changed;
+                    bitField.AbbrChanged -= BitField_Changed;
+                    bitField.BitmaskChanged -= BitField_Changed;
+                    bitField.DefaultColorChanged -= BitField_Changed;
+                    bitField.DefaultTextChanged -= BitField_Changed;
+                    bitField.EntriesChanged -= BitField_Changed;
                 }
             }
 
@@ -706,12 +711,12 @@ namespace DordaVio.Icd.Controls
             {
                 foreach (BitField bitField in e.NewItems)
                 {
-                    bitField.BitFieldNameChanged += BitFieldsChanged;
-                    bitField.AbbrChanged += BitFieldsChanged;
-                    bitField.BitmaskChanged += BitFieldsChanged;
-                    bitField.DefaultColorChanged += BitFieldsChanged;
-                    bitField.DefaultTextChanged += BitFieldsChanged;
-                    bitField.EntriesChanged += BitFieldsChanged;
+                    bitField.BitFieldNameChanged += BitField_Changed;
+                    bitField.AbbrChanged += BitField_Changed;
+                    bitField.BitmaskChanged += BitField_Changed;
+                    bitField.DefaultColorChanged += BitField_Changed;
+                    bitField.DefaultTextChanged += BitField_Changed;
+                    bitField.EntriesChanged += BitField_Changed;
                 }
             }
         }
@@ -720,6 +725,14 @@ namespace DordaVio.Icd.Controls
         /// Triggered when the BitFields property is changed
         /// </summary>
         public event EventHandler BitFieldsChanged;
+
+        /// <summary>
+        /// Forward a bit field change to the current BitFieldsChanged subscribers
+        /// </summary>
+        private void BitField_Changed(object sender, EventArgs e)
+        {
+            BitFieldsChanged?.Invoke(sender, e);
+        }
 
         /// <summary>
         /// The value of the channel
@@ -1088,7 +1101,20 @@ namespace DordaVio.Icd.Controls
         /// <param name="args">The event's arguments</param>
         private static void OnGradientPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            ((Channel)obj).OnGradientChanged(EventArgs.Empty);
+            var channel = (Channel)obj;
+            var oldGradient = args.OldValue as System.Collections.ObjectModel.ObservableCollection<GradientStop>;
+            if (oldGradient != null)
+            {
+                oldGradient.CollectionChanged -= channel.Gradient_CollectionChanged;
+                channel.Gradient_CollectionChanged(oldGradient, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, oldGradient.ToList()));
+            }
+            var newGradient = args.NewValue as System.Collections.ObjectModel.ObservableCollection<GradientStop>;
+            if (newGradient != null)
+            {
+                newGradient.CollectionChanged += channel.Gradient_CollectionChanged;
+                channel.Gradient_CollectionChanged(newGradient, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, newGradient.ToList()));
+            }
+            channel.OnGradientChanged(EventArgs.Empty);
         }
 
         /// <summary>
@@ -1306,7 +1332,20 @@ namespace DordaVio.Icd.Controls
         /// <param name="args">The event's arguments</param>
         private static void OnBitFieldsPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            ((Channel)obj).OnBitFieldsChanged(EventArgs.Empty);
+            var channel = (Channel)obj;
+            var oldBitFields = args.OldValue as System.Collections.ObjectModel.ObservableCollection<BitField>;
+            if (oldBitFields != null)
+            {
+                oldBitFields.CollectionChanged -= channel.DefaultBitFields_CollectionChanged;
+                channel.DefaultBitFields_CollectionChanged(oldBitFields, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, oldBitFields.ToList()));
+            }
+            var newBitFields = args.NewValue as System.Collections.ObjectModel.ObservableCollection<BitField>;
+            if (newBitFields != null)
+            {
+                newBitFields.CollectionChanged += channel.DefaultBitFields_CollectionChanged;
+                channel.DefaultBitFields_CollectionChanged(newBitFields, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, newBitFields.ToList()));
+            }
+            channel.OnBitFieldsChanged(EventArgs.Empty);
         }
 
         /// <summary>
