@@ -738,6 +738,7 @@ namespace DordaVio.Icd.Controls
                 // Update the value color.
                 if (this.FlashProvider != null && this.m_isAlarmed && this.m_flashValue)
                 {
+                    this.m_alarmBrush.Color = this.AlarmColor;
                     foregroundBrush = this.m_alarmBrush;
                 }
                 else
@@ -1095,8 +1096,8 @@ namespace DordaVio.Icd.Controls
                 m_alarmColorSource.ColorChanged += m_alarmColorSource_ColorChanged;
             }
 
-            // Changing the alarm colour source repaints at once. Note that m_alarmBrush keeps the
-            // colour it got in the constructor.
+            // Changing the alarm colour source repaints at once. m_alarmBrush is recoloured from
+            // AlarmColor whenever it is applied.
             this.UpdateValueColor();
         }
 
