@@ -193,8 +193,8 @@ namespace DordaVio.Icd.Controls
 		private void OnColorSourceTypePropertyChanged(DependencyPropertyChangedEventArgs args)
 		{
 			// Unhook and rehook because HookupActiveChannel only subscribes while the type is
-			// ChannelValue. Leaving ChannelValue therefore drops the handler, and entering it adds
-			// the handler.
+			// Channel or ChannelValue. Leaving those types therefore drops the handler, and entering
+			// one adds the handler.
 			UnhookActiveChannel();
 			HookupActiveChannel();
 
@@ -407,7 +407,7 @@ namespace DordaVio.Icd.Controls
 			//
 			// Deal with registering for notification
 			//
-			if (!m_activeChannelHookedUp && m_activeChannel != null && ColorSourceType == Icd.Controls.ColorSourceType.ChannelValue)
+			if (!m_activeChannelHookedUp && m_activeChannel != null && (ColorSourceType == Icd.Controls.ColorSourceType.ChannelValue || ColorSourceType == Icd.Controls.ColorSourceType.Channel))
 			{
 				//
 				// set up notification for value/state changed
@@ -416,6 +416,13 @@ namespace DordaVio.Icd.Controls
 				// UnhookActiveChannel relies on this flag meaning m_activeChannel is non-null and
 				// subscribed. ActiveChannel's setter therefore unhooks before replacing the field.
 				m_activeChannelHookedUp = true;
+
+				// refresh the cached value from the channel's current value
+				if (m_activeChannel.Value.HasValue)
+				{
+					m_activeChannelValue = unchecked((uint)m_activeChannel.Value.Value);
+					m_activeChannelColorValue = unchecked((int)m_activeChannelValue).ToColor();
+				}
 
 				// update the color
 				UpdateColor();
@@ -516,6 +523,11 @@ namespace DordaVio.Icd.Controls
 						UpdateColor();
 					}
 				}
+			}
+
+			if (ColorSourceType == ColorSourceType.Channel)
+			{
+				UpdateColor();
 			}
 		}
 
