@@ -1866,6 +1866,7 @@ namespace DordaVio.Icd.Controls
                 if (m_flashProvider != null && m_flashValue && m_isAlarmed)
                 {
                     //We can only flash between the TickBrush and the Custom AlarmBrush. Not anything customizable
+                    m_pivotAlarmBrush.Color = AlarmColor;
                     brush = m_pivotAlarmBrush;
                 }
                 Pivot.SetCurrentValue(Shape.FillProperty, brush);
@@ -2196,7 +2197,10 @@ namespace DordaVio.Icd.Controls
                             // Reading NeedleColor asks the source for a colour based on the
                             // channel. Writing it into the shared brush is what makes the needle
                             // follow the gradient.
-                            m_needleFillBrush.Color = NeedleColor; // trigger gradient
+                            if (m_needleFillBrush != null)
+                            {
+                                m_needleFillBrush.Color = NeedleColor; // trigger gradient
+                            }
                             brush = m_needleFillBrush;
                             break;
                         default:
@@ -2407,11 +2411,21 @@ namespace DordaVio.Icd.Controls
                 m_alarmColorSource.ColorChanged += m_alarmColorSource_ColorChanged;
             }
 
+            if (m_pivotAlarmBrush != null)
+            {
+                m_pivotAlarmBrush.Color = AlarmColor;
+            }
+
             UpdatePivotColor();
         }
 
         private void m_alarmColorSource_ColorChanged(object sender, EventArgs e)
         {
+            if (m_pivotAlarmBrush != null)
+            {
+                m_pivotAlarmBrush.Color = AlarmColor;
+            }
+
             UpdatePivotColor();
             UpdateAlarmArcFill();
         }
