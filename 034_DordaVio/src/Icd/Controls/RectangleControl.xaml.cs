@@ -499,8 +499,8 @@ namespace DordaVio.Icd.Controls
               ColorSource cs = (ColorSource)pi.GetValue(resolved);
 
               // The rectangle's value is written to the setup element only when that color source
-              // is not of type Default.
-              if (cs.ColorSourceType != ColorSourceType.Default)
+              // is of type Default.
+              if (cs.ColorSourceType == ColorSourceType.Default)
               {
                 result = true;
                 Type type = resolved.GetType();
