@@ -577,15 +577,15 @@ namespace DordaVio.Icd.Controls
         }
 
         /// <summary>
-        /// With no source, or a Default source, DependencyProperty.UnsetValue is passed instead of
-        /// a brush. Fixed and both channel types pass the source's Brush. SetCurrentValue, unlike
-        /// SetValue, leaves any binding on the TextBlock's Foreground in place.
+        /// With no source, a solid brush of the Foreground colour is passed; a Default source passes
+        /// DependencyProperty.UnsetValue. Fixed and both channel types pass the source's Brush.
+        /// SetCurrentValue, unlike SetValue, leaves any binding on the TextBlock's Foreground in place.
         /// </summary>
         private void UpdateForeground()
         {
             if (m_loaded)
             {
-                object brush = DependencyProperty.UnsetValue;
+                object brush = new SolidColorBrush(Foreground);
                 if (m_foregroundSource != null)
                 {
                     switch (m_foregroundSource.ColorSourceType)
@@ -595,6 +595,7 @@ namespace DordaVio.Icd.Controls
                             // be added to this switch.
                             throw new UnexpectedEnumValueException("m_foregroundSource.ColorSourceType", (int)m_foregroundSource.ColorSourceType, typeof(ColorSourceType));
                         case ColorSourceType.Default:
+                            brush = DependencyProperty.UnsetValue;
                             break;
                         case ColorSourceType.Fixed:
                         case ColorSourceType.Channel:
