@@ -13,8 +13,8 @@ namespace DordaVio.Icd.Controls
         /// <returns>The file name.</returns>
         public static string GetThemeFileName()
         {
-            // The whole file is decoded as UTF-8 and appended unchanged to the folder prefix. Any
-            // whitespace or line break in the file therefore becomes part of the file name. An
+            // The whole file is decoded as UTF-8; a leading byte order mark and surrounding
+            // whitespace or line breaks are removed before it is appended to the folder prefix. An
             // empty file yields just the folder.
             var result = "";
 
@@ -26,7 +26,7 @@ namespace DordaVio.Icd.Controls
                 byte[] characters = new byte[count];
                 fs.Read(characters, 0, count);
 
-                var themeName = Encoding.UTF8.GetString(characters, 0, count);
+                var themeName = Encoding.UTF8.GetString(characters, 0, count).TrimStart('\uFEFF').Trim();
                 result = path + themeName;
             }
 
