@@ -322,12 +322,12 @@ namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls.Blobs {
         private bool LoadAlarmLights(BinaryReader reader) {
             var ok = true;
             
-            // On failure the property is null until the next line sets the mode.
+            // On failure the property is null until the next lines create a default instance.
             AlarmLights = Raltafen.Icd.Controls.Blobs.AlarmLights.Create(reader, AddErrorMessage);
             if (AlarmLights == null) {
-                // The mode getter reads AlarmLights.Mode, so with AlarmLights null the current
-                // value is read from a null reference.
-                AlarmLightsMode = AlarmLightsMode.LEDConfig;
+                // A default instance in LED configuration mode is created directly, because the
+                // mode getter reads AlarmLights.Mode and cannot run while AlarmLights is null.
+                AlarmLights = Raltafen.Icd.Controls.Blobs.AlarmLights.Create(AlarmLightsMode.LEDConfig);
                 ok = false;
             }
 
