@@ -178,6 +178,7 @@ namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls.Blobs {
                     // position at the end of the stream.
                     DataStream.Position = 0;
                     DataStream.CopyTo(stream);
+                    stream.Position = 0;
 
                     var image = new BitmapImage();
                     // Without a cache option, BitmapImage may decode lazily from this private
