@@ -69,12 +69,12 @@ namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls
         }
 
         // Example: with minimums 2.2 and 4.1 and a current version of 3.5, no Major matches and 3
-        // is not above 4, so curVersion is null.
+        // is not above 4, so curVersion is the highest lower minimum, 2.2.
         var curVersion = GetMatchingToolboxVersion(currentToolboxVersion, minimumToolboxVersions);
 
-        // Only Minor is compared here. A null curVersion falls through to the message below and is
-        // formatted as empty text.
-        if (curVersion != null && curVersion.Minor <= currentToolboxVersion.Minor)
+        // Minor is compared only when the Majors are the same. curVersion is not null here,
+        // because the current version meets at least one listed minimum.
+        if (curVersion != null && (curVersion.Major < currentToolboxVersion.Major || curVersion.Minor <= currentToolboxVersion.Minor))
         {
           result = true;
           break;
@@ -180,6 +180,10 @@ namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls
       if (matchingVersion == null && currentVersion.Major > minimumVersions.Last().Major)
       {
         matchingVersion = minimumVersions.Last();
+      }
+      else if (matchingVersion == null)
+      {
+        matchingVersion = minimumVersions.Where(minRequired => minRequired.Major < currentVersion.Major).Max();
       }
 
       return matchingVersion;
