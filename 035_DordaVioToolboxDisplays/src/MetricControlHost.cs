@@ -79,6 +79,9 @@ namespace DordaVio.Toolbox.Displays
         {
             base.Dispose(disposing);
 
+            if (disposing)
+                SetTaskSource(null);
+
             if (disposing && m_metricPropertyFactory != null)
             {
                 m_metricPropertyFactory.Changed -= this.PropertySetPropertiesChanged;
