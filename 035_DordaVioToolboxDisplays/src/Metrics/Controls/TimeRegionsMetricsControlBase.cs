@@ -845,6 +845,10 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                         viewModel.UpdateValues();
                     }
                 }
+                else
+                {
+                    TimeRegionNames = new List<RegionDescriptorViewModelBase>();
+                }
             }
             else
             {
@@ -1146,6 +1150,11 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 
         void m_dataSelectionItem_IsConnectedChanged(object sender, EventArgs e)
         {
+            if (m_dataSelection == null)
+            {
+                return;
+            }
+
             if (m_dataSelectionItem.IsConnected)
             {
                 // Register to be notified when the time regions are selected.
@@ -1164,7 +1173,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
         /// </summary>
         void ScrollDisplayToSelectedTimeRegions()
         {
-            if (EnableAutoScrolling)
+            if (EnableAutoScrolling && m_dataSelection != null)
             {
                 // Find the index of the first time region that's been selected.
                 int firstSelectedTimeRegionIndex = 0;
