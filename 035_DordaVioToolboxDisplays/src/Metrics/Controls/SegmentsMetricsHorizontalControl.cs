@@ -159,7 +159,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
         
         /// <summary>
         /// Style changes reach only the statistics columns already found in the template. Before
-        /// OnApplyTemplate those fields are null and are skipped.
+        /// OnApplyTemplate those fields are null and are skipped; OnApplyTemplate applies the style.
         /// </summary>
         private void OnRegionsHeaderStyleChanged()
         {
@@ -309,6 +309,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
             }
 
             m_totalValuesColumn = GetTemplateChild(PART_TotalValuesColumn) as GridViewColumn;
+            OnRegionsHeaderStyleChanged();
 
             // Scrollbar
 

@@ -76,16 +76,16 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 			TimeRegionControl.OnRegionsHeaderStyleChanged((Style)e.NewValue);
 		}
 		/// <summary>
-		/// Assumes the template has been applied; before OnApplyTemplate the statistic column
-		/// fields are null and setting this style would throw.
+		/// Before OnApplyTemplate the statistic column fields are null; the style is applied to
+		/// them again when the template is applied.
 		/// </summary>
 		void OnRegionsHeaderStyleChanged(Style regionsHeaderStyle)
 		{
-			m_minimumValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
-			m_maximumValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
-			m_averageValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
-			m_meanValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
-			m_totalValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
+			if (m_minimumValuesColumn != null) m_minimumValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
+			if (m_maximumValuesColumn != null) m_maximumValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
+			if (m_averageValuesColumn != null) m_averageValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
+			if (m_meanValuesColumn != null) m_meanValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
+			if (m_totalValuesColumn != null) m_totalValuesColumn.HeaderContainerStyle = regionsHeaderStyle;
 		}
 		public Style RegionsHeaderStyle
 		{
@@ -229,8 +229,8 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 				MinimumValuesListView.PreviewMouseDown += MinimumValuesListView_PreviewMouseDown;
 			}
 
-			// Column fields are read from the template without a null check; the header style and
-			// width code later relies on them being present.
+			// Column fields are read from the template without a null check; the width code later
+			// relies on them being present.
 			m_minimumValuesColumn = (GridViewColumn)GetTemplateChild(PART_MinimumValuesColumn);
 			//
 			// Hook event handlers on modal column listviews.
@@ -262,6 +262,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 				TotalValuesListView.PreviewMouseDown += TotalValuesListView_PreviewMouseDown;
 			}
             m_totalValuesColumn = (GridViewColumn)GetTemplateChild(PART_TotalValuesColumn);
+            OnRegionsHeaderStyleChanged(RegionsHeaderStyle);
 
 			m_grid = (GridView)this.GetTemplateChild(PART_GridView);
 			//
