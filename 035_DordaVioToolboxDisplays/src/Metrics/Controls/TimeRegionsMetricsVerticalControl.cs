@@ -193,7 +193,18 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
             {
                 m_parentDataSelectionsMetricsControl.TimeRegionsMetricsControls.Remove(this);
             }
+            Loaded -= TimeRegionsMetricsVerticalControl_Loaded;
+            Loaded += TimeRegionsMetricsVerticalControl_Loaded;
             base.TimeRegionsMetricsControlBase_Unloaded(sender, e);
+        }
+
+        private void TimeRegionsMetricsVerticalControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= TimeRegionsMetricsVerticalControl_Loaded;
+            if (m_parentDataSelectionsMetricsControl != null)
+            {
+                m_parentDataSelectionsMetricsControl.TimeRegionsMetricsControls.Add(this);
+            }
         }
 
         #endregion
