@@ -1954,7 +1954,7 @@ namespace DordaVio.Toolbox.Displays
         {
             // One wheel notch is 120. Turning the wheel toward the user gives a positive value,
             // which pages down.
-            int move = e.Delta / -120;
+            int move = -e.Delta;
             if (move > 0)
                 MoveDown();
             else
