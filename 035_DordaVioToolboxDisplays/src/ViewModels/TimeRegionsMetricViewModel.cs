@@ -296,6 +296,7 @@ namespace DordaVio.Toolbox.Displays.ViewModels
 
         void m_dataSelectionItem_SelectedMetricsChanged(object sender, EventArgs e)
         {
+            this.Metric = m_dataSelectionItem.GetMetric(this.QuantifiedName);
             this.UpdateValues();
         }
 
