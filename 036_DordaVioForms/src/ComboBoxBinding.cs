@@ -56,14 +56,15 @@ namespace DordaVio.Forms
                         while (ds is BindingSource)
                             ds = ((BindingSource)ds).DataSource;
 
-                        Type type = ds.GetType();
+                        Type type = ListBindingHelper.GetListItemType(ds);
 
                         // A dotted path such as "Order.Status" is walked one property at a time.
                         // Any missing segment leaves type null.
                         foreach (string member in
                           this.BindingMemberInfo.BindingMember.Split('.'))
                         {
-                            PropertyInfo member_info = type.GetProperty(member);
+                            PropertyInfo member_info =
+                                type != null ? type.GetProperty(member) : null;
 
                             if (member_info != null)
                                 type = member_info.PropertyType;
@@ -90,11 +91,13 @@ namespace DordaVio.Forms
                                 {
                                     // Items are the converter's strings, so an enum lists its
                                     // member names and a bool lists "True" and "False".
-                                    foreach (object value in
-                                        converter.GetStandardValues())
-                                        comboBox.Items.Add(
-                                            converter.ConvertToString(
-                                                value));
+                                    System.Collections.ICollection values =
+                                        converter.GetStandardValues();
+                                    if (values != null)
+                                        foreach (object value in values)
+                                            comboBox.Items.Add(
+                                                converter.ConvertToString(
+                                                    value));
                                 }
                                 else
                                     comboBox.Items.AddRange(

@@ -24,6 +24,8 @@ namespace DordaVio.Forms.Tests
         public class Settings
         {
             public Usage Usage { get; set; }
+
+            public string Name { get; set; }
         }
 
         [Fact]
@@ -42,6 +44,24 @@ namespace DordaVio.Forms.Tests
                 form.Show();
 
                 Assert.Equal(new[] { "This Workbook", "All Workbooks", "Both" }, box.Items.Cast<string>());
+            }
+        }
+
+        [Fact]
+        public void ComboBoxBindingToAStringPropertyLeavesTheBoxEmptyAndShowsTheValue()
+        {
+            Settings settings = new Settings { Name = "Snetterton" };
+            using (Form form = new Form())
+            {
+                ComboBox box = new ComboBox();
+                form.Controls.Add(box);
+                ComboBoxBinding binding = new ComboBoxBinding("Text", settings, "Name");
+                binding.FormattingEnabled = true;
+                box.DataBindings.Add(binding);
+                form.Show();
+
+                Assert.Empty(box.Items);
+                Assert.Equal("Snetterton", box.Text);
             }
         }
 
