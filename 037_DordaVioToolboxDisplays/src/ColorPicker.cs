@@ -891,6 +891,7 @@ namespace DordaVio.Toolbox.Displays
             if (colorDialog.ShowDialog() == DialogResult.OK)
             {
                 SelectedColor = colorDialog.Color;
+                UseDefaultColor = false;
             }
         }
 
@@ -1110,6 +1111,7 @@ namespace DordaVio.Toolbox.Displays
                 // Selecting and then closing: the SelectedColor events fire while the palette is
                 // still open.
                 m_colorPicker.SelectedColor = SwatchColor;
+                m_colorPicker.UseDefaultColor = false;
                 m_colorPicker.CloseColorPicker();
             }
 
@@ -1118,6 +1120,7 @@ namespace DordaVio.Toolbox.Displays
                 if (e.KeyCode == Keys.Enter)
                 {
                     m_colorPicker.SelectedColor = SwatchColor;
+                    m_colorPicker.UseDefaultColor = false;
                     m_colorPicker.CloseColorPicker();
                 }
             }
