@@ -597,8 +597,11 @@ namespace DordaVio.Toolbox.Displays
                 bool usePreQuantityColor = m_useDefaultColorComboBox.SelectedItem.Equals(s_boolTrueText);
 
                 m_colorPicker.Enabled = !usePreQuantityColor;
-                // The picker is reset to the default colour whichever way the flag is switched.
+                // The picker is reset to the default colour whichever way the flag is switched,
+                // without writing that colour to any channel.
+                m_updatingSelectedItem = true;
                 m_colorPicker.SelectedColor = s_defaultColor;
+                m_updatingSelectedItem = false;
 
                 foreach (string metric in SelectedItems)
                 {
