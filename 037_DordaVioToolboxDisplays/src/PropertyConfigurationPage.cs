@@ -581,6 +581,7 @@ namespace DordaVio.Toolbox.Displays
             m_filter = filter;
 
             Application.AddMessageFilter(this);
+            m_parent.Disposed += (sender, e) => Application.RemoveMessageFilter(this);
         }
 
         #region IMessageFilter Members
@@ -600,6 +601,7 @@ namespace DordaVio.Toolbox.Displays
                 switch (key)
                 {
                     case Keys.Tab:
+                        if (m_parent.ContainsFocus)
                         {
                             if (m_selectedTree.ContainsFocus)
                             {
