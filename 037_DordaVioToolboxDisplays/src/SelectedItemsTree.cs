@@ -67,6 +67,7 @@ namespace DordaVio.Toolbox.Displays
           m_dataCache.OrderingChanged += m_dataCache_OrderingChanged;
           m_dataCache.SelectedNamesChanged += m_dataCache_SelectedNamesChanged;
 
+          Ordering = m_dataCache.Ordering;
           UpdateCanOrder();
           UpdateMoveButtons();
         }
@@ -89,7 +90,7 @@ namespace DordaVio.Toolbox.Displays
           }
 
           // This reads m_dataCache.Ordering instead of value, so the data cache must already be
-          // set. The only caller passes the same object.
+          // set. Both callers pass the same object.
           m_ordering = m_dataCache.Ordering;
           m_defaultOrdering = m_ordering as IDefaultOrdering;
 
@@ -99,9 +100,9 @@ namespace DordaVio.Toolbox.Displays
             if (m_defaultOrdering != null)
             {
               m_defaultOrdering.DefaultSortOrderChanged += m_defaultOrdering_DefaultSortOrderChanged;
-              // This dereferences m_orderingToolBar without a null check, so the toolbar must be
-              // set before the data cache raises OrderingChanged with a default-ordering.
-              m_orderingToolBar.SortOrder = m_defaultOrdering.DefaultSortOrder;
+              // The tool bar's sort order is also synced when the tool bar is assigned later.
+              if (m_orderingToolBar != null)
+                m_orderingToolBar.SortOrder = m_defaultOrdering.DefaultSortOrder;
             }
           }
 
@@ -134,6 +135,8 @@ namespace DordaVio.Toolbox.Displays
           SelectedNodes.Removed += (s, e) => UpdateMoveButtons();
           SelectedNodes.Set += (s, e) => UpdateMoveButtons();
 
+          if (m_defaultOrdering != null)
+            m_orderingToolBar.SortOrder = m_defaultOrdering.DefaultSortOrder;
           UpdateCanOrder();
           UpdateMoveButtons();
         }
