@@ -904,13 +904,13 @@ namespace DordaVio.Toolbox.Displays
 
             // Get display name
             string displayName = GetDisplayNameDataItemProperty(keyName);
-            // The display name from GetDisplayNameDataItemProperty is replaced here in every case,
-            // by the quantified name or by ToString.
-            if (keyName is QuantifiedName name)
+            // When GetDisplayNameDataItemProperty gives no name, the quantified name or ToString
+            // is used instead.
+            if (string.IsNullOrEmpty(displayName) && keyName is QuantifiedName name)
             {
                 displayName = name.Name;
             }
-            else
+            else if (string.IsNullOrEmpty(displayName))
             {
                 displayName = keyName.ToString();
             }
