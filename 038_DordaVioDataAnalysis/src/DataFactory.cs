@@ -555,10 +555,6 @@ namespace DordaVio.DataAnalysis
 				// DataSelectionChanged before any item is touched.
 				DataSelection = null;
 
-				foreach(TValue value in m_data.Values)
-				{
-					value.Dispose();
-				}
 				OnTerminating(EventArgs.Empty);
 			}
 		}

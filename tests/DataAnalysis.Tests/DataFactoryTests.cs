@@ -96,5 +96,20 @@ namespace DataAnalysis.Tests
 			Assert.Equal(new[] { "terminating 1", "removed a" }, order);
 			Assert.True(item.Disposed);
 		}
+
+		[Fact]
+		public void TerminatingListenersSeeTheItemsNotYetDisposed()
+		{
+			var factory = new Factory();
+			var item = new Item("a");
+			factory.Add(new Factory.KeyValuePair("a", item));
+			bool disposedWhenTerminating = true;
+			factory.Terminating += (s, e) => disposedWhenTerminating = factory.GetData("a").Disposed;
+
+			factory.Dispose();
+
+			Assert.False(disposedWhenTerminating);
+			Assert.True(item.Disposed);
+		}
 	}
 }
