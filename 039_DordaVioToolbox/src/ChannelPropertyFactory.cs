@@ -174,7 +174,7 @@ namespace DordaVio.Toolbox
             {
                 // The calling thread is put into a single-threaded apartment before the COM object
                 // is made; this has effect only if the thread's apartment is not yet fixed.
-                Thread.CurrentThread.SetApartmentState(ApartmentState.STA);
+                Thread.CurrentThread.TrySetApartmentState(ApartmentState.STA);
                 ChannelPropertyFactoryClass nativeFactory = new ChannelPropertyFactoryClass();
                 m_storage = new Storage(nativeFactory);
                 // Storage and the managed wrapper share one native factory object.
