@@ -62,7 +62,7 @@ namespace DordaVio.Toolbox
             }
         }
 
-        public DataSelection DataSelection
+        public override DataSelection DataSelection
         {
             get
             {

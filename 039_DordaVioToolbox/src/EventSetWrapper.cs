@@ -61,7 +61,7 @@ namespace DordaVio.Toolbox
                 m_wrapped.TimeRegion = value;
             }
         }
-        public DataSelection DataSelection
+        public override DataSelection DataSelection
         {
             get
             {
