@@ -47,6 +47,9 @@ namespace DordaVio.Toolbox {
     protected virtual void Dispose(bool disposing) {
       // Writes the field directly, so clearing the ADM here never raises ADMChanged.
       m_adm = null;
+      m_channelFactory.Terminating -= new EventHandler(m_channelFactory_Terminating);
+      m_eventFactory.Terminating -= new EventHandler(m_eventFactory_Terminating);
+      m_metricFactory.Terminating -= new EventHandler(m_metricFactory_Terminating);
       m_channelFactory.Dispose();
       m_eventFactory.Dispose();
       m_metricFactory.Dispose();
@@ -141,14 +144,16 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Channel, IDataBlocks>.Added {
       add {
-        // The inner subscription is added and removed in step with each outer handler, so the
-        // forwarder is hooked up only while someone listens through this interface.
+        // A single inner forwarder is kept, and it is hooked up only while someone listens
+        // through this interface.
+        m_channelFactory.Added -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Added);
         m_channelFactory.Added += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Added);
         m_channelAdded += value;
       }
       remove {
-        m_channelFactory.Added -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Added);
         m_channelAdded -= value;
+        if (m_channelAdded == null)
+          m_channelFactory.Added -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Added);
       }
     }
 
@@ -196,12 +201,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Channel, IDataBlocks>.IconsChanged {
       add {
+        m_channelFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_IconsChanged);
         m_channelFactory.IconsChanged += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_IconsChanged);
         m_channelIconsChanged += value;
       }
       remove {
-        m_channelFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_IconsChanged);
         m_channelIconsChanged -= value;
+        if (m_channelIconsChanged == null)
+          m_channelFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_IconsChanged);
       }
     }
 
@@ -218,12 +225,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Channel, IDataBlocks>.Removed {
       add {
+        m_channelFactory.Removed -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Removed);
         m_channelFactory.Removed += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Removed);
         m_channelRemoved += value;
       }
       remove {
-        m_channelFactory.Removed -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Removed);
         m_channelRemoved -= value;
+        if (m_channelRemoved == null)
+          m_channelFactory.Removed -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_Removed);
       }
     }
 
@@ -236,12 +245,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Channel, IDataBlocks>.StatusChanged {
       add {
+        m_channelFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_StatusChanged);
         m_channelFactory.StatusChanged += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_StatusChanged);
         m_channelStatusChanged += value;
       }
       remove {
-        m_channelFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_StatusChanged);
         m_channelStatusChanged -= value;
+        if (m_channelStatusChanged == null)
+          m_channelFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_channelFactory_StatusChanged);
       }
     }
 
@@ -257,12 +268,14 @@ namespace DordaVio.Toolbox {
     /// </summary>
     event EventHandler IDataFactory<QuantifiedName, Channel, IDataBlocks>.Terminating {
       add {
+        m_channelFactory.Terminating -= new EventHandler(m_channelFactory_Terminating);
         m_channelFactory.Terminating += new EventHandler(m_channelFactory_Terminating);
         this.m_terminating += value;
       }
       remove {
-        m_channelFactory.Terminating -= new EventHandler(m_channelFactory_Terminating);
         this.m_terminating -= value;
+        if (this.m_terminating == null)
+          m_channelFactory.Terminating -= new EventHandler(m_channelFactory_Terminating);
       }
     }
 
@@ -284,12 +297,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<string>> IDataFactory<string, EventSet, IList<Event>>.Added {
       add {
+        m_eventFactory.Added -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Added);
         m_eventFactory.Added += new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Added);
         m_eventsAdded += value;
       }
       remove {
-        m_eventFactory.Added -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Added);
         m_eventsAdded -= value;
+        if (m_eventsAdded == null)
+          m_eventFactory.Added -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Added);
       }
     }
 
@@ -333,12 +348,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<string>> IDataFactory<string, EventSet, IList<Event>>.IconsChanged {
       add {
+        m_eventFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_IconsChanged);
         m_eventFactory.IconsChanged += new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_IconsChanged);
         m_eventIconsChanged += value;
       }
       remove {
-        m_eventFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_IconsChanged);
         m_eventIconsChanged -= value;
+        if (m_eventIconsChanged == null)
+          m_eventFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_IconsChanged);
       }
     }
 
@@ -355,12 +372,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<string>> IDataFactory<string, EventSet, IList<Event>>.Removed {
       add {
+        m_eventFactory.Removed -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Removed);
         m_eventFactory.Removed += new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Removed);
         m_eventsRemoved += value;
       }
       remove {
-        m_eventFactory.Removed -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Removed);
         m_eventsRemoved -= value;
+        if (m_eventsRemoved == null)
+          m_eventFactory.Removed -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_Removed);
       }
     }
 
@@ -373,12 +392,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<string>> IDataFactory<string, EventSet, IList<Event>>.StatusChanged {
       add {
+        m_eventFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_StatusChanged);
         m_eventFactory.StatusChanged += new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_StatusChanged);
         m_eventStatusChanged += value;
       }
       remove {
-        m_eventFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_StatusChanged);
         m_eventStatusChanged -= value;
+        if (m_eventStatusChanged == null)
+          m_eventFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<string>>(m_eventFactory_StatusChanged);
       }
     }
 
@@ -389,12 +410,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler IDataFactory<string, EventSet, IList<Event>>.Terminating {
       add {
+        m_eventFactory.Terminating -= new EventHandler(m_eventFactory_Terminating);
         m_eventFactory.Terminating += new EventHandler(m_eventFactory_Terminating);
         m_terminating += value;
       }
       remove {
-        m_eventFactory.Terminating -= new EventHandler(m_eventFactory_Terminating);
         m_terminating -= value;
+        if (m_terminating == null)
+          m_eventFactory.Terminating -= new EventHandler(m_eventFactory_Terminating);
       }
     }
 
@@ -416,12 +439,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Metric, Scalar>.Added {
       add {
+        m_metricFactory.Added -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Added);
         m_metricFactory.Added += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Added);
         m_metricAdded += value;
       }
       remove {
-        m_metricFactory.Added -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Added);
         m_metricAdded -= value;
+        if (m_metricAdded == null)
+          m_metricFactory.Added -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Added);
       }
     }
 
@@ -499,12 +524,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Metric, Scalar>.IconsChanged {
       add {
+        m_metricFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_IconsChanged);
         m_metricFactory.IconsChanged += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_IconsChanged);
         m_metricIconsChanged += value;
       }
       remove {
-        m_metricFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_IconsChanged);
         m_metricIconsChanged -= value;
+        if (m_metricIconsChanged == null)
+          m_metricFactory.IconsChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_IconsChanged);
       }
     }
 
@@ -521,12 +548,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Metric, Scalar>.Removed {
       add {
+        m_metricFactory.Removed -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Removed);
         m_metricFactory.Removed += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Removed);
         m_metricRemoved += value;
       }
       remove {
-        m_metricFactory.Removed -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Removed);
         m_metricRemoved -= value;
+        if (m_metricRemoved == null)
+          m_metricFactory.Removed -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_Removed);
       }
     }
 
@@ -539,12 +568,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler<NamesChangedEventArgs<QuantifiedName>> IDataFactory<QuantifiedName, Metric, Scalar>.StatusChanged {
       add {
+        m_metricFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_StatusChanged);
         m_metricFactory.StatusChanged += new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_StatusChanged);
         m_metricStatusChanged += value;
       }
       remove {
-        m_metricFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_StatusChanged);
         m_metricStatusChanged -= value;
+        if (m_metricStatusChanged == null)
+          m_metricFactory.StatusChanged -= new EventHandler<NamesChangedEventArgs<QuantifiedName>>(m_metricFactory_StatusChanged);
       }
     }
 
@@ -555,12 +586,14 @@ namespace DordaVio.Toolbox {
 
     event EventHandler IDataFactory<QuantifiedName, Metric, Scalar>.Terminating {
       add {
+        m_metricFactory.Terminating -= new EventHandler(m_metricFactory_Terminating);
         m_metricFactory.Terminating += new EventHandler(m_metricFactory_Terminating);
         m_terminating += value;
       }
       remove {
-        m_metricFactory.Terminating -= new EventHandler(m_metricFactory_Terminating);
         m_terminating -= value;
+        if (m_terminating == null)
+          m_metricFactory.Terminating -= new EventHandler(m_metricFactory_Terminating);
       }
     }
 

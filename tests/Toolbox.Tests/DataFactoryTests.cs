@@ -83,6 +83,20 @@ namespace Toolbox.Tests
 			PropertySet properties = ((PropertyFactory<QuantifiedName>)adm.MetricProperties)[topSpeed];
 			Assert.Equal(1, properties.GetPropertyValue(DordaVio.DataAnalysis.MetricPropertyFactory.GetStandardPropertyDisplayName(StandardMetricProperty.DecimalPlaces)));
 		}
+
+		[Fact]
+		public void EachTerminatingHandlerRunsOnceWhenAMathToolIsDisposed()
+		{
+			var tool = new DataFactoryBase<TestMaths>();
+			int first = 0, second = 0;
+			((IDataFactory<QuantifiedName, Channel, IDataBlocks>)tool).Terminating += (s, e) => first++;
+			((IDataFactory<QuantifiedName, Channel, IDataBlocks>)tool).Terminating += (s, e) => second++;
+
+			tool.Dispose();
+
+			Assert.Equal(1, first);
+			Assert.Equal(1, second);
+		}
 	}
 }
 
