@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
@@ -106,6 +107,7 @@ namespace DordaVio.Toolbox.Displays.GridDisplay
                     m_controlHost.GridColorChanged -= m_controlHost_GridColorChanged;
                     m_controlHost = null;
                 }
+                TaskSource = null;
                 DisconnectFromAdm();
             }
 
@@ -153,7 +155,7 @@ namespace DordaVio.Toolbox.Displays.GridDisplay
             // 3 columns this writes something like "0.3;0.4".
             string[] colWidth = new string[m_columnCount - 1];
             for( int c = 0; c < m_columnCount - 1; c++ )
-                colWidth[c] = m_columnWidths[c].ToString();
+                colWidth[c] = m_columnWidths[c].ToString( CultureInfo.InvariantCulture );
             info.AddValue( "columnWidths", string.Join( ";", colWidth ) );
         }
 
@@ -176,7 +178,7 @@ namespace DordaVio.Toolbox.Displays.GridDisplay
                     if( colWidths.Length == m_columnCount - 1 )
                     {
                         for( int c = 0; c < m_columnCount - 1; c++ )
-                            m_columnWidths[c] = Convert.ToDouble( colWidths[c] );
+                            m_columnWidths[c] = Convert.ToDouble( colWidths[c].Replace( ',', '.' ), CultureInfo.InvariantCulture );
                     }
                 }
             }
