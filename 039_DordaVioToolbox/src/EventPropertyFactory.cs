@@ -146,9 +146,9 @@ namespace DordaVio.Toolbox
         {
             try
             {
-                // The apartment state is changed on whichever thread constructs this. The COM
-                // object is created only after that, so it is made in an STA.
-                Thread.CurrentThread.SetApartmentState( ApartmentState.STA );
+                // An STA is requested on whichever thread constructs this. A running thread whose
+                // apartment is already set keeps it, and the COM object is created in that apartment.
+                Thread.CurrentThread.TrySetApartmentState( ApartmentState.STA );
                 using( new PreventReentrancy() )
                 {
                     object instance = new EventPropertyFactoryClass();
