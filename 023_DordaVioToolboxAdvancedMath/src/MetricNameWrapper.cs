@@ -387,9 +387,9 @@ namespace DordaVio.Toolbox.AdvancedMath
         /// <returns>A Metric that is a conversion of the original metric, into a new unit.</returns>
         public override Metric Convert(Unit unitTo)
         {
-            // The converted metric comes straight from the wrapped one and is not wrapped again
-            // here, so m_name is not applied to it.
-            return m_wrapped.Convert(unitTo);
+            // The converted metric is wrapped again so it carries m_name.
+            Metric converted = m_wrapped.Convert(unitTo);
+            return converted == null ? null : new MetricNameWrapper(converted, m_name);
         }
 
         /// <summary>

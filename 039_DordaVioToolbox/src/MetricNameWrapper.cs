@@ -78,8 +78,33 @@ namespace DordaVio.Toolbox
 			base.Dispose(disposing);
 			if (disposing)
 			{
-				// Cleared after base disposal; any member used afterwards throws
-				// NullReferenceException, including event remove accessors.
+				// Handlers are detached from the wrapped metric, then it is cleared after base
+				// disposal; most members used afterwards throw NullReferenceException.
+				if (AvailabilityChangedEvent != null)
+				{
+					m_wrapped.AvailabilityChanged -= new EventHandler(m_wrapped_AvailabilityChanged);
+				}
+				if (StateChangedEvent != null)
+				{
+					m_wrapped.StateChanged -= new EventHandler<StateChangedEventArgs>(m_wrapped_StateChanged);
+				}
+				if (DataChangedEvent != null)
+				{
+					m_wrapped.DataChanged -= new EventHandler<DataChangedEventArgs>(m_wrapped_DataChanged);
+				}
+				if (InternalStateChangingEvent != null)
+				{
+					m_wrapped.InternalStateChanging -= new EventHandler(m_wrapped_InternalStateChanging);
+				}
+				if (TerminatingEvent != null)
+				{
+					m_wrapped.Terminating -= new EventHandler(m_wrapped_Terminating);
+				}
+				AvailabilityChangedEvent = null;
+				StateChangedEvent = null;
+				DataChangedEvent = null;
+				InternalStateChangingEvent = null;
+				TerminatingEvent = null;
 				m_wrapped = null;
 			}
 		}
@@ -107,7 +132,7 @@ namespace DordaVio.Toolbox
 				// Detaches from the wrapped metric once the last subscriber leaves, so an
 				// unwatched wrapper does not keep receiving events from it.
 				AvailabilityChangedEvent -= value;
-				if (AvailabilityChangedEvent == null)
+				if (AvailabilityChangedEvent == null && m_wrapped != null)
 				{
 					m_wrapped.AvailabilityChanged -= new EventHandler(m_wrapped_AvailabilityChanged);
 				}
@@ -127,7 +152,7 @@ namespace DordaVio.Toolbox
 			remove
 			{
 				StateChangedEvent -= value;
-				if (StateChangedEvent == null)
+				if (StateChangedEvent == null && m_wrapped != null)
 				{
 					m_wrapped.StateChanged -= new EventHandler<StateChangedEventArgs>(m_wrapped_StateChanged);
 				}
@@ -147,7 +172,7 @@ namespace DordaVio.Toolbox
 			remove
 			{
 				DataChangedEvent -= value;
-				if (DataChangedEvent == null)
+				if (DataChangedEvent == null && m_wrapped != null)
 				{
 					m_wrapped.DataChanged -= new EventHandler<DataChangedEventArgs>(m_wrapped_DataChanged);
 				}
@@ -167,7 +192,7 @@ namespace DordaVio.Toolbox
 			remove
 			{
 				InternalStateChangingEvent -= value;
-				if (InternalStateChangingEvent == null)
+				if (InternalStateChangingEvent == null && m_wrapped != null)
 				{
 					m_wrapped.InternalStateChanging -= new EventHandler(m_wrapped_InternalStateChanging);
 				}
@@ -187,7 +212,7 @@ namespace DordaVio.Toolbox
 			remove
 			{
 				TerminatingEvent -= value;
-				if (TerminatingEvent == null)
+				if (TerminatingEvent == null && m_wrapped != null)
 				{
 					m_wrapped.Terminating -= new EventHandler(m_wrapped_Terminating);
 				}
@@ -251,9 +276,9 @@ namespace DordaVio.Toolbox
 
 		public override Metric Convert(Unit unitTo)
 		{
-			// Returns the converted wrapped metric, which carries the wrapped name, not the new
-			// one.
-			return m_wrapped.Convert(unitTo);
+			// Returns the converted wrapped metric, wrapped again so it carries the new name.
+			Metric converted = m_wrapped.Convert(unitTo);
+			return converted == null ? null : new MetricNameWrapper(converted, m_name);
 		}
 
 		public override string ToString()

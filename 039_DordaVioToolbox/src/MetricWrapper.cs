@@ -309,12 +309,12 @@ namespace DordaVio.Toolbox
         }
 
         /// <summary>
-        /// The converted metric comes back unwrapped, so it carries the wrapped metric's own name
-        /// and not m_name.
+        /// The converted metric is wrapped again, so it carries m_name.
         /// </summary>
         public override Metric Convert(Unit unitTo)
         {
-            return m_wrapped.Convert(unitTo);
+            Metric converted = m_wrapped.Convert(unitTo);
+            return converted == null ? null : new MetricWrapper(converted, m_name);
         }
 
         public override string ToString()
