@@ -290,6 +290,17 @@ namespace DordaVio.Toolbox
             // gone and disposed. Handlers therefore see the final, empty state.
             var keys = new List<QuantifiedName>(this.m_propertySets.Keys);
 
+            foreach (var key in keys)
+            {
+                PropertySet proxy;
+                if (this.m_proxies.TryGetValue(key, out proxy))
+                {
+                    proxy.Changed -= proxy_Changed;
+                    this.m_proxies.Remove(key);
+                    proxy.Dispose();
+                }
+            }
+
             foreach (var item in this.m_propertySets.Values)
             {
                 item.Dispose();

@@ -39,6 +39,20 @@ namespace Toolbox.Tests
 		}
 
 		[Fact]
+		public void ClearingADisplaysOverridesShowsTheGlobalPropertiesAgain()
+		{
+			var global = new MetricPropertyFactory();
+			var display = new MetricPropertyFactory(global);
+			object globalDecimalPlaces = global[s_topSpeed].GetPropertyValue(s_decimalPlaces);
+			display[s_topSpeed].SetPropertyValue(s_decimalPlaces, 5);
+
+			display.Clear();
+
+			Assert.False(display.ContainsKey(s_topSpeed));
+			Assert.Equal(globalDecimalPlaces, display[s_topSpeed].GetPropertyValue(s_decimalPlaces));
+		}
+
+		[Fact]
 		public void PropertiesSavedByANewerVersionAreRefused()
 		{
 			var info = new SerializationInfo(typeof(MetricPropertyFactory), new FormatterConverter());
