@@ -256,8 +256,9 @@ namespace DordaVio.Toolbox
             }
             remove
             {
+                var before = m_modeChanged;
                 m_modeChanged -= value;
-                Unsubscribe();
+                if (!ReferenceEquals(before, m_modeChanged)) Unsubscribe();
             }
         }
 
@@ -278,8 +279,9 @@ namespace DordaVio.Toolbox
             }
             remove
             {
+                var before = this.m_trackTypeChanged;
                 this.m_trackTypeChanged -= value;
-                Unsubscribe();
+                if (!ReferenceEquals(before, this.m_trackTypeChanged)) Unsubscribe();
             }
         }
 
@@ -298,8 +300,9 @@ namespace DordaVio.Toolbox
             }
             remove
             {
+                var before = this.m_startFinishLineCoordinatesChanged;
                 this.m_startFinishLineCoordinatesChanged -= value;
-                Unsubscribe();
+                if (!ReferenceEquals(before, this.m_startFinishLineCoordinatesChanged)) Unsubscribe();
             }
         }
 
@@ -401,9 +404,8 @@ namespace DordaVio.Toolbox
 
         protected override void Unsubscribe()
         {
-            // Every remove decrements, even if the handler was never added, so unbalanced removes
-            // can bring the count to zero early and disconnect the sink while other handlers
-            // remain.
+            // Called only for removes that actually took a handler off an event, so the count
+            // stays balanced with the add calls it matches.
             --m_connections;
             if (m_connections == 0)
             {

@@ -242,7 +242,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler<DataChangedEventArgs> DataChanged
 		{
 			add { m_dataChanged += value; Subscribe(); }
-			remove { m_dataChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataChanged; m_dataChanged -= value; if (!ReferenceEquals(before, m_dataChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataChanged(DataChangedEventArgs e)
 		{
@@ -256,7 +256,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler<StateChangedEventArgs> StateChanged
 		{
 			add { m_stateChanged += value; Subscribe(); }
-			remove { m_stateChanged -= value; Unsubscribe(); }
+			remove { var before = m_stateChanged; m_stateChanged -= value; if (!ReferenceEquals(before, m_stateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStateChanged(StateChangedEventArgs e)
 		{
@@ -270,7 +270,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler AvailabilityChanged
 		{
 			add { m_availabilityChanged += value; Subscribe(); }
-			remove { m_availabilityChanged -= value; Unsubscribe(); }
+			remove { var before = m_availabilityChanged; m_availabilityChanged -= value; if (!ReferenceEquals(before, m_availabilityChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnAvailabilityChanged(EventArgs e)
 		{
@@ -284,7 +284,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler InternalStateChanging
 		{
 			add { m_internalStateChanging += value; Subscribe(); }
-			remove { m_internalStateChanging -= value; Unsubscribe(); }
+			remove { var before = m_internalStateChanging; m_internalStateChanging -= value; if (!ReferenceEquals(before, m_internalStateChanging)) Unsubscribe(); }
 		}
 		protected virtual void OnInternalStateChanging(EventArgs e)
 		{
@@ -298,7 +298,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{

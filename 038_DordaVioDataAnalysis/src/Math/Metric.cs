@@ -48,7 +48,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler<DataChangedEventArgs> DataChanged
 		{
 			add { m_dataChanged += value; Subscribe(); }
-			remove { m_dataChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataChanged; m_dataChanged -= value; if (!ReferenceEquals(before, m_dataChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataChanged(DataChangedEventArgs e)
 		{
@@ -62,7 +62,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler<StateChangedEventArgs> StateChanged
 		{
 			add { m_stateChanged += value; Subscribe(); }
-			remove { m_stateChanged -= value; Unsubscribe(); }
+			remove { var before = m_stateChanged; m_stateChanged -= value; if (!ReferenceEquals(before, m_stateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStateChanged(StateChangedEventArgs e)
 		{
@@ -76,7 +76,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler AvailabilityChanged
 		{
 			add { m_availabilityChanged += value; Subscribe(); }
-			remove { m_availabilityChanged -= value; Unsubscribe(); }
+			remove { var before = m_availabilityChanged; m_availabilityChanged -= value; if (!ReferenceEquals(before, m_availabilityChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnAvailabilityChanged(EventArgs e)
 		{
@@ -90,7 +90,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler InternalStateChanging
 		{
 			add { m_internalStateChanging += value; Subscribe(); }
-			remove { m_internalStateChanging -= value; Unsubscribe(); }
+			remove { var before = m_internalStateChanging; m_internalStateChanging -= value; if (!ReferenceEquals(before, m_internalStateChanging)) Unsubscribe(); }
 		}
 		protected virtual void OnInternalStateChanging(EventArgs e)
 		{
@@ -104,7 +104,7 @@ namespace DordaVio.DataAnalysis
 		public virtual event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -124,7 +124,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -485,7 +485,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<DataChangedEventArgs> DataChanged
 		{
 			add { m_dataChanged += value; Subscribe(); }
-			remove { m_dataChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataChanged; m_dataChanged -= value; if (!ReferenceEquals(before, m_dataChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataChanged(DataChangedEventArgs e)
 		{
@@ -499,7 +499,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<StateChangedEventArgs> StateChanged
 		{
 			add { m_stateChanged += value; Subscribe(); }
-			remove { m_stateChanged -= value; Unsubscribe(); }
+			remove { var before = m_stateChanged; m_stateChanged -= value; if (!ReferenceEquals(before, m_stateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStateChanged(StateChangedEventArgs e)
 		{
@@ -513,7 +513,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler AvailabilityChanged
 		{
 			add { m_availabilityChanged += value; Subscribe(); }
-			remove { m_availabilityChanged -= value; Unsubscribe(); }
+			remove { var before = m_availabilityChanged; m_availabilityChanged -= value; if (!ReferenceEquals(before, m_availabilityChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnAvailabilityChanged(EventArgs e)
 		{
@@ -527,7 +527,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler InternalStateChanging
 		{
 			add { m_internalStateChanging += value; Subscribe(); }
-			remove { m_internalStateChanging -= value; Unsubscribe(); }
+			remove { var before = m_internalStateChanging; m_internalStateChanging -= value; if (!ReferenceEquals(before, m_internalStateChanging)) Unsubscribe(); }
 		}
 		protected virtual void OnInternalStateChanging(EventArgs e)
 		{
@@ -541,7 +541,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -561,7 +561,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

@@ -36,7 +36,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<PropertyFactoryItemChangedEventArgs<TKey>> Added
 		{
 			add { m_added += value; Subscribe(); }
-			remove { m_added -= value; Unsubscribe(); }
+			remove { var before = m_added; m_added -= value; if (!ReferenceEquals(before, m_added)) Unsubscribe(); }
 		}
 		protected virtual void OnAdded(PropertyFactoryItemChangedEventArgs<TKey> e)
 		{
@@ -50,7 +50,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<PropertyFactoryItemChangedEventArgs<TKey>> Removed
 		{
 			add { m_removed += value; Subscribe(); }
-			remove { m_removed -= value; Unsubscribe(); }
+			remove { var before = m_removed; m_removed -= value; if (!ReferenceEquals(before, m_removed)) Unsubscribe(); }
 		}
 		protected virtual void OnRemoved(PropertyFactoryItemChangedEventArgs<TKey> e)
 		{
@@ -64,7 +64,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<PropertyFactoryItemChangedEventArgs<TKey>> Changed
 		{
 			add { m_changed += value; Subscribe(); }
-			remove { m_changed -= value; Unsubscribe(); }
+			remove { var before = m_changed; m_changed -= value; if (!ReferenceEquals(before, m_changed)) Unsubscribe(); }
 		}
 		protected virtual void OnChanged(PropertyFactoryItemChangedEventArgs<TKey> e)
 		{
@@ -78,7 +78,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<QueryRemovePropertyEventArgs<TKey>> QueryRemoval
 		{
 			add { m_queryRemoval += value; Subscribe(); }
-			remove { m_queryRemoval -= value; Unsubscribe(); }
+			remove { var before = m_queryRemoval; m_queryRemoval -= value; if (!ReferenceEquals(before, m_queryRemoval)) Unsubscribe(); }
 		}
 
 		/// <summary>
@@ -103,7 +103,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -218,19 +218,19 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> Added
 		{
 			add { m_added += value; Subscribe(); }
-			remove { m_added -= value; Unsubscribe(); }
+			remove { var before = m_added; m_added -= value; if (!ReferenceEquals(before, m_added)) Unsubscribe(); }
 		}
 		private EventHandler<NamesChangedEventArgs<string>> m_removed;
 		public event EventHandler<NamesChangedEventArgs<string>> Removed
 		{
 			add { m_removed += value; Subscribe(); }
-			remove { m_removed -= value; Unsubscribe(); }
+			remove { var before = m_removed; m_removed -= value; if (!ReferenceEquals(before, m_removed)) Unsubscribe(); }
 		}
 		private EventHandler<NamesChangedEventArgs<string>> m_iconsChanged;
 		public event EventHandler<NamesChangedEventArgs<string>> IconsChanged
 		{
 			add { m_iconsChanged += value; Subscribe(); }
-			remove { m_iconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_iconsChanged; m_iconsChanged -= value; if (!ReferenceEquals(before, m_iconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnIconsChanged(NamesChangedEventArgs<string> e)
 		{
@@ -244,7 +244,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> StatusChanged
 		{
 			add { m_statusChanged += value; Subscribe(); }
-			remove { m_statusChanged -= value; Unsubscribe(); }
+			remove { var before = m_statusChanged; m_statusChanged -= value; if (!ReferenceEquals(before, m_statusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStatusChanged(NamesChangedEventArgs<string> e)
 		{
@@ -258,7 +258,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DataChanged
 		{
 			add { m_dataChanged += value; Subscribe(); }
-			remove { m_dataChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataChanged; m_dataChanged -= value; if (!ReferenceEquals(before, m_dataChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataChanged(EventArgs e)
 		{
@@ -272,7 +272,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DataSelectionChanged
 		{
 			add { m_dataSelectionChanged += value; Subscribe(); }
-			remove { m_dataSelectionChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataSelectionChanged; m_dataSelectionChanged -= value; if (!ReferenceEquals(before, m_dataSelectionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataSelectionChanged(EventArgs e)
 		{
@@ -286,7 +286,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -324,7 +324,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

@@ -72,7 +72,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Changed
 		{
 			add { m_changed += value; Subscribe(); }
-			remove { m_changed -= value; Unsubscribe(); }
+			remove { var before = m_changed; m_changed -= value; if (!ReferenceEquals(before, m_changed)) Unsubscribe(); }
 		}
 		protected virtual void OnChanged(EventArgs e)
 		{
@@ -92,7 +92,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

@@ -81,7 +81,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -95,7 +95,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler TasksChanged
 		{
 			add { m_tasksChanged += value; Subscribe(); }
-			remove { m_tasksChanged -= value; Unsubscribe(); }
+			remove { var before = m_tasksChanged; m_tasksChanged -= value; if (!ReferenceEquals(before, m_tasksChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnTasksChanged(EventArgs e)
 		{
@@ -109,7 +109,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler CaptionFormatChanged
 		{
 			add { m_captionFormatChanged += value; Subscribe(); }
-			remove { m_captionFormatChanged -= value; Unsubscribe(); }
+			remove { var before = m_captionFormatChanged; m_captionFormatChanged -= value; if (!ReferenceEquals(before, m_captionFormatChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnCaptionFormatChanged(EventArgs e)
 		{
@@ -123,7 +123,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ChannelPropertyFactoryChanged
 		{
 			add { m_channelPropertyFactoryChanged += value; Subscribe(); }
-			remove { m_channelPropertyFactoryChanged -= value; Unsubscribe(); }
+			remove { var before = m_channelPropertyFactoryChanged; m_channelPropertyFactoryChanged -= value; if (!ReferenceEquals(before, m_channelPropertyFactoryChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnChannelPropertyFactoryChanged(EventArgs e)
 		{
@@ -137,7 +137,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler EventPropertyFactoryChanged
 		{
 			add { m_eventPropertyFactoryChanged += value; Subscribe(); }
-			remove { m_eventPropertyFactoryChanged -= value; Unsubscribe(); }
+			remove { var before = m_eventPropertyFactoryChanged; m_eventPropertyFactoryChanged -= value; if (!ReferenceEquals(before, m_eventPropertyFactoryChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnEventPropertyFactoryChanged(EventArgs e)
 		{
@@ -151,7 +151,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler CircuitMapChanged
 		{
 			add { m_circuitMapChanged += value; Subscribe(); }
-			remove { m_circuitMapChanged -= value; Unsubscribe(); }
+			remove { var before = m_circuitMapChanged; m_circuitMapChanged -= value; if (!ReferenceEquals(before, m_circuitMapChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnCircuitMapChanged(EventArgs e)
 		{
@@ -165,7 +165,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ColorsChanged
 		{
 			add { m_colorsChanged += value; Subscribe(); }
-			remove { m_colorsChanged -= value; Unsubscribe(); }
+			remove { var before = m_colorsChanged; m_colorsChanged -= value; if (!ReferenceEquals(before, m_colorsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnColorsChanged(EventArgs e)
 		{
@@ -179,7 +179,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler CommonChannelsChanged
 		{
 			add { m_commonChannelsChanged += value; Subscribe(); }
-			remove { m_commonChannelsChanged -= value; Unsubscribe(); }
+			remove { var before = m_commonChannelsChanged; m_commonChannelsChanged -= value; if (!ReferenceEquals(before, m_commonChannelsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnCommonChannelsChanged(EventArgs e)
 		{
@@ -193,7 +193,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DataSelectionNameInitializationChanged
 		{
 			add { m_dataSelectionNameInitializationChanged += value; Subscribe(); }
-			remove { m_dataSelectionNameInitializationChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataSelectionNameInitializationChanged; m_dataSelectionNameInitializationChanged -= value; if (!ReferenceEquals(before, m_dataSelectionNameInitializationChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataSelectionNameInitializationChanged(EventArgs e)
 		{
@@ -207,7 +207,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler FavoritesChanged
 		{
 			add { m_favoritesChanged += value; Subscribe(); }
-			remove { m_favoritesChanged -= value; Unsubscribe(); }
+			remove { var before = m_favoritesChanged; m_favoritesChanged -= value; if (!ReferenceEquals(before, m_favoritesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnFavoritesChanged(EventArgs e)
 		{
@@ -221,7 +221,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler GroupFactoryChanged
 		{
 			add { m_groupFactoryChanged += value; Subscribe(); }
-			remove { m_groupFactoryChanged -= value; Unsubscribe(); }
+			remove { var before = m_groupFactoryChanged; m_groupFactoryChanged -= value; if (!ReferenceEquals(before, m_groupFactoryChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnGroupFactoryChanged(EventArgs e)
 		{
@@ -235,7 +235,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler IsRealTimeDataLicensedChanged
 		{
 			add { m_isRealTimeDataLicensedChanged += value; Subscribe(); }
-			remove { m_isRealTimeDataLicensedChanged -= value; Unsubscribe(); }
+			remove { var before = m_isRealTimeDataLicensedChanged; m_isRealTimeDataLicensedChanged -= value; if (!ReferenceEquals(before, m_isRealTimeDataLicensedChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnIsRealTimeDataLicensedChanged(EventArgs e)
 		{
@@ -249,7 +249,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler LicensedFeaturesChanged
 		{
 			add { m_licensedFeaturesChanged += value; Subscribe(); }
-			remove { m_licensedFeaturesChanged -= value; Unsubscribe(); }
+			remove { var before = m_licensedFeaturesChanged; m_licensedFeaturesChanged -= value; if (!ReferenceEquals(before, m_licensedFeaturesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnLicensedFeaturesChanged(EventArgs e)
 		{
@@ -263,7 +263,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler LicensingStateChanged
 		{
 			add { m_licensingStateChanged += value; Subscribe(); }
-			remove { m_licensingStateChanged -= value; Unsubscribe(); }
+			remove { var before = m_licensingStateChanged; m_licensingStateChanged -= value; if (!ReferenceEquals(before, m_licensingStateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnLicensingStateChanged(EventArgs e)
 		{
@@ -277,7 +277,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler OutingSortFieldChanged
 		{
 			add { m_outingSortFieldChanged += value; Subscribe(); }
-			remove { m_outingSortFieldChanged -= value; Unsubscribe(); }
+			remove { var before = m_outingSortFieldChanged; m_outingSortFieldChanged -= value; if (!ReferenceEquals(before, m_outingSortFieldChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnOutingSortFieldChanged(EventArgs e)
 		{
@@ -291,7 +291,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler OutingSortOrderChanged
 		{
 			add { m_outingSortOrderChanged += value; Subscribe(); }
-			remove { m_outingSortOrderChanged -= value; Unsubscribe(); }
+			remove { var before = m_outingSortOrderChanged; m_outingSortOrderChanged -= value; if (!ReferenceEquals(before, m_outingSortOrderChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnOutingSortOrderChanged(EventArgs e)
 		{
@@ -305,7 +305,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler PerformanceFormatChanged
 		{
 			add { m_performanceFormatChanged += value; Subscribe(); }
-			remove { m_performanceFormatChanged -= value; Unsubscribe(); }
+			remove { var before = m_performanceFormatChanged; m_performanceFormatChanged -= value; if (!ReferenceEquals(before, m_performanceFormatChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnPerformanceFormatChanged(EventArgs e)
 		{
@@ -319,7 +319,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler PrioritiesChanged
 		{
 			add { m_prioritiesChanged += value; Subscribe(); }
-			remove { m_prioritiesChanged -= value; Unsubscribe(); }
+			remove { var before = m_prioritiesChanged; m_prioritiesChanged -= value; if (!ReferenceEquals(before, m_prioritiesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnPrioritiesChanged(EventArgs e)
 		{
@@ -333,7 +333,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ProductKeyChanged
 		{
 			add { m_productKeyChanged += value; Subscribe(); }
-			remove { m_productKeyChanged -= value; Unsubscribe(); }
+			remove { var before = m_productKeyChanged; m_productKeyChanged -= value; if (!ReferenceEquals(before, m_productKeyChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnProductKeyChanged(EventArgs e)
 		{
@@ -347,7 +347,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ProductNameChanged
 		{
 			add { m_productNameChanged += value; Subscribe(); }
-			remove { m_productNameChanged -= value; Unsubscribe(); }
+			remove { var before = m_productNameChanged; m_productNameChanged -= value; if (!ReferenceEquals(before, m_productNameChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnProductNameChanged(EventArgs e)
 		{
@@ -361,7 +361,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler RealTimeSettingsChanged
 		{
 			add { m_realTimeSettingsChanged += value; Subscribe(); }
-			remove { m_realTimeSettingsChanged -= value; Unsubscribe(); }
+			remove { var before = m_realTimeSettingsChanged; m_realTimeSettingsChanged -= value; if (!ReferenceEquals(before, m_realTimeSettingsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnRealTimeSettingsChanged(EventArgs e)
 		{
@@ -375,7 +375,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SlowLapAverageSpeedChanged
 		{
 			add { m_slowLapAverageSpeedChanged += value; Subscribe(); }
-			remove { m_slowLapAverageSpeedChanged -= value; Unsubscribe(); }
+			remove { var before = m_slowLapAverageSpeedChanged; m_slowLapAverageSpeedChanged -= value; if (!ReferenceEquals(before, m_slowLapAverageSpeedChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSlowLapAverageSpeedChanged(EventArgs e)
 		{
@@ -389,7 +389,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SlowLapFilterEnabledChanged
 		{
 			add { m_slowLapFilterEnabledChanged += value; Subscribe(); }
-			remove { m_slowLapFilterEnabledChanged -= value; Unsubscribe(); }
+			remove { var before = m_slowLapFilterEnabledChanged; m_slowLapFilterEnabledChanged -= value; if (!ReferenceEquals(before, m_slowLapFilterEnabledChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSlowLapFilterEnabledChanged(EventArgs e)
 		{
@@ -403,7 +403,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SlowLapMaximumTimeChanged
 		{
 			add { m_slowLapMaximumTimeChanged += value; Subscribe(); }
-			remove { m_slowLapMaximumTimeChanged -= value; Unsubscribe(); }
+			remove { var before = m_slowLapMaximumTimeChanged; m_slowLapMaximumTimeChanged -= value; if (!ReferenceEquals(before, m_slowLapMaximumTimeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSlowLapMaximumTimeChanged(EventArgs e)
 		{
@@ -417,7 +417,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SlowLapModeChanged
 		{
 			add { m_slowLapModeChanged += value; Subscribe(); }
-			remove { m_slowLapModeChanged -= value; Unsubscribe(); }
+			remove { var before = m_slowLapModeChanged; m_slowLapModeChanged -= value; if (!ReferenceEquals(before, m_slowLapModeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSlowLapModeChanged(EventArgs e)
 		{
@@ -431,7 +431,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SlowLapSpeedProportionChanged
 		{
 			add { m_slowLapSpeedProportionChanged += value; Subscribe(); }
-			remove { m_slowLapSpeedProportionChanged -= value; Unsubscribe(); }
+			remove { var before = m_slowLapSpeedProportionChanged; m_slowLapSpeedProportionChanged -= value; if (!ReferenceEquals(before, m_slowLapSpeedProportionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSlowLapSpeedProportionChanged(EventArgs e)
 		{
@@ -445,7 +445,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SlowLapTimeProportionChanged
 		{
 			add { m_slowLapTimeProportionChanged += value; Subscribe(); }
-			remove { m_slowLapTimeProportionChanged -= value; Unsubscribe(); }
+			remove { var before = m_slowLapTimeProportionChanged; m_slowLapTimeProportionChanged -= value; if (!ReferenceEquals(before, m_slowLapTimeProportionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSlowLapTimeProportionChanged(EventArgs e)
 		{
@@ -459,7 +459,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SpeedPrecisionChanged
 		{
 			add { m_speedPrecisionChanged += value; Subscribe(); }
-			remove { m_speedPrecisionChanged -= value; Unsubscribe(); }
+			remove { var before = m_speedPrecisionChanged; m_speedPrecisionChanged -= value; if (!ReferenceEquals(before, m_speedPrecisionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSpeedPrecisionChanged(EventArgs e)
 		{
@@ -473,7 +473,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SpeedUnitChanged
 		{
 			add { m_speedUnitChanged += value; Subscribe(); }
-			remove { m_speedUnitChanged -= value; Unsubscribe(); }
+			remove { var before = m_speedUnitChanged; m_speedUnitChanged -= value; if (!ReferenceEquals(before, m_speedUnitChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSpeedUnitChanged(EventArgs e)
 		{
@@ -487,7 +487,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler StatusMessageChanged
 		{
 			add { m_statusMessageChanged += value; Subscribe(); }
-			remove { m_statusMessageChanged -= value; Unsubscribe(); }
+			remove { var before = m_statusMessageChanged; m_statusMessageChanged -= value; if (!ReferenceEquals(before, m_statusMessageChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStatusMessageChanged(EventArgs e)
 		{
@@ -501,7 +501,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler TimeFormatChanged
 		{
 			add { m_timeFormatChanged += value; Subscribe(); }
-			remove { m_timeFormatChanged -= value; Unsubscribe(); }
+			remove { var before = m_timeFormatChanged; m_timeFormatChanged -= value; if (!ReferenceEquals(before, m_timeFormatChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnTimeFormatChanged(EventArgs e)
 		{
@@ -515,7 +515,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler TimePrecisionChanged
 		{
 			add { m_timePrecisionChanged += value; Subscribe(); }
-			remove { m_timePrecisionChanged -= value; Unsubscribe(); }
+			remove { var before = m_timePrecisionChanged; m_timePrecisionChanged -= value; if (!ReferenceEquals(before, m_timePrecisionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnTimePrecisionChanged(EventArgs e)
 		{
@@ -529,7 +529,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler UseDataSelectionNameInCaptionChanged
 		{
 			add { m_useDataSelectionNameInCaptionChanged += value; Subscribe(); }
-			remove { m_useDataSelectionNameInCaptionChanged -= value; Unsubscribe(); }
+			remove { var before = m_useDataSelectionNameInCaptionChanged; m_useDataSelectionNameInCaptionChanged -= value; if (!ReferenceEquals(before, m_useDataSelectionNameInCaptionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnUseDataSelectionNameInCaptionChanged(EventArgs e)
 		{
@@ -549,7 +549,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -614,7 +614,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

@@ -103,7 +103,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -117,7 +117,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler CaptionChanged
 		{
 			add { m_captionChanged += value; Subscribe(); }
-			remove { m_captionChanged -= value; Unsubscribe(); }
+			remove { var before = m_captionChanged; m_captionChanged -= value; if (!ReferenceEquals(before, m_captionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnCaptionChanged(EventArgs e)
 		{
@@ -131,7 +131,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ColorChanged
 		{
 			add { m_colorChanged += value; Subscribe(); }
-			remove { m_colorChanged -= value; Unsubscribe(); }
+			remove { var before = m_colorChanged; m_colorChanged -= value; if (!ReferenceEquals(before, m_colorChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnColorChanged(EventArgs e)
 		{
@@ -145,7 +145,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler HiddenChanged
 		{
 			add { m_hiddenChanged += value; Subscribe(); }
-			remove { m_hiddenChanged -= value; Unsubscribe(); }
+			remove { var before = m_hiddenChanged; m_hiddenChanged -= value; if (!ReferenceEquals(before, m_hiddenChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnHiddenChanged(EventArgs e)
 		{
@@ -159,7 +159,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler NameChanged
 		{
 			add { m_nameChanged += value; Subscribe(); }
-			remove { m_nameChanged -= value; Unsubscribe(); }
+			remove { var before = m_nameChanged; m_nameChanged -= value; if (!ReferenceEquals(before, m_nameChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnNameChanged(EventArgs e)
 		{
@@ -173,7 +173,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler NavigatorChanged
 		{
 			add { m_navigatorChanged += value; Subscribe(); }
-			remove { m_navigatorChanged -= value; Unsubscribe(); }
+			remove { var before = m_navigatorChanged; m_navigatorChanged -= value; if (!ReferenceEquals(before, m_navigatorChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnNavigatorChanged(EventArgs e)
 		{
@@ -187,7 +187,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler OutingChanged
 		{
 			add { m_outingChanged += value; Subscribe(); }
-			remove { m_outingChanged -= value; Unsubscribe(); }
+			remove { var before = m_outingChanged; m_outingChanged -= value; if (!ReferenceEquals(before, m_outingChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnOutingChanged(EventArgs e)
 		{
@@ -201,7 +201,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler OutingTypeChanged
 		{
 			add { m_outingTypeChanged += value; Subscribe(); }
-			remove { m_outingTypeChanged -= value; Unsubscribe(); }
+			remove { var before = m_outingTypeChanged; m_outingTypeChanged -= value; if (!ReferenceEquals(before, m_outingTypeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnOutingTypeChanged(EventArgs e)
 		{
@@ -215,7 +215,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler TimesChanged
 		{
 			add { m_timesChanged += value; Subscribe(); }
-			remove { m_timesChanged -= value; Unsubscribe(); }
+			remove { var before = m_timesChanged; m_timesChanged -= value; if (!ReferenceEquals(before, m_timesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnTimesChanged(EventArgs e)
 		{
@@ -229,7 +229,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler TimeRegionsChanged
 		{
 			add { m_timeRegionsChanged += value; Subscribe(); }
-			remove { m_timeRegionsChanged -= value; Unsubscribe(); }
+			remove { var before = m_timeRegionsChanged; m_timeRegionsChanged -= value; if (!ReferenceEquals(before, m_timeRegionsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnTimeRegionsChanged(EventArgs e)
 		{
@@ -243,7 +243,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ShowHiddenRegionsChanged
 		{
 			add { m_showHiddenRegionsChanged += value; Subscribe(); }
-			remove { m_showHiddenRegionsChanged -= value; Unsubscribe(); }
+			remove { var before = m_showHiddenRegionsChanged; m_showHiddenRegionsChanged -= value; if (!ReferenceEquals(before, m_showHiddenRegionsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnShowHiddenRegionsChanged(EventArgs e)
 		{
@@ -257,7 +257,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler EnableRealTimePopUpAlarmsChanged
 		{
 			add { m_enableRealTimePopUpAlarmsChanged += value; Subscribe(); }
-			remove { m_enableRealTimePopUpAlarmsChanged -= value; Unsubscribe(); }
+			remove { var before = m_enableRealTimePopUpAlarmsChanged; m_enableRealTimePopUpAlarmsChanged -= value; if (!ReferenceEquals(before, m_enableRealTimePopUpAlarmsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnEnableRealTimePopUpAlarmsChanged(EventArgs e)
 		{
@@ -271,7 +271,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DataChanged
 		{
 			add { m_dataChanged += value; Subscribe(); }
-			remove { m_dataChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataChanged; m_dataChanged -= value; if (!ReferenceEquals(before, m_dataChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataChanged(EventArgs e)
 		{
@@ -285,7 +285,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ChannelsChanged
 		{
 			add { m_channelsChanged += value; Subscribe(); }
-			remove { m_channelsChanged -= value; Unsubscribe(); }
+			remove { var before = m_channelsChanged; m_channelsChanged -= value; if (!ReferenceEquals(before, m_channelsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnChannelsChanged(EventArgs e)
 		{
@@ -299,7 +299,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> ChannelsAdded
 		{
 			add { m_channelsAdded += value; Subscribe(); }
-			remove { m_channelsAdded -= value; Unsubscribe(); }
+			remove { var before = m_channelsAdded; m_channelsAdded -= value; if (!ReferenceEquals(before, m_channelsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnChannelsAdded(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -313,7 +313,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> ChannelsRemoved
 		{
 			add { m_channelsRemoved += value; Subscribe(); }
-			remove { m_channelsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_channelsRemoved; m_channelsRemoved -= value; if (!ReferenceEquals(before, m_channelsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnChannelsRemoved(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -327,7 +327,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> ChannelIconsChanged
 		{
 			add { m_channelIconsChanged += value; Subscribe(); }
-			remove { m_channelIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_channelIconsChanged; m_channelIconsChanged -= value; if (!ReferenceEquals(before, m_channelIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnChannelIconsChanged(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -341,7 +341,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> ChannelsStatusChanged
 		{
 			add { m_channelsStatusChanged += value; Subscribe(); }
-			remove { m_channelsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_channelsStatusChanged; m_channelsStatusChanged -= value; if (!ReferenceEquals(before, m_channelsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnChannelsStatusChanged(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -355,7 +355,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler MetricsChanged
 		{
 			add { m_metricsChanged += value; Subscribe(); }
-			remove { m_metricsChanged -= value; Unsubscribe(); }
+			remove { var before = m_metricsChanged; m_metricsChanged -= value; if (!ReferenceEquals(before, m_metricsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMetricsChanged(EventArgs e)
 		{
@@ -369,7 +369,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> MetricsAdded
 		{
 			add { m_metricsAdded += value; Subscribe(); }
-			remove { m_metricsAdded -= value; Unsubscribe(); }
+			remove { var before = m_metricsAdded; m_metricsAdded -= value; if (!ReferenceEquals(before, m_metricsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnMetricsAdded(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -383,7 +383,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> MetricsRemoved
 		{
 			add { m_metricsRemoved += value; Subscribe(); }
-			remove { m_metricsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_metricsRemoved; m_metricsRemoved -= value; if (!ReferenceEquals(before, m_metricsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnMetricsRemoved(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -397,7 +397,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> MetricIconsChanged
 		{
 			add { m_metricIconsChanged += value; Subscribe(); }
-			remove { m_metricIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_metricIconsChanged; m_metricIconsChanged -= value; if (!ReferenceEquals(before, m_metricIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMetricIconsChanged(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -411,7 +411,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<QuantifiedName>> MetricsStatusChanged
 		{
 			add { m_metricsStatusChanged += value; Subscribe(); }
-			remove { m_metricsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_metricsStatusChanged; m_metricsStatusChanged -= value; if (!ReferenceEquals(before, m_metricsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMetricsStatusChanged(NamesChangedEventArgs<QuantifiedName> e)
 		{
@@ -425,7 +425,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler EventsChanged
 		{
 			add { m_eventsChanged += value; Subscribe(); }
-			remove { m_eventsChanged -= value; Unsubscribe(); }
+			remove { var before = m_eventsChanged; m_eventsChanged -= value; if (!ReferenceEquals(before, m_eventsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnEventsChanged(EventArgs e)
 		{
@@ -439,7 +439,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> EventsAdded
 		{
 			add { m_eventsAdded += value; Subscribe(); }
-			remove { m_eventsAdded -= value; Unsubscribe(); }
+			remove { var before = m_eventsAdded; m_eventsAdded -= value; if (!ReferenceEquals(before, m_eventsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnEventsAdded(NamesChangedEventArgs<string> e)
 		{
@@ -453,7 +453,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> EventsRemoved
 		{
 			add { m_eventsRemoved += value; Subscribe(); }
-			remove { m_eventsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_eventsRemoved; m_eventsRemoved -= value; if (!ReferenceEquals(before, m_eventsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnEventsRemoved(NamesChangedEventArgs<string> e)
 		{
@@ -467,7 +467,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> EventIconsChanged
 		{
 			add { m_eventIconsChanged += value; Subscribe(); }
-			remove { m_eventIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_eventIconsChanged; m_eventIconsChanged -= value; if (!ReferenceEquals(before, m_eventIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnEventIconsChanged(NamesChangedEventArgs<string> e)
 		{
@@ -481,7 +481,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> EventsStatusChanged
 		{
 			add { m_eventsStatusChanged += value; Subscribe(); }
-			remove { m_eventsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_eventsStatusChanged; m_eventsStatusChanged -= value; if (!ReferenceEquals(before, m_eventsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnEventsStatusChanged(NamesChangedEventArgs<string> e)
 		{
@@ -495,7 +495,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ConstantsChanged
 		{
 			add { m_constantsChanged += value; Subscribe(); }
-			remove { m_constantsChanged -= value; Unsubscribe(); }
+			remove { var before = m_constantsChanged; m_constantsChanged -= value; if (!ReferenceEquals(before, m_constantsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantsChanged(EventArgs e)
 		{
@@ -509,7 +509,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantsAdded
 		{
 			add { m_constantsAdded += value; Subscribe(); }
-			remove { m_constantsAdded -= value; Unsubscribe(); }
+			remove { var before = m_constantsAdded; m_constantsAdded -= value; if (!ReferenceEquals(before, m_constantsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantsAdded(NamesChangedEventArgs<string> e)
 		{
@@ -523,7 +523,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantsRemoved
 		{
 			add { m_constantsRemoved += value; Subscribe(); }
-			remove { m_constantsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_constantsRemoved; m_constantsRemoved -= value; if (!ReferenceEquals(before, m_constantsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantsRemoved(NamesChangedEventArgs<string> e)
 		{
@@ -537,7 +537,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantIconsChanged
 		{
 			add { m_constantIconsChanged += value; Subscribe(); }
-			remove { m_constantIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_constantIconsChanged; m_constantIconsChanged -= value; if (!ReferenceEquals(before, m_constantIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantIconsChanged(NamesChangedEventArgs<string> e)
 		{
@@ -551,7 +551,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantsStatusChanged
 		{
 			add { m_constantsStatusChanged += value; Subscribe(); }
-			remove { m_constantsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_constantsStatusChanged; m_constantsStatusChanged -= value; if (!ReferenceEquals(before, m_constantsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantsStatusChanged(NamesChangedEventArgs<string> e)
 		{
@@ -565,7 +565,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler BlobsChanged
 		{
 			add { m_blobsChanged += value; Subscribe(); }
-			remove { m_blobsChanged -= value; Unsubscribe(); }
+			remove { var before = m_blobsChanged; m_blobsChanged -= value; if (!ReferenceEquals(before, m_blobsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobsChanged(EventArgs e)
 		{
@@ -579,7 +579,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobsAdded
 		{
 			add { m_blobsAdded += value; Subscribe(); }
-			remove { m_blobsAdded -= value; Unsubscribe(); }
+			remove { var before = m_blobsAdded; m_blobsAdded -= value; if (!ReferenceEquals(before, m_blobsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobsAdded(NamesChangedEventArgs<string> e)
 		{
@@ -593,7 +593,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobsRemoved
 		{
 			add { m_blobsRemoved += value; Subscribe(); }
-			remove { m_blobsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_blobsRemoved; m_blobsRemoved -= value; if (!ReferenceEquals(before, m_blobsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobsRemoved(NamesChangedEventArgs<string> e)
 		{
@@ -607,7 +607,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobIconsChanged
 		{
 			add { m_blobIconsChanged += value; Subscribe(); }
-			remove { m_blobIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_blobIconsChanged; m_blobIconsChanged -= value; if (!ReferenceEquals(before, m_blobIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobIconsChanged(NamesChangedEventArgs<string> e)
 		{
@@ -621,7 +621,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobsStatusChanged
 		{
 			add { m_blobsStatusChanged += value; Subscribe(); }
-			remove { m_blobsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_blobsStatusChanged; m_blobsStatusChanged -= value; if (!ReferenceEquals(before, m_blobsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobsStatusChanged(NamesChangedEventArgs<string> e)
 		{
@@ -635,7 +635,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler MediaChannelsChanged
 		{
 			add { m_mediaChannelsChanged += value; Subscribe(); }
-			remove { m_mediaChannelsChanged -= value; Unsubscribe(); }
+			remove { var before = m_mediaChannelsChanged; m_mediaChannelsChanged -= value; if (!ReferenceEquals(before, m_mediaChannelsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMediaChannelsChanged(EventArgs e)
 		{
@@ -649,7 +649,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> MediaChannelsAdded
 		{
 			add { m_mediaChannelsAdded += value; Subscribe(); }
-			remove { m_mediaChannelsAdded -= value; Unsubscribe(); }
+			remove { var before = m_mediaChannelsAdded; m_mediaChannelsAdded -= value; if (!ReferenceEquals(before, m_mediaChannelsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnMediaChannelsAdded(NamesChangedEventArgs<string> e)
 		{
@@ -663,7 +663,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> MediaChannelsRemoved
 		{
 			add { m_mediaChannelsRemoved += value; Subscribe(); }
-			remove { m_mediaChannelsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_mediaChannelsRemoved; m_mediaChannelsRemoved -= value; if (!ReferenceEquals(before, m_mediaChannelsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnMediaChannelsRemoved(NamesChangedEventArgs<string> e)
 		{
@@ -677,7 +677,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> MediaChannelIconsChanged
 		{
 			add { m_mediaChannelIconsChanged += value; Subscribe(); }
-			remove { m_mediaChannelIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_mediaChannelIconsChanged; m_mediaChannelIconsChanged -= value; if (!ReferenceEquals(before, m_mediaChannelIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMediaChannelIconsChanged(NamesChangedEventArgs<string> e)
 		{
@@ -691,7 +691,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> MediaChannelsStatusChanged
 		{
 			add { m_mediaChannelsStatusChanged += value; Subscribe(); }
-			remove { m_mediaChannelsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_mediaChannelsStatusChanged; m_mediaChannelsStatusChanged -= value; if (!ReferenceEquals(before, m_mediaChannelsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMediaChannelsStatusChanged(NamesChangedEventArgs<string> e)
 		{
@@ -787,7 +787,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

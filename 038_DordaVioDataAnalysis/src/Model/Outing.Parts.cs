@@ -60,7 +60,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler MarkersChanged
 		{
 			add { m_markersChanged += value; Subscribe(); }
-			remove { m_markersChanged -= value; Unsubscribe(); }
+			remove { var before = m_markersChanged; m_markersChanged -= value; if (!ReferenceEquals(before, m_markersChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMarkersChanged()
 		{
@@ -75,7 +75,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<TimesChangedEventArgs> OutingTimesChanged
 		{
 			add { m_outingTimesChanged += value; Subscribe(); }
-			remove { m_outingTimesChanged -= value; Unsubscribe(); }
+			remove { var before = m_outingTimesChanged; m_outingTimesChanged -= value; if (!ReferenceEquals(before, m_outingTimesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnOutingTimesChanged(TimesChangedEventArgs e)
 		{
@@ -89,7 +89,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<TimesChangedEventArgs> ChannelDataTimesChanged
 		{
 			add { m_channelDataTimesChanged += value; Subscribe(); }
-			remove { m_channelDataTimesChanged -= value; Unsubscribe(); }
+			remove { var before = m_channelDataTimesChanged; m_channelDataTimesChanged -= value; if (!ReferenceEquals(before, m_channelDataTimesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnChannelDataTimesChanged(TimesChangedEventArgs e)
 		{
@@ -103,7 +103,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -123,7 +123,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -194,7 +194,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DefinitionsChanged
 		{
 			add { m_definitionsChanged += value; Subscribe(); }
-			remove { m_definitionsChanged -= value; Unsubscribe(); }
+			remove { var before = m_definitionsChanged; m_definitionsChanged -= value; if (!ReferenceEquals(before, m_definitionsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDefinitionsChanged(EventArgs e)
 		{
@@ -208,7 +208,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler InformationChanged
 		{
 			add { m_informationChanged += value; Subscribe(); }
-			remove { m_informationChanged -= value; Unsubscribe(); }
+			remove { var before = m_informationChanged; m_informationChanged -= value; if (!ReferenceEquals(before, m_informationChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnInformationChanged(EventArgs e)
 		{
@@ -222,7 +222,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<StatusChannelCreatedEventArgs> Created
 		{
 			add { m_created += value; Subscribe(); }
-			remove { m_created -= value; Unsubscribe(); }
+			remove { var before = m_created; m_created -= value; if (!ReferenceEquals(before, m_created)) Unsubscribe(); }
 		}
 		protected virtual void OnCreated(StatusChannelCreatedEventArgs e)
 		{
@@ -236,7 +236,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -256,7 +256,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -304,7 +304,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -342,7 +342,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler EnabledChanged
 		{
 			add { m_enabledChanged += value; Subscribe(); }
-			remove { m_enabledChanged -= value; Unsubscribe(); }
+			remove { var before = m_enabledChanged; m_enabledChanged -= value; if (!ReferenceEquals(before, m_enabledChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnEnabledChanged(EventArgs e)
 		{
@@ -356,7 +356,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler RateChanged
 		{
 			add { m_rateChanged += value; Subscribe(); }
-			remove { m_rateChanged -= value; Unsubscribe(); }
+			remove { var before = m_rateChanged; m_rateChanged -= value; if (!ReferenceEquals(before, m_rateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnRateChanged(EventArgs e)
 		{
@@ -370,7 +370,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler StateChanged
 		{
 			add { m_stateChanged += value; Subscribe(); }
-			remove { m_stateChanged -= value; Unsubscribe(); }
+			remove { var before = m_stateChanged; m_stateChanged -= value; if (!ReferenceEquals(before, m_stateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStateChanged(EventArgs e)
 		{
@@ -384,7 +384,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SupportedRatesChanged
 		{
 			add { m_supportedRatesChanged += value; Subscribe(); }
-			remove { m_supportedRatesChanged -= value; Unsubscribe(); }
+			remove { var before = m_supportedRatesChanged; m_supportedRatesChanged -= value; if (!ReferenceEquals(before, m_supportedRatesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSupportedRatesChanged(EventArgs e)
 		{
@@ -398,7 +398,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler TimeRangeChanged
 		{
 			add { m_timeRangeChanged += value; Subscribe(); }
-			remove { m_timeRangeChanged -= value; Unsubscribe(); }
+			remove { var before = m_timeRangeChanged; m_timeRangeChanged -= value; if (!ReferenceEquals(before, m_timeRangeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnTimeRangeChanged(EventArgs e)
 		{
@@ -418,7 +418,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -464,7 +464,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler CanZoomChanged
 		{
 			add { m_canZoomChanged += value; Subscribe(); }
-			remove { m_canZoomChanged -= value; Unsubscribe(); }
+			remove { var before = m_canZoomChanged; m_canZoomChanged -= value; if (!ReferenceEquals(before, m_canZoomChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnCanZoomChanged(EventArgs e)
 		{
@@ -478,7 +478,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler IsCursorLockedChanged
 		{
 			add { m_isCursorLockedChanged += value; Subscribe(); }
-			remove { m_isCursorLockedChanged -= value; Unsubscribe(); }
+			remove { var before = m_isCursorLockedChanged; m_isCursorLockedChanged -= value; if (!ReferenceEquals(before, m_isCursorLockedChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnIsCursorLockedChanged(EventArgs e)
 		{
@@ -492,7 +492,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler IsZoomedChanged
 		{
 			add { m_isZoomedChanged += value; Subscribe(); }
-			remove { m_isZoomedChanged -= value; Unsubscribe(); }
+			remove { var before = m_isZoomedChanged; m_isZoomedChanged -= value; if (!ReferenceEquals(before, m_isZoomedChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnIsZoomedChanged(EventArgs e)
 		{
@@ -506,7 +506,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomChanged
 		{
 			add { m_zoomChanged += value; Subscribe(); }
-			remove { m_zoomChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomChanged; m_zoomChanged -= value; if (!ReferenceEquals(before, m_zoomChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomChanged(EventArgs e)
 		{
@@ -520,7 +520,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomDurationChanged
 		{
 			add { m_zoomDurationChanged += value; Subscribe(); }
-			remove { m_zoomDurationChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomDurationChanged; m_zoomDurationChanged -= value; if (!ReferenceEquals(before, m_zoomDurationChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomDurationChanged(EventArgs e)
 		{
@@ -534,7 +534,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomEndDistanceChanged
 		{
 			add { m_zoomEndDistanceChanged += value; Subscribe(); }
-			remove { m_zoomEndDistanceChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomEndDistanceChanged; m_zoomEndDistanceChanged -= value; if (!ReferenceEquals(before, m_zoomEndDistanceChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomEndDistanceChanged(EventArgs e)
 		{
@@ -548,7 +548,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomEndTimeChanged
 		{
 			add { m_zoomEndTimeChanged += value; Subscribe(); }
-			remove { m_zoomEndTimeChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomEndTimeChanged; m_zoomEndTimeChanged -= value; if (!ReferenceEquals(before, m_zoomEndTimeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomEndTimeChanged(EventArgs e)
 		{
@@ -562,7 +562,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomLengthChanged
 		{
 			add { m_zoomLengthChanged += value; Subscribe(); }
-			remove { m_zoomLengthChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomLengthChanged; m_zoomLengthChanged -= value; if (!ReferenceEquals(before, m_zoomLengthChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomLengthChanged(EventArgs e)
 		{
@@ -576,7 +576,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomStartDistanceChanged
 		{
 			add { m_zoomStartDistanceChanged += value; Subscribe(); }
-			remove { m_zoomStartDistanceChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomStartDistanceChanged; m_zoomStartDistanceChanged -= value; if (!ReferenceEquals(before, m_zoomStartDistanceChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomStartDistanceChanged(EventArgs e)
 		{
@@ -590,7 +590,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomStartTimeChanged
 		{
 			add { m_zoomStartTimeChanged += value; Subscribe(); }
-			remove { m_zoomStartTimeChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomStartTimeChanged; m_zoomStartTimeChanged -= value; if (!ReferenceEquals(before, m_zoomStartTimeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomStartTimeChanged(EventArgs e)
 		{
@@ -604,7 +604,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ZoomTypeChanged
 		{
 			add { m_zoomTypeChanged += value; Subscribe(); }
-			remove { m_zoomTypeChanged -= value; Unsubscribe(); }
+			remove { var before = m_zoomTypeChanged; m_zoomTypeChanged -= value; if (!ReferenceEquals(before, m_zoomTypeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnZoomTypeChanged(EventArgs e)
 		{
@@ -624,7 +624,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -655,7 +655,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -688,7 +688,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -730,7 +730,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -797,7 +797,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Added
 		{
 			add { m_added += value; Subscribe(); }
-			remove { m_added -= value; Unsubscribe(); }
+			remove { var before = m_added; m_added -= value; if (!ReferenceEquals(before, m_added)) Unsubscribe(); }
 		}
 		protected virtual void OnAdded(EventArgs e)
 		{
@@ -811,7 +811,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Removed
 		{
 			add { m_removed += value; Subscribe(); }
-			remove { m_removed -= value; Unsubscribe(); }
+			remove { var before = m_removed; m_removed -= value; if (!ReferenceEquals(before, m_removed)) Unsubscribe(); }
 		}
 		protected virtual void OnRemoved(EventArgs e)
 		{
@@ -825,7 +825,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Changed
 		{
 			add { m_changed += value; Subscribe(); }
-			remove { m_changed -= value; Unsubscribe(); }
+			remove { var before = m_changed; m_changed -= value; if (!ReferenceEquals(before, m_changed)) Unsubscribe(); }
 		}
 		protected virtual void OnChanged(EventArgs e)
 		{
@@ -839,7 +839,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Renamed
 		{
 			add { m_renamed += value; Subscribe(); }
-			remove { m_renamed -= value; Unsubscribe(); }
+			remove { var before = m_renamed; m_renamed -= value; if (!ReferenceEquals(before, m_renamed)) Unsubscribe(); }
 		}
 		protected virtual void OnRenamed(EventArgs e)
 		{
@@ -859,7 +859,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -884,7 +884,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Added
 		{
 			add { m_added += value; Subscribe(); }
-			remove { m_added -= value; Unsubscribe(); }
+			remove { var before = m_added; m_added -= value; if (!ReferenceEquals(before, m_added)) Unsubscribe(); }
 		}
 		protected virtual void OnAdded(EventArgs e)
 		{
@@ -898,7 +898,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Removed
 		{
 			add { m_removed += value; Subscribe(); }
-			remove { m_removed -= value; Unsubscribe(); }
+			remove { var before = m_removed; m_removed -= value; if (!ReferenceEquals(before, m_removed)) Unsubscribe(); }
 		}
 		protected virtual void OnRemoved(EventArgs e)
 		{
@@ -912,7 +912,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Changed
 		{
 			add { m_changed += value; Subscribe(); }
-			remove { m_changed -= value; Unsubscribe(); }
+			remove { var before = m_changed; m_changed -= value; if (!ReferenceEquals(before, m_changed)) Unsubscribe(); }
 		}
 		protected virtual void OnChanged(EventArgs e)
 		{
@@ -932,7 +932,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -960,7 +960,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<QuantityToColorMappingChangedEventArgs> MappingChanged
 		{
 			add { m_mappingChanged += value; Subscribe(); }
-			remove { m_mappingChanged -= value; Unsubscribe(); }
+			remove { var before = m_mappingChanged; m_mappingChanged -= value; if (!ReferenceEquals(before, m_mappingChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnMappingChanged(QuantityToColorMappingChangedEventArgs e)
 		{
@@ -974,7 +974,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -994,7 +994,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -1038,7 +1038,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -1096,7 +1096,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler StateChanged
 		{
 			add { m_stateChanged += value; Subscribe(); }
-			remove { m_stateChanged -= value; Unsubscribe(); }
+			remove { var before = m_stateChanged; m_stateChanged -= value; if (!ReferenceEquals(before, m_stateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStateChanged(EventArgs e)
 		{
@@ -1110,7 +1110,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler RealtimeChanged
 		{
 			add { m_realtimeChanged += value; Subscribe(); }
-			remove { m_realtimeChanged -= value; Unsubscribe(); }
+			remove { var before = m_realtimeChanged; m_realtimeChanged -= value; if (!ReferenceEquals(before, m_realtimeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnRealtimeChanged(EventArgs e)
 		{
@@ -1124,7 +1124,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler LicensedFeaturesChanged
 		{
 			add { m_licensedFeaturesChanged += value; Subscribe(); }
-			remove { m_licensedFeaturesChanged -= value; Unsubscribe(); }
+			remove { var before = m_licensedFeaturesChanged; m_licensedFeaturesChanged -= value; if (!ReferenceEquals(before, m_licensedFeaturesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnLicensedFeaturesChanged(EventArgs e)
 		{
@@ -1138,7 +1138,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ServersChanged
 		{
 			add { m_serversChanged += value; Subscribe(); }
-			remove { m_serversChanged -= value; Unsubscribe(); }
+			remove { var before = m_serversChanged; m_serversChanged -= value; if (!ReferenceEquals(before, m_serversChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnServersChanged(EventArgs e)
 		{
@@ -1152,7 +1152,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ProductKeyChanged
 		{
 			add { m_productKeyChanged += value; Subscribe(); }
-			remove { m_productKeyChanged -= value; Unsubscribe(); }
+			remove { var before = m_productKeyChanged; m_productKeyChanged -= value; if (!ReferenceEquals(before, m_productKeyChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnProductKeyChanged(EventArgs e)
 		{
@@ -1166,7 +1166,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ProductNameChanged
 		{
 			add { m_productNameChanged += value; Subscribe(); }
-			remove { m_productNameChanged -= value; Unsubscribe(); }
+			remove { var before = m_productNameChanged; m_productNameChanged -= value; if (!ReferenceEquals(before, m_productNameChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnProductNameChanged(EventArgs e)
 		{
@@ -1180,7 +1180,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler StatusMessageChanged
 		{
 			add { m_statusMessageChanged += value; Subscribe(); }
-			remove { m_statusMessageChanged -= value; Unsubscribe(); }
+			remove { var before = m_statusMessageChanged; m_statusMessageChanged -= value; if (!ReferenceEquals(before, m_statusMessageChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStatusMessageChanged(EventArgs e)
 		{
@@ -1200,7 +1200,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -1235,7 +1235,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

@@ -41,7 +41,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -55,7 +55,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler InformationChanged
 		{
 			add { m_informationChanged += value; Subscribe(); }
-			remove { m_informationChanged -= value; Unsubscribe(); }
+			remove { var before = m_informationChanged; m_informationChanged -= value; if (!ReferenceEquals(before, m_informationChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnInformationChanged(EventArgs e)
 		{
@@ -69,7 +69,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler StatusChannelDefinitionsChanged
 		{
 			add { m_statusChannelDefinitionsChanged += value; Subscribe(); }
-			remove { m_statusChannelDefinitionsChanged -= value; Unsubscribe(); }
+			remove { var before = m_statusChannelDefinitionsChanged; m_statusChannelDefinitionsChanged -= value; if (!ReferenceEquals(before, m_statusChannelDefinitionsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnStatusChannelDefinitionsChanged(EventArgs e)
 		{
@@ -83,7 +83,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobIconsChanged
 		{
 			add { m_blobIconsChanged += value; Subscribe(); }
-			remove { m_blobIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_blobIconsChanged; m_blobIconsChanged -= value; if (!ReferenceEquals(before, m_blobIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobIconsChanged(NamesChangedEventArgs<string> e)
 		{
@@ -97,7 +97,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantIconsChanged
 		{
 			add { m_constantIconsChanged += value; Subscribe(); }
-			remove { m_constantIconsChanged -= value; Unsubscribe(); }
+			remove { var before = m_constantIconsChanged; m_constantIconsChanged -= value; if (!ReferenceEquals(before, m_constantIconsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantIconsChanged(NamesChangedEventArgs<string> e)
 		{
@@ -111,7 +111,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobsAdded
 		{
 			add { m_blobsAdded += value; Subscribe(); }
-			remove { m_blobsAdded -= value; Unsubscribe(); }
+			remove { var before = m_blobsAdded; m_blobsAdded -= value; if (!ReferenceEquals(before, m_blobsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobsAdded(NamesChangedEventArgs<string> e)
 		{
@@ -125,7 +125,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobsRemoved
 		{
 			add { m_blobsRemoved += value; Subscribe(); }
-			remove { m_blobsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_blobsRemoved; m_blobsRemoved -= value; if (!ReferenceEquals(before, m_blobsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobsRemoved(NamesChangedEventArgs<string> e)
 		{
@@ -139,7 +139,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> BlobsStatusChanged
 		{
 			add { m_blobsStatusChanged += value; Subscribe(); }
-			remove { m_blobsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_blobsStatusChanged; m_blobsStatusChanged -= value; if (!ReferenceEquals(before, m_blobsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnBlobsStatusChanged(NamesChangedEventArgs<string> e)
 		{
@@ -153,7 +153,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantsAdded
 		{
 			add { m_constantsAdded += value; Subscribe(); }
-			remove { m_constantsAdded -= value; Unsubscribe(); }
+			remove { var before = m_constantsAdded; m_constantsAdded -= value; if (!ReferenceEquals(before, m_constantsAdded)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantsAdded(NamesChangedEventArgs<string> e)
 		{
@@ -167,7 +167,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantsRemoved
 		{
 			add { m_constantsRemoved += value; Subscribe(); }
-			remove { m_constantsRemoved -= value; Unsubscribe(); }
+			remove { var before = m_constantsRemoved; m_constantsRemoved -= value; if (!ReferenceEquals(before, m_constantsRemoved)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantsRemoved(NamesChangedEventArgs<string> e)
 		{
@@ -181,7 +181,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler<NamesChangedEventArgs<string>> ConstantsStatusChanged
 		{
 			add { m_constantsStatusChanged += value; Subscribe(); }
-			remove { m_constantsStatusChanged -= value; Unsubscribe(); }
+			remove { var before = m_constantsStatusChanged; m_constantsStatusChanged -= value; if (!ReferenceEquals(before, m_constantsStatusChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnConstantsStatusChanged(NamesChangedEventArgs<string> e)
 		{
@@ -227,7 +227,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -295,7 +295,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -329,7 +329,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler PropertiesChanged
 		{
 			add { m_propertiesChanged += value; Subscribe(); }
-			remove { m_propertiesChanged -= value; Unsubscribe(); }
+			remove { var before = m_propertiesChanged; m_propertiesChanged -= value; if (!ReferenceEquals(before, m_propertiesChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnPropertiesChanged(EventArgs e)
 		{
@@ -343,7 +343,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -363,7 +363,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

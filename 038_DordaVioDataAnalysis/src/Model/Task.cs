@@ -41,7 +41,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -55,7 +55,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ActiveDataSelectionChanged
 		{
 			add { m_activeDataSelectionChanged += value; Subscribe(); }
-			remove { m_activeDataSelectionChanged -= value; Unsubscribe(); }
+			remove { var before = m_activeDataSelectionChanged; m_activeDataSelectionChanged -= value; if (!ReferenceEquals(before, m_activeDataSelectionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnActiveDataSelectionChanged(EventArgs e)
 		{
@@ -69,7 +69,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler AutoMoveChanged
 		{
 			add { m_autoMoveChanged += value; Subscribe(); }
-			remove { m_autoMoveChanged -= value; Unsubscribe(); }
+			remove { var before = m_autoMoveChanged; m_autoMoveChanged -= value; if (!ReferenceEquals(before, m_autoMoveChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnAutoMoveChanged(EventArgs e)
 		{
@@ -83,7 +83,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler AutoUpdateChanged
 		{
 			add { m_autoUpdateChanged += value; Subscribe(); }
-			remove { m_autoUpdateChanged -= value; Unsubscribe(); }
+			remove { var before = m_autoUpdateChanged; m_autoUpdateChanged -= value; if (!ReferenceEquals(before, m_autoUpdateChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnAutoUpdateChanged(EventArgs e)
 		{
@@ -97,7 +97,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler AutoUpdateDone
 		{
 			add { m_autoUpdateDone += value; Subscribe(); }
-			remove { m_autoUpdateDone -= value; Unsubscribe(); }
+			remove { var before = m_autoUpdateDone; m_autoUpdateDone -= value; if (!ReferenceEquals(before, m_autoUpdateDone)) Unsubscribe(); }
 		}
 		protected virtual void OnAutoUpdateDone(EventArgs e)
 		{
@@ -111,7 +111,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ColorChanged
 		{
 			add { m_colorChanged += value; Subscribe(); }
-			remove { m_colorChanged -= value; Unsubscribe(); }
+			remove { var before = m_colorChanged; m_colorChanged -= value; if (!ReferenceEquals(before, m_colorChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnColorChanged(EventArgs e)
 		{
@@ -125,7 +125,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler CursorTimeChanged
 		{
 			add { m_cursorTimeChanged += value; Subscribe(); }
-			remove { m_cursorTimeChanged -= value; Unsubscribe(); }
+			remove { var before = m_cursorTimeChanged; m_cursorTimeChanged -= value; if (!ReferenceEquals(before, m_cursorTimeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnCursorTimeChanged(EventArgs e)
 		{
@@ -139,7 +139,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DataSelectionsChanged
 		{
 			add { m_dataSelectionsChanged += value; Subscribe(); }
-			remove { m_dataSelectionsChanged -= value; Unsubscribe(); }
+			remove { var before = m_dataSelectionsChanged; m_dataSelectionsChanged -= value; if (!ReferenceEquals(before, m_dataSelectionsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDataSelectionsChanged(EventArgs e)
 		{
@@ -153,7 +153,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DatumChanged
 		{
 			add { m_datumChanged += value; Subscribe(); }
-			remove { m_datumChanged -= value; Unsubscribe(); }
+			remove { var before = m_datumChanged; m_datumChanged -= value; if (!ReferenceEquals(before, m_datumChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDatumChanged(EventArgs e)
 		{
@@ -167,7 +167,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DefaultTimeRegionChanged
 		{
 			add { m_defaultTimeRegionChanged += value; Subscribe(); }
-			remove { m_defaultTimeRegionChanged -= value; Unsubscribe(); }
+			remove { var before = m_defaultTimeRegionChanged; m_defaultTimeRegionChanged -= value; if (!ReferenceEquals(before, m_defaultTimeRegionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDefaultTimeRegionChanged(EventArgs e)
 		{
@@ -181,7 +181,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler DescriptionChanged
 		{
 			add { m_descriptionChanged += value; Subscribe(); }
-			remove { m_descriptionChanged -= value; Unsubscribe(); }
+			remove { var before = m_descriptionChanged; m_descriptionChanged -= value; if (!ReferenceEquals(before, m_descriptionChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnDescriptionChanged(EventArgs e)
 		{
@@ -195,7 +195,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ExtensionsChanged
 		{
 			add { m_extensionsChanged += value; Subscribe(); }
-			remove { m_extensionsChanged -= value; Unsubscribe(); }
+			remove { var before = m_extensionsChanged; m_extensionsChanged -= value; if (!ReferenceEquals(before, m_extensionsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnExtensionsChanged(EventArgs e)
 		{
@@ -209,7 +209,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler IsComparisonTaskChanged
 		{
 			add { m_isComparisonTaskChanged += value; Subscribe(); }
-			remove { m_isComparisonTaskChanged -= value; Unsubscribe(); }
+			remove { var before = m_isComparisonTaskChanged; m_isComparisonTaskChanged -= value; if (!ReferenceEquals(before, m_isComparisonTaskChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnIsComparisonTaskChanged(EventArgs e)
 		{
@@ -223,7 +223,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler NameChanged
 		{
 			add { m_nameChanged += value; Subscribe(); }
-			remove { m_nameChanged -= value; Unsubscribe(); }
+			remove { var before = m_nameChanged; m_nameChanged -= value; if (!ReferenceEquals(before, m_nameChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnNameChanged(EventArgs e)
 		{
@@ -237,7 +237,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SortOrderChanged
 		{
 			add { m_sortOrderChanged += value; Subscribe(); }
-			remove { m_sortOrderChanged -= value; Unsubscribe(); }
+			remove { var before = m_sortOrderChanged; m_sortOrderChanged -= value; if (!ReferenceEquals(before, m_sortOrderChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSortOrderChanged(EventArgs e)
 		{
@@ -257,7 +257,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -305,7 +305,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -340,7 +340,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -385,7 +385,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -413,7 +413,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ActiveChanged
 		{
 			add { m_activeChanged += value; Subscribe(); }
-			remove { m_activeChanged -= value; Unsubscribe(); }
+			remove { var before = m_activeChanged; m_activeChanged -= value; if (!ReferenceEquals(before, m_activeChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnActiveChanged(EventArgs e)
 		{
@@ -433,7 +433,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
@@ -464,7 +464,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{

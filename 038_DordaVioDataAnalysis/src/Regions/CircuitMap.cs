@@ -78,7 +78,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler ColorsChanged
 		{
 			add { m_colorsChanged += value; Subscribe(); }
-			remove { m_colorsChanged -= value; Unsubscribe(); }
+			remove { var before = m_colorsChanged; m_colorsChanged -= value; if (!ReferenceEquals(before, m_colorsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnColorsChanged(EventArgs e)
 		{
@@ -92,7 +92,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler InitialAngleChanged
 		{
 			add { m_initialAngleChanged += value; Subscribe(); }
-			remove { m_initialAngleChanged -= value; Unsubscribe(); }
+			remove { var before = m_initialAngleChanged; m_initialAngleChanged -= value; if (!ReferenceEquals(before, m_initialAngleChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnInitialAngleChanged(EventArgs e)
 		{
@@ -106,7 +106,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler LengthChanged
 		{
 			add { m_lengthChanged += value; Subscribe(); }
-			remove { m_lengthChanged -= value; Unsubscribe(); }
+			remove { var before = m_lengthChanged; m_lengthChanged -= value; if (!ReferenceEquals(before, m_lengthChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnLengthChanged(EventArgs e)
 		{
@@ -120,7 +120,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler NameChanged
 		{
 			add { m_nameChanged += value; Subscribe(); }
-			remove { m_nameChanged -= value; Unsubscribe(); }
+			remove { var before = m_nameChanged; m_nameChanged -= value; if (!ReferenceEquals(before, m_nameChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnNameChanged(EventArgs e)
 		{
@@ -134,7 +134,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler PointsChanged
 		{
 			add { m_pointsChanged += value; Subscribe(); }
-			remove { m_pointsChanged -= value; Unsubscribe(); }
+			remove { var before = m_pointsChanged; m_pointsChanged -= value; if (!ReferenceEquals(before, m_pointsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnPointsChanged(EventArgs e)
 		{
@@ -148,7 +148,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SegmentsChanged
 		{
 			add { m_segmentsChanged += value; Subscribe(); }
-			remove { m_segmentsChanged -= value; Unsubscribe(); }
+			remove { var before = m_segmentsChanged; m_segmentsChanged -= value; if (!ReferenceEquals(before, m_segmentsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSegmentsChanged(EventArgs e)
 		{
@@ -162,7 +162,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler SplitsChanged
 		{
 			add { m_splitsChanged += value; Subscribe(); }
-			remove { m_splitsChanged -= value; Unsubscribe(); }
+			remove { var before = m_splitsChanged; m_splitsChanged -= value; if (!ReferenceEquals(before, m_splitsChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnSplitsChanged(EventArgs e)
 		{
@@ -176,7 +176,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler TypicalDurationChanged
 		{
 			add { m_typicalDurationChanged += value; Subscribe(); }
-			remove { m_typicalDurationChanged -= value; Unsubscribe(); }
+			remove { var before = m_typicalDurationChanged; m_typicalDurationChanged -= value; if (!ReferenceEquals(before, m_typicalDurationChanged)) Unsubscribe(); }
 		}
 		protected virtual void OnTypicalDurationChanged(EventArgs e)
 		{
@@ -190,7 +190,7 @@ namespace DordaVio.DataAnalysis
 		public event EventHandler Terminating
 		{
 			add { m_terminating += value; Subscribe(); }
-			remove { m_terminating -= value; Unsubscribe(); }
+			remove { var before = m_terminating; m_terminating -= value; if (!ReferenceEquals(before, m_terminating)) Unsubscribe(); }
 		}
 		protected virtual void OnTerminating(EventArgs e)
 		{
@@ -210,7 +210,7 @@ namespace DordaVio.DataAnalysis
 		}
 
 		/// <summary>
-		/// Called each time a handler is removed; balances <see cref="Subscribe"/>.
+		/// Called each time a handler is taken off an event; balances <see cref="Subscribe"/>.
 		/// </summary>
 		protected virtual void Unsubscribe()
 		{
