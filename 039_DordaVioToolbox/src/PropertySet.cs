@@ -94,15 +94,22 @@ namespace DordaVio.Toolbox
         protected PropertySet(TKey key, string rawDisplayName, PropertySet copyFrom) 
             : this(key, rawDisplayName)
         {
-            // Each non-read-only entry of the source is written by casting its lookup in this set
-            // to RealProperty, so a name that this set's defaults do not install throws
-            // KeyNotFoundException.
+            // Each non-read-only entry of the source is written into the matching entry of this set,
+            // or added as a new entry when this set's defaults do not install that name.
             foreach (Property p in copyFrom.Values)
             {
                 //  Only copy values into property sets that aren't read-only.
                 if (!p.ReadOnly)
                 {
-                    ((RealProperty)m_properties[p.Name]).SetValue(p.Value);
+                    Property existing;
+                    if (m_properties.TryGetValue(p.Name, out existing))
+                    {
+                        ((RealProperty)existing).SetValue(p.Value);
+                    }
+                    else
+                    {
+                        m_properties[p.Name] = new RealProperty(p);
+                    }
                 }
             }
         }
@@ -147,9 +154,11 @@ namespace DordaVio.Toolbox
                 while(e.MoveNext())
                 {
                     // Every stored entry, including Version, the tag name and the display name,
-                    // comes back as a writable property, so entries that were read-only when saved
-                    // are no longer read-only once restored.
-                    m_properties[e.Name] = new RealProperty(e.Name, false, e.Value);
+                    // comes back read-only when the matching default is read-only, and writable
+                    // otherwise.
+                    Property existing;
+                    bool readOnly = m_properties.TryGetValue(e.Name, out existing) && existing.ReadOnly;
+                    m_properties[e.Name] = new RealProperty(e.Name, readOnly, e.Value);
                 }
             }
         }
@@ -448,14 +457,14 @@ namespace DordaVio.Toolbox
                     //  new value into the existing if types are compatible.
                     if(!existingProperty.ReadOnly)
                     {
-                        // If the types are incompatible the setter returns without changing
-                        // anything and without throwing, whereas AddProperty throws in the same
-                        // case.
+                        // If the types are incompatible the setter throws, as AddProperty does in
+                        // the same case.
                         if(TypesCompatible(value.Value, existingProperty.Value))
                         {
                             existingProperty.SetValue(value.Value);
                             return;
                         }
+                        throw new ArgumentException("Property cannot be changed to an incompatible type", "value");
                     }
                     else
                     {

@@ -39,6 +39,19 @@ namespace Toolbox.Tests
 		}
 
 		[Fact]
+		public void ADisplayCanOverrideAMetricWhoseGlobalPropertiesHaveAnAddedProperty()
+		{
+			var global = new MetricPropertyFactory();
+			var display = new MetricPropertyFactory(global);
+			global[s_topSpeed].SetPropertyValue("Comment", "fast");
+
+			display[s_topSpeed].SetPropertyValue(s_decimalPlaces, 5);
+
+			Assert.Equal(5, display[s_topSpeed].GetPropertyValue(s_decimalPlaces));
+			Assert.Equal("fast", display[s_topSpeed].GetPropertyValue("Comment"));
+		}
+
+		[Fact]
 		public void ClearingADisplaysOverridesShowsTheGlobalPropertiesAgain()
 		{
 			var global = new MetricPropertyFactory();
