@@ -97,6 +97,7 @@ namespace DordaVio.Toolbox
 
         public override void Clear()
         {
+            RealObject = m_getLocalPropertySet.Invoke(m_key);
             RealObject.Clear();
         }
 
