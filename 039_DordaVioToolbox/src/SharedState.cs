@@ -278,7 +278,12 @@ namespace DordaVio.Toolbox
                 // only bool rejects it. A non-null value must have exactly the registered type.
                 if ((value == null && !t.IsPrimitive) || (value != null && value.GetType() == t))
                 {
-                    Store(GetStandardSharedStateIdentifier(state), value);
+                    if (value is SharedStateTree)
+                        Store(GetStandardSharedStateIdentifier(state), ((SharedStateTree)value).NativeTreeState);
+                    else if (value is SharedStateList)
+                        Store(GetStandardSharedStateIdentifier(state), ((SharedStateList)value).NativeListState);
+                    else
+                        Store(GetStandardSharedStateIdentifier(state), value);
                 }
                 else
                 {
@@ -397,7 +402,7 @@ namespace DordaVio.Toolbox
         /// <summary>
         /// Decides whether a retrieved value may be returned for an identifier. Standard states
         /// need the exact registered type, except TreeViewMode, which also accepts an int because
-        /// the string indexer stores it as one. User-defined state accepts only primitive types.
+        /// the string indexer stores it as one. User-defined state accepts primitive types and strings.
         /// </summary>
         private static bool StateTypesAreCompatible(object value, string stateIdentifier)
         {
@@ -413,7 +418,7 @@ namespace DordaVio.Toolbox
             }
             else
             {
-                bRet = value.GetType().IsPrimitive;
+                bRet = value.GetType().IsPrimitive || value is string;
             }
             return bRet;
         }
