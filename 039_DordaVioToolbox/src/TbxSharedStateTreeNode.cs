@@ -41,9 +41,8 @@ namespace DordaVio.Toolbox
                 System.IntPtr nativeHashCookie = System.IntPtr.Zero;
                 if (HResults.Succeeded(m_nativeTreeNode.get_KeyCookie(out nativeHashCookie)))
                 {
-                    // ToInt32 throws OverflowException on a 64-bit process when the cookie does
-                    // not fit in 32 bits.
-                    hashCode = nativeHashCookie.ToInt32();
+                    // On a 64-bit process only the low 32 bits of the cookie are used.
+                    hashCode = unchecked((int)nativeHashCookie.ToInt64());
                 }
             }
             return hashCode;
