@@ -78,6 +78,9 @@ namespace DordaVio.Toolbox.Integration
 		{
 			get 
 			{
+				// An empty array answers 0, as DataAnalysis.AperiodicTimeArray does.
+				if (m_nCount <= 0 || m_pTimes == null)
+					return 0;
 				return *m_pTimes;
 			}
 		}
@@ -86,6 +89,8 @@ namespace DordaVio.Toolbox.Integration
 		{
 			get 
 			{
+				if (m_nCount <= 0 || m_pTimes == null)
+					return 0;
 				return m_pTimes[(int)m_nCount - 1];
 			}
 		}
@@ -115,7 +120,7 @@ namespace DordaVio.Toolbox.Integration
 		/// </summary>
 		unsafe bool DataAnalysis.ITimeArray.Intersects(long nTime)
 		{
-			return nTime >= *m_pTimes && nTime <= m_pTimes[m_nCount - 1];
+			return m_nCount > 0 && m_pTimes != null && nTime >= *m_pTimes && nTime <= m_pTimes[m_nCount - 1];
 		}
 
 		void DataAnalysis.ITimeArray.CopyToBuffer(IntPtr buffer, int startIndex, int endIndex)
