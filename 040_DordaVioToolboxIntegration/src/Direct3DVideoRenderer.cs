@@ -33,6 +33,7 @@ namespace DordaVio.Toolbox.Integration
             }
 
             m_mediaChannel = mediaChannel as TbxMediaChannel;
+            AddVisualChild(m_hostVisual);
             this.Loaded += new RoutedEventHandler(OnLoaded);
             this.SizeChanged += new SizeChangedEventHandler(OnSizeChanged);
             // SystemEvents is static, so this handler keeps the control alive until Dispose
@@ -117,7 +118,7 @@ namespace DordaVio.Toolbox.Integration
         private void ConnectToMediaChannel()
         {
             // Guards against subscribing twice if Loaded fires again.
-            if (!m_connectedToMediaChannel)
+            if (!m_connectedToMediaChannel && m_mediaChannel != null)
             {
                 m_connectedToMediaChannel = true;
                 m_mediaChannel.DataChanged +=
