@@ -305,6 +305,7 @@ namespace DordaVio.Toolbox.Integration
             GetLapMarkers();
             OnMarkersChanged();
             OnOutingTimesChanged(new TimesChangedEventArgs(TimeRegion.EntireOuting));
+            OnChannelDataTimesChanged(new TimesChangedEventArgs(TimeRegion.EntireOuting));
         }
     }
 }
