@@ -231,7 +231,7 @@ namespace DordaVio.Toolbox.Integration.Native
 		/// </summary>
 		bool ShowChannelAlarms
 		{
-			set; get;
+			get; set;
 		}
 		/// <summary>
 		/// Gets/sets the width of the cursor value.
