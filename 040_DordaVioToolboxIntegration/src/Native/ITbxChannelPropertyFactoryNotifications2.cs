@@ -6,7 +6,7 @@ namespace DordaVio.Toolbox.Integration.Native {
     
 
     /// <summary>
-    /// The base interface's slots come before these, so the additions follow them in order.
+    /// The base interface's methods are redeclared first, so the additions follow them in order.
     /// </summary>
     [ComImport()]
     [Guid("FB4DCB6F-E95D-4a72-9215-62DDD1E8AD22")]
@@ -14,6 +14,9 @@ namespace DordaVio.Toolbox.Integration.Native {
     [ComVisible(true)]
     internal interface ITbxChannelPropertyFactoryNotifications2 : ITbxChannelPropertyFactoryNotifications
     {
+        [PreserveSig]
+        new uint PropertySetAdded([In, MarshalAs(UnmanagedType.BStr)] string strKey);
+
         #region Additions
         /// <summary>
         /// The factory is passed as an interface pointer and used as its key; the callee gets a new
