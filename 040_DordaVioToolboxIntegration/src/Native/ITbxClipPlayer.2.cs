@@ -83,7 +83,7 @@ namespace DordaVio.Toolbox.Integration.Native
 
         [PreserveSig]
         [return: MarshalAs( UnmanagedType.U4 )]
-        uint get_DataSelection( [MarshalAs( UnmanagedType.I8 )] out ITbxDataSelection dataSelection );
+        uint get_DataSelection( [MarshalAs( UnmanagedType.Interface )] out ITbxDataSelection dataSelection );
 
         [PreserveSig]
         [return: MarshalAs( UnmanagedType.U4 )]
