@@ -28,11 +28,11 @@ namespace DordaVio.Toolbox.Integration.Native
 
         [PreserveSig]
         [return: MarshalAs( UnmanagedType.U4 )]
-        uint Step( [In, MarshalAs( UnmanagedType.U4 )] long nFrames );
+        uint Step( [In, MarshalAs( UnmanagedType.U4 )] uint nFrames );
 
         [PreserveSig]
         [return: MarshalAs( UnmanagedType.U4 )]
-        uint get_State( [In, MarshalAs( UnmanagedType.U4 )] long nTimeout, out ClipFilterState clipFilterState );
+        uint get_State( [In, MarshalAs( UnmanagedType.U4 )] uint nTimeout, out ClipFilterState clipFilterState );
 
         [PreserveSig]
         [return: MarshalAs( UnmanagedType.U4 )]

@@ -23,11 +23,11 @@ namespace DordaVio.Toolbox.Integration.Native
 
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.U4)]
-        uint Step([MarshalAs(UnmanagedType.U4), In] System.Int64 nFrames);
+        uint Step([MarshalAs(UnmanagedType.U4), In] System.UInt32 nFrames);
 
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.U4)]
-        uint get_State([MarshalAs(UnmanagedType.U4), In] System.Int64 nTimeout, out ClipFilterState clipFilterState);
+        uint get_State([MarshalAs(UnmanagedType.U4), In] System.UInt32 nTimeout, out ClipFilterState clipFilterState);
 
         /// <summary>
         /// The rate set comes back as a COM object rather than an array of structs, because the

@@ -34,7 +34,7 @@ namespace DordaVio.Toolbox.Integration.Native {
 		/// <returns>A TBX_ERROR_CODE retVal</returns>
 		[MethodImpl(MethodImplOptions.PreserveSig)]
 		[return: MarshalAs(UnmanagedType.U4)]
-		UInt32 Item([In][MarshalAs(UnmanagedType.I4)] Int64 nIndex, out PlaybackRate playbackRate);
+		UInt32 Item([In][MarshalAs(UnmanagedType.I4)] Int32 nIndex, out PlaybackRate playbackRate);
 
 		#endregion
 	}

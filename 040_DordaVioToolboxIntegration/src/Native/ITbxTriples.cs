@@ -11,11 +11,11 @@ namespace DordaVio.Toolbox.Integration.Native {
 	internal interface ITbxTriples {
 		[MethodImpl(MethodImplOptions.PreserveSig)]
 		[return: MarshalAs(UnmanagedType.U4)]
-		uint get_Count([MarshalAs(UnmanagedType.I4)] out long count);
+		uint get_Count([MarshalAs(UnmanagedType.I4)] out int count);
 
 		[MethodImpl(MethodImplOptions.PreserveSig)]
 		[return: MarshalAs(UnmanagedType.U4)]
-		uint get_Item([MarshalAs(UnmanagedType.I4), In] long index, out TbxTriple triple);
+		uint get_Item([MarshalAs(UnmanagedType.I4), In] int index, out TbxTriple triple);
 
 		[MethodImpl(MethodImplOptions.PreserveSig)]
 		[return: MarshalAs(UnmanagedType.U4)]
@@ -23,10 +23,10 @@ namespace DordaVio.Toolbox.Integration.Native {
 
 		[MethodImpl(MethodImplOptions.PreserveSig)]
 		[return: MarshalAs(UnmanagedType.U4)]
-		uint Remove([MarshalAs(UnmanagedType.I4), In] long index);
+		uint Remove([MarshalAs(UnmanagedType.I4), In] int index);
 
 		[MethodImpl(MethodImplOptions.PreserveSig)]
 		[return: MarshalAs(UnmanagedType.U4)]
-		uint Modify([MarshalAs(UnmanagedType.I4), In] long index, [In] TbxTriple tripleModified);
+		uint Modify([MarshalAs(UnmanagedType.I4), In] int index, [In] TbxTriple tripleModified);
 	}
 }
