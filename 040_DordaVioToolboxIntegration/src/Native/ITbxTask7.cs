@@ -187,14 +187,13 @@ namespace DordaVio.Toolbox.Integration.Native {
 			 [In][MarshalAs(UnmanagedType.VariantBool)]
 			 bool bIsComparisonTask);
 		/// <summary>
-		/// This parameter has no out or ref modifier, so the enum is passed by value and the caller
-		/// never receives a value through it.
+		/// This parameter is an out parameter, so the caller receives the enum value through it.
 		/// </summary>
 		[PreserveSig()]
 		[return: MarshalAs(UnmanagedType.U4)]
 		uint get_ExternalLoadAction(
 			 [Out]
-			 ExternalLoadAction eAction);
+			 out ExternalLoadAction eAction);
 		[PreserveSig()]
 		[return: MarshalAs(UnmanagedType.U4)]
 		uint put_ExternalLoadAction(

@@ -38,12 +38,12 @@ namespace DordaVio.Toolbox.Integration.Native
         uint QueryMaxTasks([MarshalAs(UnmanagedType.I4)] out int nTasks);
 
         /// <summary>
-        /// Declared as a by-value long marked Out, so no value flows back through this parameter;
-        /// the slot position still matters for the two members that follow.
+        /// The index comes back through the out parameter; the slot position still matters for the
+        /// two members that follow.
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
         [return: MarshalAs(UnmanagedType.U4)]
-        uint get_ExternalLoadTaskIndex([Out] long nIndex);
+        uint get_ExternalLoadTaskIndex([Out] out long nIndex);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
         [return: MarshalAs(UnmanagedType.U4)]
