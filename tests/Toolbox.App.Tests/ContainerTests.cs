@@ -3,6 +3,9 @@ using Qualefen.Toolbox;
 using Qualefen.Toolbox.Infrastructure;
 using Xunit;
 
+// The program's container and user settings are process-wide, so the test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Toolbox.App.Tests
 {
     /// <summary>
