@@ -1102,19 +1102,30 @@ namespace DordaVio.Icd.Controls
         private static void OnGradientPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             var channel = (Channel)obj;
-            var oldGradient = args.OldValue as System.Collections.ObjectModel.ObservableCollection<GradientStop>;
-            if (oldGradient != null)
-            {
-                oldGradient.CollectionChanged -= channel.Gradient_CollectionChanged;
-                channel.Gradient_CollectionChanged(oldGradient, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, oldGradient.ToList()));
-            }
-            var newGradient = args.NewValue as System.Collections.ObjectModel.ObservableCollection<GradientStop>;
-            if (newGradient != null)
-            {
-                newGradient.CollectionChanged += channel.Gradient_CollectionChanged;
-                channel.Gradient_CollectionChanged(newGradient, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, newGradient.ToList()));
-            }
+            Rewire<GradientStop>(args, channel.Gradient_CollectionChanged);
             channel.OnGradientChanged(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Moves a collection handler from the old collection of a property change to the new one,
+        /// passing it the old items as removed and the new items as added
+        /// </summary>
+        /// <param name="args">The property change's arguments</param>
+        /// <param name="handler">The collection handler</param>
+        private static void Rewire<T>(DependencyPropertyChangedEventArgs args, System.Collections.Specialized.NotifyCollectionChangedEventHandler handler)
+        {
+            var oldItems = args.OldValue as System.Collections.ObjectModel.ObservableCollection<T>;
+            if (oldItems != null)
+            {
+                oldItems.CollectionChanged -= handler;
+                handler(oldItems, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, oldItems.ToList()));
+            }
+            var newItems = args.NewValue as System.Collections.ObjectModel.ObservableCollection<T>;
+            if (newItems != null)
+            {
+                newItems.CollectionChanged += handler;
+                handler(newItems, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, newItems.ToList()));
+            }
         }
 
         /// <summary>
@@ -1333,18 +1344,7 @@ namespace DordaVio.Icd.Controls
         private static void OnBitFieldsPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             var channel = (Channel)obj;
-            var oldBitFields = args.OldValue as System.Collections.ObjectModel.ObservableCollection<BitField>;
-            if (oldBitFields != null)
-            {
-                oldBitFields.CollectionChanged -= channel.DefaultBitFields_CollectionChanged;
-                channel.DefaultBitFields_CollectionChanged(oldBitFields, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, oldBitFields.ToList()));
-            }
-            var newBitFields = args.NewValue as System.Collections.ObjectModel.ObservableCollection<BitField>;
-            if (newBitFields != null)
-            {
-                newBitFields.CollectionChanged += channel.DefaultBitFields_CollectionChanged;
-                channel.DefaultBitFields_CollectionChanged(newBitFields, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, newBitFields.ToList()));
-            }
+            Rewire<BitField>(args, channel.DefaultBitFields_CollectionChanged);
             channel.OnBitFieldsChanged(EventArgs.Empty);
         }
 
