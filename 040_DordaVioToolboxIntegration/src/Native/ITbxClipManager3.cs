@@ -85,8 +85,8 @@ namespace DordaVio.Toolbox.Integration.Native
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
         [return: MarshalAs(UnmanagedType.U4)]
-        uint FreeEventParams([MarshalAs(UnmanagedType.I4), In()] int lEvent, [MarshalAs(UnmanagedType.I4), Out()] out int lParam1,
-                                [MarshalAs(UnmanagedType.I4), Out()] out int lParam2);
+        uint FreeEventParams([MarshalAs(UnmanagedType.I4), In()] int lEvent, [MarshalAs(UnmanagedType.I4), In()] int lParam1,
+                                [MarshalAs(UnmanagedType.I4), In()] int lParam2);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
         [return: MarshalAs(UnmanagedType.U4)]

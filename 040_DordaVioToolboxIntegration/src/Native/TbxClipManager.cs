@@ -100,7 +100,7 @@ namespace DordaVio.Toolbox.Integration.Native
         /// </summary>
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.U4)]
-        uint FreeEventParams([MarshalAs(UnmanagedType.I4), In] System.Int32 lEvent, [MarshalAs(UnmanagedType.I4)] out System.Int32 lParam1, [MarshalAs(UnmanagedType.I4)] out System.Int32 lParam2);
+        uint FreeEventParams([MarshalAs(UnmanagedType.I4), In] System.Int32 lEvent, [MarshalAs(UnmanagedType.I4), In] System.Int32 lParam1, [MarshalAs(UnmanagedType.I4), In] System.Int32 lParam2);
     }
 
     /// <summary>
@@ -170,7 +170,7 @@ namespace DordaVio.Toolbox.Integration.Native
 
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.U4)]
-        uint FreeEventParams([MarshalAs(UnmanagedType.I4), In] System.Int32 lEvent, [MarshalAs(UnmanagedType.I4)] out System.Int32 lParam1, [MarshalAs(UnmanagedType.I4)] out System.Int32 lParam2);
+        uint FreeEventParams([MarshalAs(UnmanagedType.I4), In] System.Int32 lEvent, [MarshalAs(UnmanagedType.I4), In] System.Int32 lParam1, [MarshalAs(UnmanagedType.I4), In] System.Int32 lParam2);
 
         /// <summary>
         /// New slots start here; anything added later has to go after GetClipTimeExtents.
