@@ -580,7 +580,7 @@ namespace DordaVio.Toolbox.Integration.Native {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
         uint get_RegionFinder(
             [System.Runtime.InteropServices.MarshalAs(
-                System.Runtime.InteropServices.UnmanagedType.U4)]
+                System.Runtime.InteropServices.UnmanagedType.Struct)]
             [System.Runtime.InteropServices.Out] out System.Guid idRegionFinder);
 
         /// <summary>
@@ -595,7 +595,7 @@ namespace DordaVio.Toolbox.Integration.Native {
         uint put_RegionFinder(
             [System.Runtime.InteropServices.In]
             [System.Runtime.InteropServices.MarshalAs(
-                System.Runtime.InteropServices.UnmanagedType.U4)] System.Guid idRegionFinder);
+                System.Runtime.InteropServices.UnmanagedType.Struct)] System.Guid idRegionFinder);
     }
 
     #endregion
