@@ -1032,7 +1032,7 @@ namespace DordaVio.Toolbox.Integration
 				foreach (TbxBitFieldDefinitionEntry entry in m_aEntries)
 				{
 					// Check text
-					if (entry.Text == item.Key)
+					if (entry != null && entry.Text == item.Key)
 					{
 						// Check colour
 						if (entry.Color == item.Value.Color)
@@ -1068,7 +1068,7 @@ namespace DordaVio.Toolbox.Integration
 				foreach (TbxBitFieldDefinitionEntry entry in m_aEntries)
 				{
 					// Check text
-					if (entry.Text == key)
+					if (entry != null && entry.Text == key)
 					{
 						bOk = true;
 						break;
@@ -1106,6 +1106,8 @@ namespace DordaVio.Toolbox.Integration
 
 				foreach (TbxBitFieldDefinitionEntry entry in m_aEntries)
 				{
+					if (entry == null)
+						continue;
 					// The key is the entry text, so entries with duplicate text give separate
 					// pairs.
 					array[arrayIndex] = new KeyValuePair<string, BitFieldDefinitionEntry>(entry.Text, entry);
@@ -1131,7 +1133,8 @@ namespace DordaVio.Toolbox.Integration
 				{
 					foreach (TbxBitFieldDefinitionEntry entry in m_aEntries)
 					{
-						keys.Add(entry.Text);
+						if (entry != null)
+							keys.Add(entry.Text);
 					}
 				}
 
@@ -1155,7 +1158,7 @@ namespace DordaVio.Toolbox.Integration
 				foreach (TbxBitFieldDefinitionEntry entry in m_aEntries)
 				{
 					// Check text
-					if (entry.Text == key)
+					if (entry != null && entry.Text == key)
 					{
 						value = entry;
 						bOk = true;
