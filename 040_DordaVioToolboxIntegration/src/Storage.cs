@@ -118,6 +118,10 @@ namespace DordaVio.Toolbox.Integration
                   // Stream.Read may return fewer bytes than asked, so progress is tracked by the
                   // count actually read, not by bytesToRead.
                   Int32 bytesRead = initialState.Read(bytes, 0, bytesToRead);
+                  if (bytesRead == 0)
+                  {
+                    throw new EndOfStreamException();
+                  }
                   totalRead += bytesRead;
 
                   // The inner loop repeats until the native side has taken everything read so far,
