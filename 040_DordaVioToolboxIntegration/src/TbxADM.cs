@@ -2032,7 +2032,7 @@ namespace DordaVio.Toolbox.Integration
                                     field = DordaVio.DataAnalysis.CaptionFormatField.EngineTest;
                                     break;
                                 case ", ":
-                                    break;
+                                    continue;
                             }
                             // set caption field
                             if (index < m_captionFormat.Count)
@@ -2114,6 +2114,7 @@ namespace DordaVio.Toolbox.Integration
                             captionFormat.Append("%enginetest%");
                             break;
                     }
+                    first = false;
                 }
                 if (m_nativeADM is not null)
                 {
