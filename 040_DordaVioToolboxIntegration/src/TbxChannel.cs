@@ -112,9 +112,29 @@ internal class TbxChannel : Channel, ITbxDataNotifications, ITbxDataNotification
 
 	public override object Clone()
 	{
-		// This is a shallow copy: the clone shares m_nativeChannel and m_dataBlocks and copies the
-		// counts and cookies.
-		return base.MemberwiseClone();
+		// The clone holds its own reference to the native channel, builds its own data blocks and
+		// starts with no subscriptions or connections.
+		TbxChannel clone = (TbxChannel) base.MemberwiseClone();
+		clone.m_dataBlocks = null;
+		clone.m_connectionsData = 0;
+		clone.m_stateConnections = 0;
+		clone.m_stateCookie = 0;
+		clone.m_stateInternalCookie = 0;
+		clone.m_disconnecting = false;
+		clone.m_disposePending = false;
+		if(m_nativeChannel != null && Marshal.IsComObject(m_nativeChannel))
+		{
+			IntPtr unknown = Marshal.GetIUnknownForObject(m_nativeChannel);
+			try
+			{
+				clone.m_nativeChannel = (ITbxChannel) Marshal.GetObjectForIUnknown(unknown);
+			}
+			finally
+			{
+				Marshal.Release(unknown);
+			}
+		}
+		return clone;
 	}
 
 	#region Channel overrides ..................................................

@@ -159,9 +159,29 @@ namespace DordaVio.Toolbox.Integration
 		/// <returns></returns>
 		public override object Clone()
 		{
-			// Shallow copy: the clone shares the same native channel reference, clip manager and
-			// cookie values.
-			return MemberwiseClone();
+			// The clone holds its own reference to the native channel, builds its own clip manager
+			// and starts with no subscriptions or connections.
+			TbxMediaChannel clone = (TbxMediaChannel)MemberwiseClone();
+			clone.m_clipManager = null;
+			clone.m_connectionsData = 0;
+			clone.m_stateConnections = 0;
+			clone.m_stateCookie = 0;
+			clone.m_stateInternalCookie = 0;
+			clone.m_disconnecting = false;
+			clone.m_disposePending = false;
+			if (m_nativeMediaChannel != null && System.Runtime.InteropServices.Marshal.IsComObject(m_nativeMediaChannel))
+			{
+				IntPtr unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(m_nativeMediaChannel);
+				try
+				{
+					clone.m_nativeMediaChannel = (ITbxMediaChannel)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(unknown);
+				}
+				finally
+				{
+					System.Runtime.InteropServices.Marshal.Release(unknown);
+				}
+			}
+			return clone;
 		}
 
 
