@@ -456,7 +456,7 @@ namespace DordaVio.Toolbox.Integration
             }
 
             // When the cache misses and the native Get fails, or the native factory is gone, value
-            // is null.
+            // is null; true is still returned, as the indexer's callers test the set for null.
             value = propertySet;
 
             return true;
@@ -627,11 +627,29 @@ namespace DordaVio.Toolbox.Integration
                     // Only S_OK counts as removed. Other success codes, such as S_FALSE, return
                     // false.
                     removed = ( this.m_nativeChannelPropertyFactory.Remove(quantifiedName.ToString()) == HResults.S_OK );
+                    if (removed)
+                    {
+                        this.RemoveCachedSet(quantifiedName);
+                    }
                 }
             }
 
 
             return removed;
+        }
+
+        /// <summary>
+        /// Drops the cached wrapper for a removed set, unsubscribing and disposing it.
+        /// </summary>
+        private void RemoveCachedSet(QuantifiedName quantifiedName)
+        {
+            TbxChannelPropertySet cachedPropertySet;
+            if (this.m_propertyCache.TryGetValue(quantifiedName, out cachedPropertySet))
+            {
+                this.m_propertyCache.Remove(quantifiedName);
+                cachedPropertySet.Changed -= this.ChannelPropertiesChanged;
+                cachedPropertySet.Dispose();
+            }
         }
         #endregion
 
@@ -660,7 +678,10 @@ namespace DordaVio.Toolbox.Integration
                             {
                                 // Individual removal results are ignored, so a name that cannot be
                                 // removed stays and Clear still returns normally.
-                                this.m_nativeChannelPropertyFactory.Remove(nativeName);
+                                if (this.m_nativeChannelPropertyFactory.Remove(nativeName) == HResults.S_OK)
+                                {
+                                    this.RemoveCachedSet(new QuantifiedName(nativeName));
+                                }
                             }
                         }
                     }
@@ -769,6 +790,7 @@ namespace DordaVio.Toolbox.Integration
                                         {
                                             managedPropertySet = new TbxChannelPropertySet(quantifiedName, nativePropertySet);
                                             managedPropertySet.Changed += this.ChannelPropertiesChanged;
+                                            this.m_propertyCache.Add(quantifiedName, managedPropertySet);
                                         }
                                     }
                                     // arrayIndex advances only for names that could be fetched.

@@ -489,6 +489,7 @@ namespace DordaVio.Toolbox.Integration
 										{
 											propertyset = new TbxEventSetPropertySet(item, ptbxpropertyset);
 											propertyset.Changed += new EventHandler(Changed);
+											m_propertyCache.Add(item, propertyset);
 										}
 									}
 

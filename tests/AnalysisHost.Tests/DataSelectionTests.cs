@@ -80,6 +80,18 @@ namespace AnalysisHost.Tests
 		}
 
 		[Fact]
+		public void RemovedChannelPropertiesAreNotHandedOutAgain()
+		{
+			ADM adm = new HostADM();
+			string unit = ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.Unit);
+			adm.ChannelProperties[s_speed].SetPropertyValue(unit, Unit.Mph);
+
+			Assert.True(adm.ChannelProperties.Remove(s_speed));
+			// Asked for again, the store makes a new set with its defaults.
+			Assert.Equal(Unit.SI, adm.ChannelProperties[s_speed].GetPropertyValue(unit));
+		}
+
+		[Fact]
 		public void DataSelectionAsChannelFactoryReportsTheChannelsOfEachOuting()
 		{
 			DataSelection dataSelection = NewDataSelection();
