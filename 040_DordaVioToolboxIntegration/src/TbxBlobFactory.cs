@@ -110,7 +110,7 @@ namespace DordaVio.Toolbox.Integration
 					// call or a disposed factory.
 					if(HResults.Succeeded(m_nativeBlobs.GetIcon(name, out picture)) && HResults.Succeeded(picture.get_Handle(out ptr)))
 					{
-						icon = Icon.FromHandle(ptr);
+						icon = (Icon)Icon.FromHandle(ptr).Clone();
 					}
 				}
 			}

@@ -215,7 +215,7 @@ namespace DordaVio.Toolbox.Integration
                     if (HResults.Succeeded(m_nativeConstantFactory.GetIcon(key, out nativeIcon)) &&
                         HResults.Succeeded(nativeIcon.get_Handle(out handle)))
                     {
-                        icon = Icon.FromHandle(handle);
+                        icon = (Icon)Icon.FromHandle(handle).Clone();
                     }
                 }
             }

@@ -2675,9 +2675,8 @@ namespace DordaVio.Toolbox.Integration
                      m_nativeChannelFactory.GetIcon( key.ToString(), out nativeIcon ) ) &&
                      HResults.Succeeded( nativeIcon.get_Handle( out iconHandle ) ) )
                   {
-                     // Icon.FromHandle does not take ownership of the handle, so the icon is only
-                     // valid while the host keeps it.
-                     icon = Icon.FromHandle( iconHandle );
+                     // The icon is a copy, so it stays valid once the picture is released.
+                     icon = (Icon)Icon.FromHandle( iconHandle ).Clone();
                   }
                }
             }
@@ -2831,7 +2830,7 @@ namespace DordaVio.Toolbox.Integration
                      m_nativeMediaChannelFactory.GetIcon( key, out nativeIcon ) ) &&
                      HResults.Succeeded( nativeIcon.get_Handle( out iconHandle ) ) )
                   {
-                     icon = Icon.FromHandle( iconHandle );
+                     icon = (Icon)Icon.FromHandle( iconHandle ).Clone();
                   }
                }
             }
@@ -2955,7 +2954,7 @@ namespace DordaVio.Toolbox.Integration
                      m_nativeEventsFactory.GetIcon( key, out nativeIcon ) ) &&
                      HResults.Succeeded( nativeIcon.get_Handle( out iconHandle ) ) )
                   {
-                     icon = Icon.FromHandle( iconHandle );
+                     icon = (Icon)Icon.FromHandle( iconHandle ).Clone();
                   }
                }
             }

@@ -146,9 +146,8 @@ namespace DordaVio.Toolbox.Integration
                         if (HResults.Succeeded(m_nativeObjectNodeCommand.get_Icon(out picture)) && picture != null &&
                             HResults.Succeeded(picture.get_Handle(out handle)))
                         {
-                            // Icon.FromHandle does not take ownership of the handle; disposing the
-                            // Icon leaves it in place.
-                            icon = Icon.FromHandle(handle);
+                            // The icon is a copy, so it stays valid once the picture is released.
+                            icon = (Icon)Icon.FromHandle(handle).Clone();
                         }
                     }
                 }
@@ -408,7 +407,7 @@ namespace DordaVio.Toolbox.Integration
                         if (HResults.Succeeded(m_nativeObjectNode.get_Icon(out picture)) && picture != null &&
                             HResults.Succeeded(picture.get_Handle(out handle)))
                         {
-                            icon = Icon.FromHandle(handle);
+                            icon = (Icon)Icon.FromHandle(handle).Clone();
                         }
                     }
                 }
