@@ -267,7 +267,8 @@ namespace DordaVio.Toolbox.Integration
 
                foreach( var metricProxy in m_metricProxies.Values )
                {
-                  metricProxy.Dispose();
+                  if( metricProxy != null )
+                     metricProxy.Dispose();
                }
                m_metricProxies.Clear();
 
@@ -322,6 +323,17 @@ namespace DordaVio.Toolbox.Integration
                }
                // Set to null rather than cleared, so GetMetricIcon stops caching after disposal.
                m_metricSmallIconCache = null;
+            }
+
+            // A disposed ADM (the task disposes its own) has no constants left to unhook from.
+            var admConstants = disposing && m_adm != null ? m_adm.Constants : null;
+            if( admConstants != null )
+            {
+               admConstants.Added -= GlobalConstantsAdded;
+               admConstants.IconsChanged -= ConstantsIconsChanged;
+               admConstants.Removed -= GlobalConstantsRemoved;
+               admConstants.StatusChanged -= ConstantsStatusChanged;
+               admConstants.Terminating -= ConstantsTerminating;
             }
 
             m_adm = null;
@@ -1651,11 +1663,14 @@ namespace DordaVio.Toolbox.Integration
                // Whatever is left in addedNames after the loop is genuinely new to this
                // dictionary.
                addedNames.Remove( key );
+
+               UpdateGeneralConstant( key );
             }
 
             foreach( string newName in addedNames )
             {
                m_constantProxiesLocal.Add( newName, null );
+               UpdateGeneralConstant( newName );
             }
 
             if ( removedNames.Count > 0 )
@@ -2484,9 +2499,8 @@ namespace DordaVio.Toolbox.Integration
                // available (something went wrong).
                m_constantProxiesGeneral[ name ].RealObject = null;
 
-               // If the name is in the local dictionary, the global dictionary is never consulted,
-               // even when the local constant has no real object. In that case the general proxy
-               // stays unbound.
+               // The local dictionary is consulted first. When the local constant has no real
+               // object, the global dictionary is consulted next.
                if( m_constantProxiesLocal.ContainsKey( name ) )
                {
                   ConstantProxy localConstant = m_constantProxiesLocal[ name ];
@@ -2501,15 +2515,15 @@ namespace DordaVio.Toolbox.Integration
                      OnConstantsStatusChanged( 
                         new NamesChangedEventArgs<string>( new string[] { name } ) );
                   }
-                  // Returning here keeps the general proxy on the local constant. Without it, the
-                  // global branch below could never be reached anyway, because it sits in an else.
+                  // Returning here keeps the general proxy on the local constant, so the global
+                  // branch below is skipped.
                   if( localConstant.RealObject != null )
                   {
                      m_constantProxiesGeneral[ name ].RealObject = localConstant.RealObject;
                      return;
                   }
                }
-               else if( m_constantProxiesGlobal.ContainsKey( name ) )
+               if( m_constantProxiesGlobal.ContainsKey( name ) )
                {
                   ConstantProxy globalConstant = m_constantProxiesGlobal[ name ];
                   if( globalConstant == null )
@@ -2749,7 +2763,7 @@ namespace DordaVio.Toolbox.Integration
          {
             get 
             {
-               string[] names = null;
+               string[] names = new string[ 0 ];
                if ( m_nativeMediaChannelFactory != null )
                {
                   using( new PreventReentrancy() )
@@ -2895,7 +2909,7 @@ namespace DordaVio.Toolbox.Integration
          {
             get 
             {
-               string[] names = null;
+               string[] names = new string[ 0 ];
                if ( m_nativeEventsFactory != null )
                {
                   using( new PreventReentrancy() )
