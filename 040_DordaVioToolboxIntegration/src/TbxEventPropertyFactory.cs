@@ -339,7 +339,7 @@ namespace DordaVio.Toolbox.Integration
 			{
 				using (new PreventReentrancy())
 				{
-					if (HResults.Succeeded(m_nativeEventPropertyFactory.Revert(keyName.ToString())))
+					if (HResults.Failed(m_nativeEventPropertyFactory.Revert(keyName.ToString())))
 						throw new ArgumentOutOfRangeException("keyName");
 				}
 			}
@@ -386,6 +386,8 @@ namespace DordaVio.Toolbox.Integration
 				{
 					// Only S_OK (0) counts as removed; any other code gives false.
 					result = (m_nativeEventPropertyFactory.Remove(keyName.ToString()) == 0);
+					if (result)
+						RemoveCachedSet(keyName);
 				}
 			}
 
@@ -413,7 +415,8 @@ namespace DordaVio.Toolbox.Integration
                             string item;
                             if (HResults.Succeeded(ptbxdatanames.Item(i, out item)))
                             {
-                                m_nativeEventPropertyFactory.Remove(item);
+                                if (HResults.Succeeded(m_nativeEventPropertyFactory.Remove(item)))
+                                    RemoveCachedSet(item);
                             }
                         }
                     }
@@ -621,6 +624,20 @@ namespace DordaVio.Toolbox.Integration
 				NotificationHelper.UnsubscribeFromObject(m_nativeEventPropertyFactory, ref m_cookie);
 			}
 		}
+
+        /// <summary>
+        /// Drops the cached wrapper for a removed set, unsubscribing and disposing it.
+        /// </summary>
+        private void RemoveCachedSet(string key)
+        {
+            TbxEventSetPropertySet propertyset = null;
+            if (m_propertyCache.TryGetValue(key, out propertyset))
+            {
+                m_propertyCache.Remove(key);
+                propertyset.Changed -= new EventHandler(Changed);
+                propertyset.Dispose();
+            }
+        }
 
         /// <summary>
         /// Called when the property of a TbxEventProperty object is changed.

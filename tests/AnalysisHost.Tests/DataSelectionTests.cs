@@ -16,6 +16,7 @@ namespace AnalysisHost.Tests
 	{
 		private static readonly QuantifiedName s_oil = new QuantifiedName("OilPressure", Quantity.Pressure);
 		private static readonly QuantifiedName s_speed = new QuantifiedName("Speed", Quantity.Velocity);
+		private static readonly string s_unit = ChannelPropertyFactory.GetStandardPropertyDisplayName(StandardChannelProperty.Unit);
 
 		private static DataSelection NewDataSelection()
 		{
@@ -110,6 +111,16 @@ namespace AnalysisHost.Tests
 			dataSelection.Outing = null;
 			Assert.Equal(added, removed);
 			Assert.Empty(channels.Keys);
+		}
+
+		[Fact]
+		public void ClearedChannelPropertiesGiveAFreshSetForAChannel()
+		{
+			ChannelPropertyFactory factory = new HostADM().ChannelProperties;
+			factory[s_speed].SetPropertyValue(s_unit, Unit.Mph);
+
+			factory.Clear();
+			Assert.Equal(Unit.SI, factory[s_speed].GetPropertyValue(s_unit));
 		}
 	}
 }
