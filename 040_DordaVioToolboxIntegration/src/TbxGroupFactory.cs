@@ -299,7 +299,7 @@ namespace DordaVio.Toolbox.Integration
         {
           using (new PreventReentrancy())
           {
-            for (int nIdx = 0; nIdx < nCount; nIdx++)
+            for (int nIdx = nCount - 1; nIdx >= 0; nIdx--)
             {
               m_nativeGroupFactory.Remove(nIdx, true);
             }
