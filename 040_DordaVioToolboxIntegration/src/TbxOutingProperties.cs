@@ -613,6 +613,7 @@ namespace DordaVio.Toolbox.Integration
             switch (name)
             {
                 case "Car name":
+                case "Driver comment":
                 case "Driver name":
                 case "Create date":
                 case "Engine test":
