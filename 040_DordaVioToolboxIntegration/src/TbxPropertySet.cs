@@ -107,6 +107,7 @@ namespace DordaVio.Toolbox.Integration
 		{
 			// The keys are copied first because Remove deletes from m_propertyWrappers, and
 			// deleting while enumerating its live key collection throws.
+			GetPropertiesIfDirty();
 			string[] keys = new string[m_propertyWrappers.Keys.Count];
 			m_propertyWrappers.Keys.CopyTo(keys,0);
 
@@ -131,10 +132,14 @@ namespace DordaVio.Toolbox.Integration
 					// returns false.
 					if (m_nativeProperties.Remove(key) == 0)
 					{
-						IDisposable dispValue = m_propertyWrappers[key].Value as IDisposable;
-						if (dispValue != null)
-							dispValue.Dispose();
-						m_propertyWrappers.Remove(key);
+						Property cached;
+						if (m_propertyWrappers != null && m_propertyWrappers.TryGetValue(key, out cached))
+						{
+							IDisposable dispValue = cached.Value as IDisposable;
+							if (dispValue != null)
+								dispValue.Dispose();
+							m_propertyWrappers.Remove(key);
+						}
 						retval = true;
 					}
 				}
@@ -362,7 +367,7 @@ namespace DordaVio.Toolbox.Integration
 					using (PreventReentrancy pr = new PreventReentrancy())
 					{
 						uint retval = m_nativeProperties.PutPropertyValue(
-						    key, this.ConvertType(key, value, true));
+						    key, this.ConvertType(key, value.Value, true));
 
 						// Each known native failure code becomes an ArgumentException naming the
 						// parameter concerned. Unknown codes get a generic one.

@@ -113,6 +113,26 @@ namespace AnalysisHost.Tests
 			Assert.Empty(channels.Keys);
 		}
 
+		private sealed class ValueProperty : Property
+		{
+			public ValueProperty(string name, object value) { Name = name; Value = value; }
+			public override string Name { get; }
+			public override object Value { get; }
+			public override bool ReadOnly { get { return false; } }
+		}
+
+		[Fact]
+		public void ChannelPropertySetTakesAPropertyThroughItsIndexerAndClears()
+		{
+			PropertySet properties = new HostADM().ChannelProperties[s_speed];
+
+			properties[s_unit] = new ValueProperty(s_unit, Unit.Mph);
+			Assert.Equal(Unit.Mph, properties.GetPropertyValue(s_unit));
+
+			properties.Clear();
+			Assert.Equal(0, properties.Count);
+		}
+
 		[Fact]
 		public void ClearedChannelPropertiesGiveAFreshSetForAChannel()
 		{
