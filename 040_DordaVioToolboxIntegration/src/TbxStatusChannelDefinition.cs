@@ -180,7 +180,7 @@ namespace DordaVio.Toolbox.Integration
                 {
                     // Only the first field with a matching name is examined. The break below ends
                     // the search whether or not it matched.
-                    if (bitfield.Name == item.Key)
+                    if (null != bitfield && bitfield.Name == item.Key)
                     {
                         // we do a very simple comparison if there's a match
                         if (bitfield.BitMask == item.Value.BitMask
@@ -230,7 +230,7 @@ namespace DordaVio.Toolbox.Integration
             {
                 foreach (TbxBitFieldDefinition bitfield in m_aFields)
                 {
-                    if (bitfield.Name == key)
+                    if (null != bitfield && bitfield.Name == key)
                     {
                         bFound = true;
                         break;
@@ -271,6 +271,8 @@ namespace DordaVio.Toolbox.Integration
 
                 foreach (TbxBitFieldDefinition bitfield in m_aFields)
                 {
+                    if (null == bitfield)
+                        continue;
                     array[arrayIndex] = new KeyValuePair<string, BitFieldDefinition>(
                         bitfield.Name,
                         bitfield
@@ -295,7 +297,8 @@ namespace DordaVio.Toolbox.Integration
                 {
                     foreach (TbxBitFieldDefinition bitfield in m_aFields)
                     {
-                        retval.Add(bitfield.Name);
+                        if (null != bitfield)
+                            retval.Add(bitfield.Name);
                     }
                 }
                 return retval;
@@ -340,7 +343,7 @@ namespace DordaVio.Toolbox.Integration
             {
                 foreach (TbxBitFieldDefinition bitfield in m_aFields)
                 {
-                    if (bitfield.Name == key)
+                    if (null != bitfield && bitfield.Name == key)
                     {
                         bRetval = true;
                         value = bitfield;
