@@ -102,7 +102,7 @@ namespace DordaVio.Toolbox.Integration
         {
             // Builds the wrappers on first use. The count includes slots whose native fetch
             // failed.
-            get { GetDefinitions(); return m_aDefinitions.Length; }
+            get { GetDefinitions(); return null == m_aDefinitions ? 0 : m_aDefinitions.Length; }
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace DordaVio.Toolbox.Integration
                 {
                     foreach (TbxStatusChannelDefinition definition in m_aDefinitions)
                     {
-                        if (definition.Name == key)
+                        if (null != definition && definition.Name == key)
                         {
                             bFound = true;
                             break;
@@ -194,9 +194,13 @@ namespace DordaVio.Toolbox.Integration
                     // each name appears once, so the result depends on which was built first.
                     GetDefinitions();
                     retval = new List<QuantifiedName>();
-                    foreach (TbxStatusChannelDefinition definition in m_aDefinitions)
+                    if (null != m_aDefinitions)
                     {
-                        retval.Add(definition.Name);
+                        foreach (TbxStatusChannelDefinition definition in m_aDefinitions)
+                        {
+                            if (null != definition)
+                                retval.Add(definition.Name);
+                        }
                     }
                 }
                 else
