@@ -275,7 +275,7 @@ namespace DordaVio.Toolbox.Integration
                                     0,
                                     null,
                                     null,
-                                    (uint)value.ToArgb(),
+                                    (uint)ColorTranslator.ToOle(value),
                                     null,
                                     0, false,
                                     TAutoupdateAction.auAdd,
@@ -692,7 +692,7 @@ namespace DordaVio.Toolbox.Integration
                                     Marshal.ReleaseComObject(tdsDSs);
                             }
 
-                            if (Marshal.IsComObject(tdsAutoupdateTarget))
+                            if (tdsAutoupdateTarget != null && Marshal.IsComObject(tdsAutoupdateTarget))
                                 Marshal.ReleaseComObject(tdsAutoupdateTarget);
                         }
                     }
@@ -948,7 +948,8 @@ namespace DordaVio.Toolbox.Integration
                     }
                     else
                     {
-                        if (Marshal.IsComObject(affected[0]))
+                        if (affected != null && affected.Length > 0 && affected[0] != null &&
+                            Marshal.IsComObject(affected[0]))
                             Marshal.ReleaseComObject(affected[0]);
                     }
                 }
