@@ -318,6 +318,11 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
         {
             if (disposing)
             {
+                if (m_taskSource != null)
+                {
+                    m_taskSource.TaskChanged -= m_taskSource_TaskChanged;
+                    m_taskSource.SourceChanged -= m_taskSource_SourceChanged;
+                }
                 UnhookSource();
                 UnhookTask();
                 UnhookDataSelections();
@@ -1434,7 +1439,7 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
 
                 // Following live data with auto-move off counts as a global pause. A local pause
                 // is only offered while live and not globally paused.
-                IsGlobalPause = IsRealTime && !m_task.AutoMove;
+                IsGlobalPause = IsRealTime && m_task != null && !m_task.AutoMove;
                 CanLocalPause = IsRealTime && !IsGlobalPause;
 
                 var pause = IsLocalPause || IsGlobalPause;
@@ -1462,7 +1467,10 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
                 {
                     // In real-time mode the user may only scroll or move around while paused.
                     // Otherwise the view is pinned to the latest data.
-                    m_horizontalScrollBar.IsEnabled = pause;
+                    if (m_horizontalScrollBar != null)
+                    {
+                        m_horizontalScrollBar.IsEnabled = pause;
+                    }
                     if (m_sfChartContainer != null)
                     {
                         m_sfChartContainer.IsUserMovementEnabled = pause;
