@@ -1137,11 +1137,22 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
         private void SfChartContainer_Unloaded(object sender, RoutedEventArgs e)
         {
             CleanUpCharts();
+            var collection = Source as INotifyCollectionChanged;
+            if (collection != null)
+            {
+                collection.CollectionChanged -= Source_CollectionChanged;
+            }
         }
 
         private void SfChartContainer_Loaded(object sender, RoutedEventArgs e)
         {
             // Charts are rebuilt on every load because Unloaded disposes them.
+            var collection = Source as INotifyCollectionChanged;
+            if (collection != null)
+            {
+                collection.CollectionChanged -= Source_CollectionChanged;
+                collection.CollectionChanged += Source_CollectionChanged;
+            }
             GenerateCharts();
         }
 
