@@ -300,7 +300,7 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
                 // Uses the bounds from the previous update, because the new values are read below.
                 // For example, 0 to 100 with 4 small ticks gives 12.5, so the range half-width is
                 // 6.25.
-                var interval = (m_maximum - m_minimum) / (2 * SmallTicksPerInterval);
+                var interval = (m_maximum - m_minimum) / (2 * Math.Max(1, SmallTicksPerInterval));
 
                 m_styleRange = interval / 2;
 
