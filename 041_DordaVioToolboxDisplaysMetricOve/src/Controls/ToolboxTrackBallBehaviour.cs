@@ -444,7 +444,7 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.Controls
               if (axis != null)
               {
                 m_allowPositionChange = true;
-                UpdateCursor(xValue, ChartArea.ValueToPoint(ChartArea.PrimaryAxis, xValue), ChartArea.ValueToPoint(axis, m_yValue));
+                UpdateCursor(m_selectedXValue, ChartArea.ValueToPoint(ChartArea.PrimaryAxis, m_selectedXValue), ChartArea.ValueToPoint(axis, m_yValue));
                 if (!m_isMoveIndex)
                 {
                   this.CursorMouseMoved?.Invoke(this, (MouseEventArgs)e);
