@@ -311,7 +311,7 @@ namespace DordaVio.Toolbox.Forms
             {
                 // Shift keeps the anchor from the earlier click, so the range runs from that
                 // anchor to this node.
-                if (!bShift)
+                if (!bShift || m_firstNode == null)
                 {
                     m_firstNode = e.Node;
                 }
@@ -411,6 +411,7 @@ namespace DordaVio.Toolbox.Forms
                         }
 
                         TreeNode selectNode = first;
+                        SetDefaultColorsOnSelectedNodes();
                         m_selectedNodes.Clear();
                         // The loop adds indices firstIndex to lastIndex-1, each with all its
                         // descendants, and then the last node alone. For example, indices 2 and 5
