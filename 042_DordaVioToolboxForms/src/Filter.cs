@@ -168,7 +168,7 @@ namespace DordaVio.Toolbox.Forms
 			int adjustedHeight;
 			
 			// calculate the size of the caption
-			using( Bitmap bitmap = new Bitmap( ClientRectangle.Width, ClientRectangle.Height ) )
+			using( Bitmap bitmap = new Bitmap( Math.Max( 1, ClientRectangle.Width ), Math.Max( 1, ClientRectangle.Height ) ) )
 			using( Graphics graphics = Graphics.FromImage( bitmap ) )
 			using( APIHelper.TextDrawer textDrawer = new APIHelper.TextDrawer( graphics, this.Font ) )
 			{
