@@ -96,7 +96,7 @@ namespace DordaVio.Toolbox.Forms
             NativeMethods.ModifyStyle(this, 0, m_removeStyle);
             NativeMethods.ModifyStyleEx(this, 0, m_removeStyleEx);
 
-            Location = rcSkinned.Location;
+            Location = m_wndSkinned.Location;
             Size = rcSkinned.Size;
             // The wrapper takes over the control's docking and anchoring, so the control is set to
             // None and the wrapper is the one the parent lays out.
@@ -257,12 +257,12 @@ namespace DordaVio.Toolbox.Forms
                             // the scaled content size; for example, 800*(40-20)/1000 gives 16.
                             int dxVSCROLL = (clientHeight * (value - infoVertical.nPos)) / (int)(infoVertical.nMax + 1);
 
-                            NativeMethods.SendMessage(m_wndSkinned, 0x1014, dxHSCROLL, (IntPtr)dxVSCROLL);
+                            NativeMethods.SendMessage(m_wndSkinned, 0x1014, 0, (IntPtr)dxVSCROLL);
                         }
                     }
                 }
             } else {
-                UpdateScrollBar(1, m_sbVert);
+                UpdateScrollBar(isVertical ? 1 : 0, isVertical ? m_sbVert : m_sbHorz);
             }
             m_updating = false;
         }
