@@ -18,7 +18,7 @@ namespace DordaVio.Toolbox.Forms
             AlwaysMatch
         }
 
-        private FilterType m_type;
+        private FilterType m_type = FilterType.AlwaysMatch;
         private string m_text = string.Empty;
 
         public StringFilter()
@@ -314,21 +314,21 @@ namespace DordaVio.Toolbox.Forms
             {
                 for (nTextIndex = 0; nTextIndex < nFilterLength; nTextIndex++)
                 {
-                    if (filterText[nTextIndex] == text[nFilterIndex])
+                    if (nFilterIndex < nTextLength && filterText[nTextIndex] == text[nFilterIndex])
                     {
                         ++nFilterIndex;
                         continue;
                     }
                     else
                     {
-                        // This loop has no bound check, so text that ends in spaces at this point
-                        // can read past its end.
-                        while (text[nFilterIndex] == ' ')
+                        // This loop stops at the end of the text, so text that ends in spaces at
+                        // this point leaves no character to compare.
+                        while (nFilterIndex < nTextLength && text[nFilterIndex] == ' ')
                         {
                             ++nFilterIndex;
                         }
 
-                        if (filterText[nTextIndex] == text[nFilterIndex])
+                        if (nFilterIndex < nTextLength && filterText[nTextIndex] == text[nFilterIndex])
                         {
                             ++nFilterIndex;
                             continue;
@@ -362,9 +362,8 @@ namespace DordaVio.Toolbox.Forms
             filterText = RemoveWhiteSpace(filterText.ToUpper());
             nFilterLength = filterText.Length;
 
-            // This assumes the filter and the text are both non-empty; an empty string here would
-            // throw.
-            if (filterText[nTextIndex] == text[nFilterIndex])
+            // This assumes the filter is non-empty; an empty text does not match.
+            if (nTextLength >= 0 && filterText[nTextIndex] == text[nFilterIndex])
             {
                 ++nTextIndex;
                 while (nTextIndex < nFilterLength)
@@ -378,9 +377,8 @@ namespace DordaVio.Toolbox.Forms
                         }
                         break;
                     }
-                    // At the last index, if the character there is a space, this loop never moves
-                    // forward.
-                    while (text[nFilterIndex] == ' ')
+                    // This loop stops at the last index, even if the character there is a space.
+                    while (text[nFilterIndex] == ' ' && nFilterIndex < nTextLength)
                     {
                         if (nFilterIndex < nTextLength)
                         {
@@ -403,9 +401,9 @@ namespace DordaVio.Toolbox.Forms
         bool WildcardFilter(string name)
         {
             // Basically check for a '*', parse into sections, and do a recursive compare for each block
-            string filterText = m_text;
-            // Spaces are removed from the text but not from the filter, because in the filter a
-            // space marks the next character as a wildcard.
+            string filterText = m_text.TrimEnd(' ');
+            // Spaces are removed from the text but only trailing ones from the filter, because in
+            // the filter a space marks the next character as a wildcard.
             string text = RemoveWhiteSpace(name.ToUpper());
 
             return WildcardRecurse(filterText, text);
@@ -430,8 +428,7 @@ namespace DordaVio.Toolbox.Forms
                 if (filter[iFilter] == ' ')
                 {
                     iFilter++;
-                    // This reads the character after the space without a bound check, so a filter
-                    // ending in a space here goes out of range.
+                    // The filter never ends in a space here, so a character follows the space.
                     switch (filter[iFilter])
                     {
                         case '*':

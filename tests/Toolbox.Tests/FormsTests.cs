@@ -29,6 +29,24 @@ namespace Toolbox.Tests
 		}
 
 		[Fact]
+		public void ANewFilterMatchesInitialsBeforeAnyClear()
+		{
+			var filter = new StringFilter();
+			filter.ProcessChar('o', false);
+			filter.ProcessChar('p', false);
+
+			Assert.True(filter.IsMatch("Oil Pressure"));
+		}
+
+		[Fact]
+		public void NamesEndingInSpacesEmptyNamesAndATrailingSpaceAfterAWildcardDoNotThrow()
+		{
+			Assert.False(Typed("oilp").IsMatch("Oil "));
+			Assert.False(Typed("op").IsMatch(""));
+			Assert.True(Typed("s *d ").IsMatch("Speed"));
+		}
+
+		[Fact]
 		public void ASpaceBeforeAStarMakesItAWildcardAndBackspaceRemovesIt()
 		{
 			StringFilter filter = Typed("s *d");
