@@ -14,8 +14,8 @@ namespace DordaVio.Toolbox.Displays.AerialMap
     /// Provides the map models for a task.
     /// </summary>
     /// <remarks>
-    /// Only a single map model source is instantiated per distance mode via the static <see cref="Get(Task,IDistanceMode)"/>
-    /// method, which caches the map model source for the distance mode. Each call to <see cref="Get(Task,IDistanceMode)"/>
+    /// Map model sources are obtained via the static <see cref="Get(Task,IDistanceMode)"/> method, which caches the most
+    /// recent map model source for each distance mode and reuses it for the same task. Each call to <see cref="Get(Task,IDistanceMode)"/>
     /// must be balanced by a call to <see cref="Release"/> to ensure it is properly released.
     /// </remarks>
     public sealed class MapModelSource : NotificationObject, IDisposable
@@ -29,11 +29,11 @@ namespace DordaVio.Toolbox.Displays.AerialMap
         public static MapModelSource Get(Task task,
                                          IDistanceMode distanceMode)
         {
-            // The cache is keyed by distance mode alone; on a hit the task argument is not used
-            // and the existing instance, built for its own task, is returned.
+            // The cache is keyed by distance mode; a cached instance is reused only when it was
+            // built for the same task, otherwise a new instance replaces it in the cache.
             MapModelSource instance;
 
-            if (s_instances.TryGetValue(distanceMode, out instance))
+            if (s_instances.TryGetValue(distanceMode, out instance) && instance.m_task == task)
             {
                 // Each hit adds one reference, to be given back by exactly one Release.
                 instance.m_refCount++;
@@ -57,7 +57,11 @@ namespace DordaVio.Toolbox.Displays.AerialMap
             m_refCount--;
             if (m_refCount == 0)
             {
-                s_instances.Remove(m_distanceMode);
+                MapModelSource cached;
+                if (s_instances.TryGetValue(m_distanceMode, out cached) && cached == this)
+                {
+                    s_instances.Remove(m_distanceMode);
+                }
                 Dispose();
             }
         }
