@@ -178,10 +178,10 @@ namespace Qualefen.Toolbox.Models
         { 
             get
             {
-                // While a datum map is in use, segment generation waits until the datum corrected
-                // distance channel is present.
+                // While a datum map is in use (it has segments and the track map is not valid),
+                // segment generation waits until the datum corrected distance channel is present.
                 return base.AllChannelsAvailable && // We know we have all required channels. 
-                    (!DatumMapValid || m_datumCorrectedDistance != null); // We don't care about datum corrected distance or we have it.
+                    (TrackMapValid || !DatumMapValid || m_datumCorrectedDistance != null); // We don't care about datum corrected distance or we have it.
             }
         }
 

@@ -125,7 +125,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
 
         private void HookupDatumCorrectedDistance()
         {
-            var reference = ADM.CommonChannels.CorrectedDistance;
+            var reference = ADM == null ? null : ADM.CommonChannels.CorrectedDistance;
             // Remembered so OnCommonChannelsChanged can tell when the corrected-distance channel
             // has been replaced; empty when there is none.
             m_correctedDistanceChannelName = reference == null ? string.Empty : reference.Name;
@@ -147,9 +147,9 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
 
         protected override bool AllChannelsAvailable
         {
-            // While a datum map is usable, the model is not complete until the datum
-            // corrected-distance channel is hooked.
-            get { return base.AllChannelsAvailable && (!DatumMapValid || m_datumCorrectedDistance != null); }
+            // While a datum map is usable and this run's track map is not, the model is not
+            // complete until the datum corrected-distance channel is hooked.
+            get { return base.AllChannelsAvailable && (TrackMapValid || !DatumMapValid || m_datumCorrectedDistance != null); }
         }
 
         IMapModel m_datumMap;
@@ -238,7 +238,12 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                         case MapSegmentType.Left:
                             type = MapModel.MapModelSegmentType.Left;
                             break;
-                        // Any datum segment type other than Straight or Left throws.
+                        // Datum map segments are built as Straight or Corner; a corner is laid
+                        // onto this run as a Left one, as segments from the track map are.
+                        case MapSegmentType.Corner:
+                            type = MapModel.MapModelSegmentType.Left;
+                            break;
+                        // Any other datum segment type throws.
                         default:
                             throw new UnexpectedEnumValueException("Type", (int)segment.Type, typeof(MapSegmentType));
                     }
