@@ -57,8 +57,7 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
         {
             return base.GetHashCode() ^
                     Time.GetHashCode() ^
-                    Distance.GetHashCode() ^
-                    Heading.GetHashCode();
+                    Distance.GetHashCode();
         }
 
         public long Time { get; }
