@@ -83,6 +83,13 @@ namespace Qualefen.Toolbox.Models
                     m_channelAliasResolver.AliasChanged -= m_channelAliasResolver_AliasChanged;
                 if (m_timeRegions != null)
                     m_timeRegions.SelectedTimeRegionChanged -= m_timeRegions_SelectedTimeRegionChanged;
+                if (m_mapSettings != null)
+                {
+                    m_mapSettings.MinimumCornerDurationChanged -= m_mapSettings_Changed;
+                    m_mapSettings.MinimumStraightDurationChanged -= m_mapSettings_Changed;
+                    m_mapSettings.MinimumCornerLengthChanged -= m_mapSettings_Changed;
+                    m_mapSettings.CornerRadiusThresholdChanged -= m_mapSettings_Changed;
+                }
                 m_cursorPosition.LocationChanged -= m_cursorPosition_LocationChanged;
 
                 UnhookDataSelection();

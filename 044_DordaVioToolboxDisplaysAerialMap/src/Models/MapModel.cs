@@ -76,11 +76,11 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
             HookupDataSelection(dataSelection);
 
             m_mapSettings = MapSettings.Instance;
-            m_mapSettings.MinimumCornerDurationChanged += (sender, e) => InvokeUpdate(false);
-            m_mapSettings.MinimumStraightDurationChanged += (sender, e) => InvokeUpdate(false);
-            m_mapSettings.MinimumCornerLengthChanged += (sender, e) => InvokeUpdate(false);
-            m_mapSettings.MinimumCornerLengthChanged += (sender, e) => InvokeUpdate(false);
-            m_mapSettings.CornerRadiusThresholdChanged += (sender, e) => InvokeUpdate(false);
+            m_mapSettings.MinimumCornerDurationChanged += m_mapSettings_Changed;
+            m_mapSettings.MinimumStraightDurationChanged += m_mapSettings_Changed;
+            m_mapSettings.MinimumCornerLengthChanged += m_mapSettings_Changed;
+            m_mapSettings.MinimumCornerLengthChanged += m_mapSettings_Changed;
+            m_mapSettings.CornerRadiusThresholdChanged += m_mapSettings_Changed;
 
             m_trackMapSource = trackMapSource;
             m_trackMapSource.TrackMapChanged += m_trackMapSource_TrackMapChanged;
@@ -125,6 +125,14 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
                 {
                     m_distanceMode.IsDistanceModeChanged -= m_distanceMode_IsDistanceModeChanged;
                     m_distanceMode = null;
+                }
+                if (m_mapSettings != null)
+                {
+                    m_mapSettings.MinimumCornerDurationChanged -= m_mapSettings_Changed;
+                    m_mapSettings.MinimumStraightDurationChanged -= m_mapSettings_Changed;
+                    m_mapSettings.MinimumCornerLengthChanged -= m_mapSettings_Changed;
+                    m_mapSettings.MinimumCornerLengthChanged -= m_mapSettings_Changed;
+                    m_mapSettings.CornerRadiusThresholdChanged -= m_mapSettings_Changed;
                 }
 
                 UnhookAdm();
@@ -468,6 +476,11 @@ namespace DordaVio.Toolbox.Displays.AerialMap.Models
         private void m_mapModelSource_ActiveMapChanged(object sender, EventArgs e)
         {
             ActiveMap = m_mapModelSource.ActiveMap;
+        }
+
+        private void m_mapSettings_Changed(object sender, EventArgs e)
+        {
+            InvokeUpdate(false);
         }
 
         private void m_trackMap_SegmentsChanged(object sender, EventArgs e)
