@@ -44,7 +44,10 @@ namespace DordaVio.Toolbox.Displays.AerialMap
             {
                 // The entry is removed before disposing, so a later Get for the same ADM builds a
                 // fresh instance instead of returning this disposed one.
-                s_instances.Remove(m_adm);
+                foreach (ADM key in s_instances.Where(p => p.Value == this).Select(p => p.Key).ToList())
+                {
+                    s_instances.Remove(key);
+                }
                 Dispose();
             }
         }
