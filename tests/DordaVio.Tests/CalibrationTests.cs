@@ -79,5 +79,13 @@ namespace DordaVio.Tests
             Assert.Equal(2.0, c[1], 6);
             Assert.Equal(0.5, c[2], 6);
         }
+
+        [Fact]
+        public void CurveFitRejectsSamplesThatAllShareOneSensorValue()
+        {
+            double[] x = { 5, 5, 5 };
+            double[] y = { 1.1, 2.3, 3.7 };
+            Assert.Throws<CurveFitException>(() => CurveFitHelper.FitCurve(x.Length, 2, x, y));
+        }
     }
 }

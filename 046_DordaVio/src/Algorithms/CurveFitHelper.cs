@@ -105,7 +105,7 @@ namespace DordaVio.Algorithms
                     // forward elimination
                     for (int row2 = row1 + 1; row2 < numCoefficients; row2++)
                     {
-                        if (-float.MaxValue > Math.Abs(final[(row1 * row) + row1]))
+                        if (float.Epsilon > Math.Abs(final[(row1 * row) + row1]))
                         {
                             throw new CurveFitException("Curve Fit failed on elimination");
                         }
@@ -131,7 +131,7 @@ namespace DordaVio.Algorithms
                         sum += (final[(nr * row) + nc] * coefficients[nc]);
                     }
 
-                    if (-float.MaxValue > Math.Abs(final[(nr * row) + nr]))
+                    if (float.Epsilon > Math.Abs(final[(nr * row) + nr]))
                     {
                         throw new CurveFitException("Curve Fit failed on substitution");
                     }
