@@ -207,9 +207,16 @@ namespace DordaVio
         /// <remarks>Multiple bytes will be read from the stream but they will be returned as they exist in the stream (i.e. no <see cref="IsLittleEndian"/> conversion will be performed.</remarks>
         public void ReadRawBytes(byte[] data)
         {
-            // The return value of Stream.Read is ignored, so a short read leaves the tail of data
-            // at zero.
-            m_stream.Read(data, 0, data.Length);
+            // Stream.Read may return fewer bytes than requested, so reading repeats until data is
+            // full.
+            int offset = 0;
+            while (offset < data.Length)
+            {
+                int read = m_stream.Read(data, offset, data.Length - offset);
+                if (read <= 0)
+                    throw new InvalidDataException("There is not enough data in the stream");
+                offset += read;
+            }
         }
 
         public byte[] ReadRawBytes()
@@ -306,8 +313,7 @@ namespace DordaVio
         char ReadWideChar()
         {
             byte[] bytes = new byte[2];
-            // Reads the stream directly, bypassing the length check in ReadBytes.
-            m_stream.Read(bytes, 0, 2);
+            ReadRawBytes(bytes);
 
             // Decoding a lone surrogate half throws with these exception fallbacks, so characters
             // outside the Basic Multilingual Plane cannot be read this way.

@@ -45,6 +45,15 @@ namespace DordaVio.Tests
         }
 
         [Fact]
+        public void ReadingPastTheEndThrows()
+        {
+            ByteStreamReader reader = new ByteStreamReader(new MemoryStream(new byte[] { 1, 2, (byte)'a', 0 }), true);
+            Assert.Throws<InvalidDataException>(() => reader.ReadRawBytes(new byte[8]));
+            reader.Stream.Position = 2;
+            Assert.Throws<InvalidDataException>(() => reader.ReadNullTerminatedUtf16String());
+        }
+
+        [Fact]
         public void CsvLinesSplitOnCommasOutsideQuotes()
         {
             Assert.Equal(new[] { "a", "\"b,c\"", "", "d" }, CsvParser.ParseLine("a,\"b,c\",,d"));
