@@ -283,10 +283,10 @@ namespace DordaVio
 
         void WriteChar(char charValue)
         {
-            // A non-ASCII char may produce several bytes through the fallback, unlike the one byte
-            // ReadChar expects.
+            // A non-ASCII char may produce several bytes through the fallback; those are written
+            // as a single '_' so ReadChar still gets exactly one byte.
             byte[] bytes = s_asciiEncoding.GetBytes(new char[] { charValue }, 0, 1);
-            WriteRawBytes(bytes);
+            m_stream.WriteByte(bytes.Length == 1 ? bytes[0] : (byte)'_');
         }
 
         void WriteDateTime(DateTime dateTime)
@@ -404,15 +404,11 @@ namespace DordaVio
         /// </summary>
         private sealed class AsciiTextEncoderFallback : System.Text.EncoderFallback
         {
-            /// <summary>
-            /// A single buffer is returned every time, so concurrent encodes through the shared
-            /// static encoding share its position and replacement string.
-            /// </summary>
-            private readonly AsciiTextEncoderFallbackBuffer m_fallbackBuffer = new AsciiTextEncoderFallbackBuffer();
-
             public override System.Text.EncoderFallbackBuffer CreateFallbackBuffer()
             {
-                return m_fallbackBuffer;
+                // A new buffer for every encode, so concurrent encodes do not share position or
+                // replacement string.
+                return new AsciiTextEncoderFallbackBuffer();
             }
 
             public override int MaxCharCount

@@ -45,6 +45,20 @@ namespace DordaVio.Tests
         }
 
         [Fact]
+        public void NonAsciiCharTakesOneByte()
+        {
+            MemoryStream stream = new MemoryStream();
+            ByteStreamWriter writer = new ByteStreamWriter(stream, true);
+            writer.Write<char>('\u00B0');
+            writer.Write<int>(7);
+
+            stream.Position = 0;
+            ByteStreamReader reader = new ByteStreamReader(stream, true);
+            Assert.Equal('_', reader.Read<char>());
+            Assert.Equal(7, reader.Read<int>());
+        }
+
+        [Fact]
         public void ReadingPastTheEndThrows()
         {
             ByteStreamReader reader = new ByteStreamReader(new MemoryStream(new byte[] { 1, 2, (byte)'a', 0 }), true);
