@@ -26,7 +26,7 @@ namespace DordaVio {
             object returnObj = (object)original;
             // Only public instance fields are swapped. Private fields, byte fields, bools and
             // other unlisted types keep their order.
-            FieldInfo[] fields = structType.GetFields();
+            FieldInfo[] fields = structType.GetFields(BindingFlags.Public | BindingFlags.Instance);
 
             foreach (FieldInfo info in fields) {
                 // Enums are handled through their underlying integer type. The boxed enum still
@@ -65,7 +65,7 @@ namespace DordaVio {
                     double temp = (double)info.GetValue(original);
                     SwapEndian(ref temp);
                     info.SetValue(returnObj, temp);
-                } else if (info.FieldType.IsValueType && !info.FieldType.IsPrimitive) {
+                } else if (!info.FieldType.IsEnum && info.FieldType.IsValueType && !info.FieldType.IsPrimitive) {
                     // only swap value types (structs), must check for this case last.
                     Type[] methodGeneric = new Type[] { info.FieldType };
                     // Nested structs are swapped by a recursive call. Invoke copies the ref

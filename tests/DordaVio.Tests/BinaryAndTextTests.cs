@@ -67,6 +67,21 @@ namespace DordaVio.Tests
             Assert.Throws<InvalidDataException>(() => reader.ReadNullTerminatedUtf16String());
         }
 
+        public struct SwapSample
+        {
+            public const int Kind = 1;
+            public static int Shared = 0x01020304;
+            public int Value;
+        }
+
+        [Fact]
+        public void ByteSwapperSwapsOnlyInstanceFields()
+        {
+            SwapSample sample = new SwapSample { Value = 0x11223344 };
+            Assert.Equal(0x44332211, ByteSwapper.SwapBytes(ref sample).Value);
+            Assert.Equal(0x01020304, SwapSample.Shared);
+        }
+
         [Fact]
         public void CsvLinesSplitOnCommasOutsideQuotes()
         {
