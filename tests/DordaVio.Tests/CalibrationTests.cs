@@ -66,6 +66,27 @@ namespace DordaVio.Tests
             Assert.Throws<ParseException>(() => Parse("constant(missing) * 2"));
         }
 
+#pragma warning disable 618 // the older EquationParser and its resolver are obsolete but public
+        private sealed class SpeedResolver : ITokenResolver
+        {
+            public bool ResolveVariable(string name, out MathNode node) { node = new ChannelNode { Name = name }; return name == "speed"; }
+            public bool ResolveConstant(string name, out MathNode node) { node = null; return false; }
+            public bool ResolveChannel(string name, out MathNode node) { node = null; return false; }
+            public bool ResolveLookupTable(string name, int dimensions, out MathNode node) { node = null; return false; }
+        }
+
+        [Fact]
+        public void EquationParserListsVariablesAndReportsAnEmptyPolynomial()
+        {
+            EquationParser parser = new EquationParser(new SpeedResolver()) { Equation = "2 * speed + speed" };
+            parser.Parse();
+            Assert.Equal(new[] { "speed" }, parser.Variables);
+
+            parser.Equation = "poly()";
+            Assert.Throws<ParseException>(() => parser.Parse());
+        }
+#pragma warning restore 618
+
         [Fact]
         public void CurveFitRecoversPolynomialCoefficients()
         {

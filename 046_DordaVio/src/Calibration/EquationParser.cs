@@ -161,27 +161,30 @@ namespace DordaVio.Calibration
         // are present in different token strings. The larger token strings must
         // come first in the list. Also, any new tokens added to this list will need
         // to be added to OperatorDefinitions.
-        private static readonly string[] s_tokenList = {"*",
+        private static readonly string[] s_tokenList = {"//",
+                    "/*",
+                    "*/",
+                    "<<",
+                    ">>",
+                    "<=",
+                    ">=",
+                    "==",
+                    "!=",
+                    "&&",
+                    "||",
+                    "^^",
+                    "*",
                     "+",
                     "-",
                     "~",
                     "!",
                     "/",
                     "%",
-                    "<<",
-                    ">>",
                     "<",
                     ">",
-                    "<=",
-                    ">=",
-                    "==",
-                    "!=",
                     "&",
                     "^",
                     "|",
-                    "&&",
-                    "||",
-                    "^^",
                     "(",
                     ")",
                     ",",
@@ -189,10 +192,7 @@ namespace DordaVio.Calibration
                     "[",
                     "]",
                     "@",
-                    "#",
-                    "//",
-                    "/*",
-                    "*/"};
+                    "#"};
 
         // Private constant maximum register count.
         private const int s_maxRegisters = 7;
@@ -896,6 +896,10 @@ namespace DordaVio.Calibration
                                     }
                                 }
                             }
+                            else if (!m_variables.Contains(tok))
+                            {
+                                m_variables.Add(tok);
+                            }
                         }
                     }
                     // A node's end is the end offset of its last token, which error ranges depend
@@ -1386,7 +1390,7 @@ namespace DordaVio.Calibration
                 ParseOperands(tokenParser, args, argStartPos);
                 // The first operand is the polynomial's input expression, parsed at its original
                 // offset. The remaining operands are its coefficients.
-                MathNode function = ParseString(args[0], argStartPos[0]);
+                MathNode function = ParseString(args.FirstOrDefault(), argStartPos[0]);
 
                 //Parse and add coefficients
                 var coefficents = new List<double>();
