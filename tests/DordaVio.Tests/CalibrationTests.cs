@@ -108,5 +108,15 @@ namespace DordaVio.Tests
             double[] y = { 1.1, 2.3, 3.7 };
             Assert.Throws<CurveFitException>(() => CurveFitHelper.FitCurve(x.Length, 2, x, y));
         }
+
+        [Fact]
+        public void FlatTwoPointTableFoldsToItsOutput()
+        {
+            Lut table = new Lut { Values = new double[] { 5, 5 } };
+            table.Indices.Add(new LutIndex { Sites = 2, Values = new double[] { 0, 10 }, InterpolationType = InterpolationType.Extrapolate });
+            table.CalcArraySize();
+            MathNode folded = Parse("lut(gain, speed)", table).Optimise();
+            Assert.Equal(5.0, Assert.IsType<ConstNode>(folded).Value);
+        }
     }
 }

@@ -78,10 +78,9 @@ namespace DordaVio.Calibration
 
                         MathNode childNode = MathNodeList[0];
 
-                        // A zero slope is replaced by 0.0, not by offset, so this holds only when
-                        // out0 is 0.
+                        // A zero slope is replaced by offset, which then equals out0.
                         if (scale == 0.0)
-                            return new ConstNode(0.0);
+                            return new ConstNode(offset);
 
                         if ((scale == 1.0) && (offset == 0.0))
                             return childNode;
