@@ -118,5 +118,16 @@ namespace DordaVio.Tests
             MathNode folded = Parse("lut(gain, speed)", table).Optimise();
             Assert.Equal(5.0, Assert.IsType<ConstNode>(folded).Value);
         }
+
+        [Fact]
+        public void PreparingAgainReplacesTheEarlierExpression()
+        {
+            MathEvaluator evaluator = new MathEvaluator();
+            evaluator.Prepare(Parse("1 + 2"), null, null);
+            evaluator.Prepare(Parse("3 * 4"), null, null);
+            Stack<double> stack = new Stack<double>();
+            evaluator.Evaluate(ref stack);
+            Assert.Equal(new[] { 12.0 }, stack.ToArray());
+        }
     }
 }

@@ -82,8 +82,8 @@ namespace DordaVio.Calibration
 
             m_mathTreeTop = mathTreeTop;
 
-            // The list is appended to, not replaced, so calling Prepare again on the same instance
-            // repeats the earlier operators.
+            // Flatten appends to the list, so it is cleared first to drop any earlier operators.
+            m_opList.Clear();
             m_mathTreeTop.Flatten(ref m_opList);
 
             foreach (MathNode node in m_opList)
