@@ -66,6 +66,12 @@ namespace DordaVio.Tests
             Assert.Throws<ParseException>(() => Parse("constant(missing) * 2"));
         }
 
+        [Fact]
+        public void LoneQuoteIsReportedAsABadToken()
+        {
+            Assert.Throws<ParseException>(() => Parse("2 + '"));
+        }
+
 #pragma warning disable 618 // the older EquationParser and its resolver are obsolete but public
         private sealed class SpeedResolver : ITokenResolver
         {

@@ -542,7 +542,7 @@ namespace DordaVio.Calibration
         {
             bool found = false;
             // Only tokens that start with '@' are tried.
-            if (token[0] == '@')  //it is a register begin
+            if (token.Length > 0 && token[0] == '@')  //it is a register begin
             {
                 for (int i = 0; i < 7; i++)
                 {

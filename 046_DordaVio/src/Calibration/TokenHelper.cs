@@ -234,8 +234,10 @@ namespace DordaVio.Calibration
 
 		private bool IsStartOfExponentialNumber(string token)
 		{
-			// Throws on an empty token; callers only pass tokens of at least one character. "2.3e"
+			// An empty token is not an exponential number. "2.3e"
 			// splits into "2.3" and "e".
+			if (token.Length == 0)
+				return false;
 			string numPart = token.Substring(0, token.Length - 1);
 			string modPart = token.Substring(token.Length - 1, 1);
 			double d;
