@@ -169,8 +169,8 @@ namespace DordaVio {
 
         private void OnPropertyChanged(PropertyChangedEventArgs e) {
             if (m_changed != null) {
-                // Unlike Command, the sender here is the group itself, not its proxy.
-                m_changed(this, e);
+                // As with Command, the sender here is the proxy, not the group itself.
+                m_changed(Proxy, e);
             }
         }
 
