@@ -15,6 +15,7 @@ namespace DordaVio
         private readonly int m_delay;
         private FileSystemWatcher m_watcher;
         private Timer m_actionsTimer;
+        private readonly object m_timerLock = new object();
 
         /// <summary>
         /// Creates a new <see cref="DelayedNotificationFileSystemWatcher"/>.
@@ -73,11 +74,14 @@ namespace DordaVio
 
             m_watcher.EnableRaisingEvents = false;
 
-            if (m_actionsTimer != null)
+            lock (m_timerLock)
             {
-                // Disposing a pending timer drops any notification not yet raised.
-                m_actionsTimer.Dispose();
-                m_actionsTimer = null;
+                if (m_actionsTimer != null)
+                {
+                    // Disposing a pending timer drops any notification not yet raised.
+                    m_actionsTimer.Dispose();
+                    m_actionsTimer = null;
+                }
             }
         }
 
@@ -101,10 +105,13 @@ namespace DordaVio
         {
             // Only the first event in a burst starts the timer; later ones within the delay are
             // merged into it.
-            if (m_actionsTimer == null)
+            lock (m_timerLock)
             {
-                // Due once after m_delay ms; Timeout.Infinite stops it from repeating.
-                m_actionsTimer = new Timer(m_actionsTimer_Callback, this, m_delay, Timeout.Infinite);
+                if (m_actionsTimer == null)
+                {
+                    // Due once after m_delay ms; Timeout.Infinite stops it from repeating.
+                    m_actionsTimer = new Timer(m_actionsTimer_Callback, this, m_delay, Timeout.Infinite);
+                }
             }
         }
 
@@ -113,8 +120,17 @@ namespace DordaVio
             DelayedNotificationFileSystemWatcher that = (DelayedNotificationFileSystemWatcher)state;
 
             // Cleared before raising, so changes made during the handler start a new delay.
-            that.m_actionsTimer.Dispose();
-            that.m_actionsTimer = null;
+            Timer timer;
+            lock (that.m_timerLock)
+            {
+                timer = that.m_actionsTimer;
+                that.m_actionsTimer = null;
+            }
+
+            if (timer == null)
+                return;
+
+            timer.Dispose();
 
             that.OnFileSystemChanged();
         }
