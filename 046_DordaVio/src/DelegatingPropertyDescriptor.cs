@@ -90,8 +90,11 @@ namespace DordaVio {
             if (pi != null) {
                 object parentPropValue = pi.GetValue(component, null);
                 // A null parent value makes the set do nothing, with no exception.
-                if (parentPropValue != null)
+                if (parentPropValue != null) {
                     m_child.SetValue(parentPropValue, value);
+                    if (parentPropValue.GetType().IsValueType && pi.CanWrite)
+                        pi.SetValue(component, parentPropValue, null);
+                }
             }
         }
 
@@ -122,8 +125,11 @@ namespace DordaVio {
             PropertyInfo pi = component.GetType().GetProperty(m_parent.Name);
             if (pi != null) {
                 object parentPropValue = pi.GetValue(component, null);
-                if (parentPropValue != null)
+                if (parentPropValue != null) {
                     m_child.ResetValue(parentPropValue);
+                    if (parentPropValue.GetType().IsValueType && pi.CanWrite)
+                        pi.SetValue(component, parentPropValue, null);
+                }
             }
         }
     }

@@ -11,6 +11,18 @@ namespace DordaVio.Tests
             public string Name { get; set; } = "bench";
         }
 
+        public struct Span
+        {
+            public double Low { get; set; }
+            [DefaultValue(0.0)]
+            public double High { get; set; }
+        }
+
+        public class Axis
+        {
+            public Span Range { get; set; }
+        }
+
         [Fact]
         public void ListedPropertiesBecomeReadOnlyForThePropertyGrid()
         {
@@ -22,6 +34,19 @@ namespace DordaVio.Tests
             Assert.True(((ReadOnlyAttribute)properties["Rate"].Attributes[typeof(ReadOnlyAttribute)]).IsReadOnly);
             Assert.Equal(5, properties["Rate"].GetValue(settings));
             Assert.False(properties["Name"].IsReadOnly);
+        }
+
+        [Fact]
+        public void AChildOfAStructPropertyIsWrittenBackToItsOwner()
+        {
+            Axis axis = new Axis();
+            PropertyDescriptor range = TypeDescriptor.GetProperties(axis)["Range"];
+            DelegatingPropertyDescriptor high = new DelegatingPropertyDescriptor(range, range.GetChildProperties()["High"]);
+
+            high.SetValue(axis, 7.5);
+            Assert.Equal(7.5, axis.Range.High);
+            high.ResetValue(axis);
+            Assert.Equal(0.0, axis.Range.High);
         }
     }
 }
