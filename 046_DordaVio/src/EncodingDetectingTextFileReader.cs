@@ -159,7 +159,7 @@ namespace DordaVio
             {
                 // The last four sampled bytes are never checked; a file of four bytes or fewer
                 // counts as plain ASCII.
-                if (fileBytes[count] <= 0x7F)
+                if (fileBytes[count] != 0 && fileBytes[count] <= 0x7F)
                 {
                     // one byte max coding, assumes ASCII, these are standard ASCII values
                     // but can also be used as part of multibyte chars, so we continue reading

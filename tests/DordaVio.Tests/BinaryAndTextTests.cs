@@ -106,6 +106,15 @@ namespace DordaVio.Tests
         }
 
         [Fact]
+        public void Utf16TextWithoutAByteOrderMarkIsDecodedAsUtf16()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new UnicodeEncoding(false, false).GetBytes("Speed kph"));
+            Assert.Equal("Speed kph", EncodingDetectingTextFileReader.Read(file));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void BitFieldsRoundTripThroughXml()
         {
             System.Collections.SortedList values = new System.Collections.SortedList { { 0, new BitFieldEntry("off", Color.Red) }, { 2, new BitFieldEntry("on", Color.Lime) } };
