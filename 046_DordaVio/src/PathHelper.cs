@@ -55,12 +55,15 @@ namespace DordaVio
                 FileInfo info = fileList[fileList.Count - 1];
 
                 // Strip off filePrefix from fileName
-                string strippedFileName = info.Name.Substring(filePrefix.Length, maxFiles.ToString().Length);
-
-                sequencenum = Convert.ToInt32(strippedFileName);
+                int prefixLength = (filePrefix ?? string.Empty).Length;
+                int digitCount = maxFiles.ToString().Length;
+                string strippedFileName = info.Name.Length >= prefixLength + digitCount ? info.Name.Substring(prefixLength, digitCount) : string.Empty;
 
                 // Increment sequenceNum, check for overflow (hint:  two digits 99 + 1 = 00)
-                sequencenum = (sequencenum + 1) % (maxFiles + 1);
+                if (int.TryParse(strippedFileName, out sequencenum))
+                    sequencenum = (sequencenum + 1) % (maxFiles + 1);
+                else
+                    sequencenum = 0;
             }
 
             // Return next file name in sequence with extension

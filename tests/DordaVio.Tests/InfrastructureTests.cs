@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.IO;
 using Xunit;
 
 namespace DordaVio.Tests
@@ -47,6 +48,16 @@ namespace DordaVio.Tests
             Assert.Equal(7.5, axis.Range.High);
             high.ResetValue(axis);
             Assert.Equal(0.0, axis.Range.High);
+        }
+
+        [Fact]
+        public void NextFileNameStartsAtZeroWhenTheLatestFileHasNoNumber()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "run.txt"), "");
+            Assert.Equal(Path.Combine(folder, "run00.txt"), PathHelper.GetNextFileName(folder, "run", ".txt", 99));
+            Directory.Delete(folder, true);
         }
     }
 }
