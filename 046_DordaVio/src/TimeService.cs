@@ -403,6 +403,8 @@ namespace DordaVio
         /// <param name="handler"><see cref="TimeServiceEventHandler"/> to remove from the list of clients.</param>
         public static void RemoveClient(TimeServiceEventHandler handler)
         {
+            var timerId = 0xFFFFu;
+
             lock (s_clients)
             {
                 for (var index = 0; index < s_clients.Count; index++)
@@ -420,11 +422,18 @@ namespace DordaVio
 
                 if (s_clients.Count == 0 && s_timerId != 0xFFFF)
                 {
-                    // Stop our timer
-                    SafeNativeMethods.timeKillEvent(s_timerId);
-                    SafeNativeMethods.timeEndPeriod(m_timerResolution);
+                    timerId = s_timerId;
                     s_timerId = 0xFFFF;
                 }
+            }
+
+            // The timer is stopped outside the lock, since a synchronous kill waits for a running
+            // callback, which itself takes the lock.
+            if (timerId != 0xFFFF)
+            {
+                // Stop our timer
+                SafeNativeMethods.timeKillEvent(timerId);
+                SafeNativeMethods.timeEndPeriod(m_timerResolution);
             }
         }
 
