@@ -288,9 +288,9 @@ namespace DordaVio {
       /// </summary>
       public const double KilogramsPerMinute=1.0/Time.Minute;
       public const double KilogramsPerHour=1.0/Time.Hour;
-      public const double MilligramsPerSecond=0.001;
-      public const double MilligramsPerMinute=1.6666666666666667e-05;
-      public const double MilligramsPerHour=2.7777777777777776e-07;
+      public const double MilligramsPerSecond=Mass.Milligram;
+      public const double MilligramsPerMinute=Mass.Milligram/Time.Minute;
+      public const double MilligramsPerHour=Mass.Milligram/Time.Hour;
       public const double PoundsPerSecond=Mass.Pound;
       /// <summary>
       /// Equals Pound divided by 60; the per-hour value below is Pound divided by 3600.
@@ -365,7 +365,7 @@ namespace DordaVio {
       public const double KilogramForceMetre=Force.KilogramForce;
       public const double PoundalFoot=Energy.FootPoundal;
       public const double PoundForceFoot=1.3558179483314001;
-      public const double FootPoundForce=0.7375621492772655;
+      public const double FootPoundForce=PoundForceFoot;
     } // class
 
     #endregion Torque
