@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml.XPath;
+using System.Windows.Forms;
 using DordaVio.Xml;
 using Xunit;
 
@@ -119,6 +120,29 @@ namespace DordaVio.Tests
             Assert.Equal("speed", Assert.IsAssignableFrom<Sensor>(Assert.Single(sensors.Cast<object>())).Label);
             sensors.RemoveFilter();
             Assert.Throws<System.ArgumentException>(() => sensors.Filter = "Label='rpm'");
+        }
+
+        public class NamedRow : DataGridViewItemHandler
+        {
+            public string Name
+            {
+                get { string name = Navigator.GetAttribute("n", ""); return name.Length == 0 ? null : name; }
+            }
+        }
+
+        [Fact]
+        public void GridRowsSortWithMissingValues()
+        {
+            using (DataGridView grid = new DataGridView { VirtualMode = true, AllowUserToAddRows = false })
+            {
+                grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Name" });
+                DataGridViewHandler<NamedRow> handler = new DataGridViewHandler<NamedRow>(grid, null,
+                    XPathExpression.Compile("/r/i"), XPathExpression.Compile("ancestor::i"));
+
+                handler.Navigator = new XPathDocument(new StringReader("<r><i n='b'/><i/><i n='a'/></r>")).CreateNavigator();
+
+                Assert.Equal(new object[] { "", "a", "b" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+            }
         }
     }
 }

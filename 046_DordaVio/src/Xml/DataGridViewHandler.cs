@@ -569,7 +569,7 @@ namespace DordaVio.Xml {
             }
 
             /// <summary>
-            /// Needs property values that implement IComparable. A null v1 throws here.
+            /// Needs property values that implement IComparable. A null value sorts before any other.
             /// </summary>
             public int Compare(T i1, T i2)
             {
@@ -578,6 +578,10 @@ namespace DordaVio.Xml {
                 object v2 = m_property.GetValue(i2, null);
 
                 // Compare values
+                if (v1 == null)
+                {
+                    return v2 == null ? 0 : -1;
+                }
                 return ((System.IComparable)v1).CompareTo(v2);
             }
         }
