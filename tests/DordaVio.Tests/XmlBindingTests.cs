@@ -122,6 +122,23 @@ namespace DordaVio.Tests
             Assert.Throws<System.ArgumentException>(() => sensors.Filter = "Label='rpm'");
         }
 
+        [Fact]
+        public void DerivedElementDoesNotMatchAnotherAnonymousType()
+        {
+            XmlSchemaSet schemas = new XmlSchemaSet();
+            schemas.Add(XmlSchema.Read(new StringReader("<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' targetNamespace='" + Ns + "'>" +
+                "<xs:element name='a'><xs:complexType/></xs:element><xs:element name='b'><xs:complexType/></xs:element></xs:schema>"), null));
+            schemas.Compile();
+            ExtensibleXsltContext context = new ExtensibleXsltContext(schemas);
+            context.AddNamespace("t", Ns);
+            context.ResolveExternalFunction += (s, e) => e.Function = e.Name == "derivedElement" ? new DerivedElementFunction() : null;
+            XPathExpression expression = XPathExpression.Compile("//*[derivedElement('t:a')]");
+            expression.SetContext(context);
+
+            XPathNavigator document = new XPathDocument(new StringReader("<a xmlns='" + Ns + "'><b/></a>")).CreateNavigator();
+            Assert.Equal(new[] { "a" }, document.Select(expression).Cast<XPathNavigator>().Select(n => n.LocalName));
+        }
+
         public class NamedRow : DataGridViewItemHandler
         {
             public string Name

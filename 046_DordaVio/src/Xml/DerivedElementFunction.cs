@@ -82,7 +82,7 @@ namespace DordaVio.Xml
             bool result = false;
             if ((baseType != null) && (type != null))
             {
-                if (baseType.QualifiedName == type.QualifiedName)
+                if (baseType == type || (!baseType.QualifiedName.IsEmpty && baseType.QualifiedName == type.QualifiedName))
                 {
                     result = true;
                 }
