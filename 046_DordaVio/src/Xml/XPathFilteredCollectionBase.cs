@@ -195,7 +195,13 @@ namespace DordaVio.Xml
             if (found)
             {
                 TValue item;
-                if (IsChildOfItem(node, out item))
+                // A removed node is detached, so the owning item is looked for from its former parent.
+                if (parent != null && IsDerivedElement(parent))
+                {
+                    OnItemChange(m_factory.CreateReaderWriter<TValue>(parent), e);
+                    return;
+                }
+                if (IsChildOfItem(parent != null ? parent : node, out item))
                 {
                     OnItemChange(item, e);
                     return;
@@ -368,14 +374,14 @@ namespace DordaVio.Xml
         
         /// <summary>
         /// Walks up the base types of type until it matches baseType by qualified name. Anonymous
-        /// types have empty names, so two anonymous types compare as equal.
+        /// types have empty names, so they match only the same type object.
         /// </summary>
         private bool IsDerivedType(XmlSchemaType baseType, XmlSchemaType type)
         {
             bool result = false;
             if ((baseType != null) && (type != null))
             {
-                if (baseType.QualifiedName == type.QualifiedName)
+                if (baseType == type || (!baseType.QualifiedName.IsEmpty && baseType.QualifiedName == type.QualifiedName))
                 {
                     result = true;
                 }
