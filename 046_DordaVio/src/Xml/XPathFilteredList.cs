@@ -58,6 +58,7 @@ namespace DordaVio.Xml
             // GetItems(false) loads the items if needed before the list is sorted again.
             GetItems(false);
             OnSort();
+            OnItemsChanged();
         }
 
         int IBindingList.Find(PropertyDescriptor property, object key)
@@ -120,6 +121,7 @@ namespace DordaVio.Xml
 
             GetItems(false);
             OnSort();
+            OnItemsChanged();
 
         }
 
