@@ -139,6 +139,19 @@ namespace DordaVio.Tests
             Assert.Equal(new[] { "a" }, document.Select(expression).Cast<XPathNavigator>().Select(n => n.LocalName));
         }
 
+        [Fact]
+        public void SettingAListItemToNullEmptiesItsElement()
+        {
+            XmlRichDocument document = Load("<rig xmlns='" + Ns + "' name='bench'><sensor id='a'>rpm</sensor><sensor id='b'>speed</sensor></rig>");
+            Rig rig = (Rig)new XPathReaderWriterFactory(typeof(Rig)).CreateReaderWriter(Root(document));
+
+            rig.Sensors[0] = null;
+            rig.Sensors[1] = null;
+
+            Assert.Equal(2, rig.Sensors.Count);
+            Assert.All(rig.Sensors, s => Assert.Null(s.Id));
+        }
+
         public class NamedRow : DataGridViewItemHandler
         {
             public string Name

@@ -284,8 +284,9 @@ namespace DordaVio.Xml
 			XPathNavigator navigator = reader.Navigator;
 
 			// The navigator is rebuilt for the base type of the item's runtime type, so the new
-			// item's type must derive directly from a listed type.
-			Type baseType = item.GetType().BaseType;
+			// item's type must derive directly from a listed type. A null item keeps the type of
+			// the element it replaces.
+			Type baseType = item != null ? item.GetType().BaseType : current.GetType().BaseType;
 
 			// Replace metadata, BaseType should be the base
 			// class for a MEMBER.
