@@ -421,6 +421,8 @@ namespace DordaVio.Xml
         {
             if (!string.IsNullOrEmpty(m_filter))
             {
+                m_filterAttribute = null;
+                m_filterValue = null;
                 Match match = GetFilterMatch();
 
                 if (match.Success)
