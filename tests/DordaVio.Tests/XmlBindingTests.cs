@@ -152,6 +152,17 @@ namespace DordaVio.Tests
             Assert.All(rig.Sensors, s => Assert.Null(s.Id));
         }
 
+        public enum Mode { [XmlEnum] Off, [XmlEnum("on")] On }
+
+        [Fact]
+        public void EnumMembersWithoutAnXmlEnumNameKeepTheirOwnName()
+        {
+            XmlEnumConverter converter = new XmlEnumConverter(typeof(Mode));
+            Assert.Equal("Off", converter.ToString(Mode.Off));
+            Assert.Equal(Mode.On, converter.Parse("on"));
+            Assert.Equal(new[] { "Off", "on" }, XmlEnum.GetNames(typeof(Mode)));
+        }
+
         public class NamedRow : DataGridViewItemHandler
         {
             public string Name

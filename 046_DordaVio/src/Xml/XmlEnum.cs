@@ -26,7 +26,7 @@ namespace DordaVio.Xml {
                     XmlEnumAttribute[] attributes = (XmlEnumAttribute[])(Attribute[])fieldInfo.GetCustomAttributes(typeof(XmlEnumAttribute), false);
 
                     // If attributes found
-                    if (attributes.Length > 0) {
+                    if (attributes.Length > 0 && attributes[0].Name != null) {
                         // Replace the name with the xml parser friendly name
                         names[j] = attributes[0].Name;
                     }

@@ -36,7 +36,7 @@ namespace DordaVio.Xml {
                     XmlEnumAttribute[] attributes = (XmlEnumAttribute[])(Attribute[])fieldInfo.GetCustomAttributes(typeof(XmlEnumAttribute), false);
 
                     // If attributes found
-                    if (attributes.Length > 0) {
+                    if (attributes.Length > 0 && attributes[0].Name != null) {
                         // Replace the display property string with the one in the attribute
                         enumerations[j] = attributes[0].Name;
                     }
