@@ -344,9 +344,11 @@ namespace DordaVio
                 }
                 else
                 {
-                    // A prefixed colour parses to an ARGB value; a six-digit value has alpha 0, so
-                    // the colour read back is fully transparent.
+                    // A prefixed colour parses to an ARGB value; a value of six digits or fewer
+                    // carries no alpha, so it is read back as fully opaque.
                     cResults = Color.FromArgb(XmlBitFieldHelper.ParseInt(value));
+                    if (value.Length <= 8)
+                        cResults = Color.FromArgb(255, cResults);
                 }
             }
             catch (Exception e)

@@ -128,5 +128,17 @@ namespace DordaVio.Tests
             Assert.Equal(Color.Lime.ToArgb() & 0xFFFFFF, read[2].Color.ToArgb() & 0xFFFFFF);
             Assert.Equal("fault", read[4].Text);
         }
+
+        [Fact]
+        public void BitFieldColoursReadBackOpaque()
+        {
+            System.Collections.SortedList values = new System.Collections.SortedList { { 1, new BitFieldEntry("on", Color.Lime) } };
+            BitField field = new BitField("Pump", "P", 0x01, values, new BitFieldEntry("off", Color.Blue));
+            XmlDocument xml = XmlBitFieldHelper.ToXml(new Dictionary<string, BitField[]> { { "Status", new[] { field } } }, "app", "1");
+
+            BitField read = XmlBitFieldHelper.DictionaryFromXml(xml)["Status"][0];
+            Assert.Equal(Color.Lime.ToArgb(), read[1].Color.ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), read.Default.Color.ToArgb());
+        }
     }
 }
