@@ -26,7 +26,7 @@ namespace DordaVio.DataAccess
                 // so the pointer must not be used after the next line.
                 version = FileVersionInfo.GetVersionInfo(new string(result));
                 // The native buffer is released only when it was non-null; a null result returns
-                // null, which FormatVersion then dereferences.
+                // null, which FormatVersion formats as an empty string.
                 global::Module1.lp((void*)result);
             }
 
@@ -64,6 +64,11 @@ namespace DordaVio.DataAccess
 
         private static string FormatVersion(FileVersionInfo versionInfo)
         {
+            if (versionInfo == null)
+            {
+                return string.Empty;
+            }
+
             // Product name followed by the four product version parts, for example major 2, minor
             // 1, build 0, private 5.
             return string.Format("{0} {1}", versionInfo.ProductName, VersionInfoHelper.FormatFullVersionNumber(
