@@ -71,9 +71,10 @@ namespace DordaVio.Toolbox.Displays.Integration
 		public bool IsSelected(QuantifiedName name)
 		{
 			if (m_ocx == null) { throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("IsSelected", System.Windows.Forms.AxHost.ActiveXInvokeKind.PropertyGet);}
-			bool retVal;
-			m_ocx.IsDisplayed(name.ToString(), out retVal);
-			return retVal;
+			// Selected means in the channel list the display is configured with, which may hold
+			// channels it does not show.
+			System.Collections.Generic.IList<QuantifiedName> channels = ChannelNames;
+			return channels != null && channels.Contains(name);
 		}
 		public void Remove(QuantifiedName name)
 		{
