@@ -58,6 +58,8 @@ namespace DordaVio.Toolbox.Displays.Integration
         {
             if (disposing)
             {
+                if (m_source != null)
+                    m_source.DataSelectionChanged -= new EventHandler(m_source_DataSelectionChanged);
                 m_channelConfigHelper.Dispose();
                 m_singleDataSelectionControlHelper.Dispose();
 

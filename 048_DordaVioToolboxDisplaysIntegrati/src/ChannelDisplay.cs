@@ -61,6 +61,10 @@ namespace DordaVio.Toolbox.Displays.Integration
             // the base class.
             if (disposing)
             {
+                if (m_source != null)
+                {
+                    m_source.DataSelectionChanged -= new EventHandler(m_source_DataSelectionChanged);
+                }
                 m_channelConfigHelper.Dispose();
                 m_singleDataSelectionControlHelper.Dispose();
                 // Release pointers to external objects

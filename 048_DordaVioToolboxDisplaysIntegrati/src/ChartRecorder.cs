@@ -55,6 +55,10 @@ namespace DordaVio.Toolbox.Displays.Integration
         {
             if (disposing == true)
             {
+                if (m_source != null)
+                {
+                    m_source.DataSelectionChanged -= m_source_DataSelectionChanged;
+                }
                 m_channelConfigHelper.Dispose();
                 m_eventConfigHelper.Dispose();
                 m_singleDataSelectionControlHelper.Dispose();

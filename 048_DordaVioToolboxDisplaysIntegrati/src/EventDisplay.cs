@@ -49,6 +49,10 @@ namespace DordaVio.Toolbox.Displays.Integration
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && m_source != null)
+            {
+                m_source.DataSelectionChanged -= m_source_DataSelectionChanged;
+            }
             // Both helpers are disposed on every call, whether or not disposing is true.
             m_eventConfigHelper.Dispose();
             m_singleDataSelectionControlHelper.Dispose();

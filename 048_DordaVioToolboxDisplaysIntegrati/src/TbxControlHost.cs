@@ -100,6 +100,12 @@ namespace DordaVio.Toolbox.Displays.Integration
                     m_baseOcx = null;
                 }
 
+                if (m_source != null)
+                {
+                    m_source.SourceChanged -= m_admChangedHandler;
+                    m_source.TaskChanged -= new EventHandler(m_source_TaskChanged);
+                }
+
                 if (m_displayedChannels != null)
                 {
                     m_displayedChannels.Dispose();
