@@ -22,6 +22,8 @@ namespace DordaVio.Toolbox.Displays.Integration
 		{
 			if (disposing)
 			{
+				if (m_connectionCount > 0 && m_ocx != null)
+					Unsubscribe();
 				// The cached list is disposed only on an explicit Dispose, not from the finalizer.
 				if (m_channels != null)
 				{
@@ -123,9 +125,14 @@ namespace DordaVio.Toolbox.Displays.Integration
 
 		internal void Initialise(ITbx1DChannelConfig2 ocx)
 		{
-			// A null argument leaves any earlier control in place.
-			if (ocx != null)
+			// A null argument leaves any earlier control in place. A new control replaces one that
+			// has been released, and its connection went with it, so the old one is not called.
+			if (ocx != null && ocx != m_ocx)
+			{
+				m_connectionCount = 0;
 				m_ocx = ocx;
+				Subscribe();
+			}
 		}
 
 		void Subscribe()

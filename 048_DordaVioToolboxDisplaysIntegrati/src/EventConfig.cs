@@ -49,6 +49,10 @@ namespace DordaVio.Toolbox.Displays.Integration
             if (disposing)
             {
                 // Deal with managed disposal
+                if (m_connectionCount > 0 && m_ocx != null)
+                {
+                    Unsubscribe();
+                }
                 if (m_inclusions != null)
                 {
                     m_inclusions.Dispose();
@@ -181,9 +185,13 @@ namespace DordaVio.Toolbox.Displays.Integration
         {
             // A null argument is ignored and any earlier reference is kept. Until a non-null one
             // arrives, every property throws.
-            if (ocx != null)
+            if (ocx != null && ocx != m_ocx)
             {
+                // A new control replaces one that has been released, and its connection went with
+                // it, so the old one is not called.
+                m_connectionCount = 0;
                 m_ocx = ocx;
+                Subscribe();
             }
         }
 
