@@ -170,6 +170,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       m_thread = new Thread(ThreadProc);
       m_thread.Name = m_source;
       m_thread.SetApartmentState(ApartmentState.STA); // IMPORTANT: need this for COM
+      m_runningEvent.Reset();
       m_thread.Start();
 
       // Blocks until the worker has finished initialising, because the finally in ThreadProc sets
