@@ -87,7 +87,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
           return;
         // Stop runs while the flag is still true, so the input is already stopped when listeners
         // see IsEnabled turn false.
-        if (!value && this.State == TelemetryInputState.Running)
+        if (!value)
           this.Stop();
         this.m_isEnabled = value;
         this.OnIsEnabledChanged();
