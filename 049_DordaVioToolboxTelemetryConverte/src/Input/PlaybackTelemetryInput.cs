@@ -236,6 +236,11 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       {
         success = OnWorkerThreadStart();
       }
+      catch (Exception ex)
+      {
+        // A start callback that throws fails the start instead of ending the process.
+        SetErrorState(ex.Message);
+      }
       finally
       {
         m_runningEvent.Set();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +33,10 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
         /// so OnStart never waits forever.
         /// </summary>
         private readonly ManualResetEvent m_runningEvent = new ManualResetEvent(false);
+        /// <summary>
+        /// Result of the start callback, written by the worker before it sets m_runningEvent.
+        /// </summary>
+        private volatile bool m_workerStarted;
         private readonly AutoResetEvent m_updatePropertiesEvent = new AutoResetEvent(false);
         private readonly AutoResetEvent m_outingNumberChangedEvent = new AutoResetEvent(false);
         private readonly AutoResetEvent m_eventAddedEvent = new AutoResetEvent(false);
@@ -83,14 +88,14 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
             // The worker runs in a single-threaded apartment, for output code that uses COM or WPF
             // objects on this thread.
             m_thread.SetApartmentState(ApartmentState.STA);
+            m_runningEvent.Reset();
             m_thread.Start();
             // Blocks until the worker has finished OnWorkerThreadStart, so State reflects the
             // result of initialization.
             m_runningEvent.WaitOne();
-            // Success is judged only by State, not by the return value of OnWorkerThreadStart. A
-            // start callback that returns false without setting the Error state counts as a
-            // successful start.
-            bool result = State != TelemetryOutputState.Error;
+            // Success needs both a true return from OnWorkerThreadStart and a State other than
+            // Error.
+            bool result = m_workerStarted && State != TelemetryOutputState.Error;
             if (!result)
             {
                 // Joins the worker, which exits promptly after a failed start, and resets the stop
@@ -147,14 +152,14 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
         /// <param name="endOfLapEvent">The end of lap event.</param>
         protected sealed override void OnAddEndOfLapEvent(IEndOfLapEvent endOfLapEvent)
         {
-            // The lap marker is queued before the channel buffers are flushed. Its signal can
-            // therefore be handled before the data from before the lap line.
-            m_endOfLapEvents.Enqueue(endOfLapEvent);
-            m_endOfLapEventAddedEvent.Set();
+            // The channel buffers are flushed before the lap marker is queued, so the data from
+            // before the lap line is signalled first.
             foreach (IBufferedTelemetryOutputChannel i in Channels.OfType<IBufferedTelemetryOutputChannel>())
             {
                 i.FlushBuffer();
             }
+            m_endOfLapEvents.Enqueue(endOfLapEvent);
+            m_endOfLapEventAddedEvent.Set();
         }
 
         /// <summary>
@@ -182,13 +187,19 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
             Log.Add(Severity.Information, m_source, "Worker thread initializing...");
             bool started = false;
             // The finally block releases OnStart even if the start callback throws. The exception
-            // still ends the worker thread.
+            // is logged and counts as a failed start.
             try
             {
                 started = OnWorkerThreadStart();
             }
+            catch (Exception ex)
+            {
+                Log.Add(Severity.Error, m_source, ex.Message);
+                started = false;
+            }
             finally
             {
+                m_workerStarted = started;
                 m_runningEvent.Set();
             }                     
             if(started)
@@ -229,6 +240,12 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
                             }
                             break;
                         case 4:
+                            // Channel data flushed before the lap line is written ahead of the
+                            // lap marker.
+                            if (m_channelDataEvent.WaitOne(0))
+                            {
+                                OnWorkerThreadAddChannelData();
+                            }
                             while (m_endOfLapEvents.TryDequeue(out IEndOfLapEvent endOfLapEvent))
                             {
                                 OnWorkerThreadAddEndOfLapEvent(endOfLapEvent);
@@ -251,20 +268,20 @@ namespace DordaVio.Toolbox.TelemetryConverter.Output
                 {
                     OnWorkerThreadUpdateProperties(m_properties);
                 }
-                // Queues are drained in a fixed order on stop: properties, events, lap markers,
-                // then channel data. During normal running, the order is set by which signal
-                // WaitAny picks up first.
+                // Queues are drained in a fixed order on stop: properties, events, channel data,
+                // then lap markers, so the data from before a lap line is written ahead of its
+                // marker, as while running.
                 while (m_events.TryDequeue(out ITelemetryEvent telemetryEvent))
                 {
                     OnWorkerThreadAddEvent(telemetryEvent);
                 }
-                while (m_endOfLapEvents.TryDequeue(out IEndOfLapEvent endOfLapEvent))
-                {
-                    OnWorkerThreadAddEndOfLapEvent(endOfLapEvent);
-                }
                 if (m_channelDataEvent.WaitOne(0))
                 {
                     OnWorkerThreadAddChannelData();
+                }
+                while (m_endOfLapEvents.TryDequeue(out IEndOfLapEvent endOfLapEvent))
+                {
+                    OnWorkerThreadAddEndOfLapEvent(endOfLapEvent);
                 }
                 Log.Add(Severity.Information, m_source, "Stopping worker thread...");
                 // Called only after a successful start, and after all remaining queued work has
