@@ -117,6 +117,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Input.PdsLog
           m_groups.Clear();
           m_reader.Dispose();
           m_reader = null;
+          isRunning = false;
         }
         else
         {
