@@ -525,11 +525,11 @@ namespace DordaVio.Toolbox.TelemetryConverter.UI
 		}
 
 		/// <summary>
-		/// Stop is allowed only while the input is starting or paused.
+		/// Stop is allowed only while the input is starting, running or paused.
 		/// </summary>
 		protected virtual bool OnCanStop()
 		{
-			return m_input?.State == TelemetryInputState.Starting || m_input?.State == TelemetryInputState.Paused;
+			return m_input?.State == TelemetryInputState.Starting || m_input?.State == TelemetryInputState.Running || m_input?.State == TelemetryInputState.Paused;
 		}
 
 		protected virtual void OnShowUpdates()
