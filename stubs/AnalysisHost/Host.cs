@@ -1,5 +1,5 @@
 // The stand-in for the native analysis host: its part in finding the plug-ins (displays and
-// configuration pages through 031's DotNetControlTypeLibrary, tools and export engines from the
+// configuration pages through DordaVio.Host's DotNetControlTypeLibrary, tools and export engines from the
 // Tools and Export folders by their assembly attributes), its licence check, and opening a
 // display, configuration page, tool or export engine over its ADM.
 using System;
@@ -157,8 +157,8 @@ namespace AnalysisHost
 		{
 			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
 			{
-				// 037's pages are built on 042's controls, which measure and draw their text, theme
-				// and scroll through Windows' own user32 and gdi32 (042's Filter, SkinScrollWnd,
+				// DordaVio.Toolbox.Displays's pages are built on DordaVio.Toolbox.Forms's controls, which measure and draw their text, theme
+				// and scroll through Windows' own user32 and gdi32 (DordaVio.Toolbox.Forms's Filter, SkinScrollWnd,
 				// BaseMultiSelectTreeView); Mono has neither.
 				m_out.WriteLine("Configuration page '{0}' is built on controls that draw and scroll through Windows' user32 and gdi32, which Mono does not have: it opens on Windows only.", PageName(type));
 				return null;
@@ -218,8 +218,8 @@ namespace AnalysisHost
 		}
 
 		/// <summary>
-		/// 009's tool runs inside the Toolbox app, whose container holds what its maths resolve:
-		/// the channel alias resolver, the map settings and the map data (as 008's Bootstrapper and
+		/// Qualefen.Toolbox.AnalysisTool's tool runs inside the Toolbox app, whose container holds what its maths resolve:
+		/// the channel alias resolver, the map settings and the map data (as Qualefen.Toolbox's Bootstrapper and
 		/// CoreModule register them). The host gives the same, with no aliases and no map.
 		/// </summary>
 		private static void GiveAppContainer()

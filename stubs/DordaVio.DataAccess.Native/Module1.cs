@@ -1,6 +1,6 @@
 // Stand-in for the native half of DordaVio.DataAccess: the native functions and structures that the
 // mixed-mode assembly called. That native engine is lost; this stand-in is compiled into the same
-// assembly (see 047's project file). Functions whose data only the native engine had throw.
+// assembly (see DordaVio.DataAccess's project file). Functions whose data only the native engine had throw.
 using System;
 
 /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the data-file reader of DordaVio.DataAccess (compiled into that assembly, see 047's
+// Stand-in for the data-file reader of DordaVio.DataAccess (compiled into that assembly, see DordaVio.DataAccess's
 // project file). The data-file format was read by the lost native engine, so this stand-in opens
 // no file: a missing file is reported as such, any other as a format it does not support.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the RT reader of DordaVio.DataAccess, the managed face of the lost native RT client
-// (compiled into DordaVio.DataAccess, see 047's project file). The stand-in opens no connection:
+// (compiled into DordaVio.DataAccess, see DordaVio.DataAccess's project file). The stand-in opens no connection:
 // its data set stays empty and it raises no data, setup, lap or source events.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the telemetry server of DordaVio.DataAccess (compiled into that assembly, see 047's
+// Stand-in for the telemetry server of DordaVio.DataAccess (compiled into that assembly, see DordaVio.DataAccess's
 // project file). The native server and its wire protocol are lost: this stand-in keeps providers
 // and their channel numbering, but listens on no port, so no client ever connects and data handed
 // to a provider goes nowhere.

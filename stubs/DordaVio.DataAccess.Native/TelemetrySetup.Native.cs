@@ -1,5 +1,5 @@
 // Stand-in for the native half of TelemetrySetup in DordaVio.DataAccess (compiled into that assembly,
-// see 047's project file). The native setup record is lost; the stand-in keeps the channel names in
+// see DordaVio.DataAccess's project file). The native setup record is lost; the stand-in keeps the channel names in
 // the order they were added, which is what a provider numbers its channels by.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the native analysis host's channel property store (the ChannelPropertyFactoryClass
 // coclass behind ITbxChannelPropertyFactory4), compiled into DordaVio.Toolbox.Integration in place
-// of its zero-CLSID [ComImport] placeholder; 040's TbxChannelPropertyFactory and its property sets
+// of its zero-CLSID [ComImport] placeholder; DordaVio.Toolbox.Integration's TbxChannelPropertyFactory and its property sets
 // run over it unchanged. It holds a property set a channel, keyed by the channel's quantified name
 // as text. A key first asked for gets a set made from the key alone; the host puts in the
 // properties its data files give (Put). Values are held as the native store holds them: colours
@@ -16,7 +16,7 @@ using DordaVio.DataAnalysis;
 namespace DordaVio.Toolbox.Integration.Native
 {
     /// <summary>
-    /// The channel property store (ITbxChannelPropertyFactory4). The native host's path, 040's
+    /// The channel property store (ITbxChannelPropertyFactory4). The native host's path, DordaVio.Toolbox.Integration's
     /// parameterless TbxChannelPropertyFactory, creates the native class by this CLSID (a
     /// placeholder for the native type library's); the host stand-in creates this one with new.
     /// </summary>

@@ -1,7 +1,7 @@
 // Part of the stand-in for the native analysis host's shared-state store and channel property
 // store (compiled into DordaVio.Toolbox.Integration in place of the zero-CLSID [ComImport]
 // placeholders): the ITbxNotifications connection point those host objects offer, through which
-// 040's NotificationHelper advises a sink of their notification interface.
+// DordaVio.Toolbox.Integration's NotificationHelper advises a sink of their notification interface.
 using System;
 using System.Collections.Generic;
 using System.Linq;

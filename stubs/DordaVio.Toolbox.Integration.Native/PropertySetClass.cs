@@ -1,7 +1,7 @@
 // Part of the stand-in for the native analysis host's channel property store (compiled into
-// DordaVio.Toolbox.Integration): a property set of the store (ITbxPropertySet2), which 040's
+// DordaVio.Toolbox.Integration): a property set of the store (ITbxPropertySet2), which DordaVio.Toolbox.Integration's
 // TbxChannelPropertySet wraps, and a channel's metric generation settings (ITbxChannelMetrics),
-// which 040's TbxChannelMetrics reads.
+// which DordaVio.Toolbox.Integration's TbxChannelMetrics reads.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -41,7 +41,7 @@ namespace DordaVio.Toolbox.Integration.Native
 
         /// <summary>
         /// The form a value reaches the managed side in: COM hands a native object on through a
-        /// new wrapper at each read, so metric generation comes as 040's TbxChannelMetrics.
+        /// new wrapper at each read, so metric generation comes as DordaVio.Toolbox.Integration's TbxChannelMetrics.
         /// </summary>
         private static object FromVariant(object value)
         {

@@ -1,6 +1,6 @@
 // Stand-in for the native analysis host's shared UI state store (the SharedState coclass behind
 // ITbxSharedState), compiled into DordaVio.Toolbox.Integration in place of its zero-CLSID
-// [ComImport] placeholder; 039's SharedState runs over it unchanged. As the host's, the store is
+// [ComImport] placeholder; DordaVio.Toolbox's SharedState runs over it unchanged. As the host's, the store is
 // one per process: every SharedState object reads and writes the same values, and a stored or
 // cleared value is announced to the sinks advised on any of them.
 using System.Collections.Generic;

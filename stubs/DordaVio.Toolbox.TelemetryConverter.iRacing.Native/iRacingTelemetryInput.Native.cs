@@ -1,6 +1,6 @@
-// Stand-in for the lost half of the iRacing input (part 052, a mixed-mode assembly): the native
+// Stand-in for the lost half of the iRacing input (DordaVio.Toolbox.TelemetryConverter.iRacing, a mixed-mode assembly): the native
 // reader of the simulator's telemetry and the worker thread around it. The simulator and its
-// native reader cannot be had here; this stand-in is compiled into the same assembly (see 052's
+// native reader cannot be had here; this stand-in is compiled into the same assembly (see DordaVio.Toolbox.TelemetryConverter.iRacing's
 // project file). Its worker reads nothing and only waits to be stopped. The input's licence
 // check stays in force in front of it.
 namespace DordaVio.Toolbox.TelemetryConverter.iRacing

@@ -1,5 +1,5 @@
 // Stand-in for more of the Bing Maps WPF control (not served by the package feed): the members the
-// Toolbox's map controls (part 008) call. Without the map service there is no imagery; the modes
+// Toolbox's map controls (Qualefen.Toolbox) call. Without the map service there is no imagery; the modes
 // and credentials are kept, the view is set from locations, a map-items control lays its items
 // on a MapLayer, and a pushpin is placed on its layer at its location.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the native half of Qualefen.Toolbox.Media (compiled into that assembly, see 012's
+// Stand-in for the native half of Qualefen.Toolbox.Media (compiled into that assembly, see Qualefen.Toolbox.Media's
 // project file): the Media Foundation copier CMFCopy that MFCopyWrapper drives. Media Foundation
 // and the lost copier cannot be had here: the copier keeps the settings it is given, finds no
 // installed encoder and transcodes nothing; Copy writes no file and answers E_NOTIMPL.

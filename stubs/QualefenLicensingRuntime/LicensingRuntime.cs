@@ -1,4 +1,4 @@
-// Stand-in for the native licensing runtime of part 043. Its C++ code, declared in 043's Module1.cs
+// Stand-in for the native licensing runtime of Qualefen. Its C++ code, declared in Qualefen's Module1.cs
 // as the unmanaged entry points QueryInfo, GetKeyInfo, QueryScope, GetData, TransformData,
 // ApplyUpdate and FreeBuffer, is lost. This stand-in finds no licence key on this machine: every
 // entry point answers status 7 (key not found) and hands back no buffer, so nothing is ever

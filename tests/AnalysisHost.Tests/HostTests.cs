@@ -11,7 +11,7 @@ using Xunit;
 namespace AnalysisHost.Tests
 {
 	/// <summary>
-	/// The host stand-in's part: the plug-ins it finds in its Controls folder through 031's
+	/// The host stand-in's part: the plug-ins it finds in its Controls folder through DordaVio.Host's
 	/// discovery, its licence check, which refuses a licensed display before creating it, a tool
 	/// over its channel property store, and its shared state.
 	/// </summary>
@@ -54,7 +54,7 @@ namespace AnalysisHost.Tests
 		}
 	
 		/// <summary>
-		/// The sample outing turns metric generation on for Speed: the tool (017, from the host's
+		/// The sample outing turns metric generation on for Speed: the tool (DordaVio.Toolbox.ChannelMetrics, from the host's
 		/// Tools folder) works on the channels the ADM's channel property factory lists, and its
 		/// statistics are those of the file, in the channel's unit.
 		/// </summary>
@@ -74,7 +74,7 @@ namespace AnalysisHost.Tests
 		}
 
 		/// <summary>
-		/// A channel selected in a page's tree (042's, as the Channels page's trees are) is stored
+		/// A channel selected in a page's tree (DordaVio.Toolbox.Forms's, as the Channels page's trees are) is stored
 		/// in the host's shared state, where another page's SharedState reads it and is told of it.
 		/// </summary>
 		[Fact]

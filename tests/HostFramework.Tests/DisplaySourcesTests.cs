@@ -6,7 +6,7 @@ using Xunit;
 namespace HostFramework.Tests
 {
 	/// <summary>
-	/// The host's source objects (031) over the host stand-in's model: the task and data selection
+	/// The host's source objects (DordaVio.Host) over the host stand-in's model: the task and data selection
 	/// a display is shown, and what happens when those end.
 	/// </summary>
 	public class DisplaySourcesTests

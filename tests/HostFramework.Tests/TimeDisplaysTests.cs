@@ -13,7 +13,7 @@ using Xunit;
 namespace HostFramework.Tests
 {
 	/// <summary>
-	/// 019's displays, created directly (as tests begin behind the host's licence check), fed by the
+	/// DordaVio.Toolbox.Displays.Times's displays, created directly (as tests begin behind the host's licence check), fed by the
 	/// host's display source over the host stand-in's model.
 	/// </summary>
 	public class TimeDisplaysTests

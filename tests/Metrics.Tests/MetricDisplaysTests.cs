@@ -6,7 +6,7 @@ using Xunit;
 namespace Metrics.Tests
 {
 	/// <summary>
-	/// The parts of 035's WPF displays that run without WPF.
+	/// The parts of DordaVio.Toolbox.Displays.Metric's WPF displays that run without WPF.
 	/// </summary>
 	public class MetricDisplaysTests
 	{

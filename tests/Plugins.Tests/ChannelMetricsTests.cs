@@ -5,7 +5,7 @@ using Xunit;
 namespace Plugins.Tests
 {
 	/// <summary>
-	/// The Channel Metrics tool (017) as the host keeps it in a workbook. (Its channels and metrics
+	/// The Channel Metrics tool (DordaVio.Toolbox.ChannelMetrics) as the host keeps it in a workbook. (Its channels and metrics
 	/// come from the native host's channel property factory, which the stand-in cannot provide.)
 	/// </summary>
 	public class ChannelMetricsTests

@@ -10,8 +10,8 @@ using Xunit;
 namespace Plugins.Tests
 {
 	/// <summary>
-	/// The Color display's model (033) over the host stand-in's model: a data selection's item and
-	/// the cells coloured by a channel's value. (The item handler joins a task only through 039's
+	/// The Color display's model (DordaVio.Toolbox.Displays.Colour) over the host stand-in's model: a data selection's item and
+	/// the cells coloured by a channel's value. (The item handler joins a task only through DordaVio.Toolbox's
 	/// ChannelPropertyFactory, which needs the native host's factory.)
 	/// </summary>
 	public class ColourDisplayTests : IDisposable

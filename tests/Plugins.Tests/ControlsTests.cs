@@ -7,7 +7,7 @@ using Xunit;
 namespace Plugins.Tests
 {
 	/// <summary>
-	/// The control library (024): the filter by which the name lists show names, and the units a
+	/// The control library (DordaVio.Toolbox.Controls): the filter by which the name lists show names, and the units a
 	/// value editor offers.
 	/// </summary>
 	public class ControlsTests

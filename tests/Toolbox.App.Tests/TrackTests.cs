@@ -11,7 +11,7 @@ using MapSegmentType = DordaVio.DataAnalysis.MapSegmentType;
 namespace Toolbox.App.Tests
 {
     /// <summary>
-    /// The track library's map of a track (013's Track): its segments and markers, moving a
+    /// The track library's map of a track (Qualefen.Toolbox.Tracks's Track): its segments and markers, moving a
     /// segment boundary in the track editor, and the track made back from the map.
     /// </summary>
     public class TrackTests

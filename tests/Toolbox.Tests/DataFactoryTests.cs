@@ -32,7 +32,7 @@ namespace Toolbox.Tests
 			return PiMath.EventAtChange(Channel.GetChannel("Gear"), ChangeMode.Both);
 		}
 
-		// Without UserUnits, as the plug-ins (009) declare their metrics.
+		// Without UserUnits, as the plug-ins (Qualefen.Toolbox.AnalysisTool) declare their metrics.
 		[MetricInfo("Top Speed", "The highest speed", Quantity.Velocity, Unit.Kph, 1)]
 		public static Scalar TopSpeed()
 		{

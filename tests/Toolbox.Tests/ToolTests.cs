@@ -11,7 +11,7 @@ namespace Toolbox.Tests
 	public class ToolTests
 	{
 		/// <summary>
-		/// An export engine as 027's is built: data selection commands in a group.
+		/// An export engine as DordaVio.Toolbox.Export.Metrics's is built: data selection commands in a group.
 		/// </summary>
 		private sealed class TestExportEngine : ExportEngine
 		{

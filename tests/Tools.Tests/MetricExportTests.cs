@@ -8,7 +8,7 @@ using Xunit;
 namespace Tools.Tests
 {
 	/// <summary>
-	/// Export Metrics (027), the part that runs without WPF: the monitor whose events start the
+	/// Export Metrics (DordaVio.Toolbox.Export.Metrics), the part that runs without WPF: the monitor whose events start the
 	/// automatic exports. (The configurations name their file paths through a resolver whose
 	/// validation results are WPF types, so they do not load under Mono.)
 	/// </summary>

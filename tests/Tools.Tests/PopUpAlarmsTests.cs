@@ -13,9 +13,9 @@ using Xunit;
 namespace Tools.Tests
 {
 	/// <summary>
-	/// Pop-Up Alarms (026), the part that runs without WPF: the monitor through which the alarm
+	/// Pop-Up Alarms (DordaVio.Toolbox.PopUpAlarms), the part that runs without WPF: the monitor through which the alarm
 	/// engine finds the outings to evaluate and the channels' display settings. (The alarm
-	/// definitions hold WPF colours and the condition texts come from 024, whose assembly
+	/// definitions hold WPF colours and the condition texts come from DordaVio.Toolbox.Controls, whose assembly
 	/// attributes name WPF, so neither loads under Mono.)
 	/// </summary>
 	public class PopUpAlarmsTests

@@ -15,7 +15,7 @@ namespace AnalysisHost.Model
 {
 	/// <summary>
 	/// What an outing's channel puts in the ADM's channel property store (the stand-in for the
-	/// native host's, under 040's TbxChannelPropertyFactory): its unit in the file as its display
+	/// native host's, under DordaVio.Toolbox.Integration's TbxChannelPropertyFactory): its unit in the file as its display
 	/// unit, its decimal places and range, and its metric generation settings.
 	/// </summary>
 	internal static class HostChannelProperties
