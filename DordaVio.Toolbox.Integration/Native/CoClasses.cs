@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-// The native host's creatable classes that this part (TbxADM, TbxGroupFactory) and
+// The native host's creatable classes that this project (TbxADM, TbxGroupFactory) and
 // DordaVio.Toolbox (property factories, outing factory, shared UI state) create with new or by
 // their CLSID. The CLSIDs are not known here: they come from the native type library, and the
 // zero placeholders must be replaced by those (creating a zero CLSID fails: class not registered).

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using DordaVio.DataAnalysis;
 
-// Blob and status-channel bit-field interfaces of the native host that no file of this part
+// Blob and status-channel bit-field interfaces of the native host that no file of this project
 // declared, written from their callers (TbxBlob, TbxBitFieldDefinition and its entries in
 // Proxies.cs). The IIDs are not known here: they come from the native type library, and the zero
 // placeholders must be replaced by those.

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using DordaVio.Toolbox.Integration.Enumerations;
 
 // Interfaces of the host's native display controls that DordaVio.Toolbox.Displays.Integration
-// (part 048) uses and no file declared, written from those callers (TbxControlHost,
+// uses and no file declared, written from those callers (TbxControlHost,
 // ChannelConfig1D, EventConfig, BitIndicator, TimeDistanceChart). The IIDs are not known here:
 // they come from the native type library, and the zero placeholders must be replaced by those.
 namespace DordaVio.Toolbox.Integration.Native

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using DordaVio.DataAnalysis;
 
-// The data interfaces of the native host that no file of this part declared. Their members are
+// The data interfaces of the native host that no file of this project declared. Their members are
 // written from their callers here; their IIDs are not known here: they come from the native type
 // library, and the zero placeholders below must be replaced by those (QueryInterface for a zero
 // IID fails).

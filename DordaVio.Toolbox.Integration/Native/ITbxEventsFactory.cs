@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-// Event interfaces of the native host that no file of this part declared, written from their
+// Event interfaces of the native host that no file of this project declared, written from their
 // callers (TbxDataSelection, TbxEventSet). The IIDs are not known here: they come from the native
 // type library, and the zero placeholders must be replaced by those.
 namespace DordaVio.Toolbox.Integration.Native

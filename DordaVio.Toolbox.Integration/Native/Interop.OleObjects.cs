@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 // The standard OLE interfaces and flags that the ADM, the property factories and Storage use and
-// no file of this part declared, under the names their callers give them. Their IIDs and values
+// no file of this project declared, under the names their callers give them. Their IIDs and values
 // are the ones the Windows SDK publishes for IDataObject, IPersistStorage and IPicture.
 namespace DordaVio.Toolbox.Integration.Native
 {
