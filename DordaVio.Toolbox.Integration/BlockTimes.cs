@@ -91,7 +91,7 @@ namespace DordaVio.Toolbox.Integration
 			{
 				if (m_nCount <= 0 || m_pTimes == null)
 					return 0;
-				return m_pTimes[(int)m_nCount - 1];
+				return m_pTimes[m_nCount - 1];
 			}
 		}
 

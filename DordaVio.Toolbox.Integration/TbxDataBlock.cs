@@ -313,7 +313,7 @@ namespace DordaVio.Toolbox.Integration
 				{
 					// Do a binary search
 					ITimeArray times = Times;
-					int lower = 0, upper = (int)times.Count - 1;
+					int lower = 0, upper = times.Count - 1;
 
 					while (upper - lower > 1)
 					{

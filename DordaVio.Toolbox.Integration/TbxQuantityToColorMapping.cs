@@ -93,7 +93,7 @@ namespace DordaVio.Toolbox.Integration
 				{
 					// ToOle turns known system colors into system-color codes rather than RGB, and
 					// the uint cast keeps that bit pattern.
-					int olecolor = (int)ColorTranslator.ToOle(value);
+					int olecolor = ColorTranslator.ToOle(value);
 					using (PreventReentrancy pr = new PreventReentrancy())
 					{
 						m_nativeQuantityToColorMapping.SetMapping(quantity, (uint)olecolor);
