@@ -203,12 +203,12 @@ namespace DordaVio.Toolbox.Integration
                         if (obj is not null)
                         {
                             Native.FORMATETC fmt;
-                            fmt.cfFormat = 1;  //CF_TEXT;
+                            fmt.cfFormat = Native.HResults.CF_TEXT;
                             fmt.ptd = IntPtr.Zero;
-                            fmt.dwAspect = 1;  //DVASPECT_CONTENT;
+                            fmt.dwAspect = (uint)DVASPECT.DVASPECT_CONTENT;
                             fmt.lindex = -1;
-                            fmt.tymed = 0;  //TYMED_NULL;
-                            obj.OleDAdvise(ref fmt, 1, this, ref this.m_dataAdviseCookie);
+                            fmt.tymed = (uint)TYMED.TYMED_NULL;
+                            obj.OleDAdvise(ref fmt, (uint)ADVF.ADVF_NODATA, this, ref this.m_dataAdviseCookie);
                         }
                     }
                 }
