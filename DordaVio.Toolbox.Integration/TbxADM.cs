@@ -198,9 +198,9 @@ namespace DordaVio.Toolbox.Integration
                     }
 
                     {
-                        Native.IOleDataObject obj = this.m_nativeADM as Native.IOleDataObject;
+                        Native.IOleDataObject dataObject = this.m_nativeADM as Native.IOleDataObject;
 
-                        if (obj is not null)
+                        if (dataObject is not null)
                         {
                             Native.FORMATETC fmt;
                             fmt.cfFormat = Native.HResults.CF_TEXT;
@@ -208,7 +208,7 @@ namespace DordaVio.Toolbox.Integration
                             fmt.dwAspect = (uint)DVASPECT.DVASPECT_CONTENT;
                             fmt.lindex = -1;
                             fmt.tymed = (uint)TYMED.TYMED_NULL;
-                            obj.OleDAdvise(ref fmt, (uint)ADVF.ADVF_NODATA, this, ref this.m_dataAdviseCookie);
+                            dataObject.OleDAdvise(ref fmt, (uint)ADVF.ADVF_NODATA, this, ref this.m_dataAdviseCookie);
                         }
                     }
                 }
@@ -567,10 +567,10 @@ namespace DordaVio.Toolbox.Integration
                 {
                     using (new PreventReentrancy())
                     {
-                        Native.IOleDataObject obj = this.m_nativeADM as Native.IOleDataObject;
-                        if (obj is not null)
+                        Native.IOleDataObject dataObject = this.m_nativeADM as Native.IOleDataObject;
+                        if (dataObject is not null)
                         {
-                            obj.OleDUnadvise(this.m_dataAdviseCookie);
+                            dataObject.OleDUnadvise(this.m_dataAdviseCookie);
                         }
 
                         if (Marshal.IsComObject(this.m_nativeADM))

@@ -103,8 +103,8 @@ namespace DordaVio.Toolbox.Integration
         {
             using( new PreventReentrancy() )
             {
-                IOleDataObject obj = this.m_nativeChannelPropertyFactory as IOleDataObject;
-                if (obj!=null)
+                IOleDataObject dataObject = this.m_nativeChannelPropertyFactory as IOleDataObject;
+                if (dataObject!=null)
                 {
                     FORMATETC pFormatetc;
                     // Asks for CF_TEXT content over the whole object (lindex -1). With tymed 0 and
@@ -117,7 +117,7 @@ namespace DordaVio.Toolbox.Integration
                     pFormatetc.tymed    = 0;
                     // The cookie is written into m_dataChangedCookie for the OleDUnadvise call in
                     // Dispose.
-                    obj.OleDAdvise( ref pFormatetc, (uint)ADVF.ADVF_NODATA, this, ref this.m_dataChangedCookie );
+                    dataObject.OleDAdvise( ref pFormatetc, (uint)ADVF.ADVF_NODATA, this, ref this.m_dataChangedCookie );
                 }
             }
         }
@@ -159,11 +159,11 @@ namespace DordaVio.Toolbox.Integration
                     using( new PreventReentrancy() )
                     {
                         //  Disconnect notifications.
-                        IOleDataObject obj = this.m_nativeChannelPropertyFactory as IOleDataObject;
+                        IOleDataObject dataObject = this.m_nativeChannelPropertyFactory as IOleDataObject;
                         // The data advise is removed while the native object is still referenced,
                         // using the cookie stored by Initialise.
-                        if (obj!=null)
-                            obj.OleDUnadvise(this.m_dataChangedCookie);
+                        if (dataObject!=null)
+                            dataObject.OleDUnadvise(this.m_dataChangedCookie);
 
                         //  Release this COM object.
                         if(this.m_nativeChannelPropertyFactory != null)

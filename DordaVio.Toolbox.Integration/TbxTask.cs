@@ -970,7 +970,7 @@ namespace DordaVio.Toolbox.Integration
             {
                 ITbxDataSelection[] affected = null;
                 int[] tasks = new int[] { nIndex + 1 };
-                TConfigureFlags flag = TConfigureFlags.tconfRemove;
+                TConfigureFlags configureFlags = TConfigureFlags.tconfRemove;
                 int nTaskCount = 1;
                 // When the first selection is active and others remain, selection 1 becomes active
                 // before the removal. This keeps the task from pointing at the removed entry.
@@ -984,7 +984,7 @@ namespace DordaVio.Toolbox.Integration
                 // Otherwise it stays 1.
                 if (nIndex == DatumIndex)
                 {
-                    flag |= TConfigureFlags.tconfDatum;
+                    configureFlags |= TConfigureFlags.tconfDatum;
                     if (nIndex == 0)
                     {
                         if (DataSelections.Count > 1)
@@ -999,7 +999,7 @@ namespace DordaVio.Toolbox.Integration
                 }
                 using (new PreventReentrancy())
                 {
-                    bValue = HResults.Succeeded(m_nativeTask.Configure(flag,
+                    bValue = HResults.Succeeded(m_nativeTask.Configure(configureFlags,
                                                          ref tasks,
                                                          0,
                                                          nTaskCount,
