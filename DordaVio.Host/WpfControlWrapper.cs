@@ -9,7 +9,7 @@ using System.Windows.Automation.Peers;
 internal class WpfControlAutomationPeer : UIElementAutomationPeer
 {
     public WpfControlAutomationPeer(FrameworkElement owner)
-        : base((UIElement)owner)
+        : base(owner)
     { }
 
     protected override string GetClassNameCore()
