@@ -171,7 +171,7 @@ namespace DordaVio.Toolbox.Integration
 		{
 			get 
 			{
-				List<string> list = new List<string>();
+				List<string> names = new List<string>();
 
 				// The names collection is one-based. Names whose Item call fails are skipped, and
 				// the list is empty once the factory is released.
@@ -189,14 +189,14 @@ namespace DordaVio.Toolbox.Integration
 								string item;
 								if (ptbxdatanames.Item(i, out item) == 0)
 								{
-									list.Add(item);
+									names.Add(item);
 								}
 							}
 						}
 					}
 				}
 				
-				return list;
+				return names;
 			}	
 		}
 
@@ -231,7 +231,7 @@ namespace DordaVio.Toolbox.Integration
 		{
 			get 
 			{
-                List<PropertySet> list = new List<PropertySet>();
+                List<PropertySet> propertySets = new List<PropertySet>();
 
 				if (m_nativeEventPropertyFactory != null)
 				{
@@ -255,14 +255,14 @@ namespace DordaVio.Toolbox.Integration
 								    // wrappers. A name that cannot be fetched adds a null entry.
 								    TryGetValue(item, out value);
     								
-								    list.Add(value);
+								    propertySets.Add(value);
 							    }
 						    }
 						}
 					}
 				}
                 
-                return list;
+                return propertySets;
 			}	
 		}
 

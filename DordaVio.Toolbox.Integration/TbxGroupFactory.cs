@@ -338,7 +338,7 @@ namespace DordaVio.Toolbox.Integration
       {
         // Names are read straight from the engine, not from the cache. An index whose group or
         // name can't be read is skipped.
-        var list = new List<string>();
+        var names = new List<string>();
         if (m_nativeGroupFactory != null)
         {
           int count = Count;
@@ -352,13 +352,13 @@ namespace DordaVio.Toolbox.Integration
                 string name;
                 if (HResults.Succeeded(m_nativeGroupFactory.get_Item(idx, out group)) && HResults.Succeeded(group.get_Name(out name)))
                 {
-                  list.Add(name);
+                  names.Add(name);
                 }
               }
             }
           }
         }
-        return list;
+        return names;
       }
     }
 
@@ -411,15 +411,15 @@ namespace DordaVio.Toolbox.Integration
     {
       get
       {
-        List<Group> list = new List<Group>();
+        List<Group> groups = new List<Group>();
         // Values come only from the cache. They cover the groups present when it was filled, plus
         // any fetched by name since then.
         PopulateCache();
         foreach (TbxGroup tbxGroup in m_groupCache.Values)
         {
-          list.Add(tbxGroup);
+          groups.Add(tbxGroup);
         }
-        return list;
+        return groups;
       }
     }
 
