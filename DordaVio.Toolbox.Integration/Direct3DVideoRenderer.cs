@@ -535,7 +535,7 @@ namespace DordaVio.Toolbox.Integration
             {
                 if (Marshal.IsComObject(caller)) Marshal.ReleaseComObject(caller);
             }
-            return (uint)HResults.S_OK;
+            return HResults.S_OK;
         }
 
         /// <summary>

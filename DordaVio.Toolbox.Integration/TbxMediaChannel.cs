@@ -530,7 +530,7 @@ namespace DordaVio.Toolbox.Integration
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(caller);
                 }
             }
-            return (uint)HResults.S_OK;
+            return HResults.S_OK;
         }
 
         uint ITbxDataNotifications.Terminating(ITbxData caller)
@@ -550,7 +550,7 @@ namespace DordaVio.Toolbox.Integration
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(caller);
                 }
             }
-            return (uint)HResults.S_OK;
+            return HResults.S_OK;
         }
 
         /// <summary>
@@ -593,7 +593,7 @@ namespace DordaVio.Toolbox.Integration
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(caller);
                 }
             }
-            return (uint)HResults.S_OK;
+            return HResults.S_OK;
         }
 
         #endregion
@@ -615,7 +615,7 @@ namespace DordaVio.Toolbox.Integration
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(caller);
 				}
 			}
-            return (uint)HResults.S_OK;
+            return HResults.S_OK;
         }
 
         #endregion

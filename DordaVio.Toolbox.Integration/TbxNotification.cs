@@ -257,7 +257,7 @@ namespace DordaVio.Toolbox.Integration
             {
                 if(itf.UnAdvise(nCookie))
                 {
-                    result = (uint)HResults.S_OK;
+                    result = HResults.S_OK;
                     break;
                 }
             }
@@ -270,7 +270,7 @@ namespace DordaVio.Toolbox.Integration
         private uint Advise(object objSink, out int nCookie)
         {
             // A null sink gets E_POINTER and cookie 0.
-            uint result = (uint)HResults.E_POINTER;
+            uint result = HResults.E_POINTER;
             nCookie = 0;
             if(objSink != null) //this is invalid but windows doesn't check for it
             {
@@ -284,7 +284,7 @@ namespace DordaVio.Toolbox.Integration
                     if (itf.Advise(objSink, ref cookie_value))
                     {
                         nCookie = cookie_value;
-                        result = (uint)HResults.S_OK;
+                        result = HResults.S_OK;
 
                         //no need to call any others
                         break;

@@ -458,7 +458,7 @@ namespace DordaVio.Toolbox.Integration
                             m_nativeObjectNode.get_SubNodes(out subnodes);
                         }
                         int cSubnodes = 0;
-                        if(subnodes.get_Count(out cSubnodes) == (uint)HResults.S_OK)
+                        if(subnodes.get_Count(out cSubnodes) == HResults.S_OK)
                         {
                             //NOTE: remember apparently ITbxObjectNodes is 1-based not zero-based in the enumeration!
                             for (int inode = 1; inode <= cSubnodes; ++inode)
@@ -466,7 +466,7 @@ namespace DordaVio.Toolbox.Integration
                                 ITbxObjectNode subnode;
                                 // Items that fail to load are skipped, so the list can be shorter
                                 // than the count.
-                                if (subnodes.Item(inode, out subnode) == (uint)HResults.S_OK)
+                                if (subnodes.Item(inode, out subnode) == HResults.S_OK)
                                 {
                                     // Owning constructor: each sub-node releases its native node
                                     // and keeps its own subscription.
@@ -575,7 +575,7 @@ namespace DordaVio.Toolbox.Integration
                 if (System.Runtime.InteropServices.Marshal.IsComObject(caller))
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(caller);
             }
-            return (uint)HResults.S_OK;
+            return HResults.S_OK;
         }
 
         public uint SubNodesChanged(ITbxObjectNode caller)
@@ -594,7 +594,7 @@ namespace DordaVio.Toolbox.Integration
                 if (System.Runtime.InteropServices.Marshal.IsComObject(caller))
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(caller);
             }
-            return (uint)HResults.S_OK;
+            return HResults.S_OK;
         }
 
         #endregion
