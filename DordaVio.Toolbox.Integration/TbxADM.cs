@@ -2228,7 +2228,7 @@ namespace DordaVio.Toolbox.Integration
                                             if (tbxFav.strName != newFav.strName || tbxFav.strURL != newFav.strURL)
                                             {
                                                 uint rc = tbxFavorites.Modify(index, newFav);
-                                                if (rc != Native.HResults.S_OK && rc != 0x8002000B)
+                                                if (rc != Native.HResults.S_OK && rc != Native.HResults.DISP_E_BADINDEX)
                                                 {
                                                     if (rc == Native.HResults.E_INVALIDARG)
                                                     {

@@ -252,7 +252,7 @@ namespace DordaVio.Toolbox.Integration
         public uint UnAdvise(int nCookie)
         {
             // Returned when no proxy holds the cookie.
-            uint result = 0x80070057; //E_INVALIDARG
+            uint result = HResults.E_INVALIDARG;
             foreach(TbxNotificationProxy itf in GetProxies())
             {
                 if(itf.UnAdvise(nCookie))
@@ -274,7 +274,7 @@ namespace DordaVio.Toolbox.Integration
             nCookie = 0;
             if(objSink != null) //this is invalid but windows doesn't check for it
             {
-                result = 0x80004005; //general advise failure
+                result = HResults.E_FAIL; //general advise failure
                 
                 //go through each interface until one accepts the sink
                 int cookie_value = 0;

@@ -375,15 +375,15 @@ namespace DordaVio.Toolbox.Integration
 						{
 							switch (retval)
 							{
-								case 0x80070057u:
+								case HResults.E_INVALIDARG:
 									throw new ArgumentException(
 									    "value could not be persisted into the property set",
 									    "value");
-								case 0x80020005u:
+								case HResults.DISP_E_TYPEMISMATCH:
 									throw new ArgumentException(
 									    "It is not possible to change the type of this property to the " +
 									    "one passed", "value");
-								case 0x80070005u:
+								case HResults.E_ACCESSDENIED:
 									throw new ArgumentException("property is read-only", "key");
 								default:
 									throw new ArgumentException("value");
