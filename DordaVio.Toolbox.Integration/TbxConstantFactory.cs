@@ -102,7 +102,7 @@ namespace DordaVio.Toolbox.Integration
                             {
                                 int count = 0;
                                 dataNames.get_Count(out count);
-                                string[] temp = new string[count];
+                                string[] names = new string[count];
                                 // The native collection is 1-based, so item i goes to slot i - 1.
                                 // For example, count 3 reads items 1, 2 and 3 into slots 0, 1 and
                                 // 2. A slot whose Item call fails stays null.
@@ -111,10 +111,10 @@ namespace DordaVio.Toolbox.Integration
                                     string name = null;
                                     if (HResults.Succeeded(dataNames.Item(i, out name)))
                                     {
-                                        temp[i - 1] = name;
+                                        names[i - 1] = name;
                                     }
                                 }
-                                m_names = new ReadOnlyCollection<string>(temp);
+                                m_names = new ReadOnlyCollection<string>(names);
                             }
                         }
                     }
