@@ -596,7 +596,7 @@ namespace DordaVio.Calibration
                                 // Register input nodes use operator values 4 + 2*index, so the
                                 // index is recovered as (value - 4) / 2. For example, value 8
                                 // gives index 2, the third register in m_registers.
-                                var registerIndex = (((int) register.MathOperator) - 4)/2;
+                                var registerIndex = (((int) register.MathOperator) - (int)MathOperator.PushY)/2;
                                 var isStandardRegister = s_standardRegisters.Contains(m_registers[registerIndex]);
                                 if (isStandardRegister)
                                 {
@@ -846,13 +846,13 @@ namespace DordaVio.Calibration
                                         // 5) / 2, so an operator value of 7 names "a1". The name
                                         // then counts toward the register limit like any other
                                         // register.
-                                        var name = "a" + (((int)opDef.MathOperator - 5) / 2).ToString();
+                                        var name = "a" + (((int)opDef.MathOperator - (int)MathOperator.PopY) / 2).ToString();
                                         AddRegister(name, previousPosition, tokenParser.TokenOffset);
                                         // The slot is reassigned from the name's position in
                                         // m_registers, so a register's output slot follows its
                                         // first-use order, not its standard number. For example,
                                         // if "a3" is the first register used, it gets slot 5.
-                                        current.MathOperator = (MathOperator)((5) + (2 * m_registers.IndexOf(name)));
+                                        current.MathOperator = (MathOperator)(((int)MathOperator.PopY) + (2 * m_registers.IndexOf(name)));
                                         break;
                                     default:
                                         current.MathOperator = opDef.MathOperator;
@@ -1337,7 +1337,7 @@ namespace DordaVio.Calibration
                     if (value == "=")
                     {
                         // Create value assignment node (always assigned in the 'put' style, because we only have 7 of them, meaning 'first reg maps to 0' for example.
-                        var outputRegisterIndex = (5) + (2 * m_registers.IndexOf(next));
+                        var outputRegisterIndex = ((int)MathOperator.PopY) + (2 * m_registers.IndexOf(next));
                         const int nArgs = 1; //x1
                         current = new NaryNode((MathOperator) outputRegisterIndex, nArgs) {StartPos = startPosition};
                         // Parse the value of the assignment, and stick it into the nary node
@@ -1366,7 +1366,7 @@ namespace DordaVio.Calibration
                     // Create input value node
                     current = new RegisterNode()
                 {
-                    MathOperator = (MathOperator)((4) + (2 * m_registers.IndexOf(next))),
+                    MathOperator = (MathOperator)(((int)MathOperator.PushY) + (2 * m_registers.IndexOf(next))),
                     StartPos = startPosition
                 };
                 }
