@@ -154,9 +154,9 @@ namespace DordaVio
             // Any value that does not resolve to the default unit for its quantity counts as
             // resettable, including values whose description is not known.
             var retVal = true;
-            var texthUnits = GetValue(component);
+            var unitsValue = GetValue(component);
 
-            if (texthUnits is object)
+            if (unitsValue is object)
             {
                 Quantity quantity = Quantity.UserType;
                 Unit unit = Unit.SI;
@@ -164,9 +164,9 @@ namespace DordaVio
                 // The value's string form is treated as a unit description, such as the
                 // Description of a UnitAttribute. Both the quantity and the unit must resolve
                 // before it can be compared with the default.
-                if (s_unitsDb.QuantityFromUnitDesc(texthUnits.ToString(), out quantity))
+                if (s_unitsDb.QuantityFromUnitDesc(unitsValue.ToString(), out quantity))
                 {
-                    if (s_unitsDb.UnitFromUnitDesc(texthUnits.ToString(), out unit))
+                    if (s_unitsDb.UnitFromUnitDesc(unitsValue.ToString(), out unit))
                     {
                         // The default unit depends on the current region: SI when the region uses
                         // the metric system, US Conventional otherwise.
