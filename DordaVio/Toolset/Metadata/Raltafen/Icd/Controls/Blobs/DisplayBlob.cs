@@ -381,8 +381,7 @@ namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls.Blobs {
             var v = reader.ReadString();
             // A string that does not parse leaves the version from the constructor or reset in
             // place and marks the load as failed.
-            var ok2 = Version.TryParse(v, out version);
-            if (ok2) {
+            if (Version.TryParse(v, out version)) {
                 IcdLibsVersion = version;
                 ok = true;
             }
