@@ -129,7 +129,7 @@ namespace DordaVio
                     byte byteValue;
                     // Every primitive goes through ReadBytes, which swaps bytes when the requested
                     // order differs from the host's order.
-                    ReadBytes((byte*)&byteValue, sizeof(byte));
+                    ReadBytes(&byteValue, sizeof(byte));
                     objValue = byteValue;
                     break;
                 case TypeCode.Int16:

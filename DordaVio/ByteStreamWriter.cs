@@ -115,7 +115,7 @@ namespace DordaVio
                 case TypeCode.Byte:
                     {
                         byte byteValue = (byte)objValue;
-                        WriteBytes((byte*)&byteValue, sizeof(byte));
+                        WriteBytes(&byteValue, sizeof(byte));
                         break;
                     }
 

@@ -23,7 +23,7 @@ namespace DordaVio {
             Type structType = typeof(T);
             // Boxed once so that FieldInfo.SetValue writes into this copy. Setting a field on the
             // unboxed struct would change only a temporary copy.
-            object returnObj = (object)original;
+            object returnObj = original;
             // Only public instance fields are swapped. Private fields, byte fields, bools and
             // other unlisted types keep their order.
             FieldInfo[] fields = structType.GetFields(BindingFlags.Public | BindingFlags.Instance);
@@ -139,7 +139,7 @@ namespace DordaVio {
         public unsafe static void SwapEndian(ref double x) {
             fixed (double* doublePointer = &x) {
                 UInt64* tempPointer = (UInt64*)doublePointer;
-                UInt64 temp = (UInt64)(*tempPointer);
+                UInt64 temp = *tempPointer;
                 SwapEndian(ref temp);
                 x = *((double*)&temp);
             }

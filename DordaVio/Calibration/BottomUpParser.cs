@@ -551,7 +551,7 @@ namespace DordaVio.Calibration
                         RegisterNode nd = new RegisterNode();
                         // Register operators are spaced two apart in MathOperator, starting at
                         // PushY. For example, "@a0" gives PushY and "@a3" gives PushA3.
-                        nd.MathOperator = (MathOperator)(MathOperator.PushY + 2 * i);
+                        nd.MathOperator = MathOperator.PushY + 2 * i;
                         node = nd;
                         found = true;
                     }

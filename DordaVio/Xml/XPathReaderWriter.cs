@@ -499,7 +499,7 @@ namespace DordaVio.Xml
 					IHasXPathReaderWriter hasReaderWriter = obj as IHasXPathReaderWriter;
 					if (hasReaderWriter != null)
 					{
-						(hasReaderWriter as IHasXPathReaderWriter).GetXPathReaderWriter().OnXmlChanged();
+						hasReaderWriter.GetXPathReaderWriter().OnXmlChanged();
 					}
 
 				}
@@ -1802,7 +1802,7 @@ namespace DordaVio.Xml
 				// first access nothing is listening.
 				if (listReaderWriter != null)
 				{
-					(listReaderWriter as IXPathListReaderWriter).ElementInserted(navigator);
+					listReaderWriter.ElementInserted(navigator);
 				}
 			}
 
@@ -1813,7 +1813,7 @@ namespace DordaVio.Xml
 				IXPathListReaderWriter listReaderWriter = readerWriter.GetListReaderWriter(Name);
 				if (listReaderWriter != null)
 				{
-					(listReaderWriter as IXPathListReaderWriter).ElementRemoving(navigator);
+					listReaderWriter.ElementRemoving(navigator);
 				}
 			}
 			#endregion

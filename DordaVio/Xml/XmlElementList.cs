@@ -512,7 +512,7 @@ namespace DordaVio.Xml
 
                     // Sorts the values and the items together as paired arrays, so each item moves
                     // with its key.
-                    Array.Sort(values, tmp, (IComparer)comparer);
+                    Array.Sort(values, tmp, comparer);
 
                     m_list.Clear();
                     m_list.AddRange(tmp);

@@ -2355,8 +2355,8 @@ namespace DordaVio.Icd.Controls
                         HalfMoonUpperBorder.Visibility = Visibility.Collapsed;
                         HalfMoonUpperFill.Style = null;
                         HalfMoonUpperFill.Visibility = isCircleMode ? Visibility.Collapsed : Visibility.Visible;
-                        CircleFill.Fill = (Brush)m_backgroundSource.Brush;
-                        HalfMoonUpperFill.Fill = (Brush)m_backgroundSource.Brush;
+                        CircleFill.Fill = m_backgroundSource.Brush;
+                        HalfMoonUpperFill.Fill = m_backgroundSource.Brush;
                         break;
                     default:
                         throw new UnexpectedEnumValueException("m_backgroundSource.ColorSourceType",

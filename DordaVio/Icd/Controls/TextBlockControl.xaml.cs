@@ -604,8 +604,7 @@ namespace DordaVio.Icd.Controls
                             break;
                     }
                 }
-                // NOTE: Is the cast to DependencyObject really required? TextBlock already inherits from it.
-                ((DependencyObject)m_textBlock).SetCurrentValue(TextBlock.ForegroundProperty, brush);
+                m_textBlock.SetCurrentValue(TextBlock.ForegroundProperty, brush);
             }
         }
 
