@@ -201,25 +201,25 @@ namespace Qualefen.Toolbox.Media
 		public int ExcludeAudioStreams(bool exclude)
 		{
 			// Sets whether or not audio will be transcoded or not
-			return NativeMethods.MFCopy_ExcludeAudioStreams(m_pMfCopy, (int) (exclude ? 1 : 0));
+			return NativeMethods.MFCopy_ExcludeAudioStreams(m_pMfCopy, (exclude ? 1 : 0));
 		}
 
 		public int ExcludeVideoStreams(bool exclude)
 		{
 			// Sets whether or not video will be transcoded or not
-			return NativeMethods.MFCopy_ExcludeVideoStreams(m_pMfCopy, (int) (exclude ? 1 : 0));
+			return NativeMethods.MFCopy_ExcludeVideoStreams(m_pMfCopy, (exclude ? 1 : 0));
 		}
 
 		public int ExcludeNonAVStreams(bool exclude)
 		{
 			// Sets whether or not non-audio and non-video will be transcoded or not
-			return NativeMethods.MFCopy_ExcludeNonAVStreams(m_pMfCopy, (int) (exclude ? 1 : 0));
+			return NativeMethods.MFCopy_ExcludeNonAVStreams(m_pMfCopy, (exclude ? 1 : 0));
 		}
 
 		public int EnableHardwareTransforms(bool enable)
 		{
 			// Sets whether or not the transform will attempt to be hardware or software
-			return NativeMethods.MFCopy_EnableHardwareTransforms(m_pMfCopy, (int) (enable ? 1 : 0));
+			return NativeMethods.MFCopy_EnableHardwareTransforms(m_pMfCopy, (enable ? 1 : 0));
 		}
 
 		public UInt32 GetStreamCount()
