@@ -248,12 +248,12 @@ namespace Qualefen.Toolbox.Media
 
 		#region Virtual methods
 
-		public void OnProgress(uint PercentComplete)
+		public void OnProgress(uint percentComplete)
 		{
 			// Copying the field first means a handler removed on another thread between the check
 			// and the call cannot leave a null to invoke.
 			ProgressHandler handler = m_progressHandler;
-			if (handler != null) handler(this, PercentComplete);
+			if (handler != null) handler(this, percentComplete);
 		}
 
 		public event ProgressHandler Progress
@@ -275,10 +275,10 @@ namespace Qualefen.Toolbox.Media
 		/// <summary>
 		/// Unlike OnProgress, the caller supplies the sender here.
 		/// </summary>
-		protected void raise_Progress(MFCopyWrapper value0, uint value1)
+		protected void raise_Progress(MFCopyWrapper sender, uint percentComplete)
 		{
 			ProgressHandler handler = m_progressHandler;
-			if (handler != null) handler(value0, value1);
+			if (handler != null) handler(sender, percentComplete);
 		}
 
 
