@@ -38,9 +38,7 @@ namespace Qualefen.Toolbox.Analysis
             // Exactly one of the two flags is 1, so this selects either the ratio or 1.
             Scalar limitedRatio = new IfNotNaN(isInThreshold * ratio, isInThreshold) + notInThreshold;
 
-            Channel final = calculatedDistance * limitedRatio;
-
-            return final;
+            return calculatedDistance * limitedRatio;
         }
 
         private class IfNotNaN : Scalar

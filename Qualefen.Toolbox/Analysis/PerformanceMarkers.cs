@@ -71,8 +71,7 @@ namespace Qualefen.Toolbox.Analysis
         /// </returns>
         public override object Clone()
         {
-            var performanceMarkers = new PerformanceMarkers(this.m_eventName, this.m_speed.Clone() as Channel, this.m_distance.Clone() as Channel, this.m_movingThreshold, this.m_speedThresholds, this.m_distanceThresholds);
-            return performanceMarkers;
+            return new PerformanceMarkers(this.m_eventName, this.m_speed.Clone() as Channel, this.m_distance.Clone() as Channel, this.m_movingThreshold, this.m_speedThresholds, this.m_distanceThresholds);
         }
 
         /// <summary>

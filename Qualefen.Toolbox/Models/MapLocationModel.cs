@@ -28,8 +28,7 @@ namespace Qualefen.Toolbox.Models
 
         public MapLocationModel Clone()
         {
-            var mapLocationModel = new MapLocationModel(Time, Distance, Latitude, Longitude, Altitude, Heading);
-            return mapLocationModel;
+            return new MapLocationModel(Time, Distance, Latitude, Longitude, Altitude, Heading);
         }
 
         /// <summary>
@@ -125,9 +124,7 @@ namespace Qualefen.Toolbox.Models
             MapPoint relative = GetRelativeMapPoint(mapLocationModel);
 
             // Calculate 3D distance (Euclidean)
-            double distance = Math.Sqrt(Math.Pow(relative.X, 2) + Math.Pow(relative.Y, 2) + Math.Pow(relative.Z, 2));
-
-            return distance;
+            return Math.Sqrt(Math.Pow(relative.X, 2) + Math.Pow(relative.Y, 2) + Math.Pow(relative.Z, 2));
         }
 
         /// <summary>
