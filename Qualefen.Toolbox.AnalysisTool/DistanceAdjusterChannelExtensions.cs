@@ -32,9 +32,7 @@ namespace Qualefen.Toolbox.AnalysisTool
             // not-satisfied flag.
             var scalingFactorComponent = new IfNotNaN(criteriaSuccess * factorScale, criteriaSuccess) + criteriaNotSatisfied;
 
-            var result = calculatedDistance * scalingFactorComponent;
-
-            return result;
+            return calculatedDistance * scalingFactorComponent;
         }
 
         /// <summary>

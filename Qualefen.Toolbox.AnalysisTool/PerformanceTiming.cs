@@ -156,9 +156,6 @@ namespace Qualefen.Toolbox.AnalysisTool
             var speed = Channel.GetChannel("Speed", Quantity.Velocity);
             var outingDistance = Channel.GetChannel("Outing Distance", Quantity.Distance);
 
-            var eventSetName = PerformanceMarkersEventName;
-            var speedChannel = speed;
-            var outingDistanceChannel = outingDistance;
             // Zero speed marks both the start of a run and the stop that the includeHalt metrics
             // time to.
             var haltThreshold = Stopped;
@@ -176,7 +173,7 @@ namespace Qualefen.Toolbox.AnalysisTool
             };
             // Every threshold that a metric passes to FastestSequence must appear in one of these
             // lists, otherwise that metric has no markers to time against.
-            return new PerformanceMarkers(eventSetName, speedChannel, outingDistanceChannel, haltThreshold, accelerationThresholds, distanceThresholds);
+            return new PerformanceMarkers(PerformanceMarkersEventName, speed, outingDistance, haltThreshold, accelerationThresholds, distanceThresholds);
         }
     }
 }
