@@ -200,25 +200,25 @@ namespace Qualefen.Toolbox.ViewModels
             {
                 // CurrentValue is never null: an invalid or null value falls back to the no-value
                 // string. DatumValue, in contrast, returns null.
-                string val = ToolboxAssets.String_NoValue;
+                string currentValue = ToolboxAssets.String_NoValue;
                 if (IsCurrentValueValid)
                 {
                     if (!m_valueIndex.HasValue)
                     {
-                        val = this.m_currentMetric.Value;
+                        currentValue = this.m_currentMetric.Value;
                     }
                     else
                     {
-                        val = this.m_currentTimeRegionsMetric.Values[m_valueIndex.Value];
+                        currentValue = this.m_currentTimeRegionsMetric.Values[m_valueIndex.Value];
                     }
                 }
 
-                if (val == null)
+                if (currentValue == null)
                 {
-                    val = ToolboxAssets.String_NoValue;
+                    currentValue = ToolboxAssets.String_NoValue;
                 }
 
-                return val;
+                return currentValue;
             }
         }
 
@@ -232,20 +232,20 @@ namespace Qualefen.Toolbox.ViewModels
             {
                 // NaN stands in for an invalid value. DeltaValue only subtracts after checking
                 // that both sides are valid.
-                double val = Double.NaN;
+                double currentValue = Double.NaN;
                 if (IsCurrentValueValid)
                 {
                     if (!m_valueIndex.HasValue)
                     {
-                        val = this.m_currentMetric.DisplayValue;
+                        currentValue = this.m_currentMetric.DisplayValue;
                     }
                     else
                     {
-                        val = this.m_currentTimeRegionsMetric.DisplayValues[m_valueIndex.Value];
+                        currentValue = this.m_currentTimeRegionsMetric.DisplayValues[m_valueIndex.Value];
                     }
                 }
 
-                return val;
+                return currentValue;
             }
         }
 
@@ -281,20 +281,20 @@ namespace Qualefen.Toolbox.ViewModels
         {
             get
             {
-                string val = null;
+                string datumValue = null;
                 if (IsDatumValueValid)
                 {
                     if (!m_valueIndex.HasValue)
                     {
-                        val = this.m_datumMetric.Value;
+                        datumValue = this.m_datumMetric.Value;
                     }
                     else
                     {
-                        val = this.m_datumTimeRegionsMetric.Values[m_valueIndex.Value];
+                        datumValue = this.m_datumTimeRegionsMetric.Values[m_valueIndex.Value];
                     }
                 }
 
-                return val;
+                return datumValue;
             }
         }
 
@@ -306,20 +306,20 @@ namespace Qualefen.Toolbox.ViewModels
         {
             get
             {
-                double val = Double.NaN;
+                double datumValue = Double.NaN;
                 if (IsDatumValueValid)
                 {
                     if (!m_valueIndex.HasValue)
                     {
-                        val = this.m_datumMetric.DisplayValue;
+                        datumValue = this.m_datumMetric.DisplayValue;
                     }
                     else
                     {
-                        val = this.m_datumTimeRegionsMetric.DisplayValues[m_valueIndex.Value];
+                        datumValue = this.m_datumTimeRegionsMetric.DisplayValues[m_valueIndex.Value];
                     }
                 }
 
-                return val;
+                return datumValue;
             }
         }
 
@@ -330,21 +330,21 @@ namespace Qualefen.Toolbox.ViewModels
         {
             get
             {
-                bool val = false;
+                bool isValid = false;
                 // A datum value also requires a loaded datum outing, not just a datum metric.
                 if (this.IsDatumLoaded)
                 {
                     if (!m_valueIndex.HasValue)
                     {
-                        val = (this.m_datumMetric != null);
+                        isValid = (this.m_datumMetric != null);
                     }
                     else
                     {
-                        val = (this.m_datumTimeRegionsMetric != null && this.m_datumTimeRegionsMetric.Values.Count > m_valueIndex.Value);
+                        isValid = (this.m_datumTimeRegionsMetric != null && this.m_datumTimeRegionsMetric.Values.Count > m_valueIndex.Value);
                     }
                 }
 
-                return val;
+                return isValid;
             }
         }
 
@@ -370,7 +370,7 @@ namespace Qualefen.Toolbox.ViewModels
         {
             get
             {
-                string val = null;
+                string delta = null;
                 if (IsCurrentValueValid && IsDatumValueValid)
                 {
                     double currentValue = CurrentValueAsDouble;
@@ -378,10 +378,10 @@ namespace Qualefen.Toolbox.ViewModels
                     // Positive means the current value is higher. For example, current 101.5 and
                     // datum 100.0 give FormatDelta(1.5). The current metric's formatting is used
                     // for both sides.
-                    val = this.m_currentMetric.FormatDelta(currentValue - datumValue);
+                    delta = this.m_currentMetric.FormatDelta(currentValue - datumValue);
                 }
 
-                return val;
+                return delta;
             }
         }
 

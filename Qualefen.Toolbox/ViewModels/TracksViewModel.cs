@@ -443,10 +443,10 @@ namespace Qualefen.Toolbox.ViewModels
                         // case-insensitively, so the filter behaves as a fuzzy prefix. For
                         // example, with the filter "spa", a name starting "Spa-Francorchamps" is
                         // compared as "Spa".
-                        var text = track.Name;
-                        if (text.Length > NameFilter.Length)
-                            text = text.Substring(0, NameFilter.Length);
-                        var levenshteinDistance = LevenshteinDistance.CalculateIgnoreCase(text, NameFilter);
+                        var namePrefix = track.Name;
+                        if (namePrefix.Length > NameFilter.Length)
+                            namePrefix = namePrefix.Substring(0, NameFilter.Length);
+                        var levenshteinDistance = LevenshteinDistance.CalculateIgnoreCase(namePrefix, NameFilter);
                         result = levenshteinDistance <= 50;
                     }
                 }
