@@ -435,7 +435,7 @@ namespace Qualefen.Toolbox.Controls
             ButtonBase button = Template.FindName(partName, this) as ButtonBase;
 
             if (button != null)
-                button.Click += (obj, e) => action();
+                button.Click += (sender, e) => action();
         }
 
         /// <summary>

@@ -455,12 +455,12 @@ namespace Qualefen.Toolbox.Controls
             TimeDistanceChart tdc = GetChart(d);
             // A single switch drives the overall statistics flag and every individual figure
             // together. The chart is never left showing only some of max, mean, min and rate.
-            bool yorn = (bool)e.NewValue;
-            tdc.ShowStatistics = yorn;
-            tdc.ShowStatisticsMax = yorn;
-            tdc.ShowStatisticsMean = yorn;
-            tdc.ShowStatisticsMin = yorn;
-            tdc.ShowStatisticsRate = yorn;
+            bool showStatistics = (bool)e.NewValue;
+            tdc.ShowStatistics = showStatistics;
+            tdc.ShowStatisticsMax = showStatistics;
+            tdc.ShowStatisticsMean = showStatistics;
+            tdc.ShowStatisticsMin = showStatistics;
+            tdc.ShowStatisticsRate = showStatistics;
             }
 
         #endregion
