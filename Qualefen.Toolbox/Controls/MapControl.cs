@@ -843,9 +843,9 @@ namespace Qualefen.Toolbox.Controls
             {
                 IMapModel map = null;
 
-                if (m_currentMap != null && m_currentMap.CursorPosition != null && (Location)m_currentMap.CursorPosition.Location != null)
+                if (m_currentMap != null && m_currentMap.CursorPosition != null && m_currentMap.CursorPosition.Location != null)
                     map = m_currentMap;
-                else if (m_datumMap != null && m_datumMap.CursorPosition != null && (Location)m_datumMap.CursorPosition.Location != null)
+                else if (m_datumMap != null && m_datumMap.CursorPosition != null && m_datumMap.CursorPosition.Location != null)
                     map = m_datumMap;
                 
                 if (map != null && !AllLocationsVisible(map.Locations))
@@ -859,7 +859,7 @@ namespace Qualefen.Toolbox.Controls
                     if (boundingRectangle.Width >= rect.Width && boundingRectangle.Height >= rect.Height)
                         m_map.SetView(rect.Center, m_map.TargetZoomLevel, 0);
                     else
-                        m_map.SetView((Location)map.CursorPosition.Location, m_map.TargetZoomLevel, 0);
+                        m_map.SetView(map.CursorPosition.Location, m_map.TargetZoomLevel, 0);
                 }
             }
         }

@@ -475,7 +475,7 @@ namespace Qualefen.Toolbox.Controls
 
             if (m_comparisonTaskSource != null)
             {
-                ITaskSource taskSource = (ITaskSource)m_comparisonTaskSource;
+                ITaskSource taskSource = m_comparisonTaskSource;
                 DataSelection currentSelection = UseDatum ? m_comparisonTaskSource.DatumDataSelection : m_comparisonTaskSource.CurrentDataSelection;
                 if (taskSource.Task.ActiveDataSelection != currentSelection)
                 {

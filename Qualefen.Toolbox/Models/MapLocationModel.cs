@@ -81,7 +81,7 @@ namespace Qualefen.Toolbox.Models
             MapPointModel relativeMPMapPoint;
             if (!ReferenceEquals(location, this))
             {
-                MapPoint mapPoint = (MapPoint)location.GetMapPoint();
+                MapPoint mapPoint = location.GetMapPoint();
                 var x = m_referencePoint.GetLocalX(mapPoint.X, mapPoint.Y);
                 var y = m_referencePoint.GetLocalY(mapPoint.X, mapPoint.Y, mapPoint.Z);
                 var z = m_referencePoint.GetLocalZ(mapPoint.X, mapPoint.Y, mapPoint.Z);
