@@ -33,7 +33,7 @@ namespace Qualefen.Toolbox.AnalysisTool
 
         public override object Clone()
         {
-            return new FastestSequence(((DataProvider)m_markers).Clone() as EventSet, m_target, m_includeHalt);
+            return new FastestSequence(m_markers.Clone() as EventSet, m_target, m_includeHalt);
         }
 
         /// <summary>

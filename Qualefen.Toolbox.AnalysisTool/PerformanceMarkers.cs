@@ -43,7 +43,7 @@ namespace Qualefen.Toolbox.AnalysisTool
 
         public override object Clone()
         {
-            return new PerformanceMarkers(m_eventName, ((DataProvider)m_speed).Clone() as Channel, ((DataProvider)m_distance).Clone() as Channel, m_movingThreshold, m_speedThresholds, m_distanceThresholds);
+            return new PerformanceMarkers(m_eventName, m_speed.Clone() as Channel, m_distance.Clone() as Channel, m_movingThreshold, m_speedThresholds, m_distanceThresholds);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace Qualefen.Toolbox.AnalysisTool
 
                 while (m_speed.GetNextValue(ref sampleTime, ref sample))
                 {
-                    if (((ValueProvider)m_distance).GetValueAtTime(sampleTime, ref distance))
+                    if (m_distance.GetValueAtTime(sampleTime, ref distance))
                     {
                         // Make launch zero
                         distance -= distanceAtLaunch;
@@ -110,7 +110,7 @@ namespace Qualefen.Toolbox.AnalysisTool
                             // crossed, so runs that never reach a threshold leave no Launch.
                             launchTime = interpolatedTime;
 
-                            ((ValueProvider)m_distance).GetValueAtTime(interpolatedTime, ref distanceAtLaunch);
+                            m_distance.GetValueAtTime(interpolatedTime, ref distanceAtLaunch);
                         }
 
                         // Crossing speed threshold
