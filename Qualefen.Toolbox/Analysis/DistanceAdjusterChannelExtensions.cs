@@ -27,12 +27,12 @@ namespace Qualefen.Toolbox.Analysis
 
             Scalar ratio = ifNotNaN / calculatedDiff;
 
-            double decimalError = (100d - allowedErrorInPercent) / 100d;
+            double lowerThreshold = (100d - allowedErrorInPercent) / 100d;
             double upperThreshold = (100d + allowedErrorInPercent) / 100d;
 
             // Multiplying the two comparisons acts as a logical AND, giving 1 only when lower <=
             // ratio <= upper.
-            Scalar isInThreshold = (ratio >= (Scalar)decimalError) * (ratio <= (Scalar)upperThreshold);
+            Scalar isInThreshold = (ratio >= (Scalar)lowerThreshold) * (ratio <= (Scalar)upperThreshold);
             Scalar notInThreshold = PiMath.Equal(isInThreshold, (Scalar)0d);
 
             // Exactly one of the two flags is 1, so this selects either the ratio or 1.
