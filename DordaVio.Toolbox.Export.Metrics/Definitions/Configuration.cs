@@ -170,7 +170,7 @@ namespace DordaVio.Toolbox.Export.Metrics.Definitions
 
         /// <summary>
         /// A format that fixed its own layout would keep LayoutMode saved but not editable; none of
-        /// the formats exported here (020's FileFormat) does.
+        /// the formats exported here (DordaVio.Toolbox.Metrics' FileFormat) does.
         /// </summary>
         public bool CanChangeLayout => true;
 
