@@ -165,18 +165,17 @@ namespace DordaVio.Toolbox.AdvancedMath
 
 		private void m_addButton_Click(object sender, EventArgs e)
 		{
-            var openFileDialog = new OpenFileDialog
+			using (var openFileDialog = new OpenFileDialog
             {
                 ShowReadOnly = true,
                 Filter = "Library files (*.dll)|*.dll"
-			};
-			using (var openFileDialog2 = openFileDialog)
+			})
 			{
-				if (openFileDialog2.ShowDialog() != DialogResult.OK)
+				if (openFileDialog.ShowDialog() != DialogResult.OK)
 				{
 					return;
 				}
-				var fileInfo = new FileInfo(openFileDialog2.FileName);
+				var fileInfo = new FileInfo(openFileDialog.FileName);
 				// The path is built by plain concatenation, so ApplicationDataDirectory must end
 				// with a separator. Example: "C:\Data\" plus "Foo.dll" gives "C:\Data\Foo.dll",
 				// but "C:\Data" would give "C:\DataFoo.dll".
@@ -187,7 +186,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 				{
 					// The assembly is loaded reflection-only, just to read its name. Any caught
 					// failure leaves it null, so nothing is copied.
-					assembly = Assembly.ReflectionOnlyLoadFrom(openFileDialog2.FileName);
+					assembly = Assembly.ReflectionOnlyLoadFrom(openFileDialog.FileName);
 				}
 				catch (FileNotFoundException)
 				{
@@ -258,7 +257,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 							{
 								try
 								{
-									File.Copy(openFileDialog2.FileName, stringBuilder.ToString(), true);
+									File.Copy(openFileDialog.FileName, stringBuilder.ToString(), true);
 									// The flag is set only after the copy succeeds.
 									m_librariesChanged = true;
 									flag = true;
@@ -386,18 +385,17 @@ namespace DordaVio.Toolbox.AdvancedMath
 
 		private void m_addDependencyButton_Click(object sender, EventArgs e)
 		{
-            var openFileDialog = new OpenFileDialog
+			using (var openFileDialog = new OpenFileDialog
             {
                 ShowReadOnly = true,
                 Filter = "Assemblies(*.dll)|*.dll|All files (*.*)|*.*"
-			};
-			using (var openFileDialog2 = openFileDialog)
+			})
 			{
-				if (openFileDialog2.ShowDialog() != DialogResult.OK)
+				if (openFileDialog.ShowDialog() != DialogResult.OK)
 				{
 					return;
 				}
-				var fileInfo = new FileInfo(openFileDialog2.FileName);
+				var fileInfo = new FileInfo(openFileDialog.FileName);
 				var stringBuilder = new StringBuilder(ApplicationDataLocation.ApplicationDataDirectory);
 				stringBuilder.Append(fileInfo.Name);
 				var flag = true;
@@ -448,7 +446,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 				{
 					try
 					{
-						File.Copy(openFileDialog2.FileName, stringBuilder.ToString(), true);
+						File.Copy(openFileDialog.FileName, stringBuilder.ToString(), true);
 						m_librariesChanged = true;
 						flag2 = true;
 					}
