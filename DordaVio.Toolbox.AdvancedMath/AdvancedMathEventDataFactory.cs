@@ -66,7 +66,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                 return;
             }
 
-            var list = new List<KeyValuePair>();
+            var pairs = new List<KeyValuePair>();
             foreach (var advancedMathEventSetName in m_advancedMathManager.AdvancedMathEventSets)
             {
                 var eventSet = m_advancedMathManager.CreateAdvancedMathEventSet(advancedMathEventSetName, dataSelection);
@@ -77,15 +77,15 @@ namespace DordaVio.Toolbox.AdvancedMath
                     continue;
                 }
 
-                list.Add(new KeyValuePair(advancedMathEventSetName, eventSet));
+                pairs.Add(new KeyValuePair(advancedMathEventSetName, eventSet));
             }
 
-            if (!list.Any()) 
+            if (!pairs.Any()) 
             {
                 return;
             }
 
-            Add(list.ToArray());
+            Add(pairs.ToArray());
         }
     }
 }

@@ -389,21 +389,21 @@ namespace DordaVio.Toolbox.AdvancedMath
     {
       get
       {
-        List<DordaVio.DataAnalysis.QuantifiedName> list = new List<DordaVio.DataAnalysis.QuantifiedName>();
+        List<DordaVio.DataAnalysis.QuantifiedName> channels = new List<DordaVio.DataAnalysis.QuantifiedName>();
         foreach (var kvp in m_compiledChannels)
         {
-          list.Add(kvp.Key);
+          channels.Add(kvp.Key);
         }
         foreach (var kvp in m_channelMathDescriptions)
         {
-          list.Add(kvp.Key);
+          channels.Add(kvp.Key);
         }
         foreach (var kvp in m_scalarChannels)
         {
-          list.Add(kvp.Key);
+          channels.Add(kvp.Key);
         }
 
-        return list;
+        return channels;
       }
     }
 
@@ -411,23 +411,23 @@ namespace DordaVio.Toolbox.AdvancedMath
     {
       get
       {
-        List<String> list = new List<String>();
+        List<String> eventSets = new List<String>();
         if (m_compiledEventSets.Any())
         {
           foreach (var kvp in m_compiledEventSets)
           {
-            list.Add(kvp.Key);
+            eventSets.Add(kvp.Key);
           }
         }
         if (m_eventMathDescriptions.Any())
         {
           foreach (var kvp in m_eventMathDescriptions)
           {
-            list.Add(kvp.Value.Name);
+            eventSets.Add(kvp.Value.Name);
           }
         }
 
-        return list;
+        return eventSets;
       }
     }
 
@@ -792,20 +792,20 @@ namespace DordaVio.Toolbox.AdvancedMath
     {
       get
       {
-        var list = new List<String>();
+        var names = new List<String>();
         foreach (var kvp in m_compiledMetrics)
         {
-          list.Add(kvp.Key);
+          names.Add(kvp.Key);
         }
         foreach (var metricDescription in m_metricMathDescriptions.Values)
         {
-          if (!list.Contains(metricDescription.Name))
+          if (!names.Contains(metricDescription.Name))
           {
-            list.Add(metricDescription.Name);
+            names.Add(metricDescription.Name);
           }
         }
 
-        return list;
+        return names;
       }
     }
 
@@ -847,20 +847,20 @@ namespace DordaVio.Toolbox.AdvancedMath
 
       foreach (var library in libraries)
       {
-        Assembly assembly2 = null;
+        Assembly libraryAssembly = null;
         try
         {
-          assembly2 = Assembly.LoadFrom(library);
+          libraryAssembly = Assembly.LoadFrom(library);
         }
         catch (ArgumentNullException) { }
         catch (FileNotFoundException) { }
         catch (FileLoadException) { }
         catch (BadImageFormatException) { }
         catch (ArgumentException) { }
-        if (null != assembly2)
+        if (null != libraryAssembly)
         {
-          this.FindAdvancedMath(assembly2);
-          this.FindFunctions(assembly2);
+          this.FindAdvancedMath(libraryAssembly);
+          this.FindFunctions(libraryAssembly);
         }
       }
     }

@@ -101,25 +101,25 @@ namespace DordaVio.Toolbox.AdvancedMath
 		private void PopulateDependencyView()
 		{
 			m_dependencyView.Columns.Add("Dependency", -2, HorizontalAlignment.Left);
-			var list = new List<string>();
+			var librarySources = new List<string>();
 			var libraries = m_advancedMathManager.Settings.Libraries;
-			foreach (LibraryProperties item2 in libraries)
+			foreach (LibraryProperties library in libraries)
 			{
-				list.Add(item2.Source);
+				librarySources.Add(library.Source);
 			}
 			// The data folder must exist here. Only files directly in it are listed.
-			var array = Directory.GetFiles(ApplicationDataLocation.ApplicationDataDirectory);
-			foreach (var text in array)
+			var files = Directory.GetFiles(ApplicationDataLocation.ApplicationDataDirectory);
+			foreach (var file in files)
 			{
 				// This is an exact string match against stored sources. A library only drops out
 				// of this list if its Source has the same form GetFiles returns, which is the data
 				// directory followed by the file name.
-				if (!list.Contains(text))
+				if (!librarySources.Contains(file))
 				{
-					var fileInfo = new FileInfo(text);
+					var fileInfo = new FileInfo(file);
 					var listViewItem = new ListViewItem(fileInfo.Name)
 					{
-						Tag = text
+						Tag = file
 					};
 					m_dependencyView.Items.Add(listViewItem);
 				}
@@ -138,9 +138,9 @@ namespace DordaVio.Toolbox.AdvancedMath
 			foreach (ListViewItem item in m_libraryView.Items)
 			{
 				var check = item.Checked;
-				var text = item.Tag as string;
-				var item2 = new LibraryProperties(text, check);
-				m_advancedMathManager.Settings.AddLibrary(item2);
+				var source = item.Tag as string;
+				var library = new LibraryProperties(source, check);
+				m_advancedMathManager.Settings.AddLibrary(library);
 			}
 		}
 
@@ -179,8 +179,8 @@ namespace DordaVio.Toolbox.AdvancedMath
 				// The path is built by plain concatenation, so ApplicationDataDirectory must end
 				// with a separator. Example: "C:\Data\" plus "Foo.dll" gives "C:\Data\Foo.dll",
 				// but "C:\Data" would give "C:\DataFoo.dll".
-				var stringBuilder = new StringBuilder(ApplicationDataLocation.ApplicationDataDirectory);
-				stringBuilder.Append(fileInfo.Name);
+				var targetPath = new StringBuilder(ApplicationDataLocation.ApplicationDataDirectory);
+				targetPath.Append(fileInfo.Name);
 				Assembly assembly = null;
 				try
 				{
@@ -211,15 +211,15 @@ namespace DordaVio.Toolbox.AdvancedMath
 						ListViewItem removedItem = null;
 						foreach (ListViewItem item in m_libraryView.Items)
 						{
-							var text = item.Tag as string;
+							var itemPath = item.Tag as string;
 							// Duplicates are matched by target path, not by source. Two different
 							// files with the same name therefore collide.
-							if (text != stringBuilder.ToString())
+							if (itemPath != targetPath.ToString())
 							{
 								continue;
 							}
-							var stringBuilder2 = new StringBuilder("The specified library already exists, do you want to overwrite it?");
-							var dialogResult = MessageBox.Show(stringBuilder2.ToString(), "Replace Library File", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+							var question = new StringBuilder("The specified library already exists, do you want to overwrite it?");
+							var dialogResult = MessageBox.Show(question.ToString(), "Replace Library File", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 							if (dialogResult == DialogResult.No)
 							{
 								add = false;
@@ -237,14 +237,14 @@ namespace DordaVio.Toolbox.AdvancedMath
 						}
 						if (add)
 						{
-							var flag = false;
-							var flag2 = Directory.Exists(ApplicationDataLocation.ApplicationDataDirectory);
-							if (!flag2)
+							var copied = false;
+							var directoryExists = Directory.Exists(ApplicationDataLocation.ApplicationDataDirectory);
+							if (!directoryExists)
 							{
 								try
 								{
 									Directory.CreateDirectory(ApplicationDataLocation.ApplicationDataDirectory);
-									flag2 = true;
+									directoryExists = true;
 								}
 								catch (IOException)
 								{
@@ -253,14 +253,14 @@ namespace DordaVio.Toolbox.AdvancedMath
 								{
 								}
 							}
-							if (flag2)
+							if (directoryExists)
 							{
 								try
 								{
-									File.Copy(openFileDialog.FileName, stringBuilder.ToString(), true);
+									File.Copy(openFileDialog.FileName, targetPath.ToString(), true);
 									// The flag is set only after the copy succeeds.
 									m_librariesChanged = true;
-									flag = true;
+									copied = true;
 								}
 								catch (IOException)
 								{
@@ -272,21 +272,21 @@ namespace DordaVio.Toolbox.AdvancedMath
 								{
 								}
 							}
-							if (flag)
+							if (copied)
 							{
 								// New libraries start switched on.
 								var listViewItem = new ListViewItem(fileInfo.Name)
 								{
-									Tag = stringBuilder.ToString(),
+									Tag = targetPath.ToString(),
 									Checked = true,
 									Selected = true
 								};
 								// Every other item is cleared so the new one is the only
 								// selection. The property grid only shows something when exactly
 								// one item is selected.
-								foreach (ListViewItem item2 in m_libraryView.Items)
+								foreach (ListViewItem otherItem in m_libraryView.Items)
 								{
-									item2.Selected = false;
+									otherItem.Selected = false;
 								}
 								m_libraryView.Items.Add(listViewItem);
 							}
@@ -312,17 +312,17 @@ namespace DordaVio.Toolbox.AdvancedMath
 		{
 			foreach (ListViewItem item in m_libraryView.SelectedItems)
 			{
-				var flag = false;
-				var text = item.Tag as string;
-				if (File.Exists(text))
+				var removed = false;
+				var path = item.Tag as string;
+				if (File.Exists(path))
 				{
 					try
 					{
 						// A read-only attribute would make Delete fail, so it is cleared first.
-						File.SetAttributes(text, FileAttributes.Normal);
-						File.Delete(text);
+						File.SetAttributes(path, FileAttributes.Normal);
+						File.Delete(path);
 						m_librariesChanged = true;
-						flag = true;
+						removed = true;
 					}
 					catch (IOException)
 					{
@@ -338,17 +338,17 @@ namespace DordaVio.Toolbox.AdvancedMath
 				{
 					// A file that is already gone counts as removed, so its stale entry leaves the
 					// list.
-					flag = true;
+					removed = true;
 				}
-				if (flag)
+				if (removed)
 				{
 					m_libraryView.Items.Remove(item);
 					continue;
 				}
-				var stringBuilder = new StringBuilder("File ");
-				stringBuilder.Append(text);
-				stringBuilder.Append(" could not be removed");
-				MessageBox.Show(stringBuilder.ToString(), "Delete Library", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				var message = new StringBuilder("File ");
+				message.Append(path);
+				message.Append(" could not be removed");
+				MessageBox.Show(message.ToString(), "Delete Library", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 		}
 
@@ -396,22 +396,22 @@ namespace DordaVio.Toolbox.AdvancedMath
 					return;
 				}
 				var fileInfo = new FileInfo(openFileDialog.FileName);
-				var stringBuilder = new StringBuilder(ApplicationDataLocation.ApplicationDataDirectory);
-				stringBuilder.Append(fileInfo.Name);
-				var flag = true;
+				var targetPath = new StringBuilder(ApplicationDataLocation.ApplicationDataDirectory);
+				targetPath.Append(fileInfo.Name);
+				var add = true;
 				ListViewItem removedItem = null;
 				foreach (ListViewItem item in m_dependencyView.Items)
 				{
-					var text = item.Tag as string;
-					if (text != stringBuilder.ToString())
+					var itemPath = item.Tag as string;
+					if (itemPath != targetPath.ToString())
 					{
 						continue;
 					}
-					var stringBuilder2 = new StringBuilder("The specified file already exists, do you want to overwrite it?");
-					var dialogResult = MessageBox.Show(stringBuilder2.ToString(), "Replace Dependent File", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+					var question = new StringBuilder("The specified file already exists, do you want to overwrite it?");
+					var dialogResult = MessageBox.Show(question.ToString(), "Replace Dependent File", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 					if (dialogResult == DialogResult.No)
 					{
-						flag = false;
+						add = false;
 					}
 					else
 					{
@@ -421,19 +421,19 @@ namespace DordaVio.Toolbox.AdvancedMath
 					break;
 				}
 				// Declining the overwrite stops here without copying anything.
-				if (!flag)
+				if (!add)
 				{
 					MessageBox.Show("This dependent file could not be copied", "Add Library", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					return;
 				}
-				var flag2 = false;
-				var flag3 = Directory.Exists(ApplicationDataLocation.ApplicationDataDirectory);
-				if (!flag3)
+				var copied = false;
+				var directoryExists = Directory.Exists(ApplicationDataLocation.ApplicationDataDirectory);
+				if (!directoryExists)
 				{
 					try
 					{
 						Directory.CreateDirectory(ApplicationDataLocation.ApplicationDataDirectory);
-						flag3 = true;
+						directoryExists = true;
 					}
 					catch (IOException)
 					{
@@ -442,13 +442,13 @@ namespace DordaVio.Toolbox.AdvancedMath
 					{
 					}
 				}
-				if (flag3)
+				if (directoryExists)
 				{
 					try
 					{
-						File.Copy(openFileDialog.FileName, stringBuilder.ToString(), true);
+						File.Copy(openFileDialog.FileName, targetPath.ToString(), true);
 						m_librariesChanged = true;
-						flag2 = true;
+						copied = true;
 					}
 					catch (IOException)
 					{
@@ -460,16 +460,16 @@ namespace DordaVio.Toolbox.AdvancedMath
 					{
 					}
 				}
-				if (flag2)
+				if (copied)
 				{
 					var listViewItem = new ListViewItem(fileInfo.Name)
 					{
-						Tag = stringBuilder.ToString(),
+						Tag = targetPath.ToString(),
 						Selected = true
 					};
-					foreach (ListViewItem item2 in m_dependencyView.Items)
+					foreach (ListViewItem otherItem in m_dependencyView.Items)
 					{
-						item2.Selected = false;
+						otherItem.Selected = false;
 					}
 					m_dependencyView.Items.Add(listViewItem);
 				}
@@ -488,16 +488,16 @@ namespace DordaVio.Toolbox.AdvancedMath
 		{
 			foreach (ListViewItem item in m_dependencyView.SelectedItems)
 			{
-				var flag = false;
-				var text = item.Tag as string;
-				if (File.Exists(text))
+				var removed = false;
+				var path = item.Tag as string;
+				if (File.Exists(path))
 				{
 					try
 					{
-						File.SetAttributes(text, FileAttributes.Normal);
-						File.Delete(text);
+						File.SetAttributes(path, FileAttributes.Normal);
+						File.Delete(path);
 						m_librariesChanged = true;
-						flag = true;
+						removed = true;
 					}
 					catch (IOException)
 					{
@@ -511,17 +511,17 @@ namespace DordaVio.Toolbox.AdvancedMath
 				}
 				else
 				{
-					flag = true;
+					removed = true;
 				}
-				if (flag)
+				if (removed)
 				{
 					m_dependencyView.Items.Remove(item);
 					continue;
 				}
-				var stringBuilder = new StringBuilder("File ");
-				stringBuilder.Append(text);
-				stringBuilder.Append(" could not be removed");
-				MessageBox.Show(stringBuilder.ToString(), "Delete Library", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				var message = new StringBuilder("File ");
+				message.Append(path);
+				message.Append(" could not be removed");
+				MessageBox.Show(message.ToString(), "Delete Library", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 		}
 

@@ -199,15 +199,15 @@ namespace DordaVio.Toolbox.AdvancedMath
 
             if (m_functionParameters != null)
             {
-                foreach (object obj2 in m_functionParameters)
+                foreach (object parameter in m_functionParameters)
                 {
-                    object newObj = obj2;
+                    object newObj = parameter;
 
                     // Properties objects describe the output and are never function arguments;
                     // ConstantWraper values are unwrapped to their constant.
-                    if (!((obj2 is ChannelProperties) || (obj2 is EventSetProperties) || (obj2 is MetricOutputChannelProperties) || (obj2 is MetricProperties)))
+                    if (!((parameter is ChannelProperties) || (parameter is EventSetProperties) || (parameter is MetricOutputChannelProperties) || (parameter is MetricProperties)))
                     {
-                        ConstantWraper wrapper = obj2 as ConstantWraper;
+                        ConstantWraper wrapper = parameter as ConstantWraper;
 
                         if (wrapper != null)
                         {

@@ -113,40 +113,40 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels
             // it.
             for (int i = 0; i < MathDescriptionItem.Parameters.Length; i++)
             {
-                object val = PropertyGridDetails.Values[MathDescriptionItem.ParameterSummary[i].DisplayName];
+                object value = PropertyGridDetails.Values[MathDescriptionItem.ParameterSummary[i].DisplayName];
                 // View-model wrappers are unwrapped so the description stores the underlying
                 // objects, not the grid's editing types.
-                if (val is string)
+                if (value is string)
                 {
-                    MathDescriptionItem.Parameters[i] = val as String;
+                    MathDescriptionItem.Parameters[i] = value as String;
                 }
-                else if (val is QuantifiedName)
+                else if (value is QuantifiedName)
                 {
-                    MathDescriptionItem.Parameters[i] = val;
+                    MathDescriptionItem.Parameters[i] = value;
                 }
-                else if (val is ChannelPropertiesViewModel)
+                else if (value is ChannelPropertiesViewModel)
                 {
-                    MathDescriptionItem.Parameters[i] = (val as ChannelPropertiesViewModel).ChannelProperties;
+                    MathDescriptionItem.Parameters[i] = (value as ChannelPropertiesViewModel).ChannelProperties;
                 }
-                else if (val is ConstantsPropertiesViewModel)
+                else if (value is ConstantsPropertiesViewModel)
                 {
-                    MathDescriptionItem.Parameters[i] = (val as ConstantsPropertiesViewModel).ConstantWraper;
+                    MathDescriptionItem.Parameters[i] = (value as ConstantsPropertiesViewModel).ConstantWraper;
                 }
-                else if (val is EventSetPropertiesViewModel)
+                else if (value is EventSetPropertiesViewModel)
                 {
-                    MathDescriptionItem.Parameters[i] = (val as EventSetPropertiesViewModel).EventSetProperty;
+                    MathDescriptionItem.Parameters[i] = (value as EventSetPropertiesViewModel).EventSetProperty;
                 }
-                else if (val is MetricOutputChannelPropertiesViewModel)
+                else if (value is MetricOutputChannelPropertiesViewModel)
                 {
-                    MathDescriptionItem.Parameters[i] = (val as MetricOutputChannelPropertiesViewModel).MetricOutputChannelProperties;
+                    MathDescriptionItem.Parameters[i] = (value as MetricOutputChannelPropertiesViewModel).MetricOutputChannelProperties;
                 }
-                else if (val is MetricPropertiesViewModel)
+                else if (value is MetricPropertiesViewModel)
                 {
-                    MathDescriptionItem.Parameters[i] = (val as MetricPropertiesViewModel).MetricProperties;
+                    MathDescriptionItem.Parameters[i] = (value as MetricPropertiesViewModel).MetricProperties;
                 }
                 else
                 {
-                    MathDescriptionItem.Parameters[i] = val;
+                    MathDescriptionItem.Parameters[i] = value;
                 }
             }
             return MathDescriptionItem;
