@@ -154,8 +154,7 @@ namespace DordaVio.Toolbox.AdvancedMath
             returnValue.Append("The wizard will create the file: \n\t");
             returnValue.Append(FilePath);
             returnValue.Append(summary);
-            string stringToReturn = returnValue.ToString();
-            return stringToReturn;
+            return returnValue.ToString();
         }
 
         #endregion
@@ -166,8 +165,7 @@ namespace DordaVio.Toolbox.AdvancedMath
         {
             // Names are passed in each page's list order. Whatever text the manager returns goes
             // straight back to the caller.
-            string returnValue = m_advancedMathManager.ExportMathDescriptions(GetSelectedNames(ChannelSelectionPage), GetSelectedNames(EventSelectionPage), GetSelectedNames(MetricSelectionPage), FilePath);
-            return returnValue;
+            return m_advancedMathManager.ExportMathDescriptions(GetSelectedNames(ChannelSelectionPage), GetSelectedNames(EventSelectionPage), GetSelectedNames(MetricSelectionPage), FilePath);
         }
 
         #endregion

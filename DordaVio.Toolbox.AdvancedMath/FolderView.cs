@@ -74,8 +74,7 @@ namespace DordaVio.Toolbox.AdvancedMath
     {
       get
       {
-        FileProperties props = m_scriptFileExplorer.SelectedNode.Tag as FileProperties;
-        return props;
+        return m_scriptFileExplorer.SelectedNode.Tag as FileProperties;
       }
     }
     #endregion
