@@ -590,10 +590,10 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels.AdvancedMathScriptEditorViewM
         /// <summary>
         /// select tree view item
         /// </summary>
-        private void SelectFile(object obj)
+        private void SelectFile(object eventArgs)
         {
             // cast item tapped event args
-            ItemTappedEventArgs scriptEditorItemTapped = obj as ItemTappedEventArgs;
+            ItemTappedEventArgs scriptEditorItemTapped = eventArgs as ItemTappedEventArgs;
 
             // if not null
             if (scriptEditorItemTapped != null)
@@ -606,11 +606,11 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels.AdvancedMathScriptEditorViewM
         /// <summary>
         /// open the selected file in the text editor
         /// </summary>
-        /// <param name="obj"></param>
-        private void OpenSelectedFile(object obj)
+        /// <param name="eventArgs"></param>
+        private void OpenSelectedFile(object eventArgs)
         {
             // cast item tapped event args
-            ItemDoubleTappedEventArgs scriptEditorItemTapped = obj as ItemDoubleTappedEventArgs;
+            ItemDoubleTappedEventArgs scriptEditorItemTapped = eventArgs as ItemDoubleTappedEventArgs;
 
             // if not null
             if (scriptEditorItemTapped != null)
@@ -627,11 +627,11 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels.AdvancedMathScriptEditorViewM
         /// <summary>
         /// sets selected name as edited
         /// </summary>
-        /// <param name="obj"></param>
-        private void SetSelectedNameIsEdited(object obj)
+        /// <param name="eventArgs"></param>
+        private void SetSelectedNameIsEdited(object eventArgs)
         {
             // cast treeviewitemendeditevents to node content
-            var scriptEditorItemEndEdit = (TreeViewItemEditEventArgs)obj;
+            var scriptEditorItemEndEdit = (TreeViewItemEditEventArgs)eventArgs;
             // The node content must be a TreeNodeContent, or this cast throws.
             var node = (TreeNodeContent)scriptEditorItemEndEdit.Node.Content;
             // This class only ever sets the flag to true; it is never reset here.
