@@ -230,9 +230,9 @@ namespace DordaVio.Toolbox.AdvancedMath
                         {
                             fileProperties.Source = newPath;
 
-                            FileInfo fileInfo2 = new FileInfo(newPath);
+                            FileInfo movedFile = new FileInfo(newPath);
 
-                            fileProperties.Name = fileInfo2.Name;
+                            fileProperties.Name = movedFile.Name;
                             if (appendedExtension)
                             {
                                 // This sets ItemName while IsNameEdited is still true, so it
