@@ -479,10 +479,10 @@ namespace DordaVio.Toolbox.Metrics
                             if (data != null)
                             {
                                 data.TimeRegion = m_regions[regionIndex];
-                                double num = double.NaN;
-                                gotValue = data.GetValue(ref num);
+                                double readValue = double.NaN;
+                                gotValue = data.GetValue(ref readValue);
                                 if (gotValue)
-                                    value = num;
+                                    value = readValue;
                             }
                         }
                     }

@@ -249,11 +249,11 @@ namespace DordaVio.Toolbox.Metrics
             ShowAverage = info.GetBoolean(s_persistShowAverage);
 
             int count = info.GetInt32(s_persistMetricCount);
-            List<QuantifiedName> list = new List<QuantifiedName>(count);
+            List<QuantifiedName> metricNames = new List<QuantifiedName>(count);
 
             for (int i = 0; i < count; i++)
             {
-                list.Add(new QuantifiedName(info.GetString(string.Format(s_persistMetricFormatString, i))));
+                metricNames.Add(new QuantifiedName(info.GetString(string.Format(s_persistMetricFormatString, i))));
             }
 
             SortOrder? order = null;
@@ -274,12 +274,12 @@ namespace DordaVio.Toolbox.Metrics
                 order = DordaVio.DataAnalysis.SortOrder.Ascending;
                 // When no order is saved, the names are sorted so that they match the ascending
                 // order assumed above.
-                list.Sort();
+                metricNames.Sort();
             }
 
             // Metric names are restored in saved order, under the same 64-name limit as a new
             // table.
-            m_singleConfiguration = new SingleConfiguration<QuantifiedName>(s_metricLimit, list, order.Value);
+            m_singleConfiguration = new SingleConfiguration<QuantifiedName>(s_metricLimit, metricNames, order.Value);
             m_singleConfiguration.Ordering.OrderChanged += m_singleConfiguration_Ordering_OrderChanged;
 
             // Older files store this flag only for these two table types. Other types from older
@@ -340,13 +340,13 @@ namespace DordaVio.Toolbox.Metrics
             info.AddValue(s_persistShowAverage, ShowAverage);
 
             // All configured names are saved, not only the displayed ones, in configuration order.
-            IList<QuantifiedName> list = m_singleConfiguration.Names;
-            int count = list.Count;
+            IList<QuantifiedName> metricNames = m_singleConfiguration.Names;
+            int count = metricNames.Count;
             info.AddValue(s_persistMetricCount, count);
 
             for (int i = 0; i < count; i++)
             {
-                info.AddValue(string.Format(s_persistMetricFormatString, i), list[i].ToString());
+                info.AddValue(string.Format(s_persistMetricFormatString, i), metricNames[i].ToString());
             }
 
             // Ascending is saved unless the ordering exposes its own default.
@@ -781,7 +781,7 @@ namespace DordaVio.Toolbox.Metrics
             {
                 if (m_metricLabels == null)
                 {
-                    List<MetricLabel> list = new List<MetricLabel>();
+                    List<MetricLabel> labels = new List<MetricLabel>();
 
                     foreach (QuantifiedName quantifiedName in Metrics)
                     {
@@ -800,9 +800,9 @@ namespace DordaVio.Toolbox.Metrics
                             Unit unit = (Unit)(properties[s_unitPropertyName].Value);
                             units = s_unitsDatabase.UnitAbbr(quantifiedName.Quantity, unit);
                         }
-                        list.Add(new MetricLabel(name, units));
+                        labels.Add(new MetricLabel(name, units));
                     }
-                    m_metricLabels = list.ToArray();
+                    m_metricLabels = labels.ToArray();
                 }
                 return m_metricLabels;
             }
@@ -816,7 +816,7 @@ namespace DordaVio.Toolbox.Metrics
                 {
                     // One entry per metric, in the same order as Metrics, so a metric row indexes
                     // it directly.
-                    List<FormatParameter> list = new List<FormatParameter>();
+                    List<FormatParameter> parameters = new List<FormatParameter>();
 
                     foreach (QuantifiedName quantifiedName in Metrics)
                     {
@@ -824,9 +824,9 @@ namespace DordaVio.Toolbox.Metrics
                         Unit unit = (Unit)(properties[s_unitPropertyName].Value);
                         int decimalPlaces = (int)(properties[s_decimalPlacesPropertyName].Value);
                         FormatParameter param = new FormatParameter(quantifiedName.Quantity, unit, decimalPlaces);
-                        list.Add(param);
+                        parameters.Add(param);
                     }
-                    m_formatParameters = list.ToArray();
+                    m_formatParameters = parameters.ToArray();
                 }
                 return m_formatParameters;
             }
