@@ -33,8 +33,8 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
 
         private static void OnHorizontalScrollBarChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = (TimeRegionsMetricsVerticalControl)d;
-            obj.OnHorizontalScrollBarChanged((ScrollBar)e.OldValue, (ScrollBar)e.NewValue);
+            var control = (TimeRegionsMetricsVerticalControl)d;
+            control.OnHorizontalScrollBarChanged((ScrollBar)e.OldValue, (ScrollBar)e.NewValue);
         }
 
         /// <summary>
