@@ -404,7 +404,7 @@ namespace DordaVio.Toolbox.Metrics
             // get the map from the first node we can find which has one
             m_circuitMapSegmentNames.Clear();
 
-            if (TaskSource != null && ((ISource)TaskSource).Source != null)
+            if (TaskSource != null && TaskSource.Source != null)
             {
                 // find the selection item with most regions
                 int regionsMax = 0;
