@@ -359,7 +359,7 @@ namespace DordaVio.Toolbox.Displays.Times
             {
                 // The column counts as shown when its width is nonzero; the setter stores either
                 // one third (1.0 / NumColumns) or 0.
-                return ColumnWidths[0] != 0;
+                return ColumnWidths[(int)Columns.ChannelName] != 0;
             }
 
             set
@@ -368,7 +368,7 @@ namespace DordaVio.Toolbox.Displays.Times
                 {
                     // With NumColumns = 3, showing the column gives it a width of 0.333...,
                     // whatever width it had before it was hidden.
-                    ColumnWidths[0] = value ? (1.0 / NumColumns) : 0;
+                    ColumnWidths[(int)Columns.ChannelName] = value ? (1.0 / NumColumns) : 0;
                     // The property-changed notice and the menu check are updated before SetDirty
                     // requests a redraw.
                     FirePropertyChanged("ShowChannelName");
@@ -391,14 +391,14 @@ namespace DordaVio.Toolbox.Displays.Times
             {
                 // The date column is column 1, so hiding it only zeroes its width and keeps the
                 // column layout unchanged.
-                return ColumnWidths[1] != 0;
+                return ColumnWidths[(int)Columns.Date] != 0;
             }
 
             set
             {
                 if (value != ShowDate)
                 {
-                    ColumnWidths[1] = value ? (1.0 / NumColumns) : 0;
+                    ColumnWidths[(int)Columns.Date] = value ? (1.0 / NumColumns) : 0;
                     // The date column's visibility is announced under the property name
                     // "ShowDate".
                     FirePropertyChanged("ShowDate");
@@ -888,7 +888,7 @@ namespace DordaVio.Toolbox.Displays.Times
             {
                 // A stored DateFormat.None is converted into a zero-width date column plus the
                 // Long format, so None never stays in m_dateDisplayFormat after loading.
-                ColumnWidths[1] = 0;
+                ColumnWidths[(int)Columns.Date] = 0;
 
                 // Show long
                 m_dateDisplayFormat = DateFormat.Long;

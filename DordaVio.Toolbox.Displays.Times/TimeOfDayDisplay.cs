@@ -773,15 +773,13 @@ namespace DordaVio.Toolbox.Displays.Times
             }
 
             // Insets the text 4 pixels from the left and 3 from the right, below the grid line.
-            paintRect = new Rectangle(paintRect.Left + 4, paintRect.Y + 1, paintRect.Width - 4 - 3, paintRect.Height - 1);
+            paintRect = new Rectangle(paintRect.Left + LeftBorder, paintRect.Y + 1, paintRect.Width - LeftBorder - RightBorder, paintRect.Height - 1);
 
             if (!isPrinting)
             {
                 // The value column, index 2, is right aligned. The other columns are left aligned
                 // with ellipsis trimming.
-                TextRenderer.DrawText(g, Values[column] as string, font, paintRect, foreBrush.Color, (column != 2)
-                    ? (TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis | TextFormatFlags.NoPadding)
-                    : (TextFormatFlags.Right | TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis | TextFormatFlags.NoPadding));
+                TextRenderer.DrawText(g, Values[column] as string, font, paintRect, foreBrush.Color, (column != 2) ? s_headerTextFormatFlags : s_valueTextFormatFlags);
             }
             else
             {
