@@ -616,14 +616,14 @@ namespace DordaVio.Toolbox.Displays
 
         protected override string GetDisplayName(QuantifiedName keyName)
         {
-            string v = null;
+            string displayName = null;
             // Falls back to the plain key name when no display name is set or it is empty.
-            v = PropertyFactory[keyName].GetPropertyValue(m_displayNameDisplayName) as string;
+            displayName = PropertyFactory[keyName].GetPropertyValue(m_displayNameDisplayName) as string;
 
-            if (string.IsNullOrEmpty(v))
-                v = keyName.Name;
+            if (string.IsNullOrEmpty(displayName))
+                displayName = keyName.Name;
 
-            return v;
+            return displayName;
         }
 
         /// <summary>
