@@ -560,11 +560,11 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                     // a descendant of the scroll content and ArgumentException when the ancestor
                     // is null; in those cases the scroll request is ignored.
                     GeneralTransform generalTransform = timeRegionsMetricsControl.TransformToAncestor(m_verticalScrollViewer.Content as Visual);
-                    double x = generalTransform.Transform(new Point()).Y;
+                    double controlYOffset = generalTransform.Transform(new Point()).Y;
 
                     // Setting the main bar's Value moves the content, since its ValueChanged path
                     // sets the vertical offset.
-                    MainVerticalScrollBar.Value = x + rowYOffset;
+                    MainVerticalScrollBar.Value = controlYOffset + rowYOffset;
                 }
                 catch (ArgumentException)
                 {

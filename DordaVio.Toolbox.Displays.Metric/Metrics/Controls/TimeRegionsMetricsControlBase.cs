@@ -997,7 +997,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                 }
 
                 // Get a copy of the remaining view models so that we can reuse them if possible.
-                List<TimeRegionsMetricViewModel> temp = ViewModels.ToList();
+                List<TimeRegionsMetricViewModel> remainingViewModels = ViewModels.ToList();
 
                 // Clear the view models, then add the new view models reusing existing ones if possible.
                 ViewModels.Clear();
@@ -1007,7 +1007,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                 {
                     // SingleOrDefault throws if two kept view models share a metric, so
                     // DisplayedNames is expected to list each metric once.
-                    TimeRegionsMetricViewModel viewModel = temp.SingleOrDefault(vm => vm.QuantifiedName == metric);
+                    TimeRegionsMetricViewModel viewModel = remainingViewModels.SingleOrDefault(vm => vm.QuantifiedName == metric);
 
                     if (viewModel == null)
                     {
