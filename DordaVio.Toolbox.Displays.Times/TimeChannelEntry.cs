@@ -152,18 +152,18 @@ namespace DordaVio.Toolbox.Displays.Times
 
             if (!IsHeader && paintRects.First(r => (r.Width > 0)) == paintRect)
             {
-                int n = paintRect.Height;
+                int diameter = paintRect.Height;
 
                 var oldMode = g.SmoothingMode;
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                 using (Brush brush = new SolidBrush(Color))
                 {
-                    g.DrawEllipse(gridPen, paintRect.X + 1, paintRect.Y + 1, n - 2, n - 2);
-                    g.FillEllipse(brush, paintRect.X + 2, paintRect.Y + 2, n - 4, n - 4);
+                    g.DrawEllipse(gridPen, paintRect.X + 1, paintRect.Y + 1, diameter - 2, diameter - 2);
+                    g.FillEllipse(brush, paintRect.X + 2, paintRect.Y + 2, diameter - 4, diameter - 4);
                 }
                 g.SmoothingMode = oldMode;
 
-                paintRect = new Rectangle(paintRect.X + n, paintRect.Y, paintRect.Width - n, paintRect.Height);
+                paintRect = new Rectangle(paintRect.X + diameter, paintRect.Y, paintRect.Width - diameter, paintRect.Height);
             }
 
             paintRect = new Rectangle(paintRect.Left + LeftBorder, paintRect.Y + 1, paintRect.Width - LeftBorder - RightBorder, paintRect.Height - 1);

@@ -753,22 +753,22 @@ namespace DordaVio.Toolbox.Displays.Times
                 {
                     // The circle's diameter is the row height, so the text that follows is shifted
                     // right by the same amount.
-                    int n = paintRect.Height;
+                    int diameter = paintRect.Height;
 
                     var oldMode = g.SmoothingMode;
                     g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
                     using (Brush brush = new SolidBrush(Color))
                     {
-                        g.DrawEllipse(gridPen, paintRect.X + 1, paintRect.Y + 1, n - 2, n - 2);
-                        g.FillEllipse(brush, paintRect.X + 2, paintRect.Y + 2, n - 4, n - 4);
+                        g.DrawEllipse(gridPen, paintRect.X + 1, paintRect.Y + 1, diameter - 2, diameter - 2);
+                        g.FillEllipse(brush, paintRect.X + 2, paintRect.Y + 2, diameter - 4, diameter - 4);
                     }
 
                     // Restores the caller's smoothing mode so later grid lines are not
                     // anti-aliased.
                     g.SmoothingMode = oldMode;
 
-                    paintRect = new Rectangle(paintRect.X + n, paintRect.Y, paintRect.Width - n, paintRect.Height);
+                    paintRect = new Rectangle(paintRect.X + diameter, paintRect.Y, paintRect.Width - diameter, paintRect.Height);
                 }
             }
 
