@@ -295,8 +295,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				// returns a new Font instance.
 				if (m_ocx != null && PropsValid())
 				{
-					Font result = AxHost.GetFontFromIFont(m_ocx.Font);
-					return result;
+					return AxHost.GetFontFromIFont(m_ocx.Font);
 				}
 				else
 				{
