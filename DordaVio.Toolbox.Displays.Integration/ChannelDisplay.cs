@@ -378,8 +378,7 @@ namespace DordaVio.Toolbox.Displays.Integration
             {
                 if (m_ocx != null && PropsValid())
                 {
-                    // The OCX value is cast to UInt32 before it is converted to a Color.
-                    UInt32 rgb = (UInt32)m_ocx.ForeColor;
+                    UInt32 rgb = m_ocx.ForeColor;
                     return AxHost.GetColorFromOleColor(rgb);
                 }
                 return base.ForeColor;

@@ -66,7 +66,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("Appearance", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (Appearance)m_ocx.Appearance;
+				return m_ocx.Appearance;
 			}
 			set
 			{
@@ -99,7 +99,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				}
 				// The colour is converted to an OLE colour before it is stored in the native
 				// property.
-				m_ocx.BorderColor = (uint)AxHost.GetOleColorFromColor(value);
+				m_ocx.BorderColor = AxHost.GetOleColorFromColor(value);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("BorderStyle", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (BorderStyle)m_ocx.BorderStyle;
+				return m_ocx.BorderStyle;
 			}
 			set
 			{
@@ -137,7 +137,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("Caption", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (string)m_ocx.Caption;
+				return m_ocx.Caption;
 			}
 			set
 			{
@@ -159,7 +159,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("TabStop", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.TabStop;
+				return m_ocx.TabStop;
 			}
 			set
 			{
@@ -182,7 +182,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				// layout code can read it before attachment without an exception.
 				if (m_ocx != null && PropsValid())
 				{
-					return (bool)m_ocx.Enabled;
+					return m_ocx.Enabled;
 				}
 				else
 				{
@@ -196,7 +196,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				base.Enabled = value;
 				if (m_ocx != null)
 				{
-					m_ocx.Enabled = (bool)value;
+					m_ocx.Enabled = value;
 				}
 			}
 		}
@@ -226,7 +226,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					// OLE colours are COLORREF values laid out as 0x00BBGGRR, so Color.Red is sent
 					// as 0x000000FF.
-					m_ocx.BackColor = (uint)AxHost.GetOleColorFromColor(value);
+					m_ocx.BackColor = AxHost.GetOleColorFromColor(value);
 				}
 			}
 		}
@@ -242,7 +242,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
                     // The native ForeColor is read as an OLE colour and converted back to a
                     // System.Drawing.Color.
-                    uint oleColor = (uint)m_ocx.ForeColor;
+                    uint oleColor = m_ocx.ForeColor;
 					return AxHost.GetColorFromOleColor(oleColor);
 				}
 				else
@@ -255,7 +255,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				base.ForeColor = value;
 				if (m_ocx != null)
 				{
-					m_ocx.ForeColor = (uint)AxHost.GetOleColorFromColor(value);
+					m_ocx.ForeColor = AxHost.GetOleColorFromColor(value);
 				}
 			}
 		}
@@ -271,7 +271,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("GridColor", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				uint oleColor = (uint)m_ocx.GridColor;
+				uint oleColor = m_ocx.GridColor;
 				return AxHost.GetColorFromOleColor(oleColor);
 			}
 			set
@@ -280,7 +280,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("GridColor", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.GridColor = (uint) AxHost.GetOleColorFromColor(value);
+				m_ocx.GridColor = AxHost.GetOleColorFromColor(value);
 			}
 		}
 
@@ -326,7 +326,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 					// The exception names the native property, Layout, rather than DialLayout.
 					throw new AxHost.InvalidActiveXStateException("Layout", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (LayoutOrderType)m_ocx.Layout;
+				return m_ocx.Layout;
 			}
             set
 			{
@@ -353,7 +353,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("StartAngle", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (double) m_ocx.StartAngle;
+				return m_ocx.StartAngle;
 			}
 			set
 			{
@@ -361,7 +361,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("StartAngle", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-                m_ocx.StartAngle = (double) value;
+                m_ocx.StartAngle = value;
 			}
 		}
 		
@@ -376,7 +376,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("EndAngle", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (double) m_ocx.EndAngle;
+				return m_ocx.EndAngle;
 			}
 			set
 			{
@@ -384,7 +384,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("EndAngle", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.EndAngle = (double) value;
+				m_ocx.EndAngle = value;
 			}
 		}
 
@@ -399,7 +399,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowChannelValues", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.ShowChannelValues;
+				return m_ocx.ShowChannelValues;
 			}
 			set
 			{
@@ -407,7 +407,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowChannelValues", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.ShowChannelValues = (bool) value;
+				m_ocx.ShowChannelValues = value;
 			}
 		}
 
@@ -422,7 +422,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("AutoSizeChannelValues", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.AutoSizeChannelValues;
+				return m_ocx.AutoSizeChannelValues;
 			}
 			set
 			{
@@ -430,7 +430,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("AutoSizeChannelValues", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.AutoSizeChannelValues = (bool) value;
+				m_ocx.AutoSizeChannelValues = value;
 			}
 		}
         [Category("Alarms")]
@@ -444,7 +444,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("DisplayChannelAlarms", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.DisplayChannelAlarms;
+				return m_ocx.DisplayChannelAlarms;
 			}
 			set
 			{
@@ -452,7 +452,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("DisplayChannelAlarms", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-                m_ocx.DisplayChannelAlarms = (bool) value;
+                m_ocx.DisplayChannelAlarms = value;
 			}
 		}
         [Category("Alarms")]
@@ -466,7 +466,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("DisplayAlarmConditions", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.DisplayAlarmConditions;
+				return m_ocx.DisplayAlarmConditions;
 			}
 			set
 			{
@@ -474,7 +474,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("DisplayAlarmConditions", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.DisplayAlarmConditions = (bool) value;
+				m_ocx.DisplayAlarmConditions = value;
 			}
 		}
 
@@ -489,7 +489,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowTicks", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.ShowTicks;
+				return m_ocx.ShowTicks;
 			}
 			set
 			{
@@ -497,7 +497,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowTicks", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.ShowTicks = (bool) value;
+				m_ocx.ShowTicks = value;
 			}
 		}
 
@@ -512,7 +512,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowTickLabels", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.ShowTickLabels;
+				return m_ocx.ShowTickLabels;
 			}
 			set
 			{
@@ -520,7 +520,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowTickLabels", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.ShowTickLabels = (bool) value;
+				m_ocx.ShowTickLabels = value;
 			}
 		}
 		[Category("Layout")]
@@ -534,7 +534,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowChannelNames", AxHost.ActiveXInvokeKind.PropertyGet);
 				}
-				return (bool)m_ocx.ShowChannelNames;
+				return m_ocx.ShowChannelNames;
 			}
 			set
 			{
@@ -542,7 +542,7 @@ namespace DordaVio.Toolbox.Displays.Integration
 				{
 					throw new AxHost.InvalidActiveXStateException("ShowChannelNames", AxHost.ActiveXInvokeKind.PropertySet);
 				}
-				m_ocx.ShowChannelNames = (bool) value;
+				m_ocx.ShowChannelNames = value;
 			}
 		}
         #endregion
