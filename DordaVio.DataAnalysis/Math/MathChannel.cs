@@ -111,9 +111,9 @@ namespace DordaVio.DataAnalysis
 			}
 			else
 			{
-				long[] array = new long[count];
-				times.CopyToArray(array, first, 0, count);
-				copy = new AperiodicTimeArray(array);
+				long[] copiedTimes = new long[count];
+				times.CopyToArray(copiedTimes, first, 0, count);
+				copy = new AperiodicTimeArray(copiedTimes);
 			}
 			MathDataBlock block = new MathDataBlock(copy, new double[count], source.Join, handler);
 			block.MarkDirty(0, count - 1);

@@ -138,16 +138,16 @@ namespace DordaVio.DataAnalysis
 
 		public static string DisplayName(string name)
 		{
-			StringBuilder text = new StringBuilder();
+			StringBuilder spacedName = new StringBuilder();
 			for (int i = 0; i < name.Length; i++)
 			{
 				if (i > 0 && char.IsUpper(name[i]) && !char.IsUpper(name[i - 1]))
 				{
-					text.Append(' ');
+					spacedName.Append(' ');
 				}
-				text.Append(name[i]);
+				spacedName.Append(name[i]);
 			}
-			return text.ToString();
+			return spacedName.ToString();
 		}
 
 		public static T FromDisplayName<T>(string displayName) where T : struct

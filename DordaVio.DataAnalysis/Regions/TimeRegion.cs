@@ -174,9 +174,9 @@ namespace DordaVio.DataAnalysis
 		/// </summary>
 		public void Set(IEnumerable<TimeRegion> regions)
 		{
-			List<TimeRegion> list = new List<TimeRegion>(regions);
-			list.Sort((a, b) => a.Start.CompareTo(b.Start));
-			m_regions = list;
+			List<TimeRegion> sorted = new List<TimeRegion>(regions);
+			sorted.Sort((a, b) => a.Start.CompareTo(b.Start));
+			m_regions = sorted;
 			OnChanged(EventArgs.Empty);
 		}
 
