@@ -258,12 +258,12 @@ namespace DordaVio.Toolbox.Displays.Integration
                 // When the native control cannot be created, a label with the error text takes
                 // this host's place at the saved size and location, and the host leaves its
                 // parent. m_initialised stays false, so no connection or subscription happens.
-                var text = new Label();
-                text.Parent = this;
-                text.Text = string.Format("{0} unavailable.\r\n{1}", Name, ex.Message);
-                text.Size = size;
-                text.Location = location;
-                Parent.Controls.Add(text);
+                var errorLabel = new Label();
+                errorLabel.Parent = this;
+                errorLabel.Text = string.Format("{0} unavailable.\r\n{1}", Name, ex.Message);
+                errorLabel.Size = size;
+                errorLabel.Location = location;
+                Parent.Controls.Add(errorLabel);
 
                 Parent.Controls.Remove(this);
             }
