@@ -209,13 +209,13 @@ namespace DordaVio.Toolbox.Displays.Colour.Controls
 		/// </summary>
 		void RefreshDataSelectionDisplayProperties()
 		{
-			var list = new List<DataSelectionPropertiesViewModel>();
+			var displayProperties = new List<DataSelectionPropertiesViewModel>();
 
 			if (DataSelectionItemViewModels != null)
 			{
 				foreach (var item in DataSelectionItemViewModels)
 				{
-					list.Add(new DataSelectionPropertiesViewModel()
+					displayProperties.Add(new DataSelectionPropertiesViewModel()
 					{
 						DataSelection = item.DataSelectionItem.DataSelection,
 						Name = item.DataSelectionItem.OutingCaption,
@@ -224,7 +224,7 @@ namespace DordaVio.Toolbox.Displays.Colour.Controls
 				}
 			}
 
-			DataSelectionDisplayProperties = list;
+			DataSelectionDisplayProperties = displayProperties;
 
 			// The column widths need to be re-set
 			SetColumnWidthDirty();
