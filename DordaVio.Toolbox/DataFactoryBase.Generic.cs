@@ -2,7 +2,7 @@ using DordaVio.DataAnalysis;
 
 namespace DordaVio.Toolbox
 {
-    #region Non-Generic DataFactoryBase
+    #region Generic DataFactoryBase
     /// <summary>
     /// A wrapper around the Metrics, Channels and Events in DordaVio.Toolbox
     /// </summary>
