@@ -221,46 +221,43 @@ namespace Qualefen.UI.Behaviors
                 // bar the band is x 6–794, y 6–30.
                 if (!topRect.Contains(point))
                 {
-                    // windowWidth holds the rendered height and windowHeight the rendered width;
-                    // the rectangles below rely on that assignment, so swapping them changes every
-                    // edge zone.
-                    var windowWidth = (int)windowSize.Height;
-                    var windowHeight = (int)windowSize.Width;
+                    var windowHeight = (int)windowSize.Height;
+                    var windowWidth = (int)windowSize.Width;
                     // Top Left Corner
-                    var bottomLeftCorner = new Rect(0, 0, topThicknessValue, topThicknessValue);
+                    var topLeftCorner = new Rect(0, 0, topThicknessValue, topThicknessValue);
                     // Top
-                    var topSide = new Rect(topThicknessValue, 0, windowHeight - topThicknessValue * 2, topThicknessValue);
+                    var topSide = new Rect(topThicknessValue, 0, windowWidth - topThicknessValue * 2, topThicknessValue);
                     // Top Right Corner
-                    var bottomRightCorner = new Rect(windowHeight - topThicknessValue, 0, topThicknessValue, topThicknessValue);
+                    var topRightCorner = new Rect(windowWidth - topThicknessValue, 0, topThicknessValue, topThicknessValue);
                     // Left
-                    var leftSide = new Rect(0, topThicknessValue, topThicknessValue, windowWidth - topThicknessValue * 2);
+                    var leftSide = new Rect(0, topThicknessValue, topThicknessValue, windowHeight - topThicknessValue * 2);
                     // Right
-                    var rightSide = new Rect(windowHeight - topThicknessValue, topThicknessValue, topThicknessValue, windowWidth - topThicknessValue - 15);
+                    var rightSide = new Rect(windowWidth - topThicknessValue, topThicknessValue, topThicknessValue, windowHeight - topThicknessValue - 15);
                     // Bottom Left Corner
-                    var topLeftCorner = new Rect(0, windowWidth - topThicknessValue, topThicknessValue, topThicknessValue);
+                    var bottomLeftCorner = new Rect(0, windowHeight - topThicknessValue, topThicknessValue, topThicknessValue);
                     // Bottom
-                    var bottomSide = new Rect(topThicknessValue, windowWidth - topThicknessValue, windowHeight - topThicknessValue - 15,
+                    var bottomSide = new Rect(topThicknessValue, windowHeight - topThicknessValue, windowWidth - topThicknessValue - 15,
                         topThicknessValue);
                     // Bottom Right Corner
-                    var topRightCorner = new Rect(windowHeight - 15, windowWidth - 15, 15, 15);
+                    var bottomRightCorner = new Rect(windowWidth - 15, windowHeight - 15, 15, 15);
                     // The first matching zone wins. The bottom-right zone is 15 DIP square to
                     // match a resize grip, and the right and bottom strips stop 15 DIP short of
                     // it; on an 800x600 window it spans x 785–800, y 585–600.
-                    if (bottomLeftCorner.Contains(point))
+                    if (topLeftCorner.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTTOPLEFT);
                     else if (topSide.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTTOP);
-                    else if (bottomRightCorner.Contains(point))
+                    else if (topRightCorner.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTTOPRIGHT);
                     else if (leftSide.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTLEFT);
                     else if (rightSide.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTRIGHT);
-                    else if (topLeftCorner.Contains(point))
+                    else if (bottomLeftCorner.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTBOTTOMLEFT);
                     else if (bottomSide.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTBOTTOM);
-                    else if (topRightCorner.Contains(point))
+                    else if (bottomRightCorner.Contains(point))
                         lRet = new IntPtr((int)HitTest.HTBOTTOMRIGHT);
                     else if (bottomRect.Contains(point))
                         lRet = IntPtr.Zero;

@@ -552,10 +552,10 @@ namespace Qualefen.UI.Controls
             {
                // With TPM_RETURNCMD the chosen item is returned instead of being sent, and 0 means
                // the menu was dismissed.
-               uint num = UnsafeNativeMethods.TrackPopupMenuEx(UnsafeNativeMethods.GetSystemMenu(hwnd, false), TPM_RETURNCMD, (int)physicalScreenLocation.X, (int)physicalScreenLocation.Y, hwnd, IntPtr.Zero);
+               uint command = UnsafeNativeMethods.TrackPopupMenuEx(UnsafeNativeMethods.GetSystemMenu(hwnd, false), TPM_RETURNCMD, (int)physicalScreenLocation.X, (int)physicalScreenLocation.Y, hwnd, IntPtr.Zero);
                // Posting the item as WM_SYSCOMMAND lets the window run it the same way it runs a
                // choice from the standard system menu.
-               if (0 != num) UnsafeNativeMethods.PostMessage(hwnd, WM_SYSCOMMAND, new IntPtr(num), IntPtr.Zero);
+               if (0 != command) UnsafeNativeMethods.PostMessage(hwnd, WM_SYSCOMMAND, new IntPtr(command), IntPtr.Zero);
             }
          }
       }
