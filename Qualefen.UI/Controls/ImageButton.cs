@@ -168,7 +168,7 @@ namespace Qualefen.UI.Controls
             // only assigning a new Geometry does. The brush properties below follow the same rule.
             ImageDataProperty = DependencyProperty.Register("ImageData", typeof(Geometry), typeof(ImageButton), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.SubPropertiesDoNotAffectRender));
             // A thickness of 0 suits the default of StrokeImage being false.
-            ImageStrokeThicknessProperty = DependencyProperty.Register("ImageStrokeThickness", typeof(double), typeof(ImageButton), new PropertyMetadata((double)0.0));
+            ImageStrokeThicknessProperty = DependencyProperty.Register("ImageStrokeThickness", typeof(double), typeof(ImageButton), new PropertyMetadata(0.0));
             FillImageProperty = DependencyProperty.Register("FillImage", typeof(bool), typeof(ImageButton), new PropertyMetadata(true));
             StrokeImageProperty = DependencyProperty.Register("StrokeImage", typeof(bool), typeof(ImageButton), new PropertyMetadata(false));
             // Size changes the desired size, so it triggers a new measure rather than just a
