@@ -811,7 +811,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 		{
 			bool result = false;
 			showReleaseNote = false;
-			string destinationFolder = string.Empty;
+			string errorMessage = string.Empty;
 
 			// Indicate we're downloading
 			CurrentDownload = update;
@@ -839,7 +839,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 				}
 
 				// Attempt to download and extract
-				if (update.DownloadAndExtract(path, WebOperations, FileOperations, m_cancel, out destinationFolder))
+				if (update.DownloadAndExtract(path, WebOperations, FileOperations, m_cancel, out errorMessage))
 				{
 					// Download has completed
 					if (!m_cancel.WaitOne(0))
@@ -861,10 +861,9 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
 				{
 					if (!m_cancel.WaitOne(0))
 					{
-						// On failure the out value holds an error message rather than a folder. It
-						// is passed on as the error and kept in LastError.
-						OnDownloadFailed(update, destinationFolder);
-						LastError = destinationFolder;
+						// The error message is passed on and kept in LastError.
+						OnDownloadFailed(update, errorMessage);
+						LastError = errorMessage;
 					}
 				}
 			}
