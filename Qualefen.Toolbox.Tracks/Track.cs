@@ -300,7 +300,7 @@ namespace Qualefen.Toolbox.Tracks
 
                             // Heading is in degrees and is converted to radians. The tick runs
                             // from this end through the relative origin to its mirror image.
-                            projectedSnapPoint = new Point(projectionLength * Math.Cos(origin.Heading.Value * (Math.PI / 180)), projectionLength * Math.Sin(origin.Heading.Value * (Math.PI / 180)));
+                            projectedSnapPoint = new Point(projectionLength * Math.Cos(origin.Heading.Value * UnitConverter.DegreesToRadians), projectionLength * Math.Sin(origin.Heading.Value * UnitConverter.DegreesToRadians));
                             projectedStartPoint = new Point(-projectedSnapPoint.Value.X, -projectedSnapPoint.Value.Y);
 
                             // Widen the extents so the tick ends stay at zero or above after the

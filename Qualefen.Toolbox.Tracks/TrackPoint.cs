@@ -38,7 +38,7 @@ namespace Qualefen.Toolbox.Tracks
             // Longitude or Altitude change afterwards.
             if (m_referencePoint == null)
             {
-                m_referencePoint = new ReferencePoint(Latitude * (Math.PI / 180.0), Longitude * (Math.PI / 180.0), Altitude.HasValue ? Altitude.Value : 0.0);
+                m_referencePoint = new ReferencePoint(Latitude * UnitConverter.DegreesToRadians, Longitude * UnitConverter.DegreesToRadians, Altitude.HasValue ? Altitude.Value : 0.0);
             }
 
             Point point;
@@ -65,8 +65,8 @@ namespace Qualefen.Toolbox.Tracks
         public void GetXYZ(out double pointX, out double pointY, out double pointZ)
         {
             WGS84.GetEarthCenteredXYZ(
-                Latitude  * (Math.PI / 180.0),
-                Longitude * (Math.PI / 180.0),
+                Latitude  * UnitConverter.DegreesToRadians,
+                Longitude * UnitConverter.DegreesToRadians,
                 Altitude.HasValue ? Altitude.Value : 0.0,
                 out pointX,
                 out pointY,
