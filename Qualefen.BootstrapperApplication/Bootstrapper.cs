@@ -136,18 +136,18 @@ namespace Qualefen.BootstrapperApplication
                     string versionFormatWithServiceRelease = string.IsNullOrEmpty(VersionFormatWithServiceRelease) ? Resources.VersionWithServiceRelease : VersionFormatWithServiceRelease;
 
                     Uri licenseAgreement = null;
-                    string OnlineLicenseAgreement = null;
+                    string onlineLicenseAddress = null;
                     // With the licence shown, the local resource defaults to the embedded file
                     // while the online address may stay null. With it hidden, no local resource is
                     // passed and the online value falls back to a resource message.
                     if (ShowLicenceAgreement)
                     {
                         licenseAgreement = LicenseAgreement ?? s_defaultLicenseAgreement;
-                        OnlineLicenseAgreement = OnlineLicenseAddress;
+                        onlineLicenseAddress = OnlineLicenseAddress;
                     }
                     else
                     {
-                        OnlineLicenseAgreement = OnlineLicenseAddress ?? Resources.MissingLicenceAgreement;
+                        onlineLicenseAddress = OnlineLicenseAddress ?? Resources.MissingLicenceAgreement;
                     }
 
 
@@ -158,7 +158,7 @@ namespace Qualefen.BootstrapperApplication
                         versionFormatWithServiceRelease,                        
                         AdditionalComponentProperties,
                         licenseAgreement,
-                        OnlineLicenseAgreement,
+                        onlineLicenseAddress,
                         TitleProperty,                        
                         SubtitleProperty,
                         OnlinePrivacyPolicyAddress);
@@ -182,10 +182,10 @@ namespace Qualefen.BootstrapperApplication
                         }
 
                         // Load the theme.
-                        var dictonary = Application.LoadComponent(Theme) as ResourceDictionary;
+                        var themeDictionary = Application.LoadComponent(Theme) as ResourceDictionary;
                         // If LoadComponent returns something other than a ResourceDictionary, the
                         // cast yields null and Add throws, which sends control to the catch below.
-                        view.Resources.MergedDictionaries.Add(dictonary);
+                        view.Resources.MergedDictionaries.Add(themeDictionary);
                     }
                     catch (Exception e)
                     {
