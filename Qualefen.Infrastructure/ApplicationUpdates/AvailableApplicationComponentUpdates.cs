@@ -78,7 +78,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
                         int version = reader.ReadInt32();
                         // Only format 1 can be read; any other value is rejected without reading
                         // further.
-                        if (version > 0 && version <= 1)
+                        if (version > 0 && version <= s_currentVersion)
                         {
                             this.LastCheckTime = reader.ReadDateTime();
                             int groupsCount = reader.ReadInt32();
@@ -187,7 +187,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
                 using (BinaryWriter writer = new BinaryWriter(stream, Encoding.Default, true))
                 {
                     // Format number; it must stay equal to the value Load accepts.
-                    writer.Write(1);
+                    writer.Write(s_currentVersion);
                     writer.Write(this.LastCheckTime);
                     writer.Write(this.m_groups.Count);
                     foreach (AvailableUpdateGroup group in this.m_groups)

@@ -197,9 +197,7 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
                 using (BinaryWriter writer = new BinaryWriter(stream, Encoding.Default, true))
                 {
                     // Write version
-                    const int currentVersion = 2;
-                    // Must stay equal to s_currentVersion, or Load rejects files written here.
-                    writer.Write(currentVersion);
+                    writer.Write(s_currentVersion);
 
                     // Write timestamp
                     writer.Write(LastCheckTime);
