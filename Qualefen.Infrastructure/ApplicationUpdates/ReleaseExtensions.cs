@@ -27,31 +27,31 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
         /// <summary>
         /// Determines whether a <see cref="Release"/> is greater than a <see cref="Version"/>
         /// </summary>
-        /// <param name="release1">The first value</param>
-        /// <param name="release2">The second value</param>
-        /// <returns>True if <paramref name="release1"/> is greater than <paramref name="release2"/></returns>
-        public static bool IsGreaterThan(this Release release1, Version release2)
+        /// <param name="release">The first value</param>
+        /// <param name="version">The second value</param>
+        /// <returns>True if <paramref name="release"/> is greater than <paramref name="version"/></returns>
+        public static bool IsGreaterThan(this Release release, Version version)
         {
             bool isLater = false;
-            if (release1.Major > release2.Major)
+            if (release.Major > version.Major)
             {
                 isLater = true;
             }
-            else if (release1.Major == release2.Major)
+            else if (release.Major == version.Major)
             {
-                if (release1.Minor > release2.Minor)
+                if (release.Minor > version.Minor)
                 {
                     isLater = true;
                 }
-                else if (release1.Minor == release2.Minor)
+                else if (release.Minor == version.Minor)
                 {
-                    if (release1.Build > release2.Build)
+                    if (release.Build > version.Build)
                     {
                         isLater = true;
                     }
-                    else if (release1.Build == release2.Build)
+                    else if (release.Build == version.Build)
                     {
-                        if (release1.Patch > release2.Revision)
+                        if (release.Patch > version.Revision)
                         {
                             isLater = true;
                         }
@@ -65,23 +65,23 @@ namespace Qualefen.Infrastructure.ApplicationUpdates
         /// <summary>
         /// Determines whether a <see cref="Release"/> is greater than a <see cref="Version"/>, considering the build and patches only
         /// </summary>
-        /// <param name="release1">The first value</param>
-        /// <param name="release2">The second value</param>
-        /// <returns>True if <paramref name="release1"/> is greater than <paramref name="release2"/></returns>
-        public static bool IsGreaterThanBuildOnly(this Release release1, Version release2)
+        /// <param name="release">The first value</param>
+        /// <param name="version">The second value</param>
+        /// <returns>True if <paramref name="release"/> is greater than <paramref name="version"/></returns>
+        public static bool IsGreaterThanBuildOnly(this Release release, Version version)
         {
             bool isLater = false;
-            if (release1.Major == release2.Major)
+            if (release.Major == version.Major)
             {
-                if (release1.Minor == release2.Minor)
+                if (release.Minor == version.Minor)
                 {
-                    if (release1.Build > release2.Build)
+                    if (release.Build > version.Build)
                     {
                         isLater = true;
                     }
-                    else if (release1.Build == release2.Build)
+                    else if (release.Build == version.Build)
                     {
-                        if (release1.Patch > release2.Revision)
+                        if (release.Patch > version.Revision)
                         {
                             isLater = true;
                         }
