@@ -359,7 +359,7 @@ namespace Qualefen.SoftwareLicensing.AutomaticLicenseUpdateService
             if (m_retryTimer != null)
             {
                 m_retryTimer.Stop();
-                ((IDisposable)m_retryTimer).Dispose();
+                m_retryTimer.Dispose();
                 m_retryTimer = null;
             }
         }
@@ -384,7 +384,7 @@ namespace Qualefen.SoftwareLicensing.AutomaticLicenseUpdateService
             if (m_dailyCheckTimer != null)
             {
                 m_dailyCheckTimer.Stop();
-                ((IDisposable)m_dailyCheckTimer).Dispose();
+                m_dailyCheckTimer.Dispose();
                 m_dailyCheckTimer = null;
             }
         }
