@@ -153,18 +153,18 @@ namespace Qualefen.Toolbox.Tracks
         }
 
         static TrackIntersectionPoint CreateCrossingPoint(
-          TrackSegment previousSegment, 
-          int previousSegmentIndex, 
+          TrackSegment segment, 
+          int indexOfPreviousPoint, 
           TrackPoint previousPoint, 
           TrackPoint nextPoint, 
           double fraction)
         {
-            return new TrackIntersectionPoint(previousSegment, previousSegmentIndex)
+            return new TrackIntersectionPoint(segment, indexOfPreviousPoint)
             {
                 Latitude  = InterpolateAngle(previousPoint.Latitude, nextPoint.Latitude, fraction, s_minLatitude, s_maxLatitude),
                 Longitude = InterpolateAngle(previousPoint.Longitude, nextPoint.Longitude, fraction, s_minLongitude, s_maxLongitude),
                 Heading   = InterpolateHeading(previousPoint.Heading, nextPoint.Heading, fraction),
-                Distance  = InterplateDistance(previousPoint.Distance, nextPoint.Distance, fraction)
+                Distance  = InterpolateDistance(previousPoint.Distance, nextPoint.Distance, fraction)
             };
         }
 
@@ -249,7 +249,7 @@ namespace Qualefen.Toolbox.Tracks
         /// <summary>
         /// Distance is linear and needs no wraparound; a missing value at either end gives null.
         /// </summary>
-        static double? InterplateDistance(double? last, double? next, double fraction)
+        static double? InterpolateDistance(double? last, double? next, double fraction)
         {
             double? value = null;
 
