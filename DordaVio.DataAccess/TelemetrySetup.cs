@@ -60,18 +60,18 @@ namespace DordaVio.DataAccess
       m_outingInformation = outingInformation;
 			m_bIsLittleEndian = isLittleEndian;
 
-      // toThrow becomes true only after Initialize returns. If Initialize throws, the finally
+      // initialized becomes true only after Initialize returns. If Initialize throws, the finally
       // block releases the base resources before the exception leaves the constructor, because the
       // caller never receives an object it could dispose.
-      bool toThrow = false;
+      bool initialized = false;
       try
       {
         Initialize();
-        toThrow = true;
+        initialized = true;
       }
       finally
       {
-        if( !toThrow )
+        if( !initialized )
         {
           base.Dispose( true );
         }
