@@ -58,17 +58,17 @@ namespace DordaVio.Toolbox.Forms
             int dwStyle = NativeMethods.GetWindowLong(m_wndSkinned, (int)NativeMethods.WindowLongFlags.GWL_STYLE);
             int dwStyleEx = NativeMethods.GetWindowLong(m_wndSkinned, (int)NativeMethods.WindowLongFlags.GWL_EXSTYLE);
 
-            // These style bits are cleared on the wrapper, while the hosted control keeps its own
+            // These style bits are added to the wrapper, while the hosted control keeps its own
             // styles except for the border and client edge it loses below.
-            int m_removeStyle = (int)NativeMethods.WindowStyles.WS_CHILD | 0x100;
-            int m_removeStyleEx = 0;
+            int wrapperStyle = (int)NativeMethods.WindowStyles.WS_CHILD | 0x100;
+            int wrapperStyleEx = 0;
             int iIndex;
 
             if((dwStyle & (int)NativeMethods.WindowStyles.WS_VISIBLE) != 0)
-                m_removeStyle |= (int)NativeMethods.WindowStyles.WS_VISIBLE;
+                wrapperStyle |= (int)NativeMethods.WindowStyles.WS_VISIBLE;
 
             if((dwStyle & (int)NativeMethods.WindowStyles.WS_BORDER) != 0) {
-                m_removeStyle |= (int)NativeMethods.WindowStyles.WS_BORDER;
+                wrapperStyle |= (int)NativeMethods.WindowStyles.WS_BORDER;
                 // The border moves off the hosted control, so the container shrinks by twice the
                 // border metric; with a border of 1 pixel, a 200x100 rectangle becomes 198x98.
                 NativeMethods.ModifyStyle(m_wndSkinned, (int)NativeMethods.WindowStyles.WS_BORDER, 0);
@@ -79,11 +79,11 @@ namespace DordaVio.Toolbox.Forms
             }
 
             if((dwStyleEx & 0x80) != 0)
-                m_removeStyleEx |= 0x88;
+                wrapperStyleEx |= 0x88;
 
 
             if((dwStyleEx & (int)NativeMethods.ControlStylesEx.WS_EX_CLIENTEDGE) != 0) {
-                m_removeStyleEx |= (int)NativeMethods.ControlStylesEx.WS_EX_CLIENTEDGE;
+                wrapperStyleEx |= (int)NativeMethods.ControlStylesEx.WS_EX_CLIENTEDGE;
                 // The sunken edge is removed as well, and the container shrinks by twice the edge
                 // metric in each direction.
                 NativeMethods.ModifyStyleEx(m_wndSkinned, (int)NativeMethods.ControlStylesEx.WS_EX_CLIENTEDGE, 0);
@@ -93,8 +93,8 @@ namespace DordaVio.Toolbox.Forms
                 rcLimit.Height -= edge;
             }
 
-            NativeMethods.ModifyStyle(this, 0, m_removeStyle);
-            NativeMethods.ModifyStyleEx(this, 0, m_removeStyleEx);
+            NativeMethods.ModifyStyle(this, 0, wrapperStyle);
+            NativeMethods.ModifyStyleEx(this, 0, wrapperStyleEx);
 
             Location = m_wndSkinned.Location;
             Size = rcSkinned.Size;
