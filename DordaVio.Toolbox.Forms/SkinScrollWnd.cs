@@ -252,10 +252,10 @@ namespace DordaVio.Toolbox.Forms
                             if(infoVertical.nPage != 0)
                                 clientHeight *= (int)((infoVertical.nMax + 1) / (long)infoVertical.nPage);
 
-                            int dxHSCROLL = (clientWidth * infoHorizontal.nPos) / (int)(infoHorizontal.nMax + 1);
+                            int dxHSCROLL = (clientWidth * infoHorizontal.nPos) / (infoHorizontal.nMax + 1);
                             // This turns the change in position into a pixel delta proportional to
                             // the scaled content size; for example, 800*(40-20)/1000 gives 16.
-                            int dxVSCROLL = (clientHeight * (value - infoVertical.nPos)) / (int)(infoVertical.nMax + 1);
+                            int dxVSCROLL = (clientHeight * (value - infoVertical.nPos)) / (infoVertical.nMax + 1);
 
                             NativeMethods.SendMessage(m_wndSkinned, 0x1014, 0, (IntPtr)dxVSCROLL);
                         }
