@@ -222,11 +222,11 @@ namespace DordaVio.Toolbox.Forms
             if(type == ScrollEventType.ThumbTrack) {
                 if(isVertical) {
                     // For a tree view, thumb tracking also sets the native scroll position and
-                    // then sends a second message with code 4 at that value.
+                    // then sends a second message with ThumbPosition at that value.
                     if(m_wndSkinned is TreeView) {
                         NativeMethods.SetScrollPos(m_wndSkinned, Orientation.Vertical, value, true);
                         NativeMethods.SendMessage(m_wndSkinned, (int)NativeMethods.WindowsMessages.WM_VSCROLL,
-                                                  MakeLong(4, (short)value), IntPtr.Zero);
+                                                  MakeLong((short)ScrollEventType.ThumbPosition, (short)value), IntPtr.Zero);
                     } else {
                         ScrollableControl control = Parent as ScrollableControl;
                         if(control != null && control.VerticalScroll.Value != value) {
