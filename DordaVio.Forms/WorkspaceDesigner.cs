@@ -707,8 +707,7 @@ namespace DordaVio.Forms
                                             // supplied by the control designer, found through
                                             // TypeDescriptor rather than on the control type. The
                                             // cast assumes it is a bool.
-                                            bool v = (bool)prop.GetValue(ob);
-                                            if (v)
+                                            if ((bool)prop.GetValue(ob))
                                             {
                                                 state = true;
                                             }
@@ -891,8 +890,7 @@ namespace DordaVio.Forms
 
                         if (prop != null)
                         {
-                            bool v = (bool)prop.GetValue(ob);
-                            if (v)
+                            if ((bool)prop.GetValue(ob))
                             {
                                 state = true;
                             }
@@ -1337,9 +1335,8 @@ namespace DordaVio.Forms
                             // Because we don't know the type of object that MSDesigner chucked at us
                             // we create another descriptor from own ObjectBase and look it up
                             // in the MSDesigner object - else you'll get errors
-                            string s = pd.Name;
                             // Matched by name, ignoring case, through Find's second argument.
-                            PropertyDescriptor localpd = ucprops.Find(s, true);
+                            PropertyDescriptor localpd = ucprops.Find(pd.Name, true);
                             if (localpd != null)
                             {
                                 localpd.SetValue(uc, value);
