@@ -693,9 +693,9 @@ namespace DordaVio.Forms
                                 comps = new object[m_selection.SelectionCount];
                                 m_selection.GetSelectedComponents().CopyTo(comps, 0);
                                 // There is no 'Locked' control state, so check it's state
-                                foreach (object ob in comps)
+                                foreach (object component in comps)
                                 {
-                                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(ob);
+                                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(component);
 
                                     if (pdc != null)
                                     {
@@ -707,7 +707,7 @@ namespace DordaVio.Forms
                                             // supplied by the control designer, found through
                                             // TypeDescriptor rather than on the control type. The
                                             // cast assumes it is a bool.
-                                            if ((bool)prop.GetValue(ob))
+                                            if ((bool)prop.GetValue(component))
                                             {
                                                 state = true;
                                             }
@@ -784,10 +784,10 @@ namespace DordaVio.Forms
 
                 // There is no 'Locked' control objects - but we need to find
                 // the state of the propertys and toggle it...
-                foreach (object ob in comps)
+                foreach (object component in comps)
                 {
                     // Find the object's properties
-                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(ob);
+                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(component);
 
                     if (pdc != null)
                     {
@@ -795,7 +795,7 @@ namespace DordaVio.Forms
 
                         if (prop != null)
                         {
-                            bool propState = (bool)prop.GetValue(ob);
+                            bool propState = (bool)prop.GetValue(component);
 
                             bool value = false;
                             // SelectionCount is at least one inside the loop, because the loop
@@ -818,7 +818,7 @@ namespace DordaVio.Forms
                             {
                                 value = propState ? false : true;
                             }
-                            prop.SetValue(ob, value);
+                            prop.SetValue(component, value);
                         }
                     }
                 }
@@ -880,9 +880,9 @@ namespace DordaVio.Forms
                 comps = new object[m_selection.SelectionCount];
                 m_selection.GetSelectedComponents().CopyTo(comps, 0);
                 // There is no 'Locked' control state, so check it's state
-                foreach (object ob in comps)
+                foreach (object component in comps)
                 {
-                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(ob);
+                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(component);
 
                     if (pdc != null)
                     {
@@ -890,7 +890,7 @@ namespace DordaVio.Forms
 
                         if (prop != null)
                         {
-                            if ((bool)prop.GetValue(ob))
+                            if ((bool)prop.GetValue(component))
                             {
                                 state = true;
                             }
@@ -980,10 +980,10 @@ namespace DordaVio.Forms
 
                 // There is no 'Locked' control properties - but we need to find
                 // the state of the propertys and toggle it...
-                foreach (object ob in comps)
+                foreach (object component in comps)
                 {
                     // Find the object's properties
-                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(ob);
+                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(component);
 
                     if (pdc != null)
                     {
@@ -991,7 +991,7 @@ namespace DordaVio.Forms
 
                         if (prop != null)
                         {
-                            bool propState = (bool)prop.GetValue(ob);
+                            bool propState = (bool)prop.GetValue(component);
 
                             bool value = false;
                             if (m_selection.SelectionCount > 0)
@@ -1012,7 +1012,7 @@ namespace DordaVio.Forms
                             {
                                 value = propState ? false : true;
                             }
-                            prop.SetValue(ob, value);
+                            prop.SetValue(component, value);
                         }
                     }
                 }
