@@ -166,7 +166,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Input.PdsLog
 									}
 								case DordaVio.DataAccess.DataType.F64:
 									{
-										double[] values = Array.ConvertAll(block.Data, x => (double)(x + this.m_valueOffset));
+										double[] values = Array.ConvertAll(block.Data, x => x + this.m_valueOffset);
 										foreach (var outputChannel in this.m_outputs)
 										{
 											outputChannel.AddData(startTime, block.Interval, block.Continuous, values);
