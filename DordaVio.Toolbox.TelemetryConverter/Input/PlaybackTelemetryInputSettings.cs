@@ -114,7 +114,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
     /// </summary>
     public virtual void Write(BinaryWriter writer)
     {
-      writer.Write((uint) 1);
+      writer.Write(s_currentVersion);
       writer.Write(this.Source ?? string.Empty);
       writer.Write(this.UpdateIntervalMilliseconds);
       writer.Write(this.Loop);
@@ -129,7 +129,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
     /// </summary>
     public virtual void Read(BinaryReader reader)
     {
-      if (reader.ReadUInt32() > 1U)
+      if (reader.ReadUInt32() > s_currentVersion)
         throw new PersistenceVersionTooNewException();
       this.Source = reader.ReadString();
       this.UpdateIntervalMilliseconds = reader.ReadInt32();

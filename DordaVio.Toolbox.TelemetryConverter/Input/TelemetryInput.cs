@@ -268,7 +268,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       Log.Add(Severity.Debug, this.m_source, "Saving settings...");
       // The layout is the version uint, then IsEnabled, then whatever OnWrite emits; OnRead must
       // mirror OnWrite.
-      writer.Write((uint) 1);
+      writer.Write(s_currentVersion);
       writer.Write(this.IsEnabled);
       this.OnWrite(writer);
       Log.Add(Severity.Debug, this.m_source, "Saved settings");
@@ -279,7 +279,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
     public void Read(BinaryReader reader)
     {
       Log.Add(Severity.Debug, this.m_source, "Loading settings...");
-      if (reader.ReadUInt32() > 1U)
+      if (reader.ReadUInt32() > s_currentVersion)
         throw new PersistenceVersionTooNewException();
       // This goes through the setter, so loading false into a running input stops it and changes
       // State before OnRead runs.
