@@ -34,7 +34,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
         PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
         if (propertyChanged == null)
           return;
-        propertyChanged((object) this, new PropertyChangedEventArgs("Source"));
+        propertyChanged(this, new PropertyChangedEventArgs("Source"));
       }
     }
 
@@ -52,7 +52,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
         PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
         if (propertyChanged == null)
           return;
-        propertyChanged((object) this, new PropertyChangedEventArgs("UpdateIntervalMilliseconds"));
+        propertyChanged(this, new PropertyChangedEventArgs("UpdateIntervalMilliseconds"));
       }
     }
 
@@ -70,7 +70,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
         PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
         if (propertyChanged == null)
           return;
-        propertyChanged((object) this, new PropertyChangedEventArgs("Loop"));
+        propertyChanged(this, new PropertyChangedEventArgs("Loop"));
       }
     }
 
@@ -103,7 +103,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
         PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
         if (propertyChanged == null)
           return;
-        propertyChanged((object) this, new PropertyChangedEventArgs("PlaybackRate"));
+        propertyChanged(this, new PropertyChangedEventArgs("PlaybackRate"));
       }
     }
 
@@ -143,7 +143,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+      propertyChanged(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public event PropertyChangedEventHandler PropertyChanged;

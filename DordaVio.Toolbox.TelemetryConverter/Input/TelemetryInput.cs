@@ -60,7 +60,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       // resources.
       this.Stop();
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
       Log.Add(Severity.Debug, this.m_source, "Disposed");
     }
 
@@ -98,10 +98,10 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
     protected virtual void OnIsEnabledChanged()
     {
-      Log.Add(Severity.Debug, this.m_source, string.Format("IsEnabled changed to {0}", (object) this.IsEnabled));
+      Log.Add(Severity.Debug, this.m_source, string.Format("IsEnabled changed to {0}", this.IsEnabled));
       EventHandler isEnabledChanged = this.IsEnabledChanged;
       if (isEnabledChanged != null)
-        isEnabledChanged((object) this, EventArgs.Empty);
+        isEnabledChanged(this, EventArgs.Empty);
       this.OnPropertyChanged(TelemetryInput.s_isEnabledChanged);
       // Enabling always lands in Stopped and disabling in Disabled, whatever the previous state
       // was.
@@ -133,14 +133,14 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
     private void OnStateChanged()
     {
-      Log.Add(Severity.Debug, this.m_source, string.Format("State changed to {0}", (object) this.State));
+      Log.Add(Severity.Debug, this.m_source, string.Format("State changed to {0}", this.State));
       EventHandler stateChanged = this.StateChanged;
       if (stateChanged != null)
-        stateChanged((object) this, EventArgs.Empty);
+        stateChanged(this, EventArgs.Empty);
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, TelemetryInput.s_stateChanged);
+      propertyChanged(this, TelemetryInput.s_stateChanged);
     }
 
     public string ErrorMessage
@@ -164,11 +164,11 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
     {
       EventHandler errorMessageChanged = this.ErrorMessageChanged;
       if (errorMessageChanged != null)
-        errorMessageChanged((object) this, EventArgs.Empty);
+        errorMessageChanged(this, EventArgs.Empty);
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, TelemetryInput.s_errorMessageChanged);
+      propertyChanged(this, TelemetryInput.s_errorMessageChanged);
     }
 
     public string StatusMessage
@@ -177,7 +177,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       {
         // Null or empty text falls back to the label of State in the current culture.
         if (string.IsNullOrEmpty(this.m_statusMessage))
-          return (string) TelemetryInput.s_enumLabelConverter.Convert((object) this.State, typeof (string), (object) null, CultureInfo.CurrentCulture);
+          return (string) TelemetryInput.s_enumLabelConverter.Convert(this.State, typeof (string), null, CultureInfo.CurrentCulture);
         return this.m_statusMessage;
       }
       protected set
@@ -195,11 +195,11 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
     {
       EventHandler statusMessageChanged = this.StatusMessageChanged;
       if (statusMessageChanged != null)
-        statusMessageChanged((object) this, EventArgs.Empty);
+        statusMessageChanged(this, EventArgs.Empty);
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, TelemetryInput.s_statusMessageChanged);
+      propertyChanged(this, TelemetryInput.s_statusMessageChanged);
     }
 
     public DateTime? FirstUpdate
@@ -247,7 +247,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       {
         // The filter is lazy, so each output's IsEnabled is checked every time this is enumerated,
         // not when the output was added.
-        return this.m_outputs.Where<ITelemetryOutput>((Func<ITelemetryOutput, bool>) (o => o.IsEnabled));
+        return this.m_outputs.Where<ITelemetryOutput>(o => o.IsEnabled);
       }
     }
 
@@ -324,7 +324,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
             this.State = TelemetryInputState.Running;
             break;
           default:
-            Log.Add(Severity.Error, this.m_source, string.Format("Can't start from {0} state", (object) this.State));
+            Log.Add(Severity.Error, this.m_source, string.Format("Can't start from {0} state", this.State));
             break;
         }
       }
@@ -364,7 +364,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
         this.State = TelemetryInputState.Paused;
       }
       else
-        Log.Add(Severity.Error, this.m_source, string.Format("Can't pause from {0} state", (object) this.State));
+        Log.Add(Severity.Error, this.m_source, string.Format("Can't pause from {0} state", this.State));
     }
 
     protected void StartOutputs()
@@ -404,10 +404,10 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       string str;
       // Values are compared and stored as invariant-culture text, so 1234 is always "1234"
       // whatever the current culture.
-      if (this.m_namedProperties.TryGetValue(propertyName, out str) && !(propertyValue.ToString((IFormatProvider) CultureInfo.InvariantCulture) != str))
+      if (this.m_namedProperties.TryGetValue(propertyName, out str) && !(propertyValue.ToString(CultureInfo.InvariantCulture) != str))
         return flag;
-      Log.Add(Severity.Debug, this.m_source, string.Format("{0} changed to {1}", (object) propertyName, (object) propertyValue));
-      this.m_namedProperties[propertyName] = propertyValue.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      Log.Add(Severity.Debug, this.m_source, string.Format("{0} changed to {1}", propertyName, propertyValue));
+      this.m_namedProperties[propertyName] = propertyValue.ToString(CultureInfo.InvariantCulture);
       return true;
     }
 
@@ -434,7 +434,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, e);
+      propertyChanged(this, e);
     }
 
     protected void AddDebugLogEntry(string message)
