@@ -210,9 +210,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       }
       private set
       {
-        DateTime? nullable = value;
-        DateTime? firstUpdate = this.m_firstUpdate;
-        if (nullable.HasValue == firstUpdate.HasValue && (!nullable.HasValue || nullable.GetValueOrDefault() == firstUpdate.GetValueOrDefault()))
+        if (value == this.m_firstUpdate)
           return;
         this.m_firstUpdate = value;
         this.OnPropertyChanged(TelemetryInput.s_firstUpdateChanged);
@@ -229,12 +227,9 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
       {
         // The first assignment after FirstUpdate was cleared also sets FirstUpdate, so it marks
         // the first sample since Start. A null value leaves FirstUpdate null.
-        DateTime? nullable = this.FirstUpdate;
-        if (!nullable.HasValue)
+        if (!this.FirstUpdate.HasValue)
           this.FirstUpdate = value;
-        nullable = value;
-        DateTime? lastUpdate = this.m_lastUpdate;
-        if (nullable.HasValue == lastUpdate.HasValue && (!nullable.HasValue || nullable.GetValueOrDefault() == lastUpdate.GetValueOrDefault()))
+        if (value == this.m_lastUpdate)
           return;
         this.m_lastUpdate = value;
         this.OnPropertyChanged(TelemetryInput.s_lastUpdateChanged);
@@ -387,12 +382,11 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
     protected bool UpdateProperty(string propertyName, string propertyValue)
     {
-      bool flag = false;
       string str;
       // Stores the value and returns true when the name is new or its text differs. An equal value
       // returns false without logging.
       if (this.m_namedProperties.TryGetValue(propertyName, out str) && !(propertyValue != str))
-        return flag;
+        return false;
       Log.Add(Severity.Debug, this.m_source, propertyName + " changed to \"" + propertyValue + "\"");
       this.m_namedProperties[propertyName] = propertyValue;
       return true;
@@ -400,12 +394,11 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
     protected bool UpdateProperty(string propertyName, int propertyValue)
     {
-      bool flag = false;
       string str;
       // Values are compared and stored as invariant-culture text, so 1234 is always "1234"
       // whatever the current culture.
       if (this.m_namedProperties.TryGetValue(propertyName, out str) && !(propertyValue.ToString(CultureInfo.InvariantCulture) != str))
-        return flag;
+        return false;
       Log.Add(Severity.Debug, this.m_source, string.Format("{0} changed to {1}", propertyName, propertyValue));
       this.m_namedProperties[propertyName] = propertyValue.ToString(CultureInfo.InvariantCulture);
       return true;
