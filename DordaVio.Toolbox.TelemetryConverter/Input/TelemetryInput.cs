@@ -382,10 +382,10 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
     protected bool UpdateProperty(string propertyName, string propertyValue)
     {
-      string str;
+      string storedValue;
       // Stores the value and returns true when the name is new or its text differs. An equal value
       // returns false without logging.
-      if (this.m_namedProperties.TryGetValue(propertyName, out str) && !(propertyValue != str))
+      if (this.m_namedProperties.TryGetValue(propertyName, out storedValue) && !(propertyValue != storedValue))
         return false;
       Log.Add(Severity.Debug, this.m_source, propertyName + " changed to \"" + propertyValue + "\"");
       this.m_namedProperties[propertyName] = propertyValue;
@@ -394,10 +394,10 @@ namespace DordaVio.Toolbox.TelemetryConverter.Input
 
     protected bool UpdateProperty(string propertyName, int propertyValue)
     {
-      string str;
+      string storedValue;
       // Values are compared and stored as invariant-culture text, so 1234 is always "1234"
       // whatever the current culture.
-      if (this.m_namedProperties.TryGetValue(propertyName, out str) && !(propertyValue.ToString(CultureInfo.InvariantCulture) != str))
+      if (this.m_namedProperties.TryGetValue(propertyName, out storedValue) && !(propertyValue.ToString(CultureInfo.InvariantCulture) != storedValue))
         return false;
       Log.Add(Severity.Debug, this.m_source, string.Format("{0} changed to {1}", propertyName, propertyValue));
       this.m_namedProperties[propertyName] = propertyValue.ToString(CultureInfo.InvariantCulture);
