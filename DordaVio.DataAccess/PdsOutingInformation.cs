@@ -15,8 +15,7 @@ namespace DordaVio.DataAccess
         /// </summary>
         public PdsOutingInformation()
         {
-            DateTime t = DateTime.Now;
-            this.SetCreationTime(t, false);
+            this.SetCreationTime(DateTime.Now, false);
         }
 
         public DateTime OutingCreationTime
@@ -295,8 +294,7 @@ namespace DordaVio.DataAccess
             {
                 // TimeZone.ToLocalTime treats an Unspecified Kind as UTC, so this conversion still
                 // works after the round-trip above.
-                DateTime localCreationTime = timeZone.ToLocalTime(creationTime);
-                this.m_outingCreationTime = localCreationTime;
+                this.m_outingCreationTime = timeZone.ToLocalTime(creationTime);
             }
             else
             {
