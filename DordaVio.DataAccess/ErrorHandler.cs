@@ -21,14 +21,14 @@ namespace DordaVio.DataAccess
             {
                 case HResult.DaFileVersionNotSupported:
                     message = "The file format version is not supported.";
-                    e = new FileVersionDataAccessException(message, (int)hr);
+                    e = new FileVersionDataAccessException(message, hr);
                     break;
                 case HResult.DaFileLocked:
                 // Both lock codes map to the same timeout exception, so callers can handle one
                 // type.
                 case HResult.DaFileLocked2:
                     message = "The file is locked by another process.";
-                    e = new LockTimeoutDataAccessException(message, (int)hr);
+                    e = new LockTimeoutDataAccessException(message, hr);
                     break;
                 case HResult.DaFileNotFound:
                     message = "The file cannot be found.";
@@ -67,7 +67,7 @@ namespace DordaVio.DataAccess
                 // catch both codes with one type.
                 case HResult.DaInvalidFormatVersion:
                     message = "The file format version is not supported.";
-                    e = new FileVersionDataAccessException(message, (int)hr);
+                    e = new FileVersionDataAccessException(message, hr);
                     break;
                 case HResult.DaWriteFileError:
                     message = "Unable to write to file.";

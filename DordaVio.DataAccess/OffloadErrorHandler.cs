@@ -26,7 +26,7 @@ namespace DordaVio.DataAccess
             Exception e;
             if (message != null)
             {
-                e = new CorruptOffloadDataAccessException(message, (int)hr);
+                e = new CorruptOffloadDataAccessException(message, hr);
             }
             else
             {
