@@ -105,19 +105,19 @@ namespace DordaVio.Toolbox.TelemetryConverter.iRacing
             global::System.Threading.ManualResetEvent dieEvent = this.m_dieEvent;
             if (dieEvent != null)
             {
-                ((global::System.IDisposable)dieEvent).Dispose();
+                dieEvent.Dispose();
             }
 
             global::System.Threading.ManualResetEvent pauseEvent = this.m_pauseEvent;
             if (pauseEvent != null)
             {
-                ((global::System.IDisposable)pauseEvent).Dispose();
+                pauseEvent.Dispose();
             }
 
             global::System.Threading.ManualResetEvent resumeEvent = this.m_resumeEvent;
             if (resumeEvent != null)
             {
-                ((global::System.IDisposable)resumeEvent).Dispose();
+                resumeEvent.Dispose();
             }
 
             global::DordaVio.Toolbox.TelemetryConverter.Components.IFeature license = this.m_license;
