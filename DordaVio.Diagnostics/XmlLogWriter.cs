@@ -308,7 +308,7 @@ namespace DordaVio.Diagnostics
 
 						// Back 6 bytes, the length of "</log>", so the entry replaces the closing
 						// tag.
-						m_streamWriter.BaseStream.Seek(-(s_jobLogElementName.Length + 3), SeekOrigin.End);
+						m_streamWriter.BaseStream.Seek(-(s_jobLogElementName.Length + s_jobLogElementNameWrapLength), SeekOrigin.End);
 
 						string xmlLogEntry =
 							string.Format(
