@@ -27,7 +27,7 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Output.RtDirect {
 
         public string ProviderName { get; set; } = "Telemetry Converter";
 
-        public int ProviderPort { get; set; } = 51415;
+        public int ProviderPort { get; set; } = DefaultProviderPort;
 
         public bool ResetOnOutingNumberChange { get; set; } = true;
 
