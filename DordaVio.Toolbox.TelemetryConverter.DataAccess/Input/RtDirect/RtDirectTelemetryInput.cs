@@ -173,9 +173,8 @@ namespace DordaVio.Toolbox.TelemetryConverter.DataAccess.Input.RtDirect
         /// <see cref="TelemetryInput.OnPause"/>
         protected override void OnPause()
         {
-            // Pending flags are cleared on pause, so only changes that arrive while paused are
-            // replayed on resume.
-            m_createOutingPending = false;
+            // A rebuild still pending from before the pause is kept for OnResume to retry; the
+            // property refresh is replayed only for changes that arrive while paused.
             m_updateOutingPropertiesPending = false;
             m_paused = true;
         }
