@@ -136,7 +136,7 @@ namespace DordaVio.Calibration
                     //
                     // OK, we only want to replace if there is a single occurance of this channel in
                     // the expression tree
-                    node = DuplicateNode(rec.MathNode);
+                    node = DuplicateNode(rec.MathNode) ?? node;
                 }
             }
             else if (((int)node.MathOperator >= (int)MathOperator.PushY) &&
@@ -200,7 +200,7 @@ namespace DordaVio.Calibration
             //
             MathNode newNode = null;
             // The copy is made by an XML round trip. Any serialization failure returns null, and
-            // that null then replaces the channel node.
+            // Replace then keeps the channel node.
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(MathNode));

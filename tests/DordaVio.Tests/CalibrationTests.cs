@@ -135,5 +135,22 @@ namespace DordaVio.Tests
             evaluator.Evaluate(ref stack);
             Assert.Equal(new[] { 12.0 }, stack.ToArray());
         }
+
+        public class FixedNode : ConstNode
+        {
+            public FixedNode() { }
+            public FixedNode(double value) : base(value) { }
+        }
+
+        [Fact]
+        public void AChannelWhoseExpressionCannotBeCopiedStaysAChannel()
+        {
+            PcodeRecord record = new PcodeRecord("a", null, new BinaryNode(new ChannelNode { Name = "a", DataType = System.TypeCode.Double }, new ConstNode(2), MathOperator.Mult));
+            record.Optimise(new Dictionary<string, PcodeRecord> { { "a", new PcodeRecord("raw", null, new FixedNode(5)) } });
+            record.Prepare(node => node.Value = 3.0);
+            Stack<double> stack = new Stack<double>();
+            record.Evaluate(ref stack);
+            Assert.Equal(6.0, stack.Pop(), 10);
+        }
     }
 }
