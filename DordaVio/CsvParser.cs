@@ -15,8 +15,8 @@ namespace DordaVio {
         public static List<string[]> ParseFile(string fileName) {
             var lines = new List<string[]>();
 
-            // A null or empty name yields an empty list. Any read error is swallowed, so the
-            // caller gets whatever lines were read before it.
+            // A null or empty name yields an empty list. A read error reaches the caller, so a
+            // missing, locked or unreadable file is never taken for an empty or shorter one.
             if (!String.IsNullOrEmpty(fileName)) {
                 StreamReader sr = null;
                 try {
@@ -26,7 +26,6 @@ namespace DordaVio {
                     while (0 < sr.Peek()) {
                         lines.Add(ParseLine(sr.ReadLine()));
                     }
-                } catch (Exception) {
                 } finally {
                     if (sr != null) {
                         sr.Close();

@@ -91,7 +91,7 @@ namespace DordaVio.Tests
             List<string[]> lines = CsvParser.ParseFile(file);
             File.Delete(file);
             Assert.Equal(new[] { "0.1", "42" }, lines[1]);
-            Assert.Empty(CsvParser.ParseFile(Path.Combine(Path.GetTempPath(), "no-such-file.csv")));
+            Assert.Throws<FileNotFoundException>(() => CsvParser.ParseFile(Path.Combine(Path.GetTempPath(), "no-such-file.csv")));
         }
 
         [Fact]
