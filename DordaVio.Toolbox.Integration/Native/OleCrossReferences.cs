@@ -103,9 +103,9 @@ namespace DordaVio.Toolbox.Integration.Native {
 	/// </summary>
 	internal struct STGMEDIUM
 	{
-		public System.IntPtr pUnkForRelease;
 		public int tymed;
 		public System.IntPtr unionmember;
+		public System.IntPtr pUnkForRelease;
 	};
 #endif
 	#endregion
