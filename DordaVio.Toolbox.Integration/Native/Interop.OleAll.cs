@@ -51,28 +51,29 @@ namespace DordaVio.Toolbox.Integration.Native
         /// When this is not null, this object is responsible for freeing the medium. When it is
         /// null, the receiver frees the medium according to tymed.
         /// </summary>
+        [MarshalAs(UnmanagedType.IUnknown)]
         public object pUnkForRelease;
     }
 
     /// <summary>
-    /// Part of the STGMEDIUM structure.
+    /// Part of the STGMEDIUM structure: the union of its handles, which all share one slot.
     /// </summary>
     [ComVisible(false)]
-    [StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
+    [StructLayout(System.Runtime.InteropServices.LayoutKind.Explicit)]
     public struct STGMEDUM
     {
-        public IntPtr hGlobal;
-        public IntPtr bitmap;
-        public IntPtr metafilePict;
-        public IntPtr enhMetaFile;
-        public IntPtr hDIB;
+        [FieldOffset(0)] public IntPtr hGlobal;
+        [FieldOffset(0)] public IntPtr bitmap;
+        [FieldOffset(0)] public IntPtr metafilePict;
+        [FieldOffset(0)] public IntPtr enhMetaFile;
+        [FieldOffset(0)] public IntPtr hDIB;
         /// <summary>
         /// The storage and stream pointers are kept as IntPtr, so the runtime does no reference
         /// counting on them, and their release follows tymed and pUnkForRelease.
         /// </summary>
-        public IntPtr pstg;
-        public IntPtr pstm;
-        public IntPtr pszFileName;
+        [FieldOffset(0)] public IntPtr pstg;
+        [FieldOffset(0)] public IntPtr pstm;
+        [FieldOffset(0)] public IntPtr pszFileName;
     }
 
     /// <summary>
