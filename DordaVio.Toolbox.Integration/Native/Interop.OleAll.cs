@@ -257,16 +257,16 @@ namespace DordaVio.Toolbox.Integration.Native
     internal interface IEnumFORMATETC
     {
         /// <summary>
-        /// Creates another enumerator that contains the same enumeration state as the current one.
-        /// </summary>
-        /// <returns>A Win32 HRESULT value.</returns>
-        [PreserveSig] uint Clone(IEnumFORMATETC[] ppenum);
-
-        /// <summary>
         /// Retrieves the next celt items in the enumeration sequence. 
         /// </summary>
         /// <returns>A Win32 HRESULT value.</returns>
-        [PreserveSig] uint Next(Int32 celt, FORMATETC rgelt, Int32[] pceltFetched);
+        [PreserveSig] uint Next(Int32 celt, [Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] FORMATETC[] rgelt, [Out, MarshalAs(UnmanagedType.LPArray, SizeConst = 1)] Int32[] pceltFetched);
+        
+        /// <summary>
+        /// Skips over the next specified number of elements in the enumeration sequence.
+        /// </summary>
+        /// <returns>A Win32 HRESULT value.</returns>
+        [PreserveSig] uint Skip(Int32 celt);
         
         /// <summary>
         /// Resets the enumeration sequence to the beginning.
@@ -274,10 +274,10 @@ namespace DordaVio.Toolbox.Integration.Native
         [PreserveSig] uint Reset();
         
         /// <summary>
-        /// Skips over the next specified number of elements in the enumeration sequence.
+        /// Creates another enumerator that contains the same enumeration state as the current one.
         /// </summary>
         /// <returns>A Win32 HRESULT value.</returns>
-        [PreserveSig] uint Skip(Int32 celt);
+        [PreserveSig] uint Clone([MarshalAs(UnmanagedType.Interface)] out IEnumFORMATETC ppenum);
     }
 
     /// <summary>
