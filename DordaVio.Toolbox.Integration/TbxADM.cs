@@ -1748,6 +1748,7 @@ namespace DordaVio.Toolbox.Integration
             bool success = false;
 
             var state = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            state.Binder = new MetricPropertiesBinder();
 
             System.IO.Stream serialisedState;
             if (streams.TryGetValue(s_metricPropertiesStreamName, out serialisedState))
@@ -1800,6 +1801,33 @@ namespace DordaVio.Toolbox.Integration
             return success;
         }
 
+        /// <summary>
+        /// Lets a load build only the types that SaveCustomStorage writes: the factory, its property sets, their keys and
+        /// the values the metric properties hold. Any other type fails the load with a SerializationException.
+        /// </summary>
+        sealed class MetricPropertiesBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            static readonly string[] s_savedTypes =
+            {
+                "DordaVio.Toolbox.MetricPropertyFactory, DordaVio.Toolbox",
+                "DordaVio.Toolbox.MetricPropertySet, DordaVio.Toolbox",
+                typeof(QuantifiedName).FullName + ", " + typeof(QuantifiedName).Assembly.GetName().Name,
+                typeof(Quantity).FullName + ", " + typeof(Quantity).Assembly.GetName().Name,
+                typeof(Unit).FullName + ", " + typeof(Unit).Assembly.GetName().Name,
+                typeof(Color).FullName + ", " + typeof(Color).Assembly.GetName().Name,
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (Array.IndexOf(s_savedTypes, typeName + ", " + new System.Reflection.AssemblyName(assemblyName).Name) < 0)
+                {
+                    throw new System.Runtime.Serialization.SerializationException("The metric properties hold an unexpected type: " + typeName);
+                }
+
+                // null leaves the formatter to load the allowed type as it always has.
+                return null;
+            }
+        }
 
         #endregion ICustomStorage Members
 
