@@ -118,10 +118,8 @@ namespace DordaVio.Toolbox.Integration
             {
                 foreach (TInterface sink in allSinks)
                 {
-                    // Only runtime-callable wrappers are invoked; managed sinks in the list
-                    // receive nothing.
-                    if (System.Runtime.InteropServices.Marshal.IsComObject(sink))
-                        handler(sink);
+                    // Runtime-callable wrappers and managed sinks alike are invoked.
+                    handler(sink);
                 }
             }
         }
