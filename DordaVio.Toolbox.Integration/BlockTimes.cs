@@ -8,7 +8,8 @@ namespace DordaVio.Toolbox.Integration
 {
 	/// <summary>
 	/// Exposes a native SAFEARRAY of 64-bit times as an ITimeArray. Reads go through a raw pointer
-	/// into the array's data and are not copied into managed memory.
+	/// into the array's data and are not copied into managed memory; the array stays locked until
+	/// Dispose, so its data cannot be freed or moved while it is read.
 	/// </summary>
 	internal class TbxAperiodicTimeArray : DataAnalysis.ITimeArray, IDisposable
 	{
@@ -36,7 +37,6 @@ namespace DordaVio.Toolbox.Integration
 				if ((nHr = SafeArray.AccessData(m_ptrTimes, ref pvoid)) == 0)
 				{
 					m_pTimes = (long*)pvoid;
-					SafeArray.UnaccessData(m_ptrTimes);
 				}
 				else
 					m_nCount = 0;
@@ -47,6 +47,7 @@ namespace DordaVio.Toolbox.Integration
 		{
 			if (m_pTimes != null)
 			{
+				SafeArray.UnaccessData(m_ptrTimes);
 				m_pTimes = null;
 			}
 			m_ptrTimes = IntPtr.Zero;
@@ -55,6 +56,7 @@ namespace DordaVio.Toolbox.Integration
 
 		~TbxAperiodicTimeArray()
 		{
+			Dispose();
 		}
 
 

@@ -9,8 +9,9 @@ using DordaVio.Toolbox.Integration.Native;
 namespace DordaVio.Toolbox.Integration
 {
     /// <summary>
-    /// Read-only view of the doubles in a native one-dimensional SAFEARRAY. Disposing only drops
-    /// the pointers; the array itself is not freed here.
+    /// Read-only view of the doubles in a native one-dimensional SAFEARRAY. The array stays locked
+    /// while the view lives, so its data cannot be freed or moved; disposing unlocks it and drops
+    /// the pointers, and the array itself is not freed here.
     /// </summary>
     internal class TbxValueArray : IValueArray, IEnumerable, IEnumerable<double>, IDisposable
     {
@@ -37,7 +38,6 @@ namespace DordaVio.Toolbox.Integration
                 if(SafeArray.AccessData(m_ptrValues, ref pData) ==(uint)HRESULT.S_OK)
                 {
                     m_pValues = (double*)pData;
-                    SafeArray.UnaccessData(m_ptrValues);
                 }
                 else
                 {
@@ -51,6 +51,7 @@ namespace DordaVio.Toolbox.Integration
         {
             if(m_pValues != null)
             {
+                SafeArray.UnaccessData(m_ptrValues);
                 m_pValues = null;
             }
 
@@ -60,7 +61,7 @@ namespace DordaVio.Toolbox.Integration
 
         ~TbxValueArray()
         {
-        
+            Dispose();
         }
 
         void IValueArray.CopyToBuffer(IntPtr buffer, int startIndex, int endIndex)
