@@ -428,8 +428,8 @@ namespace DordaVio.Toolbox.Metrics
                 case SummaryStatistic.Duration:
                     double statValue = this.GetStatistic(statistic, metricIndex);
                     // Values are stored in base units (Unit.SI) and only converted here when
-                    // both quantity and unit are set.
-                    if (quantity != Quantity.None && unit != Unit.SI)
+                    // both quantity and unit are set; a duration stays in seconds.
+                    if (statistic != SummaryStatistic.Duration && quantity != Quantity.None && unit != Unit.SI)
                         value = s_unitsDatabase.Convert(statValue, quantity, Unit.SI, unit);
                     else
                         value = statValue;

@@ -61,6 +61,17 @@ namespace Metrics.Tests
 		}
 
 		[Fact]
+		public void TheDurationStatisticStaysInSecondsForAMetricShownInItsOwnUnit()
+		{
+			// One lap of 2 s; the metric is a speed shown in kph.
+			TimeRegionsMetricTable table = LapTable("time Speed[m/s]\n0 10\n2 20\n");
+			DataSelectionItem item = table.DataSelectionItems.Single();
+			Metric metric = item.DataSelection.GetMetric(MetricTablesTests.TopSpeed);
+
+			Assert.Equal(2.0, item.GetStatisticInDisplayUnit(SummaryStatistic.Duration, metric), 6);
+		}
+
+		[Fact]
 		public void AMetricReadByTheTableStillReportsTheReloadedOuting()
 		{
 			TimeRegionsMetricTable table = LapTable("time Speed[m/s]\n0 10\n1 20\n");
