@@ -17,7 +17,8 @@ namespace DordaVio.Toolbox.Displays.Colour.ViewModels
         private long m_cursorTime;
         /// <summary>
         /// The time of the last read. Together with a nonzero m_value it lets UpdateValue skip the
-        /// channel lookup.
+        /// channel lookup. A new channel or a change of its data sets it to long.MinValue so the
+        /// next update reads the channel again.
         /// </summary>
         private long m_lastCursorTime;
         private uint m_value;
@@ -142,6 +143,7 @@ namespace DordaVio.Toolbox.Displays.Colour.ViewModels
                     }
 
                     m_channel = value;
+                    m_lastCursorTime = long.MinValue;
 
                     if(m_channel != null)
                     {
@@ -203,6 +205,7 @@ namespace DordaVio.Toolbox.Displays.Colour.ViewModels
 
         private void m_channel_DataChanged(object sender, EventArgs e)
         {
+            m_lastCursorTime = long.MinValue;
             // This object is raised as the sender so listeners can tell which cell's data changed.
             ChannelDataChanged?.Invoke(this, EventArgs.Empty);
         }

@@ -67,6 +67,39 @@ namespace Plugins.Tests
 		}
 
 		[Fact]
+		public void CellAtTheSameCursorShowsTheChangedDataOfItsChannel()
+		{
+			string other = Path.GetTempFileName();
+			File.WriteAllText(other, "time Colour\n1.0 4278190335\n2.0 4278255360\n");
+			ChannelViewModel cell = NewCell();
+			cell.UpdateCursorTime(Time.FromSeconds(2.0));
+			// As the display does: every cell is read again at the cursor when a cell's data changes.
+			cell.ChannelDataChanged += (sender, e) => cell.UpdateCursorTime(Time.FromSeconds(2.0));
+
+			m_item.DataSelection.Outing = new HostOutingFactory().GetOuting(other);
+
+			Assert.Equal(0xFF00FF00u, cell.Value);
+			File.Delete(other);
+		}
+
+		[Fact]
+		public void CellAtTheSameCursorShowsTheChannelOfItsNewItem()
+		{
+			string other = Path.GetTempFileName();
+			File.WriteAllText(other, "time Colour\n1.0 4278190335\n2.0 4278255360\n");
+			DataSelection dataSelection = m_task.AddDataSelection();
+			dataSelection.Outing = new HostOutingFactory().GetOuting(other);
+			ChannelViewModel cell = NewCell();
+			cell.UpdateCursorTime(Time.FromSeconds(2.0));
+
+			cell.DataSelectionItem = new DataSelectionItem(dataSelection, new DataSelectionItemHandler());
+			cell.UpdateCursorTime(Time.FromSeconds(2.0));
+
+			Assert.Equal(0xFF00FF00u, cell.Value);
+			File.Delete(other);
+		}
+
+		[Fact]
 		public void ItemLetsGoOfItsDataSelectionWhenItEnds()
 		{
 			Assert.Equal(m_item.DataSelection.Outing.Caption, m_item.OutingCaption);
