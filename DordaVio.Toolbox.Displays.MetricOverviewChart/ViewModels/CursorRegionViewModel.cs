@@ -24,14 +24,16 @@ namespace DordaVio.Toolbox.Displays.MetricOverviewChart.ViewModels
 			}
 
 			m_chartViewModel = chartViewModel;
-			// Subscribes to the outer collection and to each inner one. The inner collections are
-			// remembered so Dispose and Reset can unsubscribe from them after they have left the
-			// chart.
+			// Subscribes to the outer collection and to each inner one, and groups the metrics the
+			// chart already holds. The inner collections are remembered so Dispose and Reset can
+			// unsubscribe from them after they have left the chart.
 			m_chartViewModel.MetricViewModels.CollectionChanged += m_chartViewModel_MetricViewModels_CollectionChanged;
 			foreach (var metricViewModels in m_chartViewModel.MetricViewModels)
 			{
 				metricViewModels.CollectionChanged += metricViewModels_CollectionChanged;
 				m_subscribedMetricViewModelCollections.Add(metricViewModels);
+
+				AddCursorValuesViewModels(metricViewModels);
 			}
 		}
 
