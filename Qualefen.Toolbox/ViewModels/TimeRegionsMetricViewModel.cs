@@ -30,12 +30,12 @@ namespace Qualefen.Toolbox.ViewModels
         public TimeRegionsMetricViewModel(ObservableCollection<ITimeRegion> timeRegions, DataSelection dataSelection, MetricDisplayProperties properties)
             : base(dataSelection, properties, false)
         {
-            // Set the initial time regions.
-            TimeRegions = timeRegions;
-
             // Set meta-data
             ValueComparer = properties.ValueComparer;
             m_highlightBest = properties.HighlightBestValue;
+
+            // Set the initial time regions.
+            TimeRegions = timeRegions;
         }
 
         /// <summary>
