@@ -121,14 +121,14 @@ namespace Qualefen.Toolbox.ViewModels
             // Clearing Message first marks the dialog as closed, so HandleApplicationClosing no
             // longer cancels a close or shutdown that the chosen action starts.
             Message = null;
+            // Both lists are emptied before the action runs, so the same dialog instance can be
+            // reused by the next ConfirmOperation call, including one that the action makes.
+            Actions.Clear();
+            m_allActions.Clear();
             if (action.Action != null)
             {
                 action.Action();
             }
-            // Both lists are emptied after the action runs, so the same dialog instance can be
-            // reused by the next ConfirmOperation call.
-            Actions.Clear();
-            m_allActions.Clear();
         }
 
         /// <summary>
@@ -146,12 +146,12 @@ namespace Qualefen.Toolbox.ViewModels
             // ButtonContent is still invoked when the dialog is dismissed without a button (e.g.
             // ESC). If no action has IsCancel set, nothing runs.
             var cancelAction = m_allActions.FirstOrDefault(a => a.IsCancel);
+            Actions.Clear();
+            m_allActions.Clear();
             if (cancelAction != null && cancelAction.Action != null)
             {
                 cancelAction.Action();
             }
-            Actions.Clear();
-            m_allActions.Clear();
         }
 
         /// <summary>
