@@ -4,6 +4,8 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Win32;
 using System.IO;
@@ -287,6 +289,7 @@ namespace DordaVio.Toolbox.AdvancedMath
             // Attempt to deserialize the given channel and event information
             BinaryFormatter bf = new BinaryFormatter();
             bf.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+            bf.Binder = new DefinitionsBinder();
             FileStream fs = null;
 
             try
@@ -647,6 +650,34 @@ namespace DordaVio.Toolbox.AdvancedMath
             else
             {
                 IsFilePathValid = false;
+            }
+        }
+
+        /// <summary>
+        /// Lets a definitions file bring in only the types an exported description holds: the
+        /// description, its parameter values and its output properties. Any other type fails the
+        /// read with a SerializationException, so the file is not imported.
+        /// </summary>
+        private sealed class DefinitionsBinder : SerializationBinder
+        {
+            private static readonly Type[] s_definitionTypes =
+            {
+                typeof(int), typeof(double), typeof(bool), typeof(string), typeof(object[]),
+                typeof(MathDescription), typeof(QuantifiedName), typeof(Quantity), typeof(ConstantWraper),
+                typeof(ConstantWraper.ConstantType), typeof(ChannelProperties), typeof(EventSetProperties),
+                typeof(MetricProperties), typeof(MetricOutputChannelProperties), typeof(ScalarAsChannelRegionMode),
+                typeof(System.Drawing.Color)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                string assembly = new AssemblyName(assemblyName).Name;
+                Type type = s_definitionTypes.FirstOrDefault(t => t.FullName == typeName && t.Assembly.GetName().Name == assembly);
+                if (type == null)
+                {
+                    throw new SerializationException("A definitions file does not hold the type " + typeName);
+                }
+                return type;
             }
         }
         #endregion //Private Methods

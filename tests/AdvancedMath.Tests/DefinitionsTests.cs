@@ -168,6 +168,25 @@ namespace AdvancedMath.Tests
 		}
 
 		[Fact]
+		public void AFileHoldingATypeNoDefinitionHoldsIsNotRead()
+		{
+			string file = Path.Combine(m_folder, "other.pxa");
+			var other = new MathDescription("Other") { Parameters = new object[] { new Version(1, 2) } };
+			var formatter = new BinaryFormatter();
+			using (var stream = new FileStream(file, FileMode.Create))
+			{
+				foreach (object item in new object[] { 1, 1, other, 0, 0 })
+				{
+					formatter.Serialize(stream, item);
+				}
+			}
+
+			ImportWizardHelper import = Import(file);
+			Assert.False(import.GetSummary(out string summary));
+			Assert.Equal("Error opening the storage file", summary);
+		}
+
+		[Fact]
 		public void AFileReadAgainAfterItsConflictIsGoneBringsNoStaleConflict()
 		{
 			string file = Path.Combine(m_folder, "definitions.pxa");
