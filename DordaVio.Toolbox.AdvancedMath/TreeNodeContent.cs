@@ -63,9 +63,9 @@ namespace DordaVio.Toolbox.AdvancedMath
             get { return m_fileName; }
             set
             {
-                // With IsNameEdited set, the new name is kept only if the file on disk was
-                // renamed; on failure the old name stays. IsNameEdited is cleared either way, so
-                // later sets just store the value.
+                // With IsNameEdited set, the new name, with ".cs" added where the rename added it,
+                // is kept only if the file on disk was renamed; on failure the old name stays.
+                // IsNameEdited is cleared either way, so later sets just store the value.
                 if (m_fileName != value)
                 {
                     if (IsNameEdited)
@@ -74,7 +74,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                         // path and name.
                         OldPath = Path;
                         OldName = m_fileName;
-                        if (UpdateNodeAfterEdited(this, value))
+                        if (UpdateNodeAfterEdited(this, ref value))
                         {
                             m_fileName = value;
                             OnPropertyChanged("ItemName");
@@ -166,8 +166,8 @@ namespace DordaVio.Toolbox.AdvancedMath
         /// Updates the node (value inside) after the node has been edited inside the treeview.
         /// </summary>
         /// <param name="e"></param>
-        /// <param name="newName"></param>
-        private bool UpdateNodeAfterEdited(TreeNodeContent e, string newName)
+        /// <param name="newName">The name typed; on success, the name the file was given.</param>
+        private bool UpdateNodeAfterEdited(TreeNodeContent e, ref string newName)
         {
             // Renames the file on disk, adding ".cs" when the extension differs: "Script" becomes
             // "Script.cs" and "a.txt" becomes "a.txt.cs". The file stays in its current directory.
@@ -235,9 +235,8 @@ namespace DordaVio.Toolbox.AdvancedMath
                             fileProperties.Name = movedFile.Name;
                             if (appendedExtension)
                             {
-                                // This sets ItemName while IsNameEdited is still true, so it
-                                // re-enters the setter with the ".cs" name.
-                                treeNode.ItemName = fileName;
+                                // Handed back so the ItemName setter stores the ".cs" name.
+                                newName = fileName;
                             }
                         }
                         else
