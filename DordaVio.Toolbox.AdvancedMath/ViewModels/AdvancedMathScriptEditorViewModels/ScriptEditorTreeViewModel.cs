@@ -253,12 +253,12 @@ namespace DordaVio.Toolbox.AdvancedMath.ViewModels.AdvancedMathScriptEditorViewM
                 // add the file
                 TreeNodeContent file = m_scriptEditorTreeHelper.AddFile(m_selectedNode);
 
-                // subscribe to name updated event
-                file.NameUpdated += file_NameUpdated;
-
                 // if not null
                 if (file != null)
                 {
+                    // subscribe to name updated event
+                    file.NameUpdated += file_NameUpdated;
+
                     // loop through each of the nodes
                     foreach (TreeNodeContent nodeCollectionItem in NodeCollection[0].SubFiles)
                     {
