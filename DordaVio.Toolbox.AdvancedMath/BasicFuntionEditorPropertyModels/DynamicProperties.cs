@@ -51,11 +51,13 @@ namespace DordaVio.Toolbox.AdvancedMath.BasicFuntionEditorPropertyModels
         public Dictionary<string, object> Values
         {
             get { return m_properties; }
-            // Replacing the dictionary leaves the descriptors cached in m_props and the existing
-            // view model subscriptions as they were.
+            // Replacing the dictionary drops the descriptors cached in m_props, so the next
+            // GetProperties builds them and their view models from the new entries. The existing
+            // view model subscriptions stay as they were.
             set
             {
                 m_properties = value;
+                m_props = null;
 
                  // Trigger PropertyChanged to notify listeners that the properties have changed
                  PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Values)));
@@ -217,9 +219,9 @@ namespace DordaVio.Toolbox.AdvancedMath.BasicFuntionEditorPropertyModels
 
         PropertyDescriptor[] m_props = null;
         /// <summary>
-        /// The result is built once and cached in m_props. The first call turns each
-        /// ParameterSummaryPropertyDescriptor entry into an editable value and writes it back into
-        /// Values under the descriptor's DisplayName. The five special types become new view
+        /// The result is built once for each Values dictionary and cached in m_props. The first
+        /// call turns each ParameterSummaryPropertyDescriptor entry into an editable value and
+        /// writes it back into Values under the descriptor's DisplayName. The five special types become new view
         /// models, and anything else becomes the descriptor's current value. Null entries and
         /// entries that are not summary descriptors get no property.
         /// </summary>
