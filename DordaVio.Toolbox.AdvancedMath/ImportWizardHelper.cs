@@ -294,7 +294,7 @@ namespace DordaVio.Toolbox.AdvancedMath
 
             try
             {
-                fs = new FileStream(FilePath, FileMode.Open);
+                fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
 
                 m_validImport = true;
             }
