@@ -242,6 +242,7 @@ namespace DordaVio.Toolbox.AdvancedMath
                         else
                         {
                             success = false;
+                            m_path = OldPath;
 
                             string message = "Failed to rename the file " + newNodeName + "\n" + exceptionMessage;
                             MessageBox.Show(message, "Failed to rename file");
