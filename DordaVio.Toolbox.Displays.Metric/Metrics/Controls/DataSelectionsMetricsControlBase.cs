@@ -573,8 +573,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                     double meanValue = double.NaN;
                     double meanCount = double.NaN;
                     double totalValue = double.NaN;
-                    // Counts every item visited, whether or not it has a data selection or this
-                    // metric. The average is divided by this count.
+                    // Counts the items that gave an average. The average is divided by this count.
                     int i = 0;
 
                     // Get the metric.
@@ -588,10 +587,12 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                             var dataSelection = item.DataSelection;
                             if (dataSelection != null)
                             {
-                                // Compute the stats over the metric.
-                                metric = dataSelection.GetMetric(metricName);
-                                if (metric != null)
+                                // Compute the stats over the metric. An item without it keeps
+                                // the metric of an earlier item for the formatting below.
+                                var itemMetric = dataSelection.GetMetric(metricName);
+                                if (itemMetric != null)
                                 {
+                                    metric = itemMetric;
                                     // Formatting below uses the table of the last item that had
                                     // the metric.
                                     metricTable = (item as ITableDataSelectionItem).Table;
@@ -627,6 +628,7 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                                             {
                                                 averageValue += tempValue;
                                             }
+                                            i++;
                                         }
                                     }
 
@@ -673,8 +675,6 @@ namespace DordaVio.Toolbox.Displays.Metrics.Controls
                                     }
                                 }
                             }
-
-                            i++;
                         }
                     }
 
