@@ -104,8 +104,8 @@ namespace DordaVio.Xml {
             // Initialise converted value
             object convertedValue;
 
-            // If value is string
-            if (value.GetType() == typeof(string)) {
+            // A string that names no member, such as "1" or "A, B", is read by the base converter.
+            if (value.GetType() == typeof(string) && m_stringToValue.ContainsKey((string)value)) {
                 // Convert to generic object
                 convertedValue = m_stringToValue[(string)value];
             }
@@ -135,8 +135,9 @@ namespace DordaVio.Xml {
             // Initialise converted value
             object convertedValue;
 
-            // If destination is string
-            if (destinationType == typeof(string)) {
+            // A value that is no single member, such as a combination of flags, is formatted by
+            // the base converter.
+            if (destinationType == typeof(string) && m_valueToString.ContainsKey(value)) {
                 // Convert to string
                 convertedValue = m_valueToString[value];
             }
@@ -150,7 +151,7 @@ namespace DordaVio.Xml {
         }
 
         /// <summary>
-        /// A direct lookup with the same throwing behaviour as ConvertTo.
+        /// A direct lookup: a value that is no single member throws KeyNotFoundException.
         /// </summary>
         public string ToString(object value) {
             return m_valueToString[value];

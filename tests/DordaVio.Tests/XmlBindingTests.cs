@@ -161,6 +161,10 @@ namespace DordaVio.Tests
             Assert.Equal("Off", converter.ToString(Mode.Off));
             Assert.Equal(Mode.On, converter.Parse("on"));
             Assert.Equal(new[] { "Off", "on" }, XmlEnum.GetNames(typeof(Mode)));
+
+            XmlEnumConverter flags = new XmlEnumConverter(typeof(System.AttributeTargets));
+            Assert.Equal("Class, Method", flags.ConvertTo(System.AttributeTargets.Class | System.AttributeTargets.Method, typeof(string)));
+            Assert.Equal(System.AttributeTargets.Class | System.AttributeTargets.Method, flags.ConvertFrom("Class, Method"));
         }
 
         public class NamedRow : DataGridViewItemHandler
