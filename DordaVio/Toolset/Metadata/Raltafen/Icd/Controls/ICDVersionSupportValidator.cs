@@ -96,14 +96,14 @@ namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls
       {
         try
         {
-          // Only HttpRequestException is caught, which includes a non-success status raised by
-          // EnsureSuccessStatusCode. An XmlException from parsing reaches the caller.
+          // HttpRequestException covers a non-success status raised by EnsureSuccessStatusCode;
+          // content that is not well-formed XML is reported the same way.
           var response = await client.GetAsync(s_xmlLink);
           response.EnsureSuccessStatusCode();
 
           return XDocument.Parse(await response.Content.ReadAsStringAsync());
         }
-        catch (HttpRequestException ex)
+        catch (System.Exception ex) when (ex is HttpRequestException || ex is System.Xml.XmlException)
         {
           // This assigns rather than appends, so it replaces any text already in Message.
           Message = "Error downloading XML: " + ex.Message + " \r\n\r\n";
