@@ -13,9 +13,9 @@ namespace DordaVio.Toolbox.Integration.Native
     internal interface ITbxClipManager3 : ITbxClipManager2
     {
         /// <summary>
-        /// These members dispatch by vtable slot after the inherited ITbxClipManager2 members, so
-        /// their order here must not change. PreserveSig hands back the raw HRESULT as a uint
-        /// instead of throwing, so every caller has to check it.
+        /// Interop does not lay out inherited members, so every ITbxClipManager2 member is declared
+        /// again first, in its order, before the new BlockUntilReady. PreserveSig hands back the raw
+        /// HRESULT as a uint instead of throwing, so every caller has to check it.
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
         [return: MarshalAs(UnmanagedType.U4)]

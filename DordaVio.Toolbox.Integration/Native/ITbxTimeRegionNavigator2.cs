@@ -121,8 +121,8 @@ namespace DordaVio.Toolbox.Integration.Native {
     }
 
     /// <summary>
-    /// Declares no members of ITbxTimeRegionNavigator, so its slots come after whatever that
-    /// interface puts at the front of the vtable.
+    /// Declares every ITbxTimeRegionNavigator member again first, in the same order, because
+    /// interop does not lay out inherited members; the last two are new.
     /// </summary>
     [ComImport, ComVisible(true), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), 
      Guid("A2DD1488-DAC8-4bae-AE82-D14D87CAABD7")]
