@@ -121,12 +121,11 @@ namespace DordaVio.Toolset.Metadata.Raltafen.Icd.Controls
     /// <returns>Boolean, "true" if the specified version is within the range of  the minimum and maximum Version.</returns>
     private static bool IsICDVersionInRange(System.Version version, System.Version minVersion, System.Version maxVersion)
     {
-      // Major and Minor are checked independently, not as one ordered pair, and Build and Revision
-      // are ignored. With min 1.2 and max 3.4, version 2.5 is out of range because 5 > 4.
-      return version.Major >= minVersion.Major &&
-        (maxVersion == null || version.Major <= maxVersion.Major) &&
-        version.Minor >= minVersion.Minor &&
-        (maxVersion == null || version.Minor <= maxVersion.Minor);
+      // Major and Minor are compared as one ordered pair, and Build and Revision are ignored. With
+      // min 1.2 and max 3.4, version 2.5 is in range.
+      var majorMinor = new System.Version(version.Major, version.Minor);
+      return majorMinor >= new System.Version(minVersion.Major, minVersion.Minor) &&
+        (maxVersion == null || majorMinor <= new System.Version(maxVersion.Major, maxVersion.Minor));
     }
 
     /// <summary>
